@@ -1,0 +1,12 @@
+using Avalonia;
+using Avalonia.Controls;
+
+namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;
+
+public partial class UcPrinterView : MaskeView
+{
+    public UcPrinterView()
+    {
+        this.InitializeComponent();
+    }
+}

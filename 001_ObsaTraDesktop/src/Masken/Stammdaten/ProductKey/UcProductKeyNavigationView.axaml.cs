@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
+{
+    public partial class UcProductKeyNavigationView : UserControl
+    {
+        public UcProductKeyNavigationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

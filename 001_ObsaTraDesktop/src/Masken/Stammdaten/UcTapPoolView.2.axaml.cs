@@ -1,0 +1,8 @@
+using ObsaTra.Core;
+using ObsaTra.Model;
+
+namespace ObsaTra.Desktop.Masken.Stammdaten;
+
+public partial class UcTapPoolView : MaskeView
+{
+}

@@ -1,0 +1,35 @@
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Styling;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using System.Timers;
+using System.Xml.Serialization;
+using Avalonia.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ObsaTra.BasisStrukturen;
+using ObsaTra.Controls;
+using ObsaTra.Desktop;
+using ObsaTra.Desktop.BasisStrukturen;
+using ObsaTra.Desktop.BasisStrukturen.DatenAbfrage;
+using ObsaTra.Desktop.Kassenbuch;
+using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.Administration;
+using ObsaTra.Desktop.ViewModels;
+using ObsaTra.Model.Daten.ViewModelDaten;
+using static System.Collections.Specialized.BitVector32;
+using static System.Net.WebRequestMethods;
+
+namespace ObsaTra.Desktop.Masken.Stammdaten;
+
+public partial class UcUserSettingsView : MaskeView
+{
+    public UcUserSettingsView()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+}

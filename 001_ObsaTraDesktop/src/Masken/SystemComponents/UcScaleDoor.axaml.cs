@@ -1,0 +1,15 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+
+namespace ObsaTra.Desktop.Masken.SystemComponents;
+
+public partial class UcScaleDoor : UserControl
+{
+    public UcScaleDoor()
+    {
+        InitializeComponent();
+    }
+}

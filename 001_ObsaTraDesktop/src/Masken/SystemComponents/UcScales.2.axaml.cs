@@ -1,0 +1,16 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+
+namespace ObsaTra.Desktop.Masken.SystemComponents;
+
+public partial class UcScales : UserControl
+{
+    public UcScales()
+    {
+        InitializeComponent();
+    }
+
+}

@@ -1,0 +1,68 @@
+using System;
+
+namespace ObsaTra.Model.Tools
+{
+    public static class UnitConversion
+    {
+        public static double SecondsToMinutes(int seconds)
+        {
+            return seconds / 60.0;
+        }
+
+        public static int MinutesToSeconds(double minutes)
+        {
+            return (int)(minutes * 60.0);
+        }
+
+        public static double Seconds10ToSeconds(int valueSeconds10)
+        {
+            return valueSeconds10 / 10.0;
+        }
+
+        public static int SecondsToSeconds10(double seconds)
+        {
+            return (int)Math.Round(seconds * 10.0, MidpointRounding.AwayFromZero);
+        }
+
+        public static double MlPerSecToLitersPerMinute(int mlPerSec)
+        {
+            return (mlPerSec * 60.0) / 1000.0;
+        }
+
+        public static double MlToLiters(int milliliters)
+        {
+            return milliliters / 1000.0;
+        }
+
+        public static double L10ToLiters(int valueL10)
+        {
+            return valueL10 / 10.0;
+        }
+
+        public static int ParseMinutesToSeconds(string text)
+        {
+            return (int)Math.Round(ToInputValue(text) * 60.0, MidpointRounding.AwayFromZero);
+        }
+
+        public static int ParseLitersPerMinuteToMlPerSec(string text)
+        {
+            return (int)Math.Round(ToInputValue(text) * 1000.0 / 60.0, MidpointRounding.AwayFromZero);
+        }
+
+        public static int ParseLitersToMl(string text)
+        {
+            return (int)Math.Round(ToInputValue(text) * 1000.0, MidpointRounding.AwayFromZero);
+        }
+
+        public static int ParseLitersToL10(string text)
+        {
+            return (int)Math.Round(ToInputValue(text) * 10.0, MidpointRounding.AwayFromZero);
+        }
+
+        private static double ToInputValue(string text)
+        {
+            double value = Util.ToDoubleFromInput(text, 0.0);
+            return value != double.MinValue ? value : 0.0;
+        }
+    }
+}
