@@ -91,11 +91,11 @@ namespace ObsaTra.Desktop
             try
             {
                 // A missing or empty setting means no folder is created.
-                var ordner = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.Temp_Folder, null, true);
+                var ordner = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TEMP_DIRECTORY, null, true);
                 if (!string.IsNullOrEmpty(ordner) && !System.IO.Directory.Exists(ordner))
                 {
                     System.IO.Directory.CreateDirectory(ordner);
-                    LogWriter.Instance.Log(MessageType.Information, "Temp-Ordner angelegt: " + ordner);
+                    LogWriter.Instance.Log(MessageType.INFO, "Temp-Ordner angelegt: " + ordner);
                 }
             }
             catch (Exception ex)
@@ -164,7 +164,7 @@ namespace ObsaTra.Desktop
                     // Kein Login zustande gekommen - die Anwendung beenden.
                     desktop.MainWindow = null;
                     await Masken.Dialog.ZeigeAsync(V2Texte.DL_ProgrammBeendet, "", Masken.DialogKnoepfe.Ok);
-                    LogWriter.Instance.Log(MessageType.Warning, "Programm wird abgebrochen da der Login fehlerhaft ist.");
+                    LogWriter.Instance.Log(MessageType.WARNING, "Programm wird abgebrochen da der Login fehlerhaft ist.");
                     // Exit code 1 marks the failed login. Shutdown is needed explicitly because
                     // ShutdownMode is OnExplicitShutdown at this point.
                     desktop.Shutdown(1);
@@ -181,7 +181,7 @@ namespace ObsaTra.Desktop
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(MessageType.Error, "Start nach dem Login fehlgeschlagen: " + ex);
+                LogWriter.Instance.Log(MessageType.ERROR, "Start nach dem Login fehlgeschlagen: " + ex);
                 // Showing the error dialog can itself fail during startup. The inner catch makes
                 // sure Shutdown(1) still runs.
                 try { await Masken.Dialog.ZeigeAsync(string.Format(V2Texte.AP_StartFehler, ex.Message), Ausgabetexte.Error, Masken.DialogKnoepfe.Ok); }

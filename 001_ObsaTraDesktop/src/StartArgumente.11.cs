@@ -67,9 +67,8 @@ internal static partial class StartArgumente
         }
     };
 
-    private static async Task _AppStarten(string[] args)
+    internal static void Anwenden(string[] args, Hauptfenster fenster, HauptfensterViewModel vm, IClassicDesktopStyleApplicationLifetime desktop)
     {
-        HauptfensterViewModel vm = HauptfensterViewModel.Erzeuge();
         bool? domaene = args.Contains("--domaene") ? true : null;
         string? datei = null; short? modul = null; string? kachel = null,
             knoten = null, eintrag = null; List<(string, string)> schritte = new();
@@ -92,11 +91,6 @@ internal static partial class StartArgumente
                     break;
                 case "--foto": foto = args[++i]; break;
             }
-        IClassicDesktopStyleApplicationLifetime desktop = (IClassicDesktopStyleApplicationLifetime)
-            Avalonia.Application.Current!.ApplicationLifetime!;
-        Hauptfenster fenster = new(vm);
-        desktop.MainWindow = fenster;
-
         // The start file is opened only when neither a module nor a file is given, so explicit
         // options are not overridden.
         if (modul == null && datei == null)
@@ -126,7 +120,7 @@ internal static partial class StartArgumente
                 // awaited after it, so the next step starts only once they are done; tasks added
                 // by this step are left for the next round.
                 var vorher = _nebenlauf.ToList();
-                await Schritt(vm, sf.Item1, sf.Item2, null);
+                await StarteEinzelneAsync(vm, null, sf.Item1, sf.Item2);
                 foreach (var tcsVorher in vorher)
                 {
                     _nebenlauf.Remove(tcsVorher);

@@ -7,11 +7,7 @@ using Avalonia.Threading;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using ObsaTra.Desktop.Masken.Auswahl;
-using ObsaTra.Desktop.Masken.Stammdaten.ArticleList;
-using ObsaTra.Desktop.Masken.Stammdaten.CheckinScheme;
 using ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
-using ObsaTra.Desktop.Masken.Stammdaten.RumpfInfo;
-using ObsaTra.Desktop.Masken.Stammdaten.User;
 using System;
 using System.Threading.Tasks;
 
@@ -83,7 +79,7 @@ internal static partial class StartArgumente
     /// Runs steps against the article selection dialog; unlike the task dialog, a missing argument
     /// becomes an empty string here.
     /// </summary>
-    static async Task TestArtikelWahl(string[] awSchritte, ModelAnzeigeViewModel vm, FrmSelectArticle f)
+    static async Task TestArtikelWahl(string[] awSchritte, ViewModels.HauptfensterViewModel vm, FrmSelectArticle f)
     {
         Console.WriteLine("artikelwahl: '" + f.Title + "' " + f.TestZustand());
 
@@ -154,7 +150,7 @@ internal static partial class StartArgumente
             // prefix on the same line.
             default:
                 Console.Write("  [artikelwahl] ");
-                await Schritt(vm, tk[0], w, f.UcArtikel);
+                await StarteEinzelneAsync(vm, f.UcArtikel, tk[0], w);
                 break;
             }
         }

@@ -24,6 +24,22 @@ namespace ObsaTra.Desktop;
 
 internal static partial class StartArgumente
 {
+    /// <summary>
+    /// Testlauf (<c>--testlauf</c>): ein Startskript steuert das Programm; nichts geht an
+    /// Server oder Geräte, und die Einstellungen bleiben unberührt.
+    /// </summary>
+    internal static bool TestLauf { get; set; }
+
+    /// <summary>
+    /// Wertet die Startparameter vor dem Aufbau des Hauptfensters aus. True, wenn der Start
+    /// zuerst den Login verlangt; ein Testlauf fragt keinen Login ab.
+    /// </summary>
+    internal static bool VorDemStart(string[] args)
+    {
+        TestLauf = args.Contains("--testlauf");
+        return !TestLauf && UserLogin.Instance.LoginNessesery();
+    }
+
 static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf = new();
     /// <summary>
     /// Zählt in einer Maske alle sichtbaren Texte, die nicht in ihren Platz passen,
@@ -340,7 +356,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
                 // The delay and background priority let pending layout and rendering settle before
                 // the window is captured.
                 if (t[0] == "foto") { await Task.Delay(500); await Dispatcher.UIThread.InvokeAsync(() => SpeichereFoto(fenster, t[1]), DispatcherPriority.Background); }
-                else { Console.Write("  [popup] "); await StartArgumente.Schritt(this.bqp.vm, t[0], t.Length > 1 ? t[1] : "", m); }
+                else { Console.Write("  [popup] "); await StartArgumente.StarteEinzelneAsync(this.bqp.vm, m, t[0], t.Length > 1 ? t[1] : ""); }
             }
             Console.WriteLine($"popup Ende: offen={fenster.IsVisible}, Ergebnis {m.PopupErgebnis?.DBKey?.ToString() ?? "-"}");
         }

@@ -5,7 +5,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.Validater;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.DataFactory;
-using SsApiCom.Helpers;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Components;
 using ObsaTra.DataManager;
@@ -191,7 +190,7 @@ namespace ObsaTra.Model
                                     LogWriter.Instance.AppendToUserNotification(logmesssage, MessageType.INFO, sb);
                                 }
 
-                                GetDataLoader().GetCircuitBoardCtl().DeleteCircuitBoard(item);
+                                GetDataLoader().GetCircuitBoardCtl().DeleteCircuitBoard(item, null);
                             }
                         }
 
@@ -1480,7 +1479,7 @@ namespace ObsaTra.Model
                 foreach (TapLayout tapLayout in tapLayoutCtl.GetReservoir().GetSmartProducts(moduleNr))
                 {
                     // For CASHBOX layouts a MixValveGroupId of 0 is stored as NULL (int.MinValue).
-                    if (tapLayout.Type == TapLayoutType.CASHBOX && tapLayout.MixValveGroupId == 0)
+                    if (tapLayout.Type == TapLayoutTypeEnum.CASHBOX && tapLayout.MixValveGroupId == 0)
                     {
                         LogWriter.Instance.Log(MessageType.WARNING, "#4438: MixValveGroupId wird von 0 auf NULL gesetzt", tapLayout);
                         tapLayout.MixValveGroupId = int.MinValue;

@@ -1,4 +1,3 @@
-using lansaria.core.net8._0.ObsaTra.Model;
 using System;
 using System.Collections.Generic;
 

@@ -22,6 +22,15 @@ namespace ObsaTra.Model
         internal abstract int AddData(SmartProduct smartProduct);
         internal abstract int UpdateData(SmartProduct smartProduct, DBKey dbKey);
         internal abstract int DeleteData(SmartProduct smartProduct);
+
+        /// <summary>
+        /// Builds one product from the current row of the reader; LoadData calls it for every row.
+        /// A factory whose products are not read from a table (CircuitBoardFactory) keeps this one.
+        /// </summary>
+        protected virtual SmartProduct NewSmartProduct(short moduleNr, SQLiteDataReader sQLiteDataReader)
+        {
+            throw new NotSupportedException(GetType().Name + " liest keine Daten aus einer Tabelle.");
+        }
         public bool ThrowError { get; set; }
 
 
@@ -92,7 +101,7 @@ namespace ObsaTra.Model
             List<TaltanorMessage> taltanorMessages = LogWriter.Instance.TakeMessageCollector();
             if (taltanorMessages.Count != 0)
             {
-                smartProduct.TaltanorMessageContainer=new Model.TaltanorMessageContainer("");
+                smartProduct.TaltanorMessageContainer=new TaltanorMessageContainer("");
                 foreach (var item in taltanorMessages)
                 {
                     smartProduct.TaltanorMessageContainer.Add(item.MessageType, item.MessageText);

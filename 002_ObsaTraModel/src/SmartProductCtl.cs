@@ -1,14 +1,10 @@
 using Microsoft.Win32.SafeHandles;
 using ObsaTra.DataManager;
-using ObsaTra.Model.Article;
-using ObsaTra.Model.CashCrate;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Model.SalesDataCockpit;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using static ObsaTra.Model.SmartSqlite;
 
 namespace ObsaTra.Model
 {

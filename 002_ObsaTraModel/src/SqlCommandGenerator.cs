@@ -21,10 +21,12 @@ namespace ObsaTra.Model
         private readonly StringBuilder whereStringBuilder;
         private readonly Boolean createInsert;
         private Boolean whereRequested = false;
+        private readonly Boolean writeLog;
 
-        public SqlCommandGenerator(SQLiteCommand command, String tableName, Boolean createInsert = false)
+        public SqlCommandGenerator(SQLiteCommand command, String tableName, Boolean createInsert = false, Boolean writeLog = true)
         {
             this.command = command;
+            this.writeLog = writeLog;
             this.tableName = tableName;
             this.createInsert = createInsert;
             setStringBuilder = new StringBuilder();
@@ -298,7 +300,7 @@ namespace ObsaTra.Model
         /// </summary>
         private void LogSqlCommand(SQLiteCommand command)
         {
-            if (LogWriter.Instance.LogLevel <= LogLevel.BASIC)
+            if (writeLog && LogWriter.Instance.LogLevel <= MessageType.BASIC)
             {
                 string sql = command.CommandText;
 

@@ -396,7 +396,7 @@ namespace ObsaTra.Model
 
             // Only the headless Linux x64 platform allows a screen saver timeout of up to 180
             // minutes; every other platform keeps 5, matching the value set in the constructor.
-            _ = DataLoaderFactory.Instance.GetDataLoader().GetModuleCtl().GetModule(DataLoaderFactory.Instance.GetActiveModuleNr()).HwPlattform == (int)HWPlattform.Linux__Intel_x64__Headless
+            _ = DataLoaderFactory.Instance.GetDataLoader().GetModuleCtl().GetModule(DataLoaderFactory.Instance.GetActiveModuleNr()).HwPlattform == (int)HwPlattformEnum.Linux__Intel_x64__Headless
                     ? GetRange<Range>("ScreenSaverTimeoutMinutes").Max = 180
                     : GetRange<Range>("ScreenSaverTimeoutMinutes").Max = 5;
 

@@ -500,6 +500,11 @@ namespace ObsaTra.Model
         INVALID = -1,
 
         /// <summary>
+        /// Noch kein Typ gesetzt; DBCheck macht daraus KNOWN.
+        /// </summary>
+        DEFAULT = 0,
+
+        /// <summary>
         /// Artikel ist bekannt.
         /// </summary>
         KNOWN = 1,

@@ -21,7 +21,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using static ObsaTra.Model.ZipHelper;
 using static System.Net.WebRequestMethods;
 
 namespace ObsaTra.Model
@@ -85,7 +84,7 @@ namespace ObsaTra.Model
 
         private static readonly CultureInfo cultureInfoDe = new CultureInfo("de-DE");
 
-        public static string EnumTranslate(Enum myEnum)
+        public static string EnumTranslate(this Enum myEnum)
         {
             if (myEnum == null)
             {
@@ -679,7 +678,7 @@ namespace ObsaTra.Model
         }
         public static string GetTaltanorTmpFolder()
         {
-            return ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TEMP_DIRECTORY, string.Empty, ignoreCreateConfig: true);
+            return ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TEMP_DIRECTORY, string.Empty, logError: false);
         }
         #endregion
         public static string GetLocalIPAddress()

@@ -53,7 +53,7 @@ public static class ArtikelBilder
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Error, "Bild nicht lesbar: " + ex.Message);
+            LogWriter.Instance.Log(MessageType.ERROR, "Bild nicht lesbar: " + ex.Message);
             return null;
         }
     }
@@ -96,7 +96,7 @@ public static class ArtikelBilder
         catch (Exception ex)
         {
             // Read and decode failures for any file are logged and turned into null.
-            LogWriter.Instance.Log(MessageType.Error,
+            LogWriter.Instance.Log(MessageType.ERROR,
                 "Bilddatei nicht lesbar: " + datei + " – " + ex.Message);
             return null;
         }
@@ -115,7 +115,7 @@ public static class ArtikelBilder
         var picture = svg.Load(datei);
         if (picture == null)
         {
-            LogWriter.Instance.Log(MessageType.Error, "SVG nicht lesbar: " + datei);
+            LogWriter.Instance.Log(MessageType.ERROR, "SVG nicht lesbar: " + datei);
             return null;
         }
         // Picture-Koordinaten muessen in den Ursprung verschoben werden, sonst

@@ -45,7 +45,7 @@ internal static class BackupDatei
             }
             File.Copy(file.FullName, Path.Combine(deviceDb, file.Name));
         }
-        LogWriter.Instance.Log(MessageType.Info,
+        LogWriter.Instance.Log(MessageType.INFO,
             "Packen " + exportPfad + " --> " + zielDatei);
         FileUtilities.CreateTarBZip2(exportPfad, zielDatei, ausschliessen);
         // The Export folder is removed after packing, so it exists only during this method.

@@ -220,7 +220,7 @@ public static class Dialog
         return ergebnis;
     }
 
-    public static async Task<DialogErgebnis> ZeigeAsync(string text, string titel, DialogKnoepfe knoepfe)
+    public static async Task<DialogErgebnis> ZeigeAsync(string text, string titel, DialogKnoepfe knoepfe = DialogKnoepfe.Ok)
     {
         LetzterText = text;
         var festeAntwort = FesteAntwort;
@@ -265,9 +265,9 @@ public static class Dialog
             leiste.Children.Add(k);
             if (e == DialogErgebnis.Ok || e == DialogErgebnis.Ja || e == DialogErgebnis.Nein)
             {
-                // A button labelled Ok is mapped to DialogOk, Nein to DialogNein, and any other to
-                // DialogJa.
-                antworten.Add(((e == DialogErgebnis.Ok) ? TastenAktion.DialogOk : (e == DialogErgebnis.Nein) ? TastenAktion.DialogNein : TastenAktion.DialogJa, e));
+                // A button labelled Ok is mapped to Uebernehmen, Nein to AntwortNein, and any other to
+                // AntwortJa.
+                antworten.Add(((e == DialogErgebnis.Ok) ? TastenAktion.Uebernehmen : (e == DialogErgebnis.Nein) ? TastenAktion.AntwortNein : TastenAktion.AntwortJa, e));
             }
         }
 

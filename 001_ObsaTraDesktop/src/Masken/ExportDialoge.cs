@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using ObsaTra.Model;
-using ObsaTra.Model.Domain.Reports;
 using ObsaTra.Model.Tools;
 using System;
 using System.Collections.Generic;

@@ -62,13 +62,13 @@ public static class FensterPosition
     public static void Speichern(int id, int height, int width, int top, int left)
     {
         ObsaTraConfig.Instance.SaveFormPosition(id, height, width, top, left,
-            (int)FormWindowState.Normal);
+            FormPossition.WINDOW_STATE_NORMAL);
     }
 
     public static FormPossition Holen(int id, int height, int width, int top, int left)
     {
         return ObsaTraConfig.Instance.GetFormPosition(id, height, width, top, left,
-            (int)FormWindowState.Normal);
+            FormPossition.WINDOW_STATE_NORMAL);
     }
 
     /// <summary>
@@ -205,9 +205,9 @@ public static class FensterPosition
     {
         return state switch
         {
-            WindowState.Minimized => (int)FormWindowState.Minimized,
-            WindowState.Maximized or WindowState.FullScreen => (int)FormWindowState.Maximized,
-            _ => (int)FormWindowState.Normal
+            WindowState.Minimized => FormPossition.WINDOW_STATE_MINIMIZED,
+            WindowState.Maximized or WindowState.FullScreen => FormPossition.WINDOW_STATE_MAXIMIZED,
+            _ => FormPossition.WINDOW_STATE_NORMAL
         };
     }
 }

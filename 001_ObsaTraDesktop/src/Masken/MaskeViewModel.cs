@@ -225,7 +225,7 @@ namespace ObsaTra.Desktop.Masken
             {
                 foreach (var message in container.Messages)
                 {
-                    if (message.MessageType == MessageType.Error && !string.IsNullOrEmpty(message.MessageField))
+                    if (message.MessageType == MessageType.ERROR && !string.IsNullOrEmpty(message.MessageField))
                         _ungueltigeFelder.Add(message.MessageField);
                 }
             }
@@ -447,7 +447,7 @@ namespace ObsaTra.Desktop.Masken
                 KopfZusatz?.Invoke(zusatz);
 
                 var kopfHinweis = new TaltanorMessageContainer("Multiselect");
-                kopfHinweis.Add(MessageType.Information, zusatz + " - " + Ausgabetexte.MultiSelectionOnlyDelete);
+                kopfHinweis.Add(MessageType.INFO, zusatz + " - " + Ausgabetexte.MultiSelectionOnlyDelete);
                 KopfInfo?.Invoke(kopfHinweis, null);
 
                 SpeichernSichtbar = false;

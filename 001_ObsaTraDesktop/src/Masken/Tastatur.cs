@@ -139,7 +139,7 @@ public static class Tastatur
         {
             // A failure to launch the browser is logged and swallowed; F1 never throws into the
             // UI.
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Error,
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR,
                 $"FormUtils.OpenUrlInBrowser({adresse}): {ex.Message}");
         }
     }

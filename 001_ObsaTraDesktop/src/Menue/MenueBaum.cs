@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.MainControls;
 using ObsaTra.Model;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Validater;
@@ -70,7 +69,7 @@ namespace ObsaTra.Desktop.Menue
         {
             // The root is replaced before the loader checks, so on a null return RootFormConnector
             // is a bare root with no children.
-            RootFormConnector = CrtFormConnectorBase(FormConnectorEnum.NONE, new DBKey());
+            RootFormConnector = CrtFormConnectorBase(FormConnectorEnum.ROOT, new DBKey());
 
             // Stored for IstSichtbar and ContainsAlwaysShownInQualityFilter, which run later
             // without taking the level as a parameter.
@@ -83,25 +82,25 @@ namespace ObsaTra.Desktop.Menue
             var module = DataLoaderFactory.Instance.GetActModule();
             if (module == null) return null;
 
-            MenueKnoten modulAuswahl = CrtFormConnectorKey(FormConnectorEnum.MODUL_SELECTOR, myModuleDbKey, new ModuleValidator(), loader.GetModuleCtl());
+            MenueKnoten modulAuswahl = CrtFormConnectorKey(FormConnectorEnum.BASIC_SETTINGS, myModuleDbKey, new ModuleValidator(), loader.GetModuleCtl());
 
-            MenueKnoten starteinstellungen = CrtFormConnectorBase(FormConnectorEnum.START_SETTINGS, null);
+            MenueKnoten starteinstellungen = CrtFormConnectorBase(FormConnectorEnum.MODULE_SETTINGS, null);
 
-            MenueKnoten Sperrung = CrtFormConnectorKey(FormConnectorEnum.KEYLOCKS, myModuleDbKey, new LockValidator(), loader.GetLockCtl());
+            MenueKnoten Sperrung = CrtFormConnectorKey(FormConnectorEnum.WAITER_LOCKS, myModuleDbKey, new LockValidator(), loader.GetLockCtl());
 
-            MenueKnoten canDomainNames = CrtFormConnectorKey(FormConnectorEnum.CAN_DOMAINS_TEMPLATES, myModuleDbKey,
+            MenueKnoten canDomainNames = CrtFormConnectorKey(FormConnectorEnum.CAN_DOMAIN_NAME, myModuleDbKey,
                 new CanTerminationValidater(), loader.GetCanDomainNameCtl());
             
-            MenueKnoten abrechnungseinstellungen = CrtFormConnectorBase(FormConnectorEnum.BILLING_SETTINGS, myModuleDbKey);
+            MenueKnoten abrechnungseinstellungen = CrtFormConnectorBase(FormConnectorEnum.BON_PRINT, myModuleDbKey);
 
-            MenueKnoten externenDienste = CrtFormConnectorBase(FormConnectorEnum.EXTERNAL_SERVICES, myModuleDbKey);
+            MenueKnoten externenDienste = CrtFormConnectorBase(FormConnectorEnum.DISPLAY_SETTINGS, myModuleDbKey);
 
-            MenueKnoten externenDpayEintstellungen = CrtFormConnectorBase(FormConnectorEnum.EXTERNAL_SERVICE_DPAY, myModuleDbKey);
+            MenueKnoten externenDpayEintstellungen = CrtFormConnectorBase(FormConnectorEnum.ILLUMINATION, myModuleDbKey);
 
-            MenueKnoten hardwaretest = CrtFormConnectorKey(FormConnectorEnum.HARDWARETEST, myModuleDbKey, new ModuleValidator(),
+            MenueKnoten hardwaretest = CrtFormConnectorKey(FormConnectorEnum.KEY_BEHAVIOR, myModuleDbKey, new ModuleValidator(),
                 loader.GetModuleCtl());
 
-            MenueKnoten allowedTableRange = CrtFormConnectorKey(FormConnectorEnum.ALLOWED_TABLE_RANGES, myModuleDbKey,
+            MenueKnoten allowedTableRange = CrtFormConnectorKey(FormConnectorEnum.TABLE_SETTINGS, myModuleDbKey,
                 new AllowedTableRangeValidator(), loader.GetAllowedTableRangeCtl());
     
             AddFormConnectorToTreeNode(RootFormConnector, starteinstellungen);
@@ -110,9 +109,9 @@ namespace ObsaTra.Desktop.Menue
             // The presence of the CAN domain-name control decides whether the CAN key and
             // diagnostic-message entries exist.
             if (loader.GetCanDomainNameCtl() != null){
-                AddFormConnectorToTreeNode(canDomainNames, new MenueKnoten(FormConnectorEnum.CAN_DOMAINS_TEMPLATES_KEYS, myModuleDbKey,
+                AddFormConnectorToTreeNode(canDomainNames, new MenueKnoten(FormConnectorEnum.COMPOSITE_SETTINGS, myModuleDbKey,
                     loader.GetCanDomainNameCtl()));
-                AddFormConnectorToTreeNode(canDomainNames, new MenueKnoten(FormConnectorEnum.DIAG_MESSAGE_DEFINITIONS, myModuleDbKey,
+                AddFormConnectorToTreeNode(canDomainNames, new MenueKnoten(FormConnectorEnum.MODULE_DOMAIN_RELATION, myModuleDbKey,
                     loader.GetCanDomainCtl()));
             }
 
@@ -125,7 +124,7 @@ namespace ObsaTra.Desktop.Menue
                 AddFormConnectorToTreeNode(
                     starteinstellungen,
                     CrtFormConnectorKey(
-                        FormConnectorEnum.ULTRALIGHT,
+                        FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
                         myModuleDbKey,
                         new UltralightLayoutValidator(),
                         null));
@@ -140,7 +139,7 @@ namespace ObsaTra.Desktop.Menue
                     loader.GetLockGroupCtl()));
 
                 AddFormConnectorToTreeNode(Sperrung,
-                    CrtFormConnectorKey(FormConnectorEnum.DOMAIN_LOCKS, myModuleDbKey, new GlobalLockValidator(), loader.GetGlobalLockCtl()));
+                    CrtFormConnectorKey(FormConnectorEnum.GLOBAL_LOCKS, myModuleDbKey, new GlobalLockValidator(), loader.GetGlobalLockCtl()));
             }
             
             AddFormConnectorToTreeNode(starteinstellungen, allowedTableRange);
@@ -153,16 +152,16 @@ namespace ObsaTra.Desktop.Menue
             }
             AddFormConnectorToTreeNode(starteinstellungen, externenDpayEintstellungen);
 
-            MenueKnoten ausgabegeraete = CrtFormConnectorNullKey(FormConnectorEnum.VEND_CONTROLLERS, new DeviceValidator(), loader.GetDeviceCtl());
+            MenueKnoten ausgabegeraete = CrtFormConnectorNullKey(FormConnectorEnum.DEVICES, new DeviceValidator(), loader.GetDeviceCtl());
 
             MenueKnoten dienstReinigung =
-                CrtFormConnectorNullKey(FormConnectorEnum.VEND_CLEANER, new DeviceValidator(), loader.GetDeviceCtl());
+                CrtFormConnectorNullKey(FormConnectorEnum.DEVICES_KEY, new DeviceValidator(), loader.GetDeviceCtl());
 
             MenueKnoten dienstZapfkopf =
-                CrtFormConnectorNullKey(FormConnectorEnum.POURING_DEVICE, new PouringDeviceValidator(), loader.GetPouringDeviceCtl());
+                CrtFormConnectorNullKey(FormConnectorEnum.PORTIONING, new PouringDeviceValidator(), loader.GetPouringDeviceCtl());
 
             MenueKnoten cashdevice =
-                CrtFormConnectorNullKey(FormConnectorEnum.CASH_DEVICE, new CashValidator(), loader.GetCasheCtl());
+                CrtFormConnectorNullKey(FormConnectorEnum.CASHES, new CashValidator(), loader.GetCasheCtl());
                 
             // The printer node has no validator, so it is built directly instead of through
             // CrtFormConnectorNullKey.
@@ -172,12 +171,12 @@ namespace ObsaTra.Desktop.Menue
             MenueKnoten scannerDevice =
                 CrtFormConnectorNullKey(FormConnectorEnum.SCANNER, new ScannerValidator(), loader.GetScannerCtl());
 
-            MenueKnoten codeCapDevice = CrtFormConnectorNullKey(FormConnectorEnum.CODE_CAP_SCANNER,
+            MenueKnoten codeCapDevice = CrtFormConnectorNullKey(FormConnectorEnum.CODE_CAP,
                 new CodeCapDeviceValidator(), loader.GetCodeCapDeviceCtl());
 
             MenueKnoten selfserviceremotepoint = CrtFormConnectorNullKey(FormConnectorEnum.SELFSERVICE_REMOTE_POINT, new SelfserviceRemotePointValidator(), loader.GetSelfserviceRemotePointCtl());
             MenueKnoten selfservicepoint = CrtFormConnectorNullKey(FormConnectorEnum.SELFSERVICE_POINT, new SelfservicePointValidator(), loader.GetSelfservicePointCtl());
-            MenueKnoten serviceapp = CrtFormConnectorBase(FormConnectorEnum.SERVICE_APP, null);
+            MenueKnoten serviceapp = CrtFormConnectorBase(FormConnectorEnum.DEVICES_AND_CASHES, null);
 
             AddFormConnectorToTreeNode(RootFormConnector, serviceapp);
             AddFormConnectorToTreeNode(serviceapp, ausgabegeraete);
@@ -199,7 +198,7 @@ namespace ObsaTra.Desktop.Menue
             // down point to them either way.
             if (DataLoaderFactory.Instance.GetMajorVersion() > 47) 
             {
-                MenueKnoten gerateApp = CrtFormConnectorBase(FormConnectorEnum.GERAETE_APP, null);
+                MenueKnoten gerateApp = CrtFormConnectorBase(FormConnectorEnum.SELFSERVICE, null);
                 AddFormConnectorToTreeNode(serviceapp, gerateApp);
                 AddFormConnectorToTreeNode(gerateApp, selfserviceremotepoint);
                 AddFormConnectorToTreeNode(gerateApp, selfservicepoint);
@@ -208,16 +207,16 @@ namespace ObsaTra.Desktop.Menue
                 codeCapDevice.AddBrother(selfservicepoint);
             }
             
-            MenueKnoten hardwareGerate = CrtFormConnectorBase(FormConnectorEnum.HARDWARE_GERAETE, null);
-            MenueKnoten hardwareGeraet = CrtFormConnectorNullKey(FormConnectorEnum.LINE_SCAN,
+            MenueKnoten hardwareGerate = CrtFormConnectorBase(FormConnectorEnum.SYSTEM_COMPONENTS, null);
+            MenueKnoten hardwareGeraet = CrtFormConnectorNullKey(FormConnectorEnum.CAN_NODE_ONLY_DISPLAY,
                 new CanNodeValidator(), loader.GetCanNodeCtl());
-            MenueKnoten circutBoard = CrtFormConnectorNullKey(FormConnectorEnum.CIRCUITBOARD,
+            MenueKnoten circutBoard = CrtFormConnectorNullKey(FormConnectorEnum.CAN_NODE_NO_DISPLAY,
                 new CircuitBoardValidator(), loader.GetCircuitBoardCtl());
-            MenueKnoten canTemp = CrtFormConnectorNullKey(FormConnectorEnum.TEMPERATURE_SENSOR, new CanTempSensorValidator(),
+            MenueKnoten canTemp = CrtFormConnectorNullKey(FormConnectorEnum.CAN_NODE_TEMP_SENSOR, new CanTempSensorValidator(),
                 loader.GetCanTempSensorCtl());
-            MenueKnoten canErrInput = CrtFormConnectorNullKey(FormConnectorEnum.DIGITAL_ERROR_INPUTS,
+            MenueKnoten canErrInput = CrtFormConnectorNullKey(FormConnectorEnum.CAN_NODE_FAILURE_SENSOR,
                 new CanFailureInputValidator(), loader.GetCanFailureInputCtl());
-            MenueKnoten canSens = CrtFormConnectorNullKey(FormConnectorEnum.CAN_SENSOREN, new CanSensorValidator(),
+            MenueKnoten canSens = CrtFormConnectorNullKey(FormConnectorEnum.CAN_NODE_SENSOR, new CanSensorValidator(),
                 loader.GetCanSensorCtl());
             
             AddFormConnectorToTreeNode(RootFormConnector, hardwareGerate);
@@ -226,7 +225,7 @@ namespace ObsaTra.Desktop.Menue
             // defaults to true) or SideUpErzwingen allows it.
             if (DataLoaderFactory.Instance.GetDataLoader().GetSideUpStationCtl() != null)
             {
-                if (ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.DISPLAY_SIDE_UP_STATION, true) || SideUpErzwingen)
+                if (ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.SUPPORT_SIDE_UP_CUP, true) || SideUpErzwingen)
                 {
                     MenueKnoten sideUpStation = CrtFormConnectorNullKey(FormConnectorEnum.SIDE_UP_STATION,
                         new SideUpStaionValidator(), loader.GetSideUpStationCtl());
@@ -238,18 +237,18 @@ namespace ObsaTra.Desktop.Menue
             AddFormConnectorToTreeNode(hardwareGerate, circutBoard);
             if (DataLoaderFactory.Instance.GetDataLoader().GetCanDomainNameCtl() != null)
             {
-                MenueKnoten canSensPositions = CrtFormConnectorBase(FormConnectorEnum.CAN_SENSOREN_POSITIONEN, null);
+                MenueKnoten canSensPositions = CrtFormConnectorBase(FormConnectorEnum.CAN_DOMAIN_ENTITYS, null);
                 AddFormConnectorToTreeNode(hardwareGerate, canSensPositions);
             }
             
-            MenueKnoten beverageLine = CrtFormConnectorNullKey(FormConnectorEnum.BEVERAGE_LINE, new BeverageLineValidator(),
+            MenueKnoten beverageLine = CrtFormConnectorNullKey(FormConnectorEnum.BEVERAGE_LINES, new BeverageLineValidator(),
                 loader.GetTapKeyCtl());
 
             AddFormConnectorToTreeNode(hardwareGerate, beverageLine);
 
             MenueKnoten flowCount = CrtFormConnectorNullKey(FormConnectorEnum.FLOW_COUNTER, new FlowCounterValidator(),
                 loader.GetFlowCounterCtl());
-            MenueKnoten valve = CrtFormConnectorNullKey(FormConnectorEnum.VALVE, new ValveValidator(), loader.GetValveCtl());
+            MenueKnoten valve = CrtFormConnectorNullKey(FormConnectorEnum.VALVES_AND_TAPS, new ValveValidator(), loader.GetValveCtl());
             MenueKnoten emptyIndicatorCtl = CrtFormConnectorNullKey(FormConnectorEnum.EMPTY_INDICATOR, new EmptyIndicatorValidator(),
                 loader.GetEmptyIndicatorCtl());
 
@@ -259,10 +258,10 @@ namespace ObsaTra.Desktop.Menue
 
             if (loader.GetAutoCleanerConfigCtl() != null)
             {
-                MenueKnoten cleaningTowerConnector = CrtFormConnectorBase(FormConnectorEnum.CLEANING_TOWER, null );
-                MenueKnoten cleaningTowerDefinitionCtl = CrtFormConnectorNullKey(FormConnectorEnum.CLEANING_TOWER_DEFINITION,
+                MenueKnoten cleaningTowerConnector = CrtFormConnectorBase(FormConnectorEnum.AUTOCLEANING, null );
+                MenueKnoten cleaningTowerDefinitionCtl = CrtFormConnectorNullKey(FormConnectorEnum.AUTOCLEANING_CONFIG,
                     new AutoCleanerConfigValidator(), loader.GetAutoCleanerConfigCtl());
-                MenueKnoten cleaningTowerProgrammCtl = CrtFormConnectorNullKey(FormConnectorEnum.CLEANING_TOWER_PROGRAM,
+                MenueKnoten cleaningTowerProgrammCtl = CrtFormConnectorNullKey(FormConnectorEnum.AUTOCLEANING_PROGRAM,
                     new AutoCleaningProgramValidator(), loader.GetAutoCleaningProgramCtl());
 
                 AddFormConnectorToTreeNode(hardwareGerate, cleaningTowerConnector);
@@ -294,7 +293,7 @@ namespace ObsaTra.Desktop.Menue
                 AddFormConnectorToTreeNode(hardwareGerate, tapStartVentingCtl);
             }
 
-            MenueKnoten scaleApp = CrtFormConnectorBase(FormConnectorEnum.SCALE_APP, null);
+            MenueKnoten scaleApp = CrtFormConnectorBase(FormConnectorEnum.WEIGHING_EQUIPMENT, null);
             AddFormConnectorToTreeNode(hardwareGerate, scaleApp);
 
             MenueKnoten balkenwaage = CrtFormConnectorNullKey(FormConnectorEnum.SCALES, new ScaleValidator(), loader.GetScaleCtl());
@@ -319,61 +318,61 @@ namespace ObsaTra.Desktop.Menue
             }
             AddFormConnectorToTreeNode(circutBoard, canErrInput);
 
-            MenueKnoten designer = new MenueKnoten(FormConnectorEnum.DESIGNER, null);
-            MenueKnoten language = new MenueKnoten(FormConnectorEnum.LANGUAGE, null, loader.GetGlobalSettingsCtl());
+            MenueKnoten designer = new MenueKnoten(FormConnectorEnum.BASIC_DATA, null);
+            MenueKnoten language = new MenueKnoten(FormConnectorEnum.GLOBAL_SETTINGS, null, loader.GetGlobalSettingsCtl());
             // The entries under "language" use the "default" key instead of the module key, since
             // they are not tied to one module.
-            MenueKnoten billingAccountCtl = CrtFormConnectorKey(FormConnectorEnum.BILLING_DEFAULT, new DBKey(defaultStr),
+            MenueKnoten billingAccountCtl = CrtFormConnectorKey(FormConnectorEnum.BILLING_SETTINGS, new DBKey(defaultStr),
                 new BillingSettingValidator(), loader.GetBillingSettingCtl());
-            MenueKnoten shift = new MenueKnoten(FormConnectorEnum.SHIFT, new DBKey(defaultStr));
-            MenueKnoten payment = new MenueKnoten(FormConnectorEnum.PAYMENT, new DBKey(defaultStr));
-            MenueKnoten email = new MenueKnoten(FormConnectorEnum.EMAIL, null);
-            MenueKnoten emailAccount = CrtFormConnectorNullKey(FormConnectorEnum.EMAIL_ACCOUNT, new EmailAccountValidator(),
+            MenueKnoten shift = new MenueKnoten(FormConnectorEnum.LOCATION_SETTINGS, new DBKey(defaultStr));
+            MenueKnoten payment = new MenueKnoten(FormConnectorEnum.CURRENCY, new DBKey(defaultStr));
+            MenueKnoten email = new MenueKnoten(FormConnectorEnum.MAIL_SETTING, null);
+            MenueKnoten emailAccount = CrtFormConnectorNullKey(FormConnectorEnum.MAIL_ACCOUNT, new EmailAccountValidator(),
                 loader.GetEmailAccountCtl());
-            MenueKnoten emailRecipient = new MenueKnoten(FormConnectorEnum.EMAIL_RECEIVER, null, new EmailRecipientValidator(),
+            MenueKnoten emailRecipient = new MenueKnoten(FormConnectorEnum.MAIL_RECIPIENT, null, new EmailRecipientValidator(),
                 loader.GetEmailRecipientCtl());
             
-            MenueKnoten benutzerverwaltung = new MenueKnoten(FormConnectorEnum.USERMANAGEMENT, null);
+            MenueKnoten benutzerverwaltung = new MenueKnoten(FormConnectorEnum.KEYS_AND_USER, null);
             
             MenueKnoten benutzer = new MenueKnoten(FormConnectorEnum.USER, null, loader.GetUserCtl());
-            MenueKnoten benutzergruppe = new MenueKnoten(FormConnectorEnum.USER_GROUP, null, new UserGroupValidator(), loader.GetUserGroupCtl());
-            MenueKnoten benutzerrechte = new MenueKnoten(FormConnectorEnum.USER_RIGHTS, null);
-            MenueKnoten artikel = new MenueKnoten(FormConnectorEnum.ARTICLE, null);
-            MenueKnoten getraenkeArten = new MenueKnoten(FormConnectorEnum.DRINK, null);
+            MenueKnoten benutzergruppe = new MenueKnoten(FormConnectorEnum.USER_GROUPS, null, new UserGroupValidator(), loader.GetUserGroupCtl());
+            MenueKnoten benutzerrechte = new MenueKnoten(FormConnectorEnum.KEY_CODES, null);
+            MenueKnoten artikel = new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE, null);
+            MenueKnoten getraenkeArten = new MenueKnoten(FormConnectorEnum.ARTICLE_TABLE, null);
 
-            MenueKnoten preisgruppen = new MenueKnoten(FormConnectorEnum.RCD_ARTICLE, null, loader.GetRcdArticleCtl());
+            MenueKnoten preisgruppen = new MenueKnoten(FormConnectorEnum.RCS_PRODUCT, null, loader.GetRcdArticleCtl());
 
             // Both scale entries share the scale control but use different validators; they are
             // linked as brothers further down.
-            MenueKnoten scalesAusgabefluesse = CrtFormConnectorNullKey(FormConnectorEnum.SCALE_SYSTEM, new ScaleValidator(), loader.GetScaleCtl());
-            MenueKnoten scales = CrtFormConnectorNullKey(FormConnectorEnum.SCALES_GENERAL_CARGO, new ScaleValidatorGeneralCargo(), loader.GetScaleCtl());
+            MenueKnoten scalesAusgabefluesse = CrtFormConnectorNullKey(FormConnectorEnum.SCALES_CARGO, new ScaleValidator(), loader.GetScaleCtl());
+            MenueKnoten scales = CrtFormConnectorNullKey(FormConnectorEnum.GENERAL_CARGO, new ScaleValidatorGeneralCargo(), loader.GetScaleCtl());
 
-            MenueKnoten ScaleArticleGroups = new MenueKnoten(FormConnectorEnum.SCALE_ARTICLE_GROUP, null);
+            MenueKnoten ScaleArticleGroups = new MenueKnoten(FormConnectorEnum.SCALES_BASIC_SETTINGS, null);
             // The parent passed here is a node that is never added to the tree, so this entry's
             // parent is overwritten when it is attached below the scale system.
-            MenueKnoten scaleArticleGroupContentPools = CrtFormConnectorNullKey(FormConnectorEnum.SCALE_ARTICLE_GROUP_CONETNTS,
+            MenueKnoten scaleArticleGroupContentPools = CrtFormConnectorNullKey(FormConnectorEnum.OPEN_CARGO,
                 new ContainerScalePoolValidator(), loader.GetContainerScalePoolCtl(), ScaleArticleGroups
             );
 
-            MenueKnoten codeCabKey = CrtFormConnectorKey(FormConnectorEnum.CODE_CAP_KEYS, new DBKey(defaultStr),
+            MenueKnoten codeCabKey = CrtFormConnectorKey(FormConnectorEnum.CODE_CAP_KEY, new DBKey(defaultStr),
                 new CodeCapKeyValidator(), loader.GetCodeCapKeyCtl());
             
-            MenueKnoten globaleEinstellungenAllgemein = CrtFormConnectorKey(FormConnectorEnum.GLOBAL_SETTINGS_GENERAL, new DBKey(defaultStr),
+            MenueKnoten globaleEinstellungenAllgemein = CrtFormConnectorKey(FormConnectorEnum.USER_SETTINGS, new DBKey(defaultStr),
                 new GlobalSettingsValidator(), loader.GetGlobalSettingsCtl());
 
-            MenueKnoten globaleEinstellungenAusgabe = CrtFormConnectorKey(FormConnectorEnum.GLOBAL_SETTINGS_VEND, new DBKey(defaultStr),
+            MenueKnoten globaleEinstellungenAusgabe = CrtFormConnectorKey(FormConnectorEnum.ACCOUNTING_PERIODS, new DBKey(defaultStr),
                 new GlobalSettingsValidator(), loader.GetGlobalSettingsCtl());
 
-            MenueKnoten globaleEinstellungenIDENT = CrtFormConnectorKey(FormConnectorEnum.GLOBAL_SETTINGS_IDENT, new DBKey(defaultStr),
+            MenueKnoten globaleEinstellungenIDENT = CrtFormConnectorKey(FormConnectorEnum.TIME_LIMITS, new DBKey(defaultStr),
                 new GlobalSettingsValidator(), loader.GetGlobalSettingsCtl());
 
-            MenueKnoten artikel_Bier = CrtFormConnectorNullKey(FormConnectorEnum.BEER, new DrinkArticleValidator(DrinkArticleTypeEnum.GENERATOR), loader.GetDrinkArticleCtl());
-            MenueKnoten artikel_Softdrinks = CrtFormConnectorNullKey(FormConnectorEnum.SOFT, new DrinkArticleValidator(DrinkArticleTypeEnum.SOFT, DrinkArticleTypeEnum.SOFT_OUTDOOR), loader.GetDrinkArticleCtl());
-            MenueKnoten artikel_FremdTransferApp = CrtFormConnectorNullKey(FormConnectorEnum.DRINK_FOREIGN, new DrinkArticleValidator(DrinkArticleTypeEnum.FOREIGN_DRINK), loader.GetDrinkArticleCtl());
-            MenueKnoten artikel_alle = CrtFormConnectorNullKey(FormConnectorEnum.ALL, new DrinkArticleValidator(), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_Bier = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_KNOWN, new DrinkArticleValidator(DrinkArticleTypeEnum.GENERATOR), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_Softdrinks = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_UNKNOWN, new DrinkArticleValidator(DrinkArticleTypeEnum.SOFT, DrinkArticleTypeEnum.SOFT_OUTDOOR), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_FremdTransferApp = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_IGNORED, new DrinkArticleValidator(DrinkArticleTypeEnum.FOREIGN_DRINK), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_alle = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_ALL, new DrinkArticleValidator(), loader.GetDrinkArticleCtl());
 
-            MenueKnoten tap = CrtFormConnectorKey(FormConnectorEnum.KEY, myModuleDbKey, new KeyValidator(), loader.GetKeyCtl());
-            MenueKnoten ausgabefluesse = CrtFormConnectorNullKey(FormConnectorEnum.TAP_POOL, new TapPoolValidator(), loader.GetTapPoolCtl());
+            MenueKnoten tap = CrtFormConnectorKey(FormConnectorEnum.PRODUCT_KEY_LIST, myModuleDbKey, new KeyValidator(), loader.GetKeyCtl());
+            MenueKnoten ausgabefluesse = CrtFormConnectorNullKey(FormConnectorEnum.TAPPOOL, new TapPoolValidator(), loader.GetTapPoolCtl());
 
             AddFormConnectorToTreeNode(RootFormConnector, designer);
             AddFormConnectorToTreeNode(designer, language);
@@ -401,7 +400,7 @@ namespace ObsaTra.Desktop.Menue
 
             if (DataLoaderFactory.Instance.GetDataLoader().GetSmartImageCtl() != null)
             {
-                AddFormConnectorToTreeNode(artikel, CrtFormConnectorBase(FormConnectorEnum.ARTICLE_FILTER, null));
+                AddFormConnectorToTreeNode(artikel, CrtFormConnectorBase(FormConnectorEnum.ARTICLE_IMAGE_GALERY, null));
             }
 
             var drinkArticleGroupCtl = DataLoaderFactory.Instance.GetDataLoader().GetDrinkArticleGroupsCtl();
@@ -412,11 +411,11 @@ namespace ObsaTra.Desktop.Menue
 
                 AddFormConnectorToTreeNode(
                     drinkArticleGroupsConnector,
-                    new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE_GROUP_CONTENTS, null, drinkArticleGroupCtl));
+                    new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP, null, drinkArticleGroupCtl));
 
                 AddFormConnectorToTreeNode(
                     drinkArticleGroupsConnector,
-                    new MenueKnoten(FormConnectorEnum.VEND_ARTICLES_GROUPS, null, drinkArticleGroupCtl));
+                    new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT, null, drinkArticleGroupCtl));
             }
 
             AddFormConnectorToTreeNode(designer, ausgabefluesse);
@@ -767,7 +766,7 @@ namespace ObsaTra.Desktop.Menue
             // category is NONE accept any child.
             if (catParent != MenuCategoryEnum.NONE && catChild != catParent)
             {
-                LogWriter.Instance.Log(MessageType.BUG,
+                LogWriter.Instance.Log(MessageType.ERROR,
                     "MuxMenuCategory: " + formConnector.FormConnectorEnum + " steht dort unter " + catChild + ", hängt im Menübaum aber unter " +
                     formConnectorParent.FormConnectorEnum + " (" + catParent + ")");
             }

@@ -37,12 +37,12 @@ namespace ObsaTra.Desktop.Menue
 
         /// <summary>
         /// Die Kategorie ermittelt sich aus dem FormConnectorEnum,
-        /// unbekannte Einträge fallen in die Kategorie Beitrag.
+        /// unbekannte Einträge fallen in die Kategorie NONE.
         /// </summary>
         public static MenuCategoryEnum GetCategory(string ribbonEntry) =>
             Enum.TryParse(ribbonEntry, out FormConnectorEnum fce)
                 ? MuxMenuCategory.GetCategory(fce)
-                : MenuCategoryEnum.MCAT_BEITRAG;
+                : MenuCategoryEnum.NONE;
 
         /// <summary>
         /// Bereinigt die Listen: unbekannte und doppelte Einträge fallen weg,

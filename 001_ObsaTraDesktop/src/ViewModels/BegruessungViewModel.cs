@@ -125,7 +125,7 @@ public partial class BegruessungViewModel : ObservableObject
         try { module = _discovery.GetModulesForSalutation(); }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Fehler, "Begrüßung: Geräteliste: " + ex.Message);
+            LogWriter.Instance.Log(MessageType.ERROR, "Begrüßung: Geräteliste: " + ex.Message);
             module = [];
         }
 

@@ -56,7 +56,7 @@ public static class Netzbetrieb
         if (Gestartet)
             return;
         Gestartet = true;
-        LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug, "Netzbetrieb: StartThreads + SetOnline");
+        LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC, "Netzbetrieb: StartThreads + SetOnline");
         ObsaTra.DataManager.DataLoaderFactory.Instance.StartThreads();
         ObsaTra.Model.Client.ObsaTraClient.SetOnline();
     }
@@ -145,7 +145,7 @@ public static class ProgrammUpdate
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Exception, $"Update: {ex}");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR_SERIOUS, $"Update: {ex}");
         }
     }
 
@@ -158,18 +158,18 @@ public static class ProgrammUpdate
         string quelle = Quelle();
         if (quelle.Length == 0)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug, "Versionsprüfung: kein Update-Pfad eingetragen, keine Prüfung.");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC, "Versionsprüfung: kein Update-Pfad eingetragen, keine Prüfung.");
             return;
         }
         if (!IstHttp(quelle) && !File.Exists(quelle))
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug, $"Versionsprüfung: {quelle} gibt es nicht, keine Prüfung.");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC, $"Versionsprüfung: {quelle} gibt es nicht, keine Prüfung.");
             Console.WriteLine($"Update: {quelle} gibt es nicht, keine Prüfung");
             return;
         }
 
         Version? aktuell = System.Reflection.Assembly.GetEntryAssembly()!.GetName().Version;
-        LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug, $"Versionsprüfung: ActVersion:{aktuell}, Quelle {quelle}, Plattform {Plattform}");
+        LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC, $"Versionsprüfung: ActVersion:{aktuell}, Quelle {quelle}, Plattform {Plattform}");
 
         var angebot = await LesenAsync(quelle, CancellationToken.None);
         if (angebot is null)
@@ -182,13 +182,13 @@ public static class ProgrammUpdate
         }
         if (angebot.Version == null)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug,
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC,
                 "Versionsprüfung: die Quelle nennt keine Version. Versionsprüfung wird abgebrochen.");
             return;
         }
         var info = new ObsaTra.Model.Update.UpdateInfo(angebot.Version, angebot.Paket, false);
         var verfuegbar = ObsaTra.Model.Update.UpdateService.IsUpdateAvailable(info, aktuell);
-        LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug,
+        LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC,
             $"Versionsprüfung: angebotene Version:{angebot.Version}, IsUpdateAvailable:{verfuegbar}");
         // Eine neuere Fassung gegen die falsche Stufe, etwa die Anwender-Fassung im
         // Administrator-Betrieb, darf nicht als Update angeboten werden.
@@ -225,7 +225,7 @@ public static class ProgrammUpdate
         {
             if (!await hauptfenster.AktuelleDatenSchliessenAsync())
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug,
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC,
                     "Update: vom Anwender bei der Speicher-Rückfrage abgebrochen, nicht installiert.");
                 return;
             }
@@ -270,7 +270,7 @@ public static class ProgrammUpdate
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Error, $"Versionsprüfung: Quelle {quelle} nicht erreichbar: {ex.Message}");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR, $"Versionsprüfung: Quelle {quelle} nicht erreichbar: {ex.Message}");
             return null;
         }
 
@@ -294,7 +294,7 @@ public static class ProgrammUpdate
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Error, $"Versionsprüfung: {quelle} konnte nicht zerlegt werden: {ex.Message}");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR, $"Versionsprüfung: {quelle} konnte nicht zerlegt werden: {ex.Message}");
             return null;
         }
     }
@@ -324,7 +324,7 @@ public static class ProgrammUpdate
     private static async Task<bool> InstallierenAsync(string datei)
     {
         string plattform = Plattform;
-        LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug, $"Update: installieren {datei} ({plattform})");
+        LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC, $"Update: installieren {datei} ({plattform})");
 
         if (StartArgumente.TestLauf)
         {
@@ -371,7 +371,7 @@ public static class ProgrammUpdate
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.Exception, $"Update: {datei} konnte nicht installiert werden: {ex.Message}");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR_SERIOUS, $"Update: {datei} konnte nicht installiert werden: {ex.Message}");
             await Masken.Dialog.ZeigeAsync(
                 V2Texte.UP_Fehlgeschlagen + Environment.NewLine + ex.Message,
                 Ausgabetexte.UpdateFailed,
@@ -401,7 +401,7 @@ public static class ProgrammUpdate
         string ausgabe = ausgabeTask.Result;
         string fehler = fehlerTask.Result;
         await prozess.WaitForExitAsync();
-        LogWriter.Instance.Log(ObsaTra.Model.MessageType.Debug,
+        LogWriter.Instance.Log(ObsaTra.Model.MessageType.BASIC,
             $"Update: pkexec apt-get install → {prozess.ExitCode}" + Environment.NewLine + ausgabe + fehler);
         if (prozess.ExitCode != 0)
             throw new InvalidOperationException(

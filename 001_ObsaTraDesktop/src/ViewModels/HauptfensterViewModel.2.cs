@@ -10,29 +10,14 @@ using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using ObsaTra.Client;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.Converters;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.Auswahl;
-using ObsaTra.Desktop.Masken.Artikel;
-using ObsaTra.Desktop.Masken.Filter;
-using ObsaTra.Desktop.Masken.Ladenkassen;
 using ObsaTra.Desktop.Masken.Moduleinstellungen;
-using ObsaTra.Desktop.Masken.Preview;
-using ObsaTra.Desktop.Masken.Schubladen;
-using ObsaTra.Desktop.Masken.Waagen;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Menue.TreeStuff;
-using ObsaTra.Desktop.Operationen;
-using ObsaTra.Desktop.Remote;
 using ObsaTra.Model;
-using ObsaTra.Model.Basen;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Mod;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.RemoteControl;
-using ObsaTra.Model.Taltanor;
 using Svg.Skia;
 using System.Diagnostics;
 using System.IO.Compression;
@@ -51,23 +36,11 @@ using Avalonia.Threading;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.Auswahl;
-using ObsaTra.Desktop.Masken.Artikel;
-using ObsaTra.Desktop.Masken.Filter;
-using ObsaTra.Desktop.Masken.Ladenkassen;
 using ObsaTra.Desktop.Masken.Moduleinstellungen;
-using ObsaTra.Desktop.Masken.Schubladen;
-using ObsaTra.Desktop.Masken.Waagen;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Menue.TreeStuff;
-using ObsaTra.Desktop.Operationen;
-using ObsaTra.Desktop.Remote;
 using ObsaTra.Model;
-using ObsaTra.Model.Basen;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Mod;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.RemoteControl;
-using ObsaTra.Model.Taltanor;
 using Avalonia.Data.Converters;
 using Avalonia.Media.Imaging;
 using SkiaSharp;
@@ -271,7 +244,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         SaveConfig();
 
         string? ausgangsOrdner = string.IsNullOrEmpty(factory.FullPath)
-            ? ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.ShopFilePath)
+            ? ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY)
             : Path.GetDirectoryName(factory.FullPath);
 
         var zielpfad = await SpeichernUnterDialog(ausgangsOrdner, Path.GetFileName(factory.FullPath));
@@ -525,7 +498,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         var ctl = new ModuleImportCtl();
         var ziel = factory.GetTempFolder()!;
         string? datei;
-        var start = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.ShopFilePath)!;
+        var start = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY)!;
         if ((datei = await ArtikelBilder.TaltanorDateiWaehlenAsync(start)) == null)
             return;
 
@@ -700,7 +673,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         var port = MuxVnc.GetPort(taltanor).ToString();
         // The viewer target is built from the factory IP address and the module's VNC port.
         var ziel = "vnc://" + factory.IpAddress + ":" + port;
-        LogWriter.Instance.Log(MessageType.Systemmonitor,
+        LogWriter.Instance.Log(MessageType.INFO,
             "VNC: Modul " + factory.GetActiveModuleNr() + " (" + (taltanor == null ? Ausgabetexte.Unknown : taltanor.GetSystemInfo())
             + ") über " + factory.IpAddress + ":" + port);
 
@@ -718,7 +691,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Error, "VNC-Viewer konnte nicht gestartet werden: " + ex.Message);
+            LogWriter.Instance.Log(MessageType.ERROR, "VNC-Viewer konnte nicht gestartet werden: " + ex.Message);
             await Dialog.ZeigeAsync(Ausgabetexte.NoConnectionTo.Replace("{0}", factory.IpAddress),
                 Ausgabetexte.Warning, DialogKnoepfe.Ok);
         }

@@ -72,7 +72,7 @@ namespace ObsaTra.Desktop.ViewModels
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Exception,
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR_SERIOUS,
                     "Restart des obsatra " + ip + " fehlgeschlagen: " + ex.Message);
                 await Dialog.ZeigeAsync(Ausgabetexte.NoConnectionTo.Replace("{0}", ip), Ausgabetexte.Warning, DialogKnoepfe.Ok);
             }
@@ -157,7 +157,7 @@ namespace ObsaTra.Desktop.ViewModels
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Exception,
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR_SERIOUS,
                     "Synchronisationsprüfung (Hash-Abgleich) fehlgeschlagen: " + ex);
             }
         }
@@ -218,7 +218,7 @@ namespace ObsaTra.Desktop.ViewModels
             var pruefung = DataLoaderFactory.Instance.GetDataLoader().CheckErrorBevoreUpload();
             // Only exceptions and errors go into the text; int.MaxValue lists every message
             // without a cap.
-            var msg = $"{pruefung.GetMessageString(new[] { ObsaTra.Model.MessageType.Exception, ObsaTra.Model.MessageType.Error }, false, int.MaxValue)}";
+            var msg = $"{pruefung.GetMessageString(new[] { ObsaTra.Model.MessageType.ERROR_SERIOUS, ObsaTra.Model.MessageType.ERROR }, false, int.MaxValue)}";
 
             // The gate decides from error, serious error and login level: Keine uploads without
             // asking, Ignorieren lets the user override with OK, anything else blocks the upload.
@@ -326,7 +326,7 @@ namespace ObsaTra.Desktop.ViewModels
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Error, ex.ToString());
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR, ex.ToString());
                 await Dialog.ZeigeAsync(ex.Message, "", DialogKnoepfe.Ok);
             }
 
@@ -355,7 +355,7 @@ namespace ObsaTra.Desktop.ViewModels
                 factory.CloseKonfigConnections();
                 // A fresh error snapshot is started so that the hint shows only sync errors from
                 // this reload.
-                LogWriter.Instance.NewMessageSnap(ObsaTra.Model.MessageType.Error); // Syncfehler
+                LogWriter.Instance.NewMessageSnap(ObsaTra.Model.MessageType.ERROR); // Syncfehler
                 return factory.LoadModule(nr, string.Empty);
             }, Ausgabetexte.Error);
 
@@ -602,13 +602,13 @@ namespace ObsaTra.Desktop.ViewModels
             var loglevel = LogWriter.Instance.LogLevel;
             // The level is raised to Debug so the check lines are written whatever the user's
             // setting; every exit path restores the old level.
-            LogWriter.Instance.SetLogLevel(ObsaTra.Model.MessageType.Debug);
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, "------------------------- Start DBLog -------------------------");
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, "");
+            LogWriter.Instance.SetLogLevel(ObsaTra.Model.MessageType.BASIC);
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, "------------------------- Start DBLog -------------------------");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, "");
             var dataLoader = ObsaTra.DataManager.DataLoaderFactory.Instance.GetDataLoader();
             if (dataLoader == null)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, "Keine Datenbankverbindung");
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, "Keine Datenbankverbindung");
                 LogWriter.Instance.SetLogLevel(loglevel);
                 return;
             }
@@ -616,17 +616,17 @@ namespace ObsaTra.Desktop.ViewModels
             // is logged.
             if (dataLoader.DataHasToBeConverted)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, Ausgabetexte.VersionNotSupported);
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, Ausgabetexte.VersionNotSupported);
             }
             else
             {
                 var dbCheck = RunDbCheck();
                 var reportStringList = dbCheck.ReportStringList();
                 foreach (var zeile in reportStringList)
-                    LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, zeile, null);
+                    LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, zeile, null);
             }
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, "");
-            LogWriter.Instance.Log(ObsaTra.Model.MessageType.FeatureTransmission, "------------------------- End DBLog -------------------------");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, "");
+            LogWriter.Instance.Log(ObsaTra.Model.MessageType.DBLOG, "------------------------- End DBLog -------------------------");
             LogWriter.Instance.SetLogLevel(loglevel);
         }
         #endregion

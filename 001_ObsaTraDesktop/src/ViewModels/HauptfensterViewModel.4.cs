@@ -68,7 +68,7 @@ namespace ObsaTra.Desktop.ViewModels
             string voll = DataLoaderFactory.Instance.FullPath;
             if (!string.IsNullOrEmpty(voll))
                 return Path.GetDirectoryName(voll);
-            return ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.stdOrdner, null, true);
+            return ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY, null, true);
         }
 
         /// <summary>
@@ -221,8 +221,8 @@ namespace ObsaTra.Desktop.ViewModels
                 await Masken.Dialog.ZeigeAsync(Ausgabetexte.ImportHasWrongVersion + Environment.NewLine + e.Message,
                         Ausgabetexte.Error,
                         DialogKnoepfe.Ok);
-                LogWriter.Instance.Log(MessageType.Fehler, "Import Error at " + datei);
-                LogWriter.Instance.Log(MessageType.Fehler, e.Message);
+                LogWriter.Instance.Log(MessageType.ERROR, "Import Error at " + datei);
+                LogWriter.Instance.Log(MessageType.ERROR, e.Message);
             }
             // The current mask is rebuilt even after a failed import, so it shows whatever state
             // the data loader now holds.
@@ -331,14 +331,14 @@ namespace ObsaTra.Desktop.ViewModels
         public void PwaVerbindungGeaendert()
         {
             PwaConnection verbindung = PwaVerbindung.Verbindung;
-            LogWriter.Instance.Log(MessageType.Info, "PwaConnection_PwaConnectionChanged: " + verbindung);
+            LogWriter.Instance.Log(MessageType.INFO, "PwaConnection_PwaConnectionChanged: " + verbindung);
             // The bar is shown only when a device is attached. Its colour then follows the
             // device's online state.
             if (verbindung?.PwaDevice != null)
             {
                 PwaLeisteText = verbindung.GetConnectionInfo();
                 PwaLeisteSichtbar = true;
-                LogWriter.Instance.Log(MessageType.Info, "PwaConnection_PwaConnectionChanged: " + PwaLeisteText);
+                LogWriter.Instance.Log(MessageType.INFO, "PwaConnection_PwaConnectionChanged: " + PwaLeisteText);
                 PwaLeisteFarbe = verbindung.PwaDevice.IsOnline() ? PwaOnline : PwaOffline;
             }
             else

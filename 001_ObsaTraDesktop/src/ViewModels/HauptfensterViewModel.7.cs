@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Texte;
-using ObsaTra.Desktop.Texte.V2;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.DataCtl;

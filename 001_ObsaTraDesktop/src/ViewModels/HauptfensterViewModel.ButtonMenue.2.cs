@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Texte;
-using ObsaTra.Desktop.Texte.V2;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.DataCtl;

@@ -3,30 +3,13 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ObsaTra.Adapter;
-using ObsaTra.Desktop.Extra.Upload;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.QSupport;
-using ObsaTra.Desktop.Shell;
-using ObsaTra.Desktop.Sprachen;
-using ObsaTra.Desktop.Synchronisieren;
-using ObsaTra.Desktop.Systemdateien;
-using ObsaTra.Desktop.TagService;
 using ObsaTra.DataManager;
-using ObsaTra.DataManager.Cans;
-using ObsaTra.DataManager.Datenbank;
-using ObsaTra.DataManager.Datenbank.SQLExecutor;
-using ObsaTra.DataManager.Datenbank.Upgrade;
-using ObsaTra.DataManager.Mux;
-using ObsaTra.DataManager.Programmierung;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Extra.CanService;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.Programmierung;
-using ObsaTra.Model.Programmierung.Shell.Artikelstamm;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -283,7 +266,7 @@ public partial class HauptfensterViewModel : ViewModelBase
     }
 
     string? vorschlag = ObsaTraConfig.Instance.
-      GetConfigValueStr(ObsaTraConfigEnum.BackupDirForMux, null, true);
+      GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY, null, true);
     string? ordner;
     if (FesterOrdner is not null)
     {
@@ -329,7 +312,7 @@ public partial class HauptfensterViewModel : ViewModelBase
     catch (Exception e)
     {
       packFehler = e.Message;
-      LogWriter.Instance.Log(MessageType.Error, "Backup " + exportFile +
+      LogWriter.Instance.Log(MessageType.ERROR, "Backup " + exportFile +
         " konnte nicht erzeugt werden: " + e);
     }
     finally
@@ -366,7 +349,7 @@ public partial class HauptfensterViewModel : ViewModelBase
     }
     catch (Exception e)
     {
-      LogWriter.Instance.Log(MessageType.Error,
+      LogWriter.Instance.Log(MessageType.ERROR,
         "Prüfung der gespeicherten Datei " + datei + ": " + e.Message);
       return false;
     }

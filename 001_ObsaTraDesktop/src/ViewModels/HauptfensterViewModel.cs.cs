@@ -6,7 +6,6 @@ using Avalonia.Controls.ApplicationLifetimes;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
-using ObsaTra.Model.Serializer;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Masken.DateiMenue;
@@ -26,7 +25,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         // The file must exist, must not be empty, and must have been written after "vorher".
         if (DateiGeschrieben(datei, vorher))
             return true;
-        LogWriter.Instance.Log(MessageType.Error,
+        LogWriter.Instance.Log(MessageType.ERROR,
             $"Speichern fehlgeschlagen: {datei} fehlt, ist leer oder wurde nicht neu geschrieben.");
         var factory = DataLoaderFactory.Instance;
         // Marked as unsaved, so the next close or exit asks to save again.
@@ -99,7 +98,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Debug, "CreateUpdateMenue: " + ex.Message);
+            LogWriter.Instance.Log(MessageType.BASIC, "CreateUpdateMenue: " + ex.Message);
             // If the update versions cannot be read, the result is an empty list, so the
             // conversion menu simply stays empty.
             return new List<string>();
@@ -141,7 +140,7 @@ public partial class HauptfensterViewModel : ViewModelBase
             return;
         }
         factory.CloseKonfigConnections();
-        LogWriter.Instance.Log(MessageType.Debug, "Packen der Daten nach CloseConnection() nach der Convertierung");
+        LogWriter.Instance.Log(MessageType.BASIC, "Packen der Daten nach CloseConnection() nach der Convertierung");
         // Without a file path (for example, data from a backup or a download), the data is
         // reloaded from the temporary state instead of being packed into a file.
         if (string.IsNullOrEmpty(datei))
@@ -168,7 +167,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         if (await FrageObSpeichernAsync() == DialogErgebnis.Abbrechen)
             return;
         var skript = await ImportDateiWahl(V2Texte.HF_SqlDateiWaehlen, new[] { "Sql|*.sql" },
-            ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.SqlScriptDirKey));
+            ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.SCRIPT_PATH));
         if (string.IsNullOrEmpty(skript))
             return;
         var factory = DataLoaderFactory.Instance;
@@ -187,7 +186,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         PrepareDataLoaderSwap();
         await Task.Run(() => new DBUpdate().UpdateSqlScript(skript));
         factory.CloseKonfigConnections();
-        LogWriter.Instance.Log(MessageType.Debug, "Packen der Daten nach CloseConnection() nach der Convertierung");
+        LogWriter.Instance.Log(MessageType.BASIC, "Packen der Daten nach CloseConnection() nach der Convertierung");
         // The old version is passed as the new one, since a free SQL script does not change the
         // version and the file name keeps its version part.
         await NeuPackenUndLadenAsync(datei, alteHauptversion, alteVersion);
@@ -230,13 +229,13 @@ public partial class HauptfensterViewModel : ViewModelBase
     /// (Schalter "Letzte Konfiguration öffnen").
     public async Task StartdateiOeffnenAsync()
     {
-        if (!ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.LastSavedFileOpenOnStart))
+        if (!ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.OPEN_LAST_CONFIG))
             return;
-        var datei = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.LastOpendFilename)!;
+        var datei = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.ACTIVE_START_FILE)!;
         // A switched-on start option with no remembered file is only logged.
         if (string.IsNullOrEmpty(datei))
         {
-            LogWriter.Instance.Log(MessageType.Info,
+            LogWriter.Instance.Log(MessageType.INFO,
                 "\"Letzte Konfiguration öffnen\" ist eingestellt, aber es ist keine Datei gemerkt.");
             return;
         }
@@ -261,7 +260,7 @@ public partial class HauptfensterViewModel : ViewModelBase
             return;
         }
         // V1 RibbonContainerGotChecked: der Pfad ist für manuelle und Ribbon-Auswahl gleich.
-        if (ObsaTraConfig.Instance.GetConfigValueInt(ObsaTraConfigEnum.ExpandTreeOnBandClick) == 1)
+        if (ObsaTraConfig.Instance.GetConfigValueInt(ObsaTraConfigEnum.TREE_VIEW_BEHAVE) == 1)
         {
             // With the setting at 1, every node is collapsed first and the chosen node itself is
             // expanded.
@@ -295,7 +294,7 @@ public partial class HauptfensterViewModel : ViewModelBase
             // The current data is shut down before loading, so only one configuration is ever
             // open.
             factory.ShutDown(false);
-            LogWriter.Instance.NewMessageSnap(MessageType.Error);
+            LogWriter.Instance.NewMessageSnap(MessageType.ERROR);
             return factory.LoadModule(pfad, entpacken, moduleNr, zeitstempel, download);
         }, Ausgabetexte.Error + " " + Ausgabetexte.OpenFile + " " + pfad);
 
@@ -314,11 +313,11 @@ public partial class HauptfensterViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Error, "Laden fehlgeschlagen: " + ex);
+            LogWriter.Instance.Log(MessageType.ERROR, "Laden fehlgeschlagen: " + ex);
             Laedt = false;
             // The reset has its own try, so a second error does not hide the load error shown
             // below.
-            try { ResetKonfigurator(); } catch (Exception e) { LogWriter.Instance.Log(MessageType.Warning, "ResetKonfigurator nach Ladefehler: " + e.Message); }
+            try { ResetKonfigurator(); } catch (Exception e) { LogWriter.Instance.Log(MessageType.WARNING, "ResetKonfigurator nach Ladefehler: " + e.Message); }
             Meldung = fehlerOhneDaten;
             Begruessung.Aktualisieren();
             await Dialog.ZeigeAsync(fehlerOhneDaten + Environment.NewLine + ex.Message, Ausgabetexte.Error, DialogKnoepfe.Ok);
@@ -378,7 +377,7 @@ public partial class HauptfensterViewModel : ViewModelBase
             ok = await Task.Run(() => DatenAufsetzen(DataLoaderFactory.Instance));
         // The PIN is asked only on the first successful load of this session. A wrong entry resets
         // everything and keeps _ersterStart set, so the next load asks again.
-        if (ok && _ersterStart && ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.PinCheck))
+        if (ok && _ersterStart && ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.USE_PROGRAMM_PASSWORD))
         {
             Laedt = false;
             // A cancelled input becomes an empty string, which is checked like any other entry.
@@ -401,7 +400,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         var dl = factory.GetDataLoader()!;
         // Test runs do not overwrite the remembered last file.
         if (!string.IsNullOrEmpty(factory.FullPath) && !StartArgumente.TestLauf)
-            Model.ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.LastOpendFilename, factory.FullPath);
+            Model.ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.ACTIVE_START_FILE, factory.FullPath);
         dl.GetSmartImageCtl()?.SetSystemImages(factory.GetActModule().HwPlattform);
         factory.OpenKonfigConnections();
         ObsaTraConfig.Instance.SetModuleData(factory.GetActiveModule());

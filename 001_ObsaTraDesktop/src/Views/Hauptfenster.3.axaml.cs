@@ -13,20 +13,6 @@ namespace ObsaTra.Desktop.Views
 {
   public partial class Hauptfenster : Window
   {
-    #region Benutzeroberfläche
-
-    /// <summary>
-    /// Vorlage für ein 16 × 16 großes Symbol, dessen Bild über den <see cref="TaltanorBildConverter"/> ermittelt wird.
-    /// </summary>
-    private static readonly FuncDataTemplate<object> SymbolVorlage = new((_, _) => new Image
-    {
-      Width = 16,
-      Height = 16,
-      [!Image.SourceProperty] = new Binding("Symbol") { Converter = TaltanorBildConverter.Instanz },
-    });
-
-    #endregion
-
     #region Menüstruktur (Menü)
 
     /// <summary>

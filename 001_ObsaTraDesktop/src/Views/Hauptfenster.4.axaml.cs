@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Services;
 using System;
 
 namespace ObsaTra.Desktop.Views

@@ -68,7 +68,7 @@ public partial class Hauptfenster : Window
         };
         // Height follows the resource and updates whenever the resource changes.
         zeile.Bind(Layoutable.HeightProperty, zeile.GetResourceObservable("Schema.Baum.Zeile"));
-        zeile.Bind(ToolTip.TipProperty, new Binding("AnzeigeText1"));
+        zeile.Bind(ToolTip.TipProperty, new Binding("Text"));
         // A fully transparent background still makes the whole row hit-testable, so tooltip,
         // context menu and clicks also react in gaps between children.
         zeile.Background = new ImmutableSolidColorBrush(0x00FFFFFF);
@@ -87,23 +87,23 @@ public partial class Hauptfenster : Window
 
         var bild = new Image();
         symbol.Children.Add(bild);
-        bild.Bind(Image.SourceProperty, new Binding("Bild") { Converter = TaltanorBildConverter.Instanz });
-        bild.Bind(Visual.IsVisibleProperty, new Binding("BildVorhanden"));
+        bild.Bind(Image.SourceProperty, new Binding("BildSchluessel") { Converter = TaltanorBildConverter.Instanz });
+        bild.Bind(Visual.IsVisibleProperty, new Binding("ZeigeBild"));
 
         var farbFeld = new Rectangle();
         symbol.Children.Add(farbFeld);
-        // The colour field shows only when there is no picture; BildVorhanden and BildFehlend are
+        // The colour field shows only when there is no picture; ZeigeBild and ZeigeGefaerbt are
         // expected to be opposites, or both layers would show or neither would.
-        farbFeld.Bind(Visual.IsVisibleProperty, new Binding("BildFehlend"));
-        farbFeld.Bind(Shape.FillProperty, new Binding("KategorieFarbe") { Converter = KategorieBrushConverter.Instanz });
+        farbFeld.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGefaerbt"));
+        farbFeld.Bind(Shape.FillProperty, new Binding("Kategorie") { Converter = KategorieBrushConverter.Instanz });
         var maske = new ImageBrush();
         // The binding is anchored to farbFeld because a brush has no data context of its own.
-        maske.Bind(ImageBrush.SourceProperty, new Binding("Bild") { Converter = TaltanorBildConverter.Instanz }, farbFeld);
+        maske.Bind(ImageBrush.SourceProperty, new Binding("BildSchluessel") { Converter = TaltanorBildConverter.Instanz }, farbFeld);
         farbFeld.OpacityMask = maske;
 
         var text = new TextBlock();
         zeile.Children.Add(text);
-        text.Bind(TextBlock.TextProperty, new Binding("AnzeigeText1"));
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
         text.VerticalAlignment = VerticalAlignment.Center;
         text.Padding = new Thickness(2, 0, 2, 0);
         // Marks the text while its owning TreeViewItem is selected, so styles can target

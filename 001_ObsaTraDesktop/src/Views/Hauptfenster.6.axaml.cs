@@ -35,7 +35,7 @@ namespace ObsaTra.Desktop.Views
             schaltflaeche.Bind(Layoutable.HeightProperty, new DynamicResourceExtension("Schema.Kacheln.KachelHoehe"));
             // Direct covers Click raised on the button itself. Bubble also catches it if it
             // arrives from inside the content.
-            schaltflaeche.AddHandler(Button.ClickEvent, Kachel_Click, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+            schaltflaeche.AddHandler(Button.ClickEvent, SymbolSchaltenAsync, RoutingStrategies.Direct | RoutingStrategies.Bubble);
             // The "aktiv" and "markiert" classes follow the bound flags, so the styles for these
             // states switch live.
             schaltflaeche.BindClass("aktiv", new Binding("IstAktiv"), null);
@@ -60,17 +60,17 @@ namespace ObsaTra.Desktop.Views
                 HorizontalAlignment = HorizontalAlignment.Center
             };
             flaeche.Children.Add(zeilen);
-            zeilen.Children.Add(ErstelleKachelZeile("Zeile1", "Zeile1Sichtbar", true));
+            zeilen.Children.Add(ErstelleKachelZeile("Zeile1", "HatZeile1", true));
             // The middle line has no visibility binding, so it is always shown.
             zeilen.Children.Add(ErstelleKachelZeile("Zeile2", null, true));
-            zeilen.Children.Add(ErstelleKachelZeile("Zeile3", "Zeile3Sichtbar", false));
+            zeilen.Children.Add(ErstelleKachelZeile("Zeile3", "HatZeile3", false));
 
-            var symbolLinks = ErstelleKachelSymbol("Bild1", new Thickness(8d, 0d, 0d, 0d), HorizontalAlignment.Left);
+            var symbolLinks = ErstelleKachelSymbol("StatusBild", new Thickness(8d, 0d, 0d, 0d), HorizontalAlignment.Left);
             // Only the left icon carries a tooltip.
-            symbolLinks.Bind(ToolTip.TipProperty, new Binding("Bildbeschriftung"));
+            symbolLinks.Bind(ToolTip.TipProperty, new Binding("StatusTooltip"));
             flaeche.Children.Add(symbolLinks);
 
-            flaeche.Children.Add(ErstelleKachelSymbol("Bild2", new Thickness(0d, 0d, 8d, 0d), HorizontalAlignment.Right));
+            flaeche.Children.Add(ErstelleKachelSymbol("LayoutInfoBild", new Thickness(0d, 0d, 8d, 0d), HorizontalAlignment.Right));
 
             return schaltflaeche;
         }

@@ -8,7 +8,6 @@ using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using SkiaSharp;
-using ObsaTra.Desktop.Dialoge;
 using ObsaTra.Desktop.Menue;
 namespace ObsaTra.Desktop.Views
 {

@@ -5,7 +5,11 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Media;
+using Avalonia.Threading;
+using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Desktop.ViewModels;
 
@@ -24,6 +28,23 @@ public partial class Hauptfenster : Window
     public Hauptfenster()
     {
         InitializeComponent();
+        _ueberlaufIndizes = new HashSet<int>();
+        // Baumzeilen und Kacheln baut der Code; die Klicks auf Kacheln und Ribbon kommen auch
+        // dann an, wenn die Schaltfläche sie schon verarbeitet hat.
+        trvConfig.ItemTemplate = new FuncTreeDataTemplate<MenueKnoten>((_, _) => ErstelleBaumZeile(), k => k.SichtbareKinder);
+        trvConfig.AddHandler(RequestBringIntoViewEvent, (_, e) => { if (e.Source is TreeViewItem item) BaumZeileInSicht(item, e); });
+        kacheln.ItemTemplate = new FuncDataTemplate<ButtonKachel>((_, _) => ErstelleKachelSchaltflaeche());
+        kacheln.AddHandler(PointerPressedEvent, Kachel_PointerPressed, RoutingStrategies.Tunnel);
+        ribbonLeiste.AddHandler(PointerPressedEvent, Ribbon_PointerPressed, RoutingStrategies.Bubble, true);
+        ribbonLeiste.AddHandler(PointerReleasedEvent, Ribbon_PointerReleased, RoutingStrategies.Bubble, true);
+        _tmrDataChanged = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(MaskeViewModel.DataChangedIntervallMs) };
+        _tmrDataChanged.Tick += DatenTimer_Tick;
+        _tmrConnection = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
+        _tmrConnection.Tick += VerbindungTimer_Tick;
+        _tmrSearchSscsDone = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+        _tmrSearchSscsDone.Tick += SucheTimer_Tick;
+        Opened += (_, _) => { _tmrDataChanged.Start(); _tmrConnection.Start(); _tmrSearchSscsDone.Start(); };
+        Closed += (_, _) => { _tmrDataChanged.Stop(); _tmrConnection.Stop(); _tmrSearchSscsDone.Stop(); };
     }
 
     /// <summary>

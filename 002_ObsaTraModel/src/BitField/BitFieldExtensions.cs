@@ -34,7 +34,7 @@ namespace ObsaTra.Model.BitField
             return value;
         }
 
-        public static T CreateBitField<T>(UInt64 value) where T : struct
+        public static T CreateBitField<T>(this UInt64 value) where T : struct
         {
             // Boxed so SetValue changes this one copy; setting on an unboxed struct would be lost.
             object obj = new T();

@@ -11,16 +11,16 @@ namespace ObsaTra.Model.BitField
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="bitCount">Number of bits the BitField struct has.</param>
-        public BitFieldNumberOfBitsAttribute(byte bitCount)
+        /// <param name="bitFieldSize">Number of bits the BitField struct has.</param>
+        public BitFieldNumberOfBitsAttribute(byte bitFieldSize)
         {
             // The upper limit of 64 matches the width of the UInt64 that ToUInt64 packs into.
-            if (bitCount < 1 || bitCount > 64)
+            if (bitFieldSize < 1 || bitFieldSize > 64)
             {
-                throw new ArgumentOutOfRangeException("bitCount", bitCount, "The number of bits must be between 1 and 64.");
+                throw new ArgumentOutOfRangeException("bitFieldSize", bitFieldSize, "The number of bits must be between 1 and 64.");
             }
 
-            this.BitCount = bitCount;
+            this.BitCount = bitFieldSize;
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace ObsaTra.Model.Components
         {
             List<string> aVersions = new List<string>();
             DBUpdate dBUpdate = new DBUpdate();
-            string dBFilePath = ObsaTraConfig.Instance.GetEmptyDBFilePath();
+            string dBFilePath = ObsaTraConfig.Instance.GetEmptyDBFilePath(null);
             List<string> avalableDBFiles = dBUpdate.GetAvalableDBFiles(dBFilePath, DBUtilities.GetMaxSupportedMainDBVersion());
             foreach (var filePath in avalableDBFiles)
             {
@@ -336,7 +336,7 @@ namespace ObsaTra.Model.Components
         private DataLoader InitConfigData(string configFilePath)
         {
             // The load is passed short.MinValue as its module number.
-            DataLoader dataLoader = DataLoaderFactory.Instance.LoadModule(configFilePath, true, short.MinValue);
+            DataLoader dataLoader = DataLoaderFactory.Instance.LoadModule(configFilePath, true, short.MinValue, null, false);
             if (dataLoader == null)
             {
                 LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Beim erstellen der Konfiguration in AssistenceCtl ist was schief gelaufen!");

@@ -285,7 +285,7 @@ namespace ObsaTra.Model.Components
         }
 
         /// <summary>
-        /// Name priority: valve, then flow counter (only for SIMPLE lines), then tap pool, then
+        /// Name priority: valve, then flow counter (only for TAP_POOL lines), then tap pool, then
         /// empty indicator; empty if none exists.
         /// </summary>
         internal string GetName()
@@ -294,7 +294,7 @@ namespace ObsaTra.Model.Components
             {
                 return Valve.Name;
             }
-            if (TapLayoutType == TapLayoutTypeEnum.SIMPLE && FlowCounter != null)
+            if (TapLayoutType == TapLayoutTypeEnum.TAP_POOL && FlowCounter != null)
             {
                 return FlowCounter.Name;
             }

@@ -62,7 +62,7 @@ namespace ObsaTra.Model.Components
 			List<FlowCounter> available = new();
 			// The reservoir is sorted first so the returned counters keep the reservoir order.
 			DataLoaderFactory.Instance.GetDataLoader().GetFlowCounterCtl().GetReservoir().Sort();
-			if (tapLayout.Type == BeverageLineArticleTypeEnum.NORMAL)
+			if (tapLayout.Type == TapLayoutTypeEnum.TAP_POOL)
 			{
 				List<FlowCounter> used = tapLayoutCtl.GetFlowCounters(tapLayout.ModuleNr, false);
 				foreach (FlowCounter flowCounter in flowCounterCtl.GetReservoir().GetSmartProducts(tapLayout.ModuleNr))
@@ -94,7 +94,7 @@ namespace ObsaTra.Model.Components
 			}
 			else
 			{
-				// Non-NORMAL layouts skip the usage check, so a counter already used by another
+				// Non-TAP_POOL layouts skip the usage check, so a counter already used by another
 				// line may be offered again; only the valve connection and the board type filter
 				// apply.
 				foreach (FlowCounter flowCounter in flowCounterCtl.GetReservoir().GetSmartProducts(tapLayout.ModuleNr))

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObsaTra.DataManager;
-using ObsaTra.DataManager.Serializer;
-using ObsaTra.Model.Util;
-using ObsaTra.DataManager.Ctl;
 using ObsaTra.Model.Data;
 
 namespace ObsaTra.Model.Components
@@ -209,7 +206,7 @@ namespace ObsaTra.Model.Components
         {
             get
             {
-                return Util.Util.EnumTranslate(this.CircuitBoardEnum);
+                return Util.EnumTranslate(this.CircuitBoardEnum);
             }
         }
         /// <summary>
@@ -597,7 +594,7 @@ namespace ObsaTra.Model.Components
         /// <returns></returns>
         internal override string GetTechnicalDescription()
         {
-            return ObsaTra.Model.Ausgabetexte.CircuitBoard;
+            return Ausgabetexte.CircuitBoard;
         }
 
         /// <summary>
@@ -1387,7 +1384,7 @@ namespace ObsaTra.Model.Components
                 {
                     dbKeysOther.Add(scaleDoorSensors.DBKey);
                 }
-                isEqual = Util.Util.EqualListDBKey(dbKeysThis, dbKeysOther);
+                isEqual = Util.EqualListDBKey(dbKeysThis, dbKeysOther);
             }
 
             if (isEqual == true)
@@ -1402,7 +1399,7 @@ namespace ObsaTra.Model.Components
                 {
                     dbKeysOther.Add(scale.DBKey);
                 }
-                isEqual = Util.Util.EqualListDBKey(dbKeysThis, dbKeysOther);
+                isEqual = Util.EqualListDBKey(dbKeysThis, dbKeysOther);
             }
 
 
@@ -1418,7 +1415,7 @@ namespace ObsaTra.Model.Components
                 {
                     dbKeysOther.Add(canFailureInputs.DBKey);
                 }
-                isEqual = Util.Util.EqualListDBKey(dbKeysThis, dbKeysOther);
+                isEqual = Util.EqualListDBKey(dbKeysThis, dbKeysOther);
             }
 
             if (isEqual == true)
@@ -1433,7 +1430,7 @@ namespace ObsaTra.Model.Components
                 {
                     dbKeysOther.Add(canTempSensor.DBKey);
                 }
-                isEqual = Util.Util.EqualListDBKey(dbKeysThis, dbKeysOther);
+                isEqual = Util.EqualListDBKey(dbKeysThis, dbKeysOther);
             }
 
             if (isEqual == true)
@@ -1448,7 +1445,7 @@ namespace ObsaTra.Model.Components
                 {
                     dbKeysOther.Add(canSensor.DBKey);
                 }
-                isEqual = Util.Util.EqualListDBKey(dbKeysThis, dbKeysOther);
+                isEqual = Util.EqualListDBKey(dbKeysThis, dbKeysOther);
             }
 
             return isEqual;

@@ -385,7 +385,7 @@ namespace ObsaTra.Model.Components
             EmptyIndicator empty = new EmptyIndicator(moduleNr);
             foreach (CircuitBoard circuitBoard in this.GetEmptyIndicatorsCircuitBoards(moduleNr))
             {
-                if (circuitBoard.GetEmptyIndicatorCanNodeNumbersAvailable(empty, null).Count > 0)
+                if (circuitBoard.GetEmptyIndicatorCanNodeNumbersAvailable(empty, (BeverageLine)null).Count > 0)
                 {
                     return circuitBoard;
                 }

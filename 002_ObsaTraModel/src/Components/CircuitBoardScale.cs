@@ -1,9 +1,5 @@
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
-using ObsaTra.Model.Debug;
-using ObsaTra.Model.Defaults;
-using ObsaTra.Model.DisplayModels;
-using ObsaTra.Model.Support;
 using System;
 using System.Collections.Concurrent;
 

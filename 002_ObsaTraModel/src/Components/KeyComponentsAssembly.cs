@@ -4,7 +4,6 @@ using System.Linq;
 using ObsaTra.DataManager;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Devices.TIS;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;

@@ -1,7 +1,5 @@
 using ObsaTra.DataManager;
-using ObsaTra.DataModel;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.DbAccess;
 using ObsaTra.Model.Mux;
 using System;
 using System.Collections.Generic;

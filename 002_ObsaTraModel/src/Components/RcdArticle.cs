@@ -1,8 +1,5 @@
-using ObsaTra.Data.DataModel;
 using ObsaTra.DataManager;
-using ObsaTra.DataModel;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.DbAccess;
 using System;
 using System.Collections.Generic;
 

@@ -1,8 +1,6 @@
 using ExcelDataReader;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Mgmt;
-using ObsaTra.Model.Hw.Can;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -206,7 +204,7 @@ namespace ObsaTra.Model.Components
         {
             foreach (RcdArticle rcdArticle in rcdArticles)
             {
-                rcdArticleCtl.Update(rcdArticle);
+                rcdArticleCtl.Update(rcdArticle, null);
             }
         }
 

@@ -167,7 +167,7 @@ namespace ObsaTra.Model.Components
 
         public string Price
         {
-            get { return Util.CentToCurrencyString(Key.GetPrice()); }
+            get { return Util.CentToCurrencyString(Key.GetPrice(), true); }
             set { Key.Price_Obsolte = Util.CurrencyStringToCent(value, Key.GetPrice()); }
         }
 

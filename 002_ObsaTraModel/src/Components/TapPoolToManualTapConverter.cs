@@ -5,7 +5,6 @@ using ObsaTra.Model.Domain;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
-using ObsaTra.Tables;
 
 namespace ObsaTra.Model.Components
 {

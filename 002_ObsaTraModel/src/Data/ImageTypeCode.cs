@@ -24,7 +24,7 @@ namespace ObsaTra.Model.Data
                 throw new ArgumentOutOfRangeException(nameof(ownerModuleNr), ownerModuleNr, $"Modulnummer für Images.type muss in 0..{TYPE_FACTOR-1} liegen.");
             }
             // The product logo is always stored shared.
-            if (type == ImageType.ObsaTraActiveLogo && ownerModuleNr != SHARED)
+            if (type == ImageType.PRODUCT_IMAGE && ownerModuleNr != SHARED)
             {
                 throw new ArgumentException("Produktbilder haben keine Modulnummer.", nameof(ownerModuleNr));
             }

@@ -1,5 +1,4 @@
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Component;
 using System.Collections.Generic;
 using System;
 using ObsaTra.DataManager;
@@ -382,7 +381,7 @@ namespace ObsaTra.Model.Data
         /// pre-draw and name, so the template wins for those four. Self-service timeouts are always
         /// reset afterwards.
         /// </summary>
-        internal void FirstTimeInitModule(Module moduleTemplate)
+        internal void FirstTimeInitModule(Module moduleTemplate = null)
         {
             Language = "de";
             Timezone = "Europe/Berlin";

@@ -1,4 +1,3 @@
-using ObsaTra.Model.Component;
 using System;
 
 namespace ObsaTra.Model.Data

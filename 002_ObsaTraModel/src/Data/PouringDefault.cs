@@ -1,5 +1,4 @@
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Component;
 using System;
 using System.Collections.ObjectModel;//for ReadOnlyCollection
 

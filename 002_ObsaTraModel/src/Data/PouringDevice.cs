@@ -1,5 +1,4 @@
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Component;
 using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;//for ReadOnlyCollection

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ObsaTra.Model.Commands;
 using ObsaTra.Model.Components;
 using ObsaTra.Model.Domain;
 using System;

@@ -1,4 +1,3 @@
-using ObsaTra.Model.Commands;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ObsaTra.Model.API.ExternalWallet;
 using ObsaTra.Model.Tools;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using ObsaTra.Model.API.ExternalWallet;
 using System;
 
 namespace ObsaTra.Model.Data

@@ -112,8 +112,8 @@ namespace ObsaTra.Model.Data
 
         internal bool IsSystemImage()
         {
-            // Relies on the enum order: every ImageType value above NONE counts as a system image.
-            return Type > ImageType.NONE;
+            // Relies on the enum order: every ImageType value above PRODUCT_IMAGE counts as a system image.
+            return Type > ImageType.PRODUCT_IMAGE;
         }
 
         internal static string GetTypeName(ImageType type)

@@ -43,13 +43,13 @@ namespace ObsaTra.Model.Data
                 }
 
                 SerialInterfacePortEnum portEnum = GetSerialInterfacePortEnum();
-                // CAMERA is tested before ZAPFDISPLAY because both are ">=" range checks. Values
-                // at or above CAMERA would otherwise also match the display branch.
-                if(portEnum >= SerialInterfacePortEnum.CAMERA)
+                // DEVICE_AP_64 is tested before TAP_DISPLAY_2 because both are ">=" range checks. Values
+                // at or above DEVICE_AP_64 would otherwise also match the display branch.
+                if(portEnum >= SerialInterfacePortEnum.DEVICE_AP_64)
                 {
                     return Util.EnumTranslate(portEnum);
                 }
-                if(portEnum >= SerialInterfacePortEnum.ZAPFDISPLAY)
+                if(portEnum >= SerialInterfacePortEnum.TAP_DISPLAY_2)
                 {
                     return Ausgabetexte.Zapfdisplay + " " + Port;
                 }
@@ -62,12 +62,12 @@ namespace ObsaTra.Model.Data
         public SerialInterface()
 		{
             ModuleNr = ModuleNrNotInitialized;
-			RowID = Util.Int32NULL;
+			RowID = NumberStatic.CONSTANT_INT32_ERROR;
 		}
 		public SerialInterface(short moduleNr)
 		{
             ModuleNr = moduleNr;
-            RowID = Util.Int32NULL;
+            RowID = NumberStatic.CONSTANT_INT32_ERROR;
         }
 		public SerialInterface(short moduleNr, int rowId)
         {
@@ -234,13 +234,13 @@ namespace ObsaTra.Model.Data
         [Obsolete("Der parameterlose Konstruktor darf nicht verwendet werden. Nur für json")]
 		public SideUpKey() 
 		{ 
-			RowID = Util.Int32NULL; 
+			RowID = NumberStatic.CONSTANT_INT32_ERROR; 
             ModuleNr = ModuleNrNotInitialized;
         }
 
         public SideUpKey(short moduleNr) 
 		{ 
-			RowID = Util.Int32NULL; 
+			RowID = NumberStatic.CONSTANT_INT32_ERROR; 
             ModuleNr= moduleNr; 
         }
 
@@ -352,12 +352,12 @@ namespace ObsaTra.Model.Data
         public SideUpStation()
         { 
 			ModuleNr = ModuleNrNotInitialized; 
-			Id = Util.Int32NULL; 
+			Id = NumberStatic.CONSTANT_INT32_ERROR; 
         }
         public SideUpStation(short moduleNr) 
 		{
 			ModuleNr = moduleNr;
-            Id = Util.Int32NULL; 
+            Id = NumberStatic.CONSTANT_INT32_ERROR; 
         }
 
         public SideUpStation(short moduleNr, int id)
@@ -517,7 +517,7 @@ namespace ObsaTra.Model.Data
         {
             ModuleNr = ModuleNrNotInitialized;
             CanNode = null;
-            Number = Util.Int32NULL;
+            Number = NumberStatic.CONSTANT_INT32_ERROR;
             ModuleDomainState = null;
             SetLocal();
         }
@@ -526,7 +526,7 @@ namespace ObsaTra.Model.Data
         {
             ModuleNr = moduleNr;
             CanNode = null;
-            Number = Util.Int32NULL;
+            Number = NumberStatic.CONSTANT_INT32_ERROR;
             ModuleDomainState = null;
             SetLocal();
         }

@@ -411,9 +411,9 @@ namespace ObsaTra.Model.Data
         /// <returns>The display name.</returns>
         public string GetDisplayName()
         {
-            // Order of preference: the flow counter name (only for NORMAL), then the valve name,
+            // Order of preference: the flow counter name (only for TAP_POOL), then the valve name,
             // then the SPECIAL marker, then the Id.
-            if (Type == TapLayoutTypeEnum.NORMAL && FlowCounter != null)
+            if (Type == TapLayoutTypeEnum.TAP_POOL && FlowCounter != null)
                 return FlowCounter.Name;
             else if (Valve != null)
                 return Valve.Name;

@@ -123,8 +123,8 @@ namespace ObsaTra.Model.Data
         public bool HideUserCode()
         {
             ObsaTraConfig cfg = ObsaTraConfig.Instance;
-            // Only the self-service user at self-service login level hides its code.
-            if (Id == (int)UserEnum.SELFSERVICE && cfg.GetLoginLevel() == LoginLevel.SELFSERVICE) return true;
+            // Only the self-service user at the customer (self-service) login level hides its code.
+            if (Id == (int)UserEnum.SELFSERVICE && cfg.GetLoginLevel() == TaltanorUserLevel.CUSTOMER) return true;
             return false;
         }
 

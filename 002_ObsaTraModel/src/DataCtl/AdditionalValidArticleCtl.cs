@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
-using ObsaTra.Model.DbIo.AdditionalValidArticle;
 using ObsaTra.Model.Reservoir;
 
 /// <summary>

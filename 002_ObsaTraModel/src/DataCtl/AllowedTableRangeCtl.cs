@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
-using ObsaTra.Model.EntityFactory;
 using ObsaTra.Model.Reservoir;
 
 /// <summary>

@@ -137,7 +137,7 @@ public class AutoCleanerConfigCtl : SmartProductCtl
             GetModuleNumbersWithConfig(),
             out short resolvedModuleNumber);
 
-        if (resolution != CleaningModuleResolutionEnum.RESOLVED
+        if (resolution != CleaningModuleResolutionEnum.EXPLICIT
             && resolution != CleaningModuleResolutionEnum.AUTO)
         {
             return null;

@@ -4,7 +4,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Models.DBToJSON;
 using ObsaTra.Model.Domain;
 
 namespace ObsaTra.Model.DataCtl

@@ -1,4 +1,3 @@
-using ObsaTra.Model.AutomationObject;
 using ObsaTra.Model.Reservoir;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;

@@ -2,7 +2,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Models.DBToJSON;
 using System.Collections.Generic;
 
 namespace ObsaTra.Model.DataCtl

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ObsaTra.Model.AutomationObject;
 using ObsaTra.Model.Reservoir;
 using ObsaTra.Model.Data;
 using ObsaTra.DataManager;

@@ -39,7 +39,7 @@ namespace ObsaTra.Model.DataCtl
                         // The stored serial link is only a marker; it is replaced by the onboard
                         // serial interface of the same module on the fixed port for cash use,
                         // whatever the stored link pointed to.
-                        cash.SetSerialInterface(serialInterfaceReservoir.GetSmartProduct(cash.ModuleNr, InterfaceBaseTypeEnum.SERIAL_ONBOARD, MuxInterface.GetFixedSerialPort(InterfaceBaseUserTypeEnum.CASH)));
+                        cash.SetSerialInterface(serialInterfaceReservoir.GetSmartProduct(cash.ModuleNr, InterfaceBaseTypeEnum.SERIAL_ONBOARD, (int)MuxInterface.GetFixedSerialPort(InterfaceBaseUserTypeEnum.CASH)));
                         // The lookup may find nothing, which leaves the cash with no serial
                         // interface; this is logged but not treated as fatal.
                         if (cash.SerialInterface == null)

@@ -1,4 +1,3 @@
-using LanguageResource;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Reservoir;

@@ -7,7 +7,6 @@ using ObsaTra.Model.InitData;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Reservoir;
 using ObsaTra.Model.Validater;
-using ObsaTra.Shared;
 
 namespace ObsaTra.Model.DataCtl
 {
@@ -117,7 +116,7 @@ namespace ObsaTra.Model.DataCtl
                 if (drinkArticleGroupsCtl != null && drinkArticle.DrinkArticleGroup.Id != -1)
                 {
                     DrinkArticleGroup group = drinkArticleGroupsCtl.GetReservoir().GetSmartProduct(
-                        new DBKey(0, drinkArticle.DrinkArticleGroup.Id), convert: true);
+                        new DBKey(0, drinkArticle.DrinkArticleGroup.Id), logError: true);
                     if (group != null) drinkArticleGroup = group.Number + ", " + group.Name;
                 }
 
@@ -126,7 +125,7 @@ namespace ObsaTra.Model.DataCtl
                 if (drinkArticleGroupsCtl != null && drinkArticle.ProductGroupId__obsolete != int.MinValue)
                 {
                     DrinkArticleGroup group = drinkArticleGroupsCtl.GetReservoir().GetSmartProduct(
-                        new DBKey(0, drinkArticle.ProductGroupId__obsolete), convert: true);
+                        new DBKey(0, drinkArticle.ProductGroupId__obsolete), logError: true);
                     if (group != null) productGroup = group.Number + ", " + group.Name;
                 }
 
@@ -241,7 +240,7 @@ namespace ObsaTra.Model.DataCtl
 
             // The change is made on a clone of the reservoir copy, not on the caller's object, so
             // unrelated stale fields on the argument are not written back.
-            DrinkArticle drinkArticleInReservoir = GetReservoir().GetSmartProduct(drinkArticle.DBKey, convert: false);
+            DrinkArticle drinkArticleInReservoir = GetReservoir().GetSmartProduct(drinkArticle.DBKey, logError: false);
             if (drinkArticleInReservoir == null)
             {
                 LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "SetImageId: Artikel nicht im Reservoir gefunden.", drinkArticle);
@@ -807,7 +806,7 @@ namespace ObsaTra.Model.DataCtl
                 // group falls back to the placeholder, so the article never holds a group that is
                 // not in the reservoir.
                 if (da.DrinkArticleGroup != null)
-                    da.DrinkArticleGroup = drinkArticleGroupsCtl.GetReservoir().GetSmartProduct(da.DrinkArticleGroup.DBKey, convert: false) ?? SysPlaceholder.NoDrinkArticleGroup;
+                    da.DrinkArticleGroup = drinkArticleGroupsCtl.GetReservoir().GetSmartProduct(da.DrinkArticleGroup.DBKey, logError: false) ?? SysPlaceholder.NoDrinkArticleGroup;
             }
         }
 

@@ -6,7 +6,6 @@ using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Domain;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Utility;
 
 namespace ObsaTra.Model.DataCtl
 {

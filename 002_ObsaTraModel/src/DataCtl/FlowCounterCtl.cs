@@ -4,9 +4,9 @@ using System.Linq;
 using ObsaTra.DataManager;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
+using ObsaTra.Model.Domain;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Utility;
 
 namespace ObsaTra.Model.DataCtl
 {

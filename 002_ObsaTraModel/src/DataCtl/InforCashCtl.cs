@@ -1,7 +1,6 @@
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Utility;
 
 namespace ObsaTra.Model.DataCtl
 {

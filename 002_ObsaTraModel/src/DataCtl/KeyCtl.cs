@@ -74,7 +74,7 @@ namespace ObsaTra.Model.DataCtl
         /// <param name="canNode"></param>
         /// <param name="keyTypeEnum"></param>
         /// <returns></returns>
-        internal Data.Key CreateNewKey(int sequenceNumber, Data.CanNode canNode, Data.KeyTypeEnum keyTypeEnum)
+        internal Data.Key CreateNewKey(int sequenceNumber, Data.CanNode canNode, KeyTypeEnum keyTypeEnum)
         {
             Data.Key key = new Data.Key(canNode.ModuleNr, Int32.MinValue)
             {
@@ -178,7 +178,7 @@ namespace ObsaTra.Model.DataCtl
         /// <param name="validKeyTypeEnums"></param>
         /// <param name="defaultSequenceNumber">-1 = keine Wunschnummer</param>
         /// <returns>Nummer</returns>
-        internal int GetNextAvailableSequenceNumber(short moduleNr, Data.CanNode canNode, Data.KeyTypeEnum[] validKeyTypeEnums, int defaultSequenceNumber = -1)
+        internal int GetNextAvailableSequenceNumber(short moduleNr, Data.CanNode canNode, KeyTypeEnum[] validKeyTypeEnums, int defaultSequenceNumber = -1)
         {
             // products illegal zu verändern während der Schleife, deshalb erst 
             // die result set wie momentan noch vorhanden in eine lokale Liste 
@@ -228,9 +228,9 @@ namespace ObsaTra.Model.DataCtl
         /// </summary>
         /// <param name="key"></param>
         /// <returns></returns>
-        internal Data.KeyTypeEnum ForecastCloneKeyType(Data.Key key, short moduleNr)
+        internal KeyTypeEnum ForecastCloneKeyType(Data.Key key, short moduleNr)
         {
-            Data.KeyTypeEnum retVal;
+            KeyTypeEnum retVal;
             Data.CanNode cn = key.CanNode;
             Data.Key lastInserted = InitData.InitDataManager.Instance.LastInsertKey;
             // Without a fitting last inserted key on the same parent, the type is guessed from the
@@ -238,33 +238,33 @@ namespace ObsaTra.Model.DataCtl
             if (lastInserted == null || lastInserted.ParentId != key.ParentId)
             {
                 CircuitBoard cb = DataLoaderFactory.Instance.GetDataLoader().GetCircuitBoardCtl().GetCircuitBoard(key.CanNode, true);
-                if (cb!=null && cb.CanNode.Type != Data.CanNodeTypeEnum.DISPLAY_MODULE)
+                if (cb!=null && cb.CanNode.Type != CanNodeTypeEnum.DISPLAY_MODULE)
                 {
-                    retVal = Data.KeyTypeEnum.TAP;
+                    retVal = KeyTypeEnum.TAP;
                 }
-                else if (this.ContainsKeys(moduleNr, cn, Data.KeyTypeEnum.TAPPOOL))
+                else if (this.ContainsKeys(moduleNr, cn, KeyTypeEnum.TAPPOOL))
                 {
-                    retVal = Data.KeyTypeEnum.TAPPOOL;
+                    retVal = KeyTypeEnum.TAPPOOL;
                 }
-                else if (this.ContainsKeys(moduleNr, cn, Data.KeyTypeEnum.TAP))
+                else if (this.ContainsKeys(moduleNr, cn, KeyTypeEnum.TAP))
                 {
-                    retVal = Data.KeyTypeEnum.TAP;
+                    retVal = KeyTypeEnum.TAP;
                 }
-                else if (this.ContainsKeys(moduleNr, cn, Data.KeyTypeEnum.CONTAINER))
+                else if (this.ContainsKeys(moduleNr, cn, KeyTypeEnum.CONTAINER))
                 {
-                    retVal = Data.KeyTypeEnum.CONTAINER;
+                    retVal = KeyTypeEnum.CONTAINER;
                 }
                 else if (DataLoaderFactory.Instance.GetDataLoader().GetTapPoolCtl(null).GetReservoir().GetSmartProducts(moduleNr).Count() != 0)
                 {
-                    retVal = Data.KeyTypeEnum.TAPPOOL;
+                    retVal = KeyTypeEnum.TAPPOOL;
                 }
                 else if (DataLoaderFactory.Instance.GetDataLoader().GetValveCtl().GetReservoir().GetSmartProducts(moduleNr).Count() != 0)
                 {
-                    retVal = Data.KeyTypeEnum.TAP;
+                    retVal = KeyTypeEnum.TAP;
                 }
                 else
                 {
-                    retVal = Data.KeyTypeEnum.MODULE;
+                    retVal = KeyTypeEnum.MODULE;
                 }
             }
             else
@@ -272,10 +272,10 @@ namespace ObsaTra.Model.DataCtl
                 retVal = lastInserted.Type;
                 // A start key as template would repeat the single start key, so TAP is suggested
                 // instead.
-                if (retVal == Data.KeyTypeEnum.START)
+                if (retVal == KeyTypeEnum.START)
                 {
                     //Hier Empfehlung Neue Taste für CloneKey
-                    return Data.KeyTypeEnum.TAP;
+                    return KeyTypeEnum.TAP;
                 }
             }
             return retVal;
@@ -294,7 +294,7 @@ namespace ObsaTra.Model.DataCtl
                 {
 
                     // Beim Init wird für die Starttaste ein Null Artikel gesetzt der nicht mit SetDrinkArticle belegt werden darf. 
-                    if (item.Type != Data.KeyTypeEnum.START)
+                    if (item.Type != KeyTypeEnum.START)
                     {
                         SetDrinkArticle(drinkArticleReservoir, item);
                     }
@@ -332,7 +332,7 @@ namespace ObsaTra.Model.DataCtl
         {
 
             // Beim Init wird für die Starttaste ein Null Artikel gesetzt der nicht mit SetDrinkArticle belegt werden darf. 
-            if (item.Type == Data.KeyTypeEnum.START && item.DrinkArticle!=null && item.DrinkArticle.Id == 0)
+            if (item.Type == KeyTypeEnum.START && item.DrinkArticle!=null && item.DrinkArticle.Id == 0)
             {
                 item.SetDrinkArticle(null);
             }
@@ -359,8 +359,8 @@ namespace ObsaTra.Model.DataCtl
             Boolean success = true;
             switch (item.Type)
             {
-                case Data.KeyTypeEnum.DEVICE:
-                case Data.KeyTypeEnum.TOUCH_AND_POUR:
+                case KeyTypeEnum.DEVICE:
+                case KeyTypeEnum.TOUCH_AND_POUR:
                     Data.Device device = deviceReservoir.GetSmartProduct(new DBKey(item.ModuleNr, item.ParentId), true);
                     if (device == null)
                     {
@@ -373,7 +373,7 @@ namespace ObsaTra.Model.DataCtl
                     }
                     break;
 
-                case Data.KeyTypeEnum.PIECES:
+                case KeyTypeEnum.PIECES:
                     Data.Scale scale = scaleReservoir.GetSmartProduct(new DBKey(item.ModuleNr, item.ParentId), true);
                     if (scale == null)
                     {
@@ -386,14 +386,14 @@ namespace ObsaTra.Model.DataCtl
                     }
                     break;
 
-                case Data.KeyTypeEnum.MODULE:
-                case Data.KeyTypeEnum.TAPPOOL:
-                case Data.KeyTypeEnum.TAP:
-                case Data.KeyTypeEnum.START:
-                case Data.KeyTypeEnum.CONTAINER:
-                case Data.KeyTypeEnum.NAVIGATION:
-                case Data.KeyTypeEnum.VNC_CASH:
-                case Data.KeyTypeEnum.SELF_INFO:
+                case KeyTypeEnum.MODULE:
+                case KeyTypeEnum.TAPPOOL:
+                case KeyTypeEnum.TAP:
+                case KeyTypeEnum.START:
+                case KeyTypeEnum.CONTAINER:
+                case KeyTypeEnum.NAVIGATION:
+                case KeyTypeEnum.VNC_CASH:
+                case KeyTypeEnum.SELF_INFO:
                     // Panel keys find their CanNode by bus id. If none is found they fall back to
                     // the main module, which also holds keys with parent id MinValue.
                     Data.CanNode canNode = canNodeReservoir.GetSmartProducts(item.ModuleNr).Find(x => x.BusId.Equals(item.ParentId));
@@ -406,14 +406,14 @@ namespace ObsaTra.Model.DataCtl
                         item.SetCanNode(canNode);
                     }
                     break;
-                case Data.KeyTypeEnum.CREDIT_VIEW:
+                case KeyTypeEnum.CREDIT_VIEW:
                     LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Einen Key für CREDIT_VIEW wird nicht mehr unterstützt. " + item.ToJson());
                     success = false;
                     break;
                 // Pourer and code cap keys are not linked to a parent here and still count as
                 // success.
-                case Data.KeyTypeEnum.POURER:
-                case Data.KeyTypeEnum.CODECAP:
+                case KeyTypeEnum.POURER:
+                case KeyTypeEnum.CODECAP:
                     //Hier kein SetCanNode oder SetDevice
                     break;
                 default:
@@ -440,24 +440,24 @@ namespace ObsaTra.Model.DataCtl
         /// Liefert die Schlüssel gefilterten Tastan (Circuitboardlist)
         /// </summary>
         /// <returns></returns>
-        internal List<Data.Key> GetKeys(short moduleNr, Data.CanNode canNode, Data.KeyTypeEnum[] keyTypes)
+        internal List<Data.Key> GetKeys(short moduleNr, Data.CanNode canNode, KeyTypeEnum[] keyTypes)
         {
             if(canNode == null)
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.ParentId == Int32.MinValue) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.ParentId == Int32.MinValue) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
             if (canNode.IsMainModule())
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.ParentId == Int32.MinValue) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.ParentId == Int32.MinValue) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
             else
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.GetBusId() == canNode.BusId) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.GetBusId() == canNode.BusId) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
         }
@@ -467,7 +467,7 @@ namespace ObsaTra.Model.DataCtl
         /// </summary>
         /// <param name="moduleNr"></param>
         /// <returns></returns>
-        internal bool ContainsKeys(short moduleNr, Data.CanNode canNode, Data.KeyTypeEnum keyTypes)
+        internal bool ContainsKeys(short moduleNr, Data.CanNode canNode, KeyTypeEnum keyTypes)
         {
             if (canNode == null)
             {
@@ -504,7 +504,7 @@ namespace ObsaTra.Model.DataCtl
             List<Data.Key> keyList = new List<Data.Key>();
             for (int i = 1; i <= sequnceNumber; i++)
             {
-                Data.Key key = keys.Find(X => X.SequenceNumber == i) ?? CreateNewKey(i, canNode, Data.KeyTypeEnum.NEW_EMPTY);
+                Data.Key key = keys.Find(X => X.SequenceNumber == i) ?? CreateNewKey(i, canNode, KeyTypeEnum.NEW_EMPTY);
                 keyList.Add(key);
             }
 
@@ -517,7 +517,7 @@ namespace ObsaTra.Model.DataCtl
                 while (keyList.Count % buttonsPerPage != 0 && (sequnceNumber < maxSequence))
                 {
                     sequnceNumber++;
-                    keyList.Add(CreateNewKey(sequnceNumber, canNode, Data.KeyTypeEnum.NEW_EMPTY));
+                    keyList.Add(CreateNewKey(sequnceNumber, canNode, KeyTypeEnum.NEW_EMPTY));
                 }
             }
             return keyList;
@@ -683,11 +683,11 @@ namespace ObsaTra.Model.DataCtl
 
                 foreach (Data.Key key in GetReservoir().GetSmartProducts(argDevice.ModuleNr).OrderBy(x => x.SequenceNumber))
                 {
-                    if (key.ParentId == argDevice.Id && (key.Type == Data.KeyTypeEnum.DEVICE || key.Type == Data.KeyTypeEnum.TOUCH_AND_POUR))
+                    if (key.ParentId == argDevice.Id && (key.Type == KeyTypeEnum.DEVICE || key.Type == KeyTypeEnum.TOUCH_AND_POUR))
                     {
                         ret.Add(key);
                     }
-                    if (key.ParentId == argDevice.Id && key.Type == Data.KeyTypeEnum.POURER)
+                    if (key.ParentId == argDevice.Id && key.Type == KeyTypeEnum.POURER)
                     {
                         ret.Add(key);
                     }
@@ -700,7 +700,7 @@ namespace ObsaTra.Model.DataCtl
         internal List<Data.Key> GetKeysRcd(short moduleNr)
         {
             List<Data.Key> ret = new List<Data.Key>();
-            foreach (Data.Key key in GetReservoir().GetSmartProducts(moduleNr).FindAll(x => x.Type == Data.KeyTypeEnum.POURER).OrderBy(x => x.SequenceNumber))
+            foreach (Data.Key key in GetReservoir().GetSmartProducts(moduleNr).FindAll(x => x.Type == KeyTypeEnum.POURER).OrderBy(x => x.SequenceNumber))
             {
                 ret.Add(key);
             }
@@ -781,7 +781,7 @@ namespace ObsaTra.Model.DataCtl
             return found[0];
         }
 
-        internal Data.Key GetKey(short moduelNr, int busId, int sequenceNumber, Data.KeyTypeEnum[] keyTypes, ref Boolean error)
+        internal Data.Key GetKey(short moduelNr, int busId, int sequenceNumber, KeyTypeEnum[] keyTypes, ref Boolean error)
         {
 
             List<Data.Key> found;
@@ -809,7 +809,7 @@ namespace ObsaTra.Model.DataCtl
             }
             LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Interner Fehler: Es wurde mehr als ein Key gefunden in GetKey(int parentId, int sequenceNumber, KeyTypeEnum[] keyTypes)");
             LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Interner Fehler: sequenceNumber " + sequenceNumber.ToString());
-            foreach (Data.KeyTypeEnum keyType in keyTypes)
+            foreach (KeyTypeEnum keyType in keyTypes)
             {
                 LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Interner Fehler: KeyTypeEnum " + keyType.ToString());
             }
@@ -974,7 +974,7 @@ namespace ObsaTra.Model.DataCtl
                 }
             }
             // Nicht verschobene Tasten (insbesondere die Starttaste) dürfen nicht überschrieben werden.
-            Data.KeyTypeEnum[] validKeyTypes = Mux.MuxKey.GetValidKeyTypeEnums().Concat(new Data.KeyTypeEnum[] { Data.KeyTypeEnum.START }).ToArray();
+            KeyTypeEnum[] validKeyTypes = Mux.MuxKey.GetValidKeyTypeEnums().Concat(new KeyTypeEnum[] { KeyTypeEnum.START }).ToArray();
             // Matching is done by Id, so a key is free to move onto the old place of another key
             // that is itself being moved. Only keys that are not moving, including the start key
             // that is added to the check types, block a target.
@@ -1343,7 +1343,7 @@ namespace ObsaTra.Model.DataCtl
         {
             if (canNode != null)
             {
-                return GetReservoir().GetSmartProducts(canNode.ModuleNr).Find(x => x.Type == Data.KeyTypeEnum.START && x.GetBusId().Equals(canNode.BusId));
+                return GetReservoir().GetSmartProducts(canNode.ModuleNr).Find(x => x.Type == KeyTypeEnum.START && x.GetBusId().Equals(canNode.BusId));
             }
             return null;
         }
@@ -1354,7 +1354,7 @@ namespace ObsaTra.Model.DataCtl
             {
                 return null;
             }
-            return GetReservoir().GetSmartProducts(scale.ModuleNr).Find(x => (x.ParentId == scale.Id) && (x.Type == Data.KeyTypeEnum.PIECES));
+            return GetReservoir().GetSmartProducts(scale.ModuleNr).Find(x => (x.ParentId == scale.Id) && (x.Type == KeyTypeEnum.PIECES));
         }
 
         /// <summary>
@@ -1363,7 +1363,7 @@ namespace ObsaTra.Model.DataCtl
         /// <returns></returns>
         internal Data.Key CreateStartKey(Data.CanNode canNode)
         {
-            Data.Key key = new Data.Key(canNode.ModuleNr, Int32.MinValue) { Type = Data.KeyTypeEnum.START };
+            Data.Key key = new Data.Key(canNode.ModuleNr, Int32.MinValue) { Type = KeyTypeEnum.START };
             key.SetCanNode(canNode);
             // The start key position comes from the basic settings and not from the free-number
             // search, so every display uses the same slot for it.
@@ -1375,7 +1375,7 @@ namespace ObsaTra.Model.DataCtl
             key.Price_Obsolte = 0;
             key.Amount = 0;
             key.SubCredit_Obsolete = false;
-            key.CreditAutomode = Data.CreditAutomodeEnum.ACTIVE;
+            key.CreditAutomode = CreditAutomodeEnum.ACTIVE;
             key.ExtendedSettings = 0;
             key.TimeEnabled = "00:00:00";
             key.TimeDisabled = "23:59:59";
@@ -1461,15 +1461,15 @@ namespace ObsaTra.Model.DataCtl
                 return true;
             }
             Data.TapKey tapKey = DataLoaderFactory.Instance.GetDataLoader().GetTapKeyCtl().GetTapKey(key);
-            // Credit start on a display becomes EXTERNAL, and EXTERNAL on the main module becomes
+            // Internal start on a display becomes EXTERNAL, and EXTERNAL on the main module becomes
             // INTERNAL, so the start/stop behaviour fits the new kind of place.
-            if (tapKey.StartStopBehaviour==Data.StartStopBehaviourEnum.CREDIT && canNodeNew.IsDisplay())
+            if (tapKey.StartStopBehaviour==StartStopBehaviourEnum.INTERNAL && canNodeNew.IsDisplay())
             {
-                tapKey.StartStopBehaviour = Data.StartStopBehaviourEnum.EXTERNAL;
+                tapKey.StartStopBehaviour = StartStopBehaviourEnum.EXTERNAL;
             }
-            else if(tapKey.StartStopBehaviour == Data.StartStopBehaviourEnum.EXTERNAL && canNodeNew.IsMainModule())
+            else if(tapKey.StartStopBehaviour == StartStopBehaviourEnum.EXTERNAL && canNodeNew.IsMainModule())
             {
-                tapKey.StartStopBehaviour = Data.StartStopBehaviourEnum.INTERNAL;
+                tapKey.StartStopBehaviour = StartStopBehaviourEnum.INTERNAL;
             }
 
 
@@ -1498,7 +1498,7 @@ namespace ObsaTra.Model.DataCtl
             return false;
         }
 
-        internal override Boolean Delete(SmartProduct smartProduct, Reporting.ReportQueue preReporting = null)
+        internal override Boolean Delete(SmartProduct smartProduct, ReportQueue preReporting = null)
         {
             LogWriter.Instance.Log(MessageType.BASIC, "Start löschen Key ", smartProduct);
             Data.Key actKey = (Data.Key)smartProduct;
@@ -1813,24 +1813,24 @@ namespace ObsaTra.Model.DataCtl
 
         internal System.Collections.Generic.IEnumerable<Data.Key> GetInvalidKeys(short moduleNr, Data.CanNode canNode)
         {
-            Data.KeyTypeEnum[] keyTypes = new Data.KeyTypeEnum[] { Data.KeyTypeEnum.INVALID, Data.KeyTypeEnum.NEW_EMPTY };
+            KeyTypeEnum[] keyTypes = new KeyTypeEnum[] { KeyTypeEnum.INVALID, KeyTypeEnum.NEW_EMPTY };
 
             if (canNode == null)
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.ParentId == Int32.MinValue) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.ParentId == Int32.MinValue) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
             if (canNode.IsMainModule())
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.ParentId == Int32.MinValue) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.ParentId == Int32.MinValue) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
             else
             {
                 return GetReservoir().GetSmartProducts(moduleNr)
-                    .FindAll(x => ((x.GetBusId() == canNode.BusId) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<Data.KeyTypeEnum>((x.Type))))
+                    .FindAll(x => ((x.GetBusId() == canNode.BusId) && (x.ModuleNr == canNode.ModuleNr) && keyTypes.Contains<KeyTypeEnum>((x.Type))))
                     .OrderBy(x => x.SequenceNumber).ToList();
             }
         }

@@ -557,7 +557,7 @@ namespace ObsaTra.Model.DataCtl
 
             CanNodeObject cno = new CanNodeObject(pressureController.ModuleNr);
             cno.CanNodeId = cs.CanNode.Id;
-            cno.ObjectIndex = (int)ObjectIndexEnum.CAN_SENSOR_OVER_PRESS_SETPOINT_STAND_BY;
+            cno.ObjectIndex = (int)ObjectIndexEnum.PRESSURE_SETPOINT_STANDBY;
             cno.SubIndex = cs.Number;
             // Each setpoint is a 2-byte object addressed by the sensor's slot number as sub index.
             cno.Length = 2;
@@ -582,7 +582,7 @@ namespace ObsaTra.Model.DataCtl
             // A fresh object is used so that the stand-by entry passed above is not changed
             // afterwards.
             cno = new CanNodeObject(pressureController.ModuleNr);
-            cno.ObjectIndex = (int)ObjectIndexEnum.CAN_SENSOR_OVER_PRESS_SETPOINT;
+            cno.ObjectIndex = (int)ObjectIndexEnum.PRESSURE_SETPOINT_OPERATION;
             cno.CanNodeId = cs.CanNode.Id;
             cno.SubIndex = cs.Number;
             cno.Length = 2;

@@ -3,7 +3,6 @@ using System.Linq;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Model.ReportData;
 using ObsaTra.Model.Mux;
 
 namespace ObsaTra.Model.DataCtl

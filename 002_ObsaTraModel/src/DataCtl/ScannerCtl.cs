@@ -7,7 +7,6 @@ using ObsaTra.Model.Reservoir;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.Validater;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.Scanners;
 
 namespace ObsaTra.Model.DataCtl
 {

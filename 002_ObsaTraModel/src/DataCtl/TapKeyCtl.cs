@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Reservoir;
-using static ObsaTra.Model.LogWriter;
-using static ObsaTra.Model.SqlWrapper.DBConnection;
 
 namespace ObsaTra.Model.DataCtl
 {

@@ -75,7 +75,7 @@ namespace ObsaTra.Model.DataCtl
                 {
                     if (smartProduct.EmptyIndicator != null)
                     {
-                        smartProduct.SetEmptyIndicator(emptyIndicatorReservoir.GetSmartProduct(smartProduct.EmptyIndicator.DBKey, loadFromDbIfNotInListe: true));
+                        smartProduct.SetEmptyIndicator(emptyIndicatorReservoir.GetSmartProduct(smartProduct.EmptyIndicator.DBKey, logError: true));
                     }
                     else
                     {
@@ -93,7 +93,7 @@ namespace ObsaTra.Model.DataCtl
                 {
                     if (smartProduct.VentingValve != null)
                     {
-                        smartProduct.SetVentingValve(valveReservoir.GetSmartProduct(smartProduct.VentingValve.DBKey, loadFromDbIfNotInListe: true));
+                        smartProduct.SetVentingValve(valveReservoir.GetSmartProduct(smartProduct.VentingValve.DBKey, logError: true));
                     }
                     else
                     {
@@ -113,7 +113,7 @@ namespace ObsaTra.Model.DataCtl
                     // valve and the indicator.
                     if (smartProduct.WaterFlushingValve != null)
                     {
-                        smartProduct.SetWaterFlushingValve(valveReservoir.GetSmartProduct(smartProduct.WaterFlushingValve.DBKey, loadFromDbIfNotInListe: true));
+                        smartProduct.SetWaterFlushingValve(valveReservoir.GetSmartProduct(smartProduct.WaterFlushingValve.DBKey, logError: true));
                     }
                 }
             }

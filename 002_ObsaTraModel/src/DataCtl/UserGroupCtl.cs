@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataFactory;
-using ObsaTra.Model.DbIo.UserGroup;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Reservoir;
 

@@ -318,7 +318,7 @@ namespace ObsaTra.Model.DataCtl
             // is never called when there are no keys.
             if (!editState.IsNew && MuxValve.IsMixRatioPropagationCandidate(editState.PreviousValve, myValve, editState.TapLayout.Type))
             {
-                List<Key> keys = GetDataLoader().GetKeyCtl().GetKeys(myValve, includeBackup: true);
+                List<Key> keys = GetDataLoader().GetKeyCtl().GetKeys(myValve, true);
                 if (keys.Count > 0 && confirmMixRatioPropagation(myValve))
                 {
                     GetDataLoader().GetMixSequenceCtl().PropagateMixRatioChange(myValve, keys);
@@ -370,7 +370,7 @@ namespace ObsaTra.Model.DataCtl
             // propagation above.
             if (!editState.IsNew && editState.SyncMixSequenceType && result.TapLayout != null)
             {
-                List<Key> keys = GetDataLoader().GetKeyCtl().GetKeys(myValve);
+                List<Key> keys = GetDataLoader().GetKeyCtl().GetKeys(myValve, false);
                 GetDataLoader().GetMixSequenceCtl().SyncMixSequenceType(result.TapLayout, keys);
             }
             return result;
@@ -644,7 +644,7 @@ namespace ObsaTra.Model.DataCtl
             // can be null.
             bool savedOk = canNodeObjectCtl.AlterOrDeleteCanNodeObject(myValve.AutomaticReverse, myValve.Number, myValve.AutomaticReverse.Value);
             Valve valve = GetValve(myValve.DBKey);
-            valve.AutomaticReverse = canNodeObjectCtl.GetCanNodeObject(myValve.CanNode, ObjectIndexEnum.AUTOMATIC_REVERSE, myValve.Number, false);
+            valve.AutomaticReverse = canNodeObjectCtl.GetCanNodeObject(myValve.CanNode, ObjectIndexEnum.AUTOMATIC_REVERSE, myValve.Number, false, "", "");
             return savedOk;
         }
 

@@ -4,7 +4,6 @@ using System.Data.SQLite;
 
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
-using ObsaTra.Technic;
 using ObsaTra.DataManager;
 using System.Data.Common;
 

@@ -4,7 +4,6 @@ using System.Data.SQLite;
 
 using ObsaTra.Model.Data;
 using ObsaTra.DataManager;
-using ObsaTra.Technic;
 using System.Data.Common;
 
 namespace ObsaTra.Model.DataFactory

@@ -1,7 +1,6 @@
 using System.Data.SQLite;
 using ObsaTra.DataManager;
 using ObsaTra.Model.Data;
-using ObsaTra.UtilityHelper;
 
 namespace ObsaTra.Model.DataFactory
 {
@@ -144,29 +143,29 @@ namespace ObsaTra.Model.DataFactory
 			using (SQLiteCommand command = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
 			{
 				command.CommandText = @"INSERT INTO CanNodes (busId, productCode, serialNumber, revisionNumber, description, type, state0, state1, updateIntervalMs, autoCleaning, lockType, lockIndex, canManualTerminated, doNotTouch, nodeInactive) VALUES (:busId, :productCode, :serialNumber, :revisionNumber, :description, :type, :state0, :state1, :updateIntervalMs, :autoCleaning, :lockType, :lockIndex, :canManualTerminated, :doNotTouch, :nodeInactive)";
-				command.Parameters.Add(new SQLiteParameter("busId", System.Data.DbType.Int32)).Value = myCanNode.BusId;
-				command.Parameters.Add(new SQLiteParameter("productCode", System.Data.DbType.Int64)).Value = myCanNode.ProductCode.LongValue;
-				command.Parameters.Add(new SQLiteParameter("serialNumber", System.Data.DbType.Int64)).Value = myCanNode.SerialNumber.LongValue;
-				command.Parameters.Add(new SQLiteParameter("revisionNumber", System.Data.DbType.Int32)).Value = myCanNode.RevisionNumber.LongValue;
-				command.Parameters.Add(new SQLiteParameter("description", System.Data.DbType.String)).Value = myCanNode.Description;
-				command.Parameters.Add(new SQLiteParameter("type", System.Data.DbType.Int32)).Value = myCanNode.Type;							
-				command.Parameters.Add(new SQLiteParameter("state0", System.Data.DbType.Int64)).Value = myCanNode.State0;
-				command.Parameters.Add(new SQLiteParameter("state1", System.Data.DbType.Int64)).Value = myCanNode.State1;
-				command.Parameters.Add(new SQLiteParameter("updateIntervalMs", System.Data.DbType.Int32)).Value = myCanNode.UpdateIntervalMs;
-				command.Parameters.Add(new SQLiteParameter("autoCleaning", System.Data.DbType.Boolean)).Value = myCanNode.AutoCleaning;
-				command.Parameters.Add(new SQLiteParameter("canManualTerminated", System.Data.DbType.Boolean)).Value = myCanNode.CanManualTerminated;
-				command.Parameters.Add(new SQLiteParameter("doNotTouch", System.Data.DbType.Boolean)).Value = myCanNode.DoNotTouch;
-				command.Parameters.Add(new SQLiteParameter("nodeInactive", System.Data.DbType.Boolean)).Value = myCanNode.NodeInactive;
+				command.Parameters.Add("busId", System.Data.DbType.Int32).Value = myCanNode.BusId;
+				command.Parameters.Add("productCode", System.Data.DbType.Int64).Value = myCanNode.ProductCode.LongValue;
+				command.Parameters.Add("serialNumber", System.Data.DbType.Int64).Value = myCanNode.SerialNumber.LongValue;
+				command.Parameters.Add("revisionNumber", System.Data.DbType.Int32).Value = myCanNode.RevisionNumber.LongValue;
+				command.Parameters.Add("description", System.Data.DbType.String).Value = myCanNode.Description;
+				command.Parameters.Add("type", System.Data.DbType.Int32).Value = myCanNode.Type;							
+				command.Parameters.Add("state0", System.Data.DbType.Int64).Value = myCanNode.State0;
+				command.Parameters.Add("state1", System.Data.DbType.Int64).Value = myCanNode.State1;
+				command.Parameters.Add("updateIntervalMs", System.Data.DbType.Int32).Value = myCanNode.UpdateIntervalMs;
+				command.Parameters.Add("autoCleaning", System.Data.DbType.Boolean).Value = myCanNode.AutoCleaning;
+				command.Parameters.Add("canManualTerminated", System.Data.DbType.Boolean).Value = myCanNode.CanManualTerminated;
+				command.Parameters.Add("doNotTouch", System.Data.DbType.Boolean).Value = myCanNode.DoNotTouch;
+				command.Parameters.Add("nodeInactive", System.Data.DbType.Boolean).Value = myCanNode.NodeInactive;
 				// Same rule as in UpdateData: no lock is stored as index 0 and type 0.
 				if (myCanNode.LockDisplayLock == null)
 				{
-					command.Parameters.Add(new SQLiteParameter("lockIndex", System.Data.DbType.Int32)).Value = 0;
-					command.Parameters.Add(new SQLiteParameter("lockType", System.Data.DbType.Int32)).Value = 0;
+					command.Parameters.Add("lockIndex", System.Data.DbType.Int32).Value = 0;
+					command.Parameters.Add("lockType", System.Data.DbType.Int32).Value = 0;
 				}
 				else if (myCanNode.LockDisplayLock != null)
 				{
-					command.Parameters.Add(new SQLiteParameter("lockIndex", System.Data.DbType.Int32)).Value = myCanNode.LockDisplayLock.Index;
-					command.Parameters.Add(new SQLiteParameter("lockType", System.Data.DbType.Int32)).Value = myCanNode.LockDisplayLock.Type;
+					command.Parameters.Add("lockIndex", System.Data.DbType.Int32).Value = myCanNode.LockDisplayLock.Index;
+					command.Parameters.Add("lockType", System.Data.DbType.Int32).Value = myCanNode.LockDisplayLock.Type;
 				}
 				number = command.ExecuteNonQuery();
 				// After the insert, the generated id is read back into the node, so later updates

@@ -1,6 +1,5 @@
 using System.Data.SQLite;
 using ObsaTra.Model.Data;
-using ObsaTra.UtilityHelper;
 
 namespace ObsaTra.Model.DataFactory
 {
@@ -105,12 +104,12 @@ namespace ObsaTra.Model.DataFactory
 				// The row has no generated id, so nothing is read back after the insert. An insert
 				// with a key triple that already exists depends on the table's constraints.
 				command.CommandText = "INSERT INTO " + sqlTableName + " (canNodeId, objectIndex, subIndex, value, length, comment) VALUES(:canNodeId, :objectIndex, :subIndex, :value, :length, :comment)";
-				command.Parameters.Add(new SQLiteParameter("canNodeId", System.Data.DbType.Int32)).Value = canNodeObject.CanNodeId;
-				command.Parameters.Add(new SQLiteParameter("objectIndex", System.Data.DbType.Int32)).Value = canNodeObject.ObjectIndex;
-				command.Parameters.Add(new SQLiteParameter("subIndex", System.Data.DbType.Int32)).Value = canNodeObject.SubIndex;
-				command.Parameters.Add(new SQLiteParameter("value", System.Data.DbType.Int32)).Value = canNodeObject.Value;
-				command.Parameters.Add(new SQLiteParameter("length", System.Data.DbType.Int32)).Value = canNodeObject.Length;
-				command.Parameters.Add(new SQLiteParameter("comment", System.Data.DbType.String)).Value = canNodeObject.Comment;
+				command.Parameters.Add("canNodeId", System.Data.DbType.Int32).Value = canNodeObject.CanNodeId;
+				command.Parameters.Add("objectIndex", System.Data.DbType.Int32).Value = canNodeObject.ObjectIndex;
+				command.Parameters.Add("subIndex", System.Data.DbType.Int32).Value = canNodeObject.SubIndex;
+				command.Parameters.Add("value", System.Data.DbType.Int32).Value = canNodeObject.Value;
+				command.Parameters.Add("length", System.Data.DbType.Int32).Value = canNodeObject.Length;
+				command.Parameters.Add("comment", System.Data.DbType.String).Value = canNodeObject.Comment;
 				number = command.ExecuteNonQuery();
 			}
 			return number;
@@ -131,9 +130,9 @@ namespace ObsaTra.Model.DataFactory
 			using (SQLiteCommand command = new SQLiteCommand(base.GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
 			{
 				command.CommandText = "DELETE FROM " + this.sqlTableName + " WHERE canNodeId=:canNodeId AND objectIndex=:objectIndex AND subIndex=:subIndex";
-				command.Parameters.Add(new SQLiteParameter("canNodeId", System.Data.DbType.Int32)).Value = canNodeObject.CanNodeId;
-				command.Parameters.Add(new SQLiteParameter("objectIndex", System.Data.DbType.Int32)).Value = canNodeObject.ObjectIndex;
-				command.Parameters.Add(new SQLiteParameter("subIndex", System.Data.DbType.Int32)).Value = canNodeObject.SubIndex;
+				command.Parameters.Add("canNodeId", System.Data.DbType.Int32).Value = canNodeObject.CanNodeId;
+				command.Parameters.Add("objectIndex", System.Data.DbType.Int32).Value = canNodeObject.ObjectIndex;
+				command.Parameters.Add("subIndex", System.Data.DbType.Int32).Value = canNodeObject.SubIndex;
 				number = command.ExecuteNonQuery();
 			}
 			return number;

@@ -18,7 +18,7 @@ namespace ObsaTra.Model.DataFactory
             // Reading repeats the base mapping in full instead of calling base, so changes to the
             // shared columns must be made in each factory.
             ContainerScalePool containerScalePool
-                = new ContainerScalePool(moduleNr, ContainerSide.UNKNOWN); 
+                = new ContainerScalePool(moduleNr, int.MinValue); 
             containerScalePool.Id = GetInt32FieldValue(sQLiteDataReader, "ID");
             containerScalePool.OverToleranceMl = GetInt32FieldValue(sQLiteDataReader, "OVERTOLERANCEML");
             containerScalePool.OverToleranceMaxMl = GetInt32FieldValue(sQLiteDataReader, "OVERTOLERANCEMAXML");

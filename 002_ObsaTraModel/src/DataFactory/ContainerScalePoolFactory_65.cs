@@ -19,7 +19,7 @@ namespace ObsaTra.Model.DataFactory
         protected override SmartProduct NewSmartProduct(short moduleNr, System.Data.SQLite.SQLiteDataReader sQLiteDataReader)
         {
             ContainerScalePool containerScalePool
-                = new ContainerScalePool(moduleNr, ContainerSide.UNKNOWN);
+                = new ContainerScalePool(moduleNr, int.MinValue);
             containerScalePool.Id = GetInt32FieldValue(sQLiteDataReader, "ID");
             containerScalePool.OverToleranceMl = GetInt32FieldValue(sQLiteDataReader, "OVERTOLERANCEML");
             containerScalePool.OverToleranceMaxMl = GetInt32FieldValue(sQLiteDataReader, "OVERTOLERANCEMAXML");

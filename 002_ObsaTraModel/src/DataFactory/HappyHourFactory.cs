@@ -39,21 +39,21 @@ public class HappyHourFactory : SmartFactory
         HappyHour happyHour = (HappyHour)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_GLOBAL)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, existsKeyForWhere: false);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, false);
             // The WHERE key comes from dbKey, not from happyHour.RowID, so the caller decides
             // which row is changed.
-            sqlCommandGenerator.AddParameterInt32("rowid", dbKey.Key1.KeyInt32, isKey: true);
+            sqlCommandGenerator.AddParameterInt32("rowid", dbKey.Key1.KeyInt32, usedAsWhere: true);
             // A missing user group is written as a NULL id instead of dereferencing null.
             if (happyHour.UserGroup == null)
             {
-                sqlCommandGenerator.AddParameterInt32("userGroupId", null, isKey: false);
+                sqlCommandGenerator.AddParameterInt32("userGroupId", null, usedAsWhere: false);
             }
             else
             {
-                sqlCommandGenerator.AddParameterInt32("userGroupId", happyHour.UserGroup.Id, isKey: false);
+                sqlCommandGenerator.AddParameterInt32("userGroupId", happyHour.UserGroup.Id, usedAsWhere: false);
             }
-            sqlCommandGenerator.AddParameterInt32("priceGroup", happyHour.PriceGroup, isKey: false);
-            sqlCommandGenerator.AddParameterInt32("timeStart", happyHour.TimeStart, isKey: false);
+            sqlCommandGenerator.AddParameterInt32("priceGroup", happyHour.PriceGroup, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterInt32("timeStart", happyHour.TimeStart, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

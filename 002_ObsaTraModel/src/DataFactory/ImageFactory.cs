@@ -38,14 +38,14 @@ public class ImageFactory : SmartFactory
         SmartImage smartImage = (SmartImage)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_IMAGES, smartProduct.ModuleNr)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, existsKeyForWhere: false);
-            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, isKey: true);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, false);
+            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
             // Re-encodes type and owner module so the stored value matches what NewSmartProduct
             // decodes.
-            sqlCommandGenerator.AddParameterInt32("type", ImageTypeCode.Encode(smartImage.Type, smartImage.OwnerModuleNr), isKey: false);
-            sqlCommandGenerator.AddParameterInt32("globalProdId", smartImage.GlobalProdId, isKey: false);
-            sqlCommandGenerator.AddParameterInt32("cloudTS", smartImage.CloudTS, isKey: false);
-            sqlCommandGenerator.AddParameterString("image", smartImage.Image, isKey: false);
+            sqlCommandGenerator.AddParameterInt32("type", ImageTypeCode.Encode(smartImage.Type, smartImage.OwnerModuleNr), usedAsWhere: false);
+            sqlCommandGenerator.AddParameterInt32("globalProdId", smartImage.GlobalProdId, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterInt32("cloudTS", smartImage.CloudTS, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("image", smartImage.Image, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

@@ -99,7 +99,7 @@ namespace ObsaTra.Model.DataFactory
                     sqlCommandGenerator.AddParameterInt32("articleId", key.DrinkArticle.Id);
                 }
                 sqlCommandGenerator.AddParameterInt32("pieces", key.Pieces);
-                sqlCommandGenerator.AddParameterDouble("price", Util.CentToEuro(key.GetPrice()));
+                sqlCommandGenerator.AddParameterDouble("price", (double?)Util.CentToEuro(key.GetPrice()));
                 sqlCommandGenerator.AddParameterInt32("amount", key.Amount);
                 // Convert.ToBoolean turns any non-zero enum value into true, so a mode above 1 is
                 // saved as 1 in this schema.

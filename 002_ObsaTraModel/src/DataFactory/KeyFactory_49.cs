@@ -91,7 +91,7 @@ namespace ObsaTra.Model.DataFactory
                     sqlCommandGenerator.AddParameterInt32("articleId", key.DrinkArticle.Id);
                 }
                 sqlCommandGenerator.AddParameterInt32("pieces", key.Pieces);
-                sqlCommandGenerator.AddParameterDouble("price", Util.CentToEuro(key.GetPrice()));
+                sqlCommandGenerator.AddParameterDouble("price", (double?)Util.CentToEuro(key.GetPrice()));
                 sqlCommandGenerator.AddParameterInt32("amount", key.Amount);
                 // Writing the mode as Int32 keeps values above 1 that the boolean column in the
                 // base schema would squash to 1.

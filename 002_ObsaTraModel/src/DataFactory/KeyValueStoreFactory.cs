@@ -32,11 +32,11 @@ public class KeyValueStoreFactory : SmartFactory
         KeyValueStore keyValueStore = (KeyValueStore)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_GLOBAL)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, existsKeyForWhere: false);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, sqlTableName, false);
             // Only the value is updated; the key in dbKey selects the row, so renaming a key needs
             // delete and add.
-            sqlCommandGenerator.AddParameterString("key", dbKey.Key1.KeyString, isKey: true);
-            sqlCommandGenerator.AddParameterString("value", keyValueStore.Value, isKey: false);
+            sqlCommandGenerator.AddParameterString("key", dbKey.Key1.KeyString, usedAsWhere: true);
+            sqlCommandGenerator.AddParameterString("value", keyValueStore.Value, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         keyValueStore.Key = keyValueStore.Key;

@@ -34,16 +34,16 @@ public class LocationFactory : SmartFactory
         Location location = (Location)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_GLOBAL)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "Locations", existsKeyForWhere: false);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "Locations", false);
             // The row is found by the description in dbKey, and description itself is not among
             // the updated columns, so it cannot be changed through an update.
-            sqlCommandGenerator.AddParameterString("description", dbKey.Key1.KeyString, isKey: true);
-            sqlCommandGenerator.AddParameterString("name", location.Name, isKey: false);
-            sqlCommandGenerator.AddParameterString("name2", location.Name2, isKey: false);
-            sqlCommandGenerator.AddParameterString("address", location.Address, isKey: false);
-            sqlCommandGenerator.AddParameterString("zip", location.Zip, isKey: false);
-            sqlCommandGenerator.AddParameterString("city", location.City, isKey: false);
-            sqlCommandGenerator.AddParameterString("country", location.Country, isKey: false);
+            sqlCommandGenerator.AddParameterString("description", dbKey.Key1.KeyString, usedAsWhere: true);
+            sqlCommandGenerator.AddParameterString("name", location.Name, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("name2", location.Name2, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("address", location.Address, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("zip", location.Zip, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("city", location.City, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("country", location.Country, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

@@ -1,6 +1,5 @@
 using ObsaTra.DataManager;
 using ObsaTra.Model.Data;
-using ObsaTra.Tools;
 using System.Data;
 using System.Data.SQLite;
 

@@ -30,11 +30,11 @@ public class LockGroupFactory : SmartFactory
         LockGroup lockGroup = (LockGroup)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_GLOBAL)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "LockGroups", existsKeyForWhere: false);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "LockGroups", false);
             // The key comes from dbKey; the lockGroupId column itself is not rewritten.
-            sqlCommandGenerator.AddParameterInt32("lockGroupId", dbKey.Key1.KeyInt32, isKey: true);
-            sqlCommandGenerator.AddParameterString("name", lockGroup.Name, isKey: false);
-            sqlCommandGenerator.AddParameterString("description", lockGroup.Description, isKey: false);
+            sqlCommandGenerator.AddParameterInt32("lockGroupId", dbKey.Key1.KeyInt32, usedAsWhere: true);
+            sqlCommandGenerator.AddParameterString("name", lockGroup.Name, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("description", lockGroup.Description, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

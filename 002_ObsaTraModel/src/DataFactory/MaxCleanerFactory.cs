@@ -3,7 +3,6 @@ using ObsaTra.Model.Data;
 using System;
 using System.Data;
 using System.Data.SQLite;
-using ObsaTra.Tools;
 
 namespace ObsaTra.Model.DataFactory
 {

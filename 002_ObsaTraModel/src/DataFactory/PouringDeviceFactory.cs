@@ -20,10 +20,9 @@ namespace ObsaTra.Model.DataFactory
         protected override SmartProduct NewSmartProduct(short moduleNr, SQLiteDataReader sQLiteDataReader)
         {
             PouringDevice pouringDevice = new PouringDevice(moduleNr);
-            // The device is fetched from the reservoir of the device controller with loadData set,
-            // so reading a pouring device also loads its device and the device table must be
-            // readable first.
-            pouringDevice.SetDevice(DataLoaderFactory.Instance.GetDataLoader().GetDeviceCtl().GetReservoir().GetSmartProduct(new DBKey(moduleNr, GetInt32FieldValue(sQLiteDataReader, "DEVICEID")), loadData: true));
+            // The device is fetched from the reservoir of the device controller, so the devices
+            // must be loaded first.
+            pouringDevice.SetDevice(DataLoaderFactory.Instance.GetDataLoader().GetDeviceCtl().GetReservoir().GetSmartProduct(new DBKey(moduleNr, GetInt32FieldValue(sQLiteDataReader, "DEVICEID")), logError: true));
             pouringDevice.PauseMs = GetInt32FieldValue(sQLiteDataReader, "PAUSEMS");
             pouringDevice.StartDelayMs = GetInt32FieldValue(sQLiteDataReader, "STARTDELAYMS");
             pouringDevice.HeelCorrectionMs = GetInt32FieldValue(sQLiteDataReader, "HEELCORRECTIONMS");

@@ -33,11 +33,11 @@ public class PouringTransponderFactory : SmartFactory
         PouringTransponder pouringTransponder = (PouringTransponder)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetConnection(DbId.CONFIG_GLOBAL)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "PouringTransponders", existsKeyForWhere: false);
-            sqlCommandGenerator.AddParameterString("id", dbKey.Key1.KeyString, isKey: true);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "PouringTransponders", false);
+            sqlCommandGenerator.AddParameterString("id", dbKey.Key1.KeyString, usedAsWhere: true);
             // Dereferences DrinkArticle, so a transponder must have an article assigned before an
             // update.
-            sqlCommandGenerator.AddParameterInt32("articleId", pouringTransponder.DrinkArticle.Id, isKey: false);
+            sqlCommandGenerator.AddParameterInt32("articleId", pouringTransponder.DrinkArticle.Id, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

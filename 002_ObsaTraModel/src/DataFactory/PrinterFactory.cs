@@ -30,7 +30,7 @@ namespace ObsaTra.Model.DataFactory {
             using (var cmd = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr))) {
                 var printer = (Printer)smartProduct;
                 var columnGen = new SqlCommandGenerator(cmd, sqlTableName);
-                columnGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, isPrimaryKey:true); 
+                columnGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true); 
                 columnGen.AddParameterInt32("type", printer.Type); 
                 columnGen.AddParameterString("description", printer.Description);
                 // The interface columns are added by the same helper used for inserts, so the

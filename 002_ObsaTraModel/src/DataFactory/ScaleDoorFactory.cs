@@ -37,7 +37,7 @@ namespace ObsaTra.Model.DataFactory {
             var scaleDoor = (ScaleDoor)smartProduct;
             using (var cmd = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr))) {
                 var columnGen = new SqlCommandGenerator(cmd, sqlTableName);
-                columnGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, isPrimaryKey:true); 
+                columnGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true); 
                 columnGen.AddParameterString("description", scaleDoor.Description); 
                 // These calls dereference LockDisplayLock, so a door without a lock cannot be
                 // saved.

@@ -32,7 +32,7 @@ namespace ObsaTra.Model.DataFactory {
         /// </summary>
         private int UpdateData(DBKey dbKey, ScaleDoorSensor myScaleDoorSensor, SQLiteCommand command) {
             var cmdGen = new SqlCommandGenerator(command, sqlTableName);
-            cmdGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, isPrimaryKey:true);
+            cmdGen.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
             // CanNode must not be null here, since its Id is read directly.
             cmdGen.AddParameterInt32("canNodeId", myScaleDoorSensor.CanNode.Id);
             cmdGen.AddParameterInt32("number", myScaleDoorSensor.Number);

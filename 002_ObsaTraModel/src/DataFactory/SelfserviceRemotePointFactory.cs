@@ -45,11 +45,11 @@ public class SelfserviceRemotePointFactory : SmartFactory
         SelfserviceRemotePoint selfserviceRemotePoint = (SelfserviceRemotePoint)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetRemotePointConnection(smartProduct.ModuleNr)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "SelfserviceRemotePoints", existsKeyForWhere: false);
-            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, isKey: true);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "SelfserviceRemotePoints", false);
+            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
             // The enum is stored as its integer value, matching the cast in NewSmartProduct.
-            sqlCommandGenerator.AddParameterInt32("type", (int)selfserviceRemotePoint.ServiceType, isKey: false);
-            sqlCommandGenerator.AddParameterString("parameters", selfserviceRemotePoint.GetParameter(), isKey: false);
+            sqlCommandGenerator.AddParameterInt32("type", (int)selfserviceRemotePoint.ServiceType, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("parameters", selfserviceRemotePoint.GetParameter(), usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

@@ -37,12 +37,12 @@ public class SelfserviceRemotePointFactory_62 : SelfserviceRemotePointFactory
         SelfserviceRemotePoint selfserviceRemotePoint = (SelfserviceRemotePoint)smartProduct;
         using (SQLiteCommand value = new SQLiteCommand(GetRemotePointConnection(smartProduct.ModuleNr)))
         {
-            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "SelfserviceRemotePoints", existsKeyForWhere: false);
-            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, isKey: true);
-            sqlCommandGenerator.AddParameterInt32("type", (int)selfserviceRemotePoint.ServiceType, isKey: false);
-            sqlCommandGenerator.AddParameterString("parameters", selfserviceRemotePoint.GetParameter(), isKey: false);
+            SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(value, "SelfserviceRemotePoints", false);
+            sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
+            sqlCommandGenerator.AddParameterInt32("type", (int)selfserviceRemotePoint.ServiceType, usedAsWhere: false);
+            sqlCommandGenerator.AddParameterString("parameters", selfserviceRemotePoint.GetParameter(), usedAsWhere: false);
             // Description is written here in addition to the base columns.
-            sqlCommandGenerator.AddParameterString("description", selfserviceRemotePoint.Description, isKey: false);
+            sqlCommandGenerator.AddParameterString("description", selfserviceRemotePoint.Description, usedAsWhere: false);
             result = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
         }
         return result;

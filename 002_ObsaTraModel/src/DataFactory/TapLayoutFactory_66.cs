@@ -39,7 +39,7 @@ namespace ObsaTra.Model.DataFactory
             using (SQLiteCommand sQLiteCommand = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
                 SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(sQLiteCommand, sqlTableName);
-                sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, withWhereCondition: true);
+                sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
                 sqlCommandGenerator.AddParameterInt32("type", (int)tapLayout.Type);
                 // Linked sensors, valve, pool and mix article are stored by id; the helper is
                 // expected to write NULL when the link is absent.

@@ -62,7 +62,7 @@ namespace ObsaTra.Model.DataFactory
             using (SQLiteCommand sQLiteCommand = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
                 SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(sQLiteCommand, "TapPools");
-                sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, withWhereCondition: true);
+                sqlCommandGenerator.AddParameterInt32("id", dbKey.Key1.KeyInt32, usedAsWhere: true);
                 sqlCommandGenerator.AddParameterInt32("articleId", tapPool.DrinkArticle.Id);
                 sqlCommandGenerator.AddParameterInt32("lockType", (int)tapPool.LockDisplayLock.Type);
                 sqlCommandGenerator.AddParameterInt32("lockIndex", tapPool.LockDisplayLock.Index);

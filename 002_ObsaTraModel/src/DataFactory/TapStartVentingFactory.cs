@@ -1,5 +1,4 @@
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Util.Collections;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -1,4 +1,3 @@
-using ObsaTra.Model.Constants;
 using ObsaTra.Model.Data;
 using System.Data.SQLite;
 using System.Data;

@@ -1,10 +1,7 @@
 using System;
 using System.Data.Common;
 using System.Data.SQLite;
-using ObsaTra.Logging;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Data.Abstractions;
-using ObsaTra.Model.DataLayer.SyncOperation;
 
 namespace ObsaTra.Model.DataFactory
 {

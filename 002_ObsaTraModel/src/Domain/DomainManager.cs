@@ -10,7 +10,6 @@ namespace ObsaTra.Model.Domain
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using ObsaTra.Model.Strings.Ausgabetexte;
 
     #endregion
 

@@ -1,7 +1,6 @@
 using ObsaTra.DataManager;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Helper;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Components;
 using ObsaTra.Model;
@@ -454,8 +453,8 @@ namespace ObsaTra.Model.Domain
             // the target address are reused, missing ones are duplicated recursively. Failed
             // duplicates (null) are left out of the link list.
             List<Valve> duplicatedAuxValves = new();
-            List<AuxValve> auxValves = auxValveCtl.GetAuxiliaries(existingValve);
-            foreach (AuxValve auxValve in auxValves)
+            List<Valve> auxValves = auxValveCtl.GetAuxiliaries(existingValve);
+            foreach (Valve auxValve in auxValves)
             {
                 Valve? auxValveToDuplicate = auxValve;
                 // Aux-Ventile duplizieren.
@@ -693,7 +692,7 @@ namespace ObsaTra.Model.Domain
             {
                 return null;
             }
-            CanTempSensor newCanTempSensor = new CanTempSensor(targetModuleNr);
+            CanTempSensor newCanTempSensor = new CanTempSensor(targetModuleNr, int.MinValue);
             newCanTempSensor.Update(existingCanTempSensor, true);
             newCanTempSensor.ModuleNr = targetModuleNr;
             newCanTempSensor.Id = int.MinValue;
@@ -727,7 +726,7 @@ namespace ObsaTra.Model.Domain
             {
                 return null;
             }
-            CanSensor newCanSensor = new CanSensor(targetModuleNr);
+            CanSensor newCanSensor = new CanSensor(targetModuleNr, int.MinValue);
             newCanSensor.Update(existingCanSensor, true);
             newCanSensor.SetCanNode(canNodeOfTargetModul);
             newCanSensor.Number = existingCanSensor.Number;
@@ -775,7 +774,7 @@ namespace ObsaTra.Model.Domain
             }
             // The subscriber gets the source's data but no own CAN node; it points at the source
             // by module, bus and number.
-            CanSensor subscriberTemplate = new CanSensor(targetModuleNr);
+            CanSensor subscriberTemplate = new CanSensor(targetModuleNr, int.MinValue);
             subscriberTemplate.Update(source, false);
             subscriberTemplate.SubscribeTo(source.ModuleNr, source.BusId, source.Number);
             subscriberTemplate.SetWarnSignValve(GetModuleSignalingValve(targetModuleNr, source.WarnSignValve, taltanorMessageContainer));

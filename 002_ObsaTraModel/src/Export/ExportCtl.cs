@@ -39,7 +39,7 @@ namespace ObsaTra.Model.Export
             }
             catch (Exception exc)
             {
-                LogWriter.Instance.Log(MessageType.ERROR_, "Fehler bei SavePdfFile " + exc);
+                LogWriter.Instance.Log(MessageType.ERROR, "Fehler bei SavePdfFile " + exc);
                 return false;
             }
         }

@@ -184,7 +184,7 @@ namespace ObsaTra.Model.Export
                     if (string.IsNullOrEmpty(getrArt))
                     {
                         getrArt = seq.DisplayMember;
-                        getrMen = this.GetDataLoader().GetMixSequenceCtl().GetAmount(actKey, recipe, dedicatedArticles).ToString();
+                        getrMen = this.GetDataLoader().GetMixSequenceCtl().GetAmount(actKey, recipe, dedicatedArticles, actKey.Amount).ToString();
                     }
                     else
                     {
@@ -195,7 +195,7 @@ namespace ObsaTra.Model.Export
             }
             // The total comes from the recipe and dedicated articles, not from the key's own
             // amount.
-            getAmount = this.GetDataLoader().GetMixSequenceCtl().GetAmount(actKey, recipe, dedicatedArticles);
+            getAmount = this.GetDataLoader().GetMixSequenceCtl().GetAmount(actKey, recipe, dedicatedArticles, actKey.Amount);
             getPrice = actKey.GetPrice();
         }
 
@@ -239,7 +239,7 @@ namespace ObsaTra.Model.Export
                     {
                         switch(tapKey.StartStopBehaviour)
                         {
-                            case StartStopBehaviourEnum.EXTERNAL_ADVANCED:
+                            case StartStopBehaviourEnum.START_INSTANTLY_WITH_INFO:
                                 startStopKnz = "ZM+ST";
                                 break; 
                             case StartStopBehaviourEnum.START_INSTANTLY_STOP_PAUSE:

@@ -63,7 +63,7 @@ namespace ObsaTra.Model.Export
                 lockText, 
                 valveText,
                 sensorText,
-                Tools.Util.EnumTranslate(scaleDoor.Mode)
+                Util.EnumTranslate(scaleDoor.Mode)
             };
         }
     }

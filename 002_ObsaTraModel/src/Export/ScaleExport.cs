@@ -78,14 +78,14 @@ namespace ObsaTra.Model.Export
             {
                 keyText = key.DrinkArticle.Name;
                 plu = GetString(key.DrinkArticle.Plu);
-                price = Tools.Util.CentToCurrencyString(key.GetPrice(), true);
+                price = Util.CentToCurrencyString(key.GetPrice(), true);
             }
 
             string active = GetString(scale.Active != 0);
             return new string[]
             {
                nr,
-               Tools.Util.EnumTranslate(scale.Mode),
+               Util.EnumTranslate(scale.Mode),
                scale.Name, 
                doorText,
                lockText,

@@ -40,7 +40,7 @@ namespace ObsaTra.Model.Export
             string interfaceText = scanner.Interface.GetDescription();
             return new string[]
             {
-                Tools.Util.EnumTranslate(scanner.Type),
+                Util.EnumTranslate(scanner.Type),
                 scanner.Description, interfaceText
             };
         }

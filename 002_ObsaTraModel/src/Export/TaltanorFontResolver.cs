@@ -12,7 +12,7 @@ namespace ObsaTra.Model.Export
    /// Stellt dem PDF-Export die eingebetteten Schriften Liberation Sans
    /// (Regular, Bold) und Liberation Serif (Regular) bereit.
    /// </summary>
-   public sealed class TaltanorFontResolver : IFontResolver, IFontResolverMarker
+   public sealed class TaltanorFontResolver : IFontResolver, IFontResolverMarker, PdfSharpCore.Fonts.IFontResolver
       {
       // Sorgt für einmaliges Registrieren.
       static readonly object SyncRoot = new object();
@@ -44,7 +44,11 @@ namespace ObsaTra.Model.Export
                {
                return;
                }
-            GlobalFontSettings.FontResolver = new TaltanorFontResolver();
+            var resolver = new TaltanorFontResolver();
+            GlobalFontSettings.FontResolver = resolver;
+            // The MigraDoc tables (MigraDocExportRenderer) are rendered by PdfSharpCore, which has
+            // its own font settings.
+            PdfSharpCore.Fonts.GlobalFontSettings.FontResolver = resolver;
             _registered = true;
             }
          }
@@ -88,6 +92,14 @@ namespace ObsaTra.Model.Export
                }
             return cached;
             }
+         }
+
+      string PdfSharpCore.Fonts.IFontResolver.DefaultFontName => SansFamily;
+
+      PdfSharpCore.Fonts.FontResolverInfo PdfSharpCore.Fonts.IFontResolver.ResolveTypeface(string familyName, bool isBold, bool isItalic)
+         {
+         FontResolverInfo info = ResolveTypeface(familyName, isBold, isItalic);
+         return new PdfSharpCore.Fonts.FontResolverInfo(info.FaceName, info.MustSimulateBold, info.MustSimulateItalic);
          }
 
       static bool IsSansFamily(string family)

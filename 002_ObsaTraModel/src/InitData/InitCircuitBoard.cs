@@ -159,7 +159,7 @@ namespace ObsaTra.Model.InitData
                         break;
                     default:
                         // Kinds without an explicit entry fall back to the enum's translated name.
-                        description = circuitBoard.CircuitBoardEnum.EnumTranslate();
+                        description = Util.EnumTranslate(circuitBoard.CircuitBoardEnum);
                         break;
                 }
             }

@@ -16,7 +16,7 @@ namespace ObsaTra.Model.InitData
                 return typeof(EmailAccount);
             }
         }
-        internal override void FirstInit(Data.SmartProduct smartProduct)
+        internal override void FirstInit(SmartProduct smartProduct)
         {
             (smartProduct as EmailAccount).Port = 25;
             (smartProduct as EmailAccount).Auth = "plan";

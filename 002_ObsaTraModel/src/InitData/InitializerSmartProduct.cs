@@ -1,7 +1,6 @@
 using ObsaTra.Model.Components;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Modules;
 using System.Reflection.Metadata;
 using ObsaTra.DataManager;
 

@@ -190,7 +190,7 @@ namespace ObsaTra.Model.InitData
             {
                 // If no board has a free number the loop ends with the last board's node set and
                 // Number 0.
-                foreach (CircuitBoard circuitBoard in CircuitBoardCtl.GetDomainValveCircuitBoards())
+                foreach (CircuitBoard circuitBoard in CircuitBoardCtl.GetDomainValveCircuitBoards(valve))
                 {
                     valve.SetCanNode(circuitBoard.CanNode);
                     valve.Number = GetNumberAvailable(circuitBoard.GetValveCanNodeNumbersAvailable(valve), 1);
@@ -205,7 +205,7 @@ namespace ObsaTra.Model.InitData
                 valve.Number = GetNumberAvailable(circuitBoardNew.GetValveCanNodeNumbersAvailable(valve), valve.Number + 1);
                 if (valve.Number == 0)
                 {
-                   foreach (CircuitBoard circuitBoard in CircuitBoardCtl.GetDomainValveCircuitBoards())
+                   foreach (CircuitBoard circuitBoard in CircuitBoardCtl.GetDomainValveCircuitBoards(valve))
                     {
                         circuitBoardNew = circuitBoard;
                         valve.SetCanNode(circuitBoardNew.CanNode);

@@ -1,4 +1,3 @@
-using ObsaTra.Model.DBIntegrity;
 
 namespace ObsaTra.Model.Mux
 {

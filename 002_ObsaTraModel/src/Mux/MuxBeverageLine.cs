@@ -1,5 +1,4 @@
 using ObsaTra.Model.Data;
-using ObsaTra.Model.DBIntegrity;
 
 namespace ObsaTra.Model.Mux
 {
@@ -13,7 +12,7 @@ namespace ObsaTra.Model.Mux
         {
             switch (targetType)
             {
-                case TapLayoutTypeEnum.POOL_KEY:
+                case TapLayoutTypeEnum.TAP_POOL:
                     return fcCurrentLayout == null;
                 case TapLayoutTypeEnum.MIX_MAIN_INGEDIENT:
                 case TapLayoutTypeEnum.MIX_ADDITION_DOSED:
@@ -35,7 +34,7 @@ namespace ObsaTra.Model.Mux
         {
             switch (tapLayoutType)
             {
-                case TapLayoutTypeEnum.POOL_KEY:
+                case TapLayoutTypeEnum.TAP_POOL:
                     return hasFlowCounter ? ValveTypeEnum.STOP : ValveTypeEnum.CALL;
                 case TapLayoutTypeEnum.MIX_MAIN_INGEDIENT:
                 case TapLayoutTypeEnum.MIX_ADDITION_DOSED:
@@ -49,7 +48,7 @@ namespace ObsaTra.Model.Mux
 
         internal static bool IsValveGroupValid(TapLayoutTypeEnum tapLayoutType, bool hasValve)
         {
-            return tapLayoutType != TapLayoutTypeEnum.POOL_KEY && hasValve;
+            return tapLayoutType != TapLayoutTypeEnum.TAP_POOL && hasValve;
         }
 
         internal static bool IsTapPoolValid(TapLayoutTypeEnum tapLayoutType)

@@ -170,7 +170,7 @@ namespace ObsaTra.Model.Mux
             // Only these four board types let the user change their bus termination.
             return circuitBoardEnum == CircuitBoardEnum.HOLZFASS
                 || circuitBoardEnum == CircuitBoardEnum.DISPLAY_MODULE
-                || circuitBoardEnum == CircuitBoardEnum.MULTI_MODULE_ANY
+                || circuitBoardEnum == CircuitBoardEnum.MULTI_MODULE_FALBACK
                 || circuitBoardEnum == CircuitBoardEnum.VALVE_MODULE_6;
         }
 

@@ -24,10 +24,10 @@ namespace ObsaTra.Model.Mux
     {
       switch (type)
       {
-        case EmptyIndicatorType.EMPTY_INDICATOR:
+        case EmptyIndicatorType.STANDARD:
           return true;
-        case EmptyIndicatorType.FLOW_SENSOR:
-        case EmptyIndicatorType.SCALE:
+        case EmptyIndicatorType.FWLINE:
+        case EmptyIndicatorType.INPUT:
           return false;
         default:
           // New indicator types throw until they are classified here.

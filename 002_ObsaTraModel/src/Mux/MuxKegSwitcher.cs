@@ -55,7 +55,7 @@ namespace ObsaTra.Model.Mux
             if (!hasPressureSensorOnRequiredNumber)
             {
                 issues.Add(hasPressureSensorOnOtherNumber
-                    ? KegSwitcherSetupIssue.PressureSensorOnWrongNumber
+                    ? KegSwitcherSetupIssue.PressureSensorWrongNumber
                     : KegSwitcherSetupIssue.PressureSensorMissing);
             }
 

@@ -11,7 +11,7 @@ namespace ObsaTra.Model.Mux
         internal static bool IsMainLock(LockTypeEnum type, int index)
         {
             // Other indices of the main group type are not main locks.
-            return type == LockTypeEnum.MAIN_GROUP && index == 0;
+            return type == LockTypeEnum.LOCK_TYPE_ONBOARD && index == 0;
         }
     }
 }

@@ -31,7 +31,7 @@ internal static class MuxTaltanorModule
 	}
 
 	/// <summary>
-	/// Liefert den Bild-Namen aus <c>TaltanorCompositeNetworkState</c> + Modulnummer: ONLINE -> "A05",
+	/// Liefert den Bild-Namen aus <c>TaltanorCompositeNetworkState</c> + Modulnummer: ALONE -> "A05",
 	/// SLAVE -> "S05", sonst "_05".
 	/// </summary>
 	internal static string GetModuleNrImageName(TaltanorCompositeNetworkState networkState, int moduleNr)
@@ -41,12 +41,12 @@ internal static class MuxTaltanorModule
 		string num = moduleNr.ToString("D2");
 		switch (networkState)
 		{
-			case TaltanorCompositeNetworkState.ONLINE:
+			case TaltanorCompositeNetworkState.ALONE:
 				return "A" + num;
 			case TaltanorCompositeNetworkState.SLAVE:
 				return "S" + num;
 			default:
-				// Every state other than ONLINE and SLAVE, including offline ones, shares the
+				// Every state other than ALONE and SLAVE, including offline ones, shares the
 				// underscore prefix.
 				return "_" + num;
 		}

@@ -107,17 +107,17 @@ namespace ObsaTra.Model.Mux
         /// </summary>
         internal static string GetDefaultRendererName(UltraLightPageEnum ultraLightPageEnum, bool ssa21)
         {
-            // Pages 0 to 3 default to "2T". Pages 4 and 5 default to "IH" only with ssa21 and to
+            // Pages 0 to 3 (credit and pool pages) default to "2T". Pages 4 and 5 (key pages) default to "IH" only with ssa21 and to
             // "3T" otherwise. Every other page defaults to "3T".
             switch (ultraLightPageEnum)
             {
-                case UltraLightPageEnum.PAGE_0:
-                case UltraLightPageEnum.PAGE_1:
-                case UltraLightPageEnum.PAGE_2:
-                case UltraLightPageEnum.PAGE_3:
+                case UltraLightPageEnum.KREDIT:
+                case UltraLightPageEnum.POOL:
+                case UltraLightPageEnum.POOL_EXPLECITE:
+                case UltraLightPageEnum.POOL_ADDITIONAL:
                     return "2T";
-                case UltraLightPageEnum.PAGE_4:
-                case UltraLightPageEnum.PAGE_5:
+                case UltraLightPageEnum.KEY:
+                case UltraLightPageEnum.KEY_EXPLECITE:
                     return ssa21 ? "IH" : "3T";
                 default:
                     return "3T";
@@ -139,10 +139,10 @@ namespace ObsaTra.Model.Mux
             switch (ultraLightPageEnum)
             {
                 // Each call returns a fresh list, so callers may change it without side effects.
-                case UltraLightPageEnum.PAGE_0:
+                case UltraLightPageEnum.KREDIT:
                     return new List<string> { "2T", "3T" };
-                case UltraLightPageEnum.PAGE_1:
-                case UltraLightPageEnum.PAGE_2:
+                case UltraLightPageEnum.POOL:
+                case UltraLightPageEnum.POOL_EXPLECITE:
                     return new List<string> { "2T", "I2", "IH" };
                 default:
                     return null;

@@ -22,9 +22,9 @@ namespace ObsaTra.Model.Mux
                 return UploadGate.Blocked;
             }
 
-            // A minor error can be confirmed only from SERVICE_MODE upward; this relies on the
+            // A minor error can be confirmed only from TECHNICIAN upward; this relies on the
             // enum values rising with privilege.
-            if (loginLevel >= TaltanorUserLevel.SERVICE_MODE)
+            if (loginLevel >= TaltanorUserLevel.TECHNICIAN)
             {
                 return UploadGate.AllowedWithConfirm;
             }

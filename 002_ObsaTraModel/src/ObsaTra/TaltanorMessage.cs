@@ -752,7 +752,7 @@ namespace ObsaTra
         /// <summary>
         /// Fügt einen Eintrag dem Log hinzu. 
         /// </summary>
-        internal void LogErrorAndSolution(MessageType logMessageType, string logMessage, string sqlString, string sqlConnection)
+        internal void LogErrorAndSolution(MessageType logMessageType, string logMessage, string sqlString = "", string sqlConnection = "")
         {
             // Unlike LogMessage, this method does not check whether Start was called. Before Start
             // the path is null, the write throws, and the catch swallows the error.

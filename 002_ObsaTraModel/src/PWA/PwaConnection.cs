@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using ObsaTra.Model.Tools;
 
 namespace ObsaTra.Model.PWA

@@ -32,7 +32,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public AdditionalValidArticle? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

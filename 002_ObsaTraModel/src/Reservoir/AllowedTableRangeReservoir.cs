@@ -53,7 +53,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public AllowedTableRange? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

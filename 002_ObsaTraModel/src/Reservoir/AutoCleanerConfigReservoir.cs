@@ -31,7 +31,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public AutoCleanerConfig? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

@@ -31,7 +31,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public AuxValve? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

@@ -47,7 +47,7 @@ namespace ObsaTra.Model.Reservoir
 		public Data.CanDisplay GetSmartProduct(DBKey dBKey, bool logError = true)
 		{
 			// An empty key returns null without logging, so only real misses reach the error log.
-			if(dBKey.IsNullOrEmpty())
+			if(DBUtilities.IsNullOrEmpty(dBKey))
 			{ 
 				return null;
 			}
@@ -62,10 +62,10 @@ namespace ObsaTra.Model.Reservoir
 			// traced.
 			if(logError)
 			{
-				LogWriter.Instance.Log(LogWriter.MessageType.ERROR, "CanDisplay mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
+				LogWriter.Instance.Log(MessageType.ERROR, "CanDisplay mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
 				var stackTrace = new System.Diagnostics.StackTrace();
 
-                LogWriter.Instance.Log(LogWriter.MessageType.ERROR, stackTrace.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, stackTrace.ToString());
             }
 			return null;
 		}

@@ -73,10 +73,10 @@ namespace ObsaTra.Model.Reservoir
 			}
 			if (logError)
 			{
-				LogWriter.Instance.Log(LogWriter.MessageType.ERROR, "CanNode mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
+				LogWriter.Instance.Log(MessageType.ERROR, "CanNode mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
                 var stackTrace = new System.Diagnostics.StackTrace();
 
-                LogWriter.Instance.Log(LogWriter.MessageType.ERROR, stackTrace.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, stackTrace.ToString());
             }
 			return null;
 		}

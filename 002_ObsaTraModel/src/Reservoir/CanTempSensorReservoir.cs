@@ -27,7 +27,7 @@ namespace ObsaTra.Model.Reservoir
 		/// </summary>
 		public Data.CanTempSensor GetSmartProduct(DBKey dBKey, bool logError = true)
 		{
-			if(dBKey.IsNullOrEmpty())
+			if(DBUtilities.IsNullOrEmpty(dBKey))
 			{ 
 				return null;
 			}
@@ -40,10 +40,10 @@ namespace ObsaTra.Model.Reservoir
 			}
 			if(logError)
 			{
-				LogWriter.Instance.Log(LogWriter.MessageType.ERROR, "CanTempSensor mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
+				LogWriter.Instance.Log(MessageType.ERROR, "CanTempSensor mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
 				var stackTrace = new System.Diagnostics.StackTrace();
 
-                LogWriter.Instance.Log(LogWriter.MessageType.ERROR, stackTrace.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, stackTrace.ToString());
             }
 			return null;
 		}

@@ -23,7 +23,7 @@ namespace ObsaTra.Model.Reservoir
 		}
 		public CircuitBoard GetSmartProduct(DBKey dBKey, bool logError = true)
 		{
-			if(dBKey.IsNullOrEmpty())
+			if(DBUtilities.IsNullOrEmpty(dBKey))
 			{ 
 				return null;
 			}
@@ -36,10 +36,10 @@ namespace ObsaTra.Model.Reservoir
 			}
 			if(logError)
 			{
-				LogWriter.Instance.Log(LogWriter.MessageType.ERROR, "CircuitBoard mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
+				LogWriter.Instance.Log(MessageType.ERROR, "CircuitBoard mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
 				var stackTrace = new System.Diagnostics.StackTrace();
 
-                LogWriter.Instance.Log(LogWriter.MessageType.ERROR, stackTrace.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, stackTrace.ToString());
             }
 			return null;
 		}
@@ -85,7 +85,7 @@ namespace ObsaTra.Model.Reservoir
                     if (circuitBoard.CanNode.Type != smartProduct_Converted.CanNode.Type)
                     {
                         // wichtig beim Einloggen wenn CircuitBoard vom Typ IO ist aber im Schlüssel auf MainController steht
-                        LogWriter.Instance.Log(LogWriter.MessageType.ERROR_SERIOUS, "CircuitBoard: CanNode.Type wird geändert --> KW Prüfen");
+                        LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "CircuitBoard: CanNode.Type wird geändert --> KW Prüfen");
                         circuitBoard.SetCanNodeType(smartProduct_Converted.CanNode.Type);
 					}
                 }

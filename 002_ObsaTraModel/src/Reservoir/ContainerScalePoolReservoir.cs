@@ -23,7 +23,7 @@ namespace ObsaTra.Model.Reservoir
 		}
 		public Data.ContainerScalePool GetSmartProduct(DBKey dBKey, bool logError = true)
 		{
-			if(dBKey.IsNullOrEmpty())
+			if(DBUtilities.IsNullOrEmpty(dBKey))
 			{ 
 				return null;
 			}
@@ -36,10 +36,10 @@ namespace ObsaTra.Model.Reservoir
 			}
 			if(logError)
 			{
-				LogWriter.Instance.Log(LogWriter.MessageType.ERROR, "ContainerScalePool mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
+				LogWriter.Instance.Log(MessageType.ERROR, "ContainerScalePool mit dem Key " + dBKey + " konnte nicht eingelesen werden!");
 				var stackTrace = new System.Diagnostics.StackTrace();
 
-                LogWriter.Instance.Log(LogWriter.MessageType.ERROR, stackTrace.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, stackTrace.ToString());
             }
 			return null;
 		}

@@ -55,7 +55,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public Location? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

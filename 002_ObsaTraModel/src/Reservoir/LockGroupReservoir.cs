@@ -57,7 +57,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public LockGroup? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

@@ -1,9 +1,5 @@
 using Newtonsoft.Json;
-using ObsaTra.DataManager.ObsaTraMySql;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Data.DispencerData;
-using ObsaTra.Model.Data.Network;
-using ObsaTra.Model.Data.Pump;
 using ObsaTra.Model.Template;
 using System;
 using System.Collections.Generic;

@@ -56,7 +56,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public PouringTransponder? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

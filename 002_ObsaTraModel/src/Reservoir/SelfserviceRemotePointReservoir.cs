@@ -34,7 +34,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public SelfserviceRemotePoint? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

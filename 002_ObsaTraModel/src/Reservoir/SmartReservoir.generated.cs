@@ -566,10 +566,10 @@ public class ScaleDoorSensorReservoir : SmartReservoir
         Data.ScaleDoorSensor product = GetSmartProduct(dbKey);
         Data.ScaleDoorSensor newProduct = smartProduct as Data.ScaleDoorSensor;
 
-        // Only here and in the scale reservoir is the generic copy called with fullUpdate: true.
+        // Only here and in the scale reservoir is the generic copy called with incCanNode: true.
         // Every other reservoir relies on the default, so switching this flag changes what gets
         // copied for sensors alone.
-        product.Update(newProduct, fullUpdate: true);
+        product.Update(newProduct, incCanNode: true);
 
         // The CanNode reference is taken over here. GetScaleDoorSensorByModulAndBus depends on it
         // to match a sensor at all.
@@ -704,7 +704,7 @@ public class ScaleReservoir : SmartReservoir
         // Scales also take the full update. The pool and door references are then set again
         // explicitly below, so they match the new settings even if the generic copy leaves
         // references alone.
-        product.Update(newProduct, fullUpdate: true);
+        product.Update(newProduct, incCanNode: true);
 
         product.SetContainerScalePool(newProduct.ContainerScalePool);
         product.SetScaleDoor(newProduct.ScaleDoor);

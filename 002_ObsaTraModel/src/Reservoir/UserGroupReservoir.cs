@@ -58,7 +58,7 @@ namespace ObsaTra.Model.Reservoir
         /// </summary>
         public UserGroup? GetSmartProduct(DBKey dBKey, bool logError = true)
         {
-            if (dBKey.IsNullOrEmpty())
+            if (DBUtilities.IsNullOrEmpty(dBKey))
             {
                 return null;
             }

@@ -1,9 +1,7 @@
 using ExcelDataReader;
 using Newtonsoft.Json;
 using ObsaTra.DataManager;
-using ObsaTra.JsonConverter;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Data.DispencerData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using ObsaTra;
-using ObsaTra.Language;
 
 namespace ObsaTra.Model.Tools
 {

@@ -1,3 +1,4 @@
+using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;
@@ -60,8 +61,8 @@ class AutoCleanerConfigValidator : TaltanorValidator
             taltanorMessageContainer.Add(MessageType.WARNING, smartProduct.GetTechnicalDescription(), Ausgabetexte.FlowCounterDifferentCanBus);
         }
 
-        // Only a central tank is limited by the container volume; other lye types skip this check.
-        if (autoCleanerConfig.LyeType == LyeTypeEnum.CENTRAL_TANK && autoCleanerConfig.SupplyAmountMl > autoCleanerConfig.LyeContainerVolumeMl)
+        // Only a lye tank is limited by the container volume; other lye types skip this check.
+        if (autoCleanerConfig.LyeType == LyeTypeEnum.MANUAL_LYE_TANK && autoCleanerConfig.SupplyAmountMl > autoCleanerConfig.LyeContainerVolumeMl)
         {
             taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(),
                 Ausgabetexte.SupplyAmountExceedsLyeContainer, "lblSupplyAmountMl");

@@ -1,3 +1,4 @@
+using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;

@@ -1,3 +1,4 @@
+using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 
 namespace ObsaTra.Model.Validater

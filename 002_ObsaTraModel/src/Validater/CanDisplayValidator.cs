@@ -1,4 +1,5 @@
 using ObsaTra.Model.Components;
+using ObsaTra.Model.Data;
 
 namespace ObsaTra.Model.Validater;
 

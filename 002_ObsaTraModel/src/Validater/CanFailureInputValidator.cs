@@ -1,3 +1,5 @@
+using ObsaTra.DataManager;
+using ObsaTra.Model.Data;
 namespace ObsaTra.Model.Validater
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using ObsaTra.Model.Data;
 namespace ObsaTra.Model.Validater
 {
     /// <summary>

@@ -151,19 +151,19 @@ namespace ObsaTra.Model.Validater
             var messageTypes = new[] { MessageType.ERROR_SERIOUS, MessageType.ERROR };
             // The error text before and after each article is compared, so only ERROR_SERIOUS and
             // ERROR count; warnings and infos do not change the result.
-            string before = taltanorMessageContainer.GetMessageString(messageTypes);
+            string before = taltanorMessageContainer.GetMessageString(messageTypes, false, int.MaxValue);
 
             foreach (Data.DrinkArticle drinkArticle in drinkArticles)
             {
                 Validate(drinkArticle, taltanorMessageContainer, context);
 
-                if (before.Equals(taltanorMessageContainer.GetMessageString(messageTypes)))
+                if (before.Equals(taltanorMessageContainer.GetMessageString(messageTypes, false, int.MaxValue)))
                 {
                     invalids.Add(drinkArticle);
                 }
                 else
                 {
-                    before = taltanorMessageContainer.GetMessageString(messageTypes);
+                    before = taltanorMessageContainer.GetMessageString(messageTypes, false, int.MaxValue);
                 }
             }
 

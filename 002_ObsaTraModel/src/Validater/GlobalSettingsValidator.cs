@@ -68,19 +68,19 @@ namespace ObsaTra.Model.Validater
             }
             else
             {
-                // These are separate ifs, not else branches, so NONE runs all three groups in
+                // These are separate ifs, not else branches, so UNKNOWN (no filter) runs all three groups in
                 // turn.
-                if (FilterFormConnectorEnum == FormConnectorEnum.NONE ||
+                if (FilterFormConnectorEnum == FormConnectorEnum.UNKNOWN ||
                     FilterFormConnectorEnum == FormConnectorEnum.TIME_LIMITS)
                 {
                     ValidateTimeLimits(globalSettings, taltanorMessageContainer);
                 }
-                if (FilterFormConnectorEnum == FormConnectorEnum.NONE ||
+                if (FilterFormConnectorEnum == FormConnectorEnum.UNKNOWN ||
                 FilterFormConnectorEnum == FormConnectorEnum.ACCOUNTING_PERIODS)
                 {
                     ValidateAccountingPeriods(globalSettings, taltanorMessageContainer);
                 }
-                if (FilterFormConnectorEnum == FormConnectorEnum.NONE ||
+                if (FilterFormConnectorEnum == FormConnectorEnum.UNKNOWN ||
                 FilterFormConnectorEnum == FormConnectorEnum.USER_SETTINGS)
                 {
                     ValidateUserSettings(globalSettings, taltanorMessageContainer);

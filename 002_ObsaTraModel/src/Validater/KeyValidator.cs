@@ -65,9 +65,8 @@ namespace ObsaTra.Model.Validater
             }
             List<MixSequence> mixSequence = GetDataLoader().GetMixSequenceCtl().GetMixSequence(key);
             List<DedicatedArticle> dedicatedArticles = GetDataLoader().GetDedicatedArticleCtl().GetDedicatedArticles(key);
-            // useCache false reads the tap key fresh, so the check sees the stored state rather
-            // than a cached copy.
-            TapKey tapKey = GetDataLoader().GetTapKeyCtl().GetReservoir().GetSmartProduct(key.DBKey, useCache: false);
+            // A miss is not logged: only tap keys have a tap key record.
+            TapKey tapKey = GetDataLoader().GetTapKeyCtl().GetReservoir().GetSmartProduct(key.DBKey, false);
             Validate(smartProduct as Key, taltanorMessageContainer, mixSequence, dedicatedArticles, null, tapKey);
         }
 
@@ -204,7 +203,7 @@ namespace ObsaTra.Model.Validater
             if (DataLoaderFactory.Instance.IsActiveModule(key.ModuleNr) && MuxKey.NeedsAmound(key.Type))
             {
                 MixRecipe mixRecipe = new(mixSequences);
-                taltanorMessageContainer.Add(mixRecipe.TaltanorMsgContainer, withBtnRules: true);
+                taltanorMessageContainer.Add(mixRecipe.TaltanorMsgContainer, true);
                 if (GetDataLoader().GetMixSequenceCtl().GetAmount(key, mixRecipe, dedicateArts, key.Amount) == 0)
                 {
                     taltanorMessageContainer.Add(MessageType.ERROR, key.GetTechnicalDescription(), Ausgabetexte.NoAmount);

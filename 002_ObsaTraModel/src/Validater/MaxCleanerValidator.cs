@@ -2,7 +2,6 @@ using System;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
-using ObsaTra.Tools;
 using ObsaTra.DataManager;
 namespace ObsaTra.Model.Validater
 {

@@ -64,7 +64,7 @@ namespace ObsaTra.Model.Validater
 
             // A time zone is required only when cloud synchronisation is used. The message is tied
             // to the field lblTimeZone.
-            if (string.IsNullOrEmpty(module.Timezone) && GetDataLoader().GetGlobalSettingsCtl().GetGetGlobalSettings(true).CloudSynchronisation != CloudSynchronisationEnum.NOT_USED)
+            if (string.IsNullOrEmpty(module.Timezone) && GetDataLoader().GetGlobalSettingsCtl().GetGetGlobalSettings(true).CloudSynchronisation != CloudSynchronisationEnum.CLOUD_SYNC_MODE_OFF)
             {
                 taltanorMessageContainer.Add(MessageType.ERROR, "", "Für die Cloud-Synchronisation ist die Auswahl einer Zeitzone notwendig", "lblTimeZone");
             }

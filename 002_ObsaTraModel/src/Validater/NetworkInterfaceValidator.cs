@@ -34,7 +34,7 @@ namespace ObsaTra.Model.Validater
 
             CashCtl casheCtl = GetDataLoader().GetCasheCtl();
             // An IP of 0 means none is set and is not checked.
-            if (networkInterface.Ip != 0L && !Util.IsValidIp(networkInterface.Ip))
+            if (networkInterface.Ip != 0L && !Util.IsValidIp(networkInterface.Ip, false))
             {
                 container.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(), Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.IpAdresse));
             }
@@ -76,7 +76,7 @@ namespace ObsaTra.Model.Validater
                 return;
             }
 
-            if (networkInterface.Ip != 0L && !Util.IsValidIp(networkInterface.Ip))
+            if (networkInterface.Ip != 0L && !Util.IsValidIp(networkInterface.Ip, false))
             {
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(), Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.IpAdresse));
             }

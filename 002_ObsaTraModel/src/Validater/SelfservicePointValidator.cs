@@ -1,4 +1,3 @@
-using ObsaTra.Model.Utils;
 
 namespace ObsaTra.Model.Validater
 {

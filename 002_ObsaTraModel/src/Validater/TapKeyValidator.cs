@@ -38,9 +38,9 @@ namespace ObsaTra.Model.Validater
                     taltanorMessageContainer.Add(MessageType.WARNING, smartProduct.GetTechnicalDescription(), "Taste und Starttaste der Taste sollten auf dem gleichen Modul liegen");
                 }
             }
-            // Only TAP keys with automode on are checked. START_IMMEDIATELY and EXTERNAL behaviour
+            // Only TAP keys with automode on are checked. INTERNAL and EXTERNAL behaviour
             // are allowed without the warning.
-            if ((tapKey.Key.Type == KeyTypeEnum.TAP) && tapKey.Key.AutomodeOn && (tapKey.StartStopBehaviour != StartStopBehaviourEnum.START_IMMEDIATELY) && (tapKey.StartStopBehaviour != StartStopBehaviourEnum.EXTERNAL))
+            if ((tapKey.Key.Type == KeyTypeEnum.TAP) && tapKey.Key.AutomodeOn && (tapKey.StartStopBehaviour != StartStopBehaviourEnum.INTERNAL) && (tapKey.StartStopBehaviour != StartStopBehaviourEnum.EXTERNAL))
             {
                 taltanorMessageContainer.Add(MessageType.WARNING, smartProduct.GetTechnicalDescription(), "Kreditautostart sollte inaktiv sein, wenn für das Start/Stop-Verhalten Sofortstart eingestellt ist.");
             }

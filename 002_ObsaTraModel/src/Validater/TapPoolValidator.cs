@@ -98,7 +98,7 @@ namespace ObsaTra.Model.Validater
                 taltanorMessageContainer.Add(MessageType.INFO, smartProduct.GetTechnicalDescription(),
                     Ausgabetexte.NoValidFlowCounterForTapPool);
             // Flow counters without any valve are only allowed in SINGLE mode.
-            if (num2 != 0 && num3 == 0 && tapPool.Mode != TapPoolModeEnum.SINGLE)
+            if (num2 != 0 && num3 == 0 && tapPool.Mode != TapPoolModeEnum.SINGLE_QUANTITY)
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(),
                     Ausgabetexte.NoValidFlowCounterMode);
             if (num2 > 1 && num3 != 0)
@@ -147,10 +147,10 @@ namespace ObsaTra.Model.Validater
                 taltanorMessageContainer.Add(MessageType.INFO,
                     $"Für den Zapfpool {tapPool.DisplayMember} ist Sicherheitsstop ausgeschaltet.");
             
-            // Reported as FATAL; the text checks above already reported the same missing article
-            // as an error.
+            // Reported as a serious error; the text checks above already reported the same missing
+            // article as an error.
             if (tapPool.DrinkArticle == null)
-                taltanorMessageContainer.Add(MessageType.FATAL, $"Der Artikel für den TapPool existiert nicht! {tapPool}");
+                taltanorMessageContainer.Add(MessageType.ERROR_SERIOUS, $"Der Artikel für den TapPool existiert nicht! {tapPool}");
             if (tapPool.BillableKey != null)
             {
                 // Skipped for a missing article too, since the null-conditional yields null, not

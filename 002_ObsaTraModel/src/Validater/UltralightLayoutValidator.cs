@@ -28,7 +28,7 @@ namespace ObsaTra.Model.Validater
 
             UltraLightLayout layout = ultraLightCtl.CreateLayout(moduleNr);
             // Each overlapping page adds its own error; pages are checked independently.
-            UltraLightPageList pageList = layout.GetPages(true);
+            List<UltraLightPage> pageList = layout.GetPages(true);
             foreach (UltraLightPage page in pageList)
             {
                 //OBSATRA-12863: Bei der Validierung einer ganzen Liste die Modulnummer nochmal reinreichen

@@ -243,7 +243,7 @@ namespace ObsaTra.Model.Validater
             taltanorMessageContainer.Add(ValidateDoubleRangeValue("Valve.FlowTimePerLiterMs", Util.MilliToBaseUnit(valve.FlowTimePerLiterMs)));
             if (valve.AutomaticReverse != null)
             {
-                RangeValue rangeValue = new RangeValue(SysParams.GetRange<Range>("AutomaticReverse"), (int)valve.AutomaticReverse, -1);
+                RangeValue rangeValue = new RangeValue(SysParams.GetRange<Range>("AutomaticReverse"), valve.AutomaticReverse.Value, -1);
                 rangeValue.Validate(taltanorMessageContainer, MessageType.ERROR);
             }
             ValidateDomainDuplicates(valve, taltanorMessageContainer);

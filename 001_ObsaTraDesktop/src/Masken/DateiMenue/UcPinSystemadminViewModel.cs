@@ -4,7 +4,6 @@ using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Qry;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -16,7 +15,7 @@ namespace ObsaTra.Desktop.Masken.DateiMenue
 
         public override string PopupKopfText => V2Texte.MK_AdminPin;
 
-        public override (int w, int h) PopupGroesse => new(468, 127);
+        public override (int Breite, int Hoehe) PopupGroesse => new(468, 127);
 
         public override bool PopupAbbrechenSichtbar => false;
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Communication.Netzwerk;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
 

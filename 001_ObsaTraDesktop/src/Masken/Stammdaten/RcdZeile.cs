@@ -1,6 +1,5 @@
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Communication.Netzwerk;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
 

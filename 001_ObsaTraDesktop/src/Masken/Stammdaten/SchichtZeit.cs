@@ -6,9 +6,7 @@ using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System;
-using ObsaTra.Datenbank;
 using System.Linq;
-using Zuordnung = ObsaTra.Model.Zuordnung;
 using Avalonia.Platform.Storage;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten;

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten
 {

@@ -11,7 +11,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Svg.Skia;
 using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Desktop.Stammdaten;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;

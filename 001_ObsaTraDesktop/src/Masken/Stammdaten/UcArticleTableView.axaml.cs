@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia;
 using Avalonia.Markup.Xaml;
 using ObsaTra.Desktop.Masken;
-using ObsaTra.Desktop.Masken.Personen;
 using System;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten

@@ -11,7 +11,7 @@ public partial class UcBillingSettingsView : MaskeView
     private static IDataTemplate NummerZellenVorlage() =>
         new FuncDataTemplate<object>((_, _) => new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Nummer"),
+            [!TextBlock.TextProperty] = new Binding("Marker"),
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center
         });
@@ -19,7 +19,7 @@ public partial class UcBillingSettingsView : MaskeView
     private static IDataTemplate BezeichnungZellenVorlage() =>
         new FuncDataTemplate<object>((_, _) => new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Bezeichnung"),
+            [!TextBlock.TextProperty] = new Binding("Zeit"),
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(3, 0, 3, 0)
         });
@@ -27,7 +27,7 @@ public partial class UcBillingSettingsView : MaskeView
     private static IDataTemplate BezeichnungBearbeitenVorlage() =>
         new FuncDataTemplate<object>((_, _) => new TextBox
         {
-            [!TextBox.TextProperty] = new Binding("Bezeichnung") { UpdateSourceTrigger = UpdateSourceTrigger.LostFocus },
+            [!TextBox.TextProperty] = new Binding("Zeit") { UpdateSourceTrigger = UpdateSourceTrigger.LostFocus },
             MinHeight = 0,
             Padding = new Thickness(2, 0, 2, 0),
             BorderThickness = new Thickness(0, 0, 0, 0),
@@ -43,11 +43,11 @@ public partial class UcBillingSettingsView : MaskeView
         {
             var button = new Button
             {
-                [!ContentControl.ContentProperty] = new Binding("DataContext.LoeschenButtonInhalt")
+                [!ContentControl.ContentProperty] = new Binding("DataContext.TxtDelete")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(DataGrid) }
                 },
-                [!Visual.IsVisibleProperty] = new Binding("!HatVerweise")
+                [!Visual.IsVisibleProperty] = new Binding("!IstNeuzeile")
             };
             button.Classes.Add("taltanorKnopf");
             button.Padding = new Thickness(2, 0, 2, 0);

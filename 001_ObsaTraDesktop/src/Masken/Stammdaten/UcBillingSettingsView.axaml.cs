@@ -1,10 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Ressources;
 using ObsaTra.Model;
 using System;
-using ObsaTra.Controller.Services;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten
 {
@@ -12,7 +10,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
     {
         public UcBillingSettingsView()
         {
-            InitializeComponent();
+            PopulateLayout(null, this);
         }
 
         private async void Loeschen_Click(object sender, RoutedEventArgs e)

@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
@@ -66,7 +67,7 @@ public partial class UcBillingSettingsView : MaskeView
             return checkBox;
         }
 
-        // Every combo box shows the "DisplayItemized" member of its items, so any list bound here
+        // Every combo box shows the "Text" member of its items, so any list bound here
         // must expose that property, including the e-mail and user view lists.
         ComboBox AddComboBox(Grid grid, string name, int row, int columnSpan, double width, string itemsPath, string selectedItemPath)
         {
@@ -85,7 +86,7 @@ public partial class UcBillingSettingsView : MaskeView
             comboBox.Classes.Add("taltanor");
             comboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding(itemsPath));
             comboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding(selectedItemPath));
-            comboBox.DisplayMemberBinding = new Binding("DisplayItemized");
+            comboBox.DisplayMemberBinding = new Binding("Text");
             grid.Children.Add(comboBox);
             return comboBox;
         }
@@ -110,10 +111,10 @@ public partial class UcBillingSettingsView : MaskeView
         scrollViewer.Content = mainGrid;
 
         // Automatic billing group
-        var lblAutomaticBillingGroup = AddLabel(mainGrid, "lblAutomaticBillingGroup", 0, "AutomaticBillingGroup", true);
+        var lblAutomaticBillingGroup = AddLabel(mainGrid, "lblAutomaticBillingGroup", 0, "LblAutomaticBillingGroup", true);
         // Label and text box of the automatic billing group share the same visibility binding, so
         // both show or hide together.
-        lblAutomaticBillingGroup.Bind(Visual.IsVisibleProperty, new Binding("IsAdmin"));
+        lblAutomaticBillingGroup.Bind(Visual.IsVisibleProperty, new Binding("AutomaticBillingGroupVisible"));
 
         var nmAutomaticBillingGroup = new TextBox();
         Register(nmAutomaticBillingGroup, "nmAutomaticBillingGroup");
@@ -124,20 +125,20 @@ public partial class UcBillingSettingsView : MaskeView
         nmAutomaticBillingGroup.Margin = new Thickness(3, 3, 3, 3);
         nmAutomaticBillingGroup.HorizontalAlignment = HorizontalAlignment.Left;
         nmAutomaticBillingGroup.Classes.Add("taltanor");
-        nmAutomaticBillingGroup.Bind(Visual.IsVisibleProperty, new Binding("IsAdmin"));
-        nmAutomaticBillingGroup.Bind(TextBox.TextProperty, new Binding("NrAutomaticBillingGroup"));
+        nmAutomaticBillingGroup.Bind(Visual.IsVisibleProperty, new Binding("AutomaticBillingGroupVisible"));
+        nmAutomaticBillingGroup.Bind(TextBox.TextProperty, new Binding("NmAutomaticBillingGroup"));
         mainGrid.Children.Add(nmAutomaticBillingGroup);
 
         // Automatic billing
-        AddLabel(mainGrid, "lblAutoBilling", 1, "AutoBilling", true);
-        AddCheckBox(mainGrid, "chkAutoBilling", 1, new Thickness(3, 4, 3, 4), "AutoBillingBool");
+        AddLabel(mainGrid, "lblAutoBilling", 1, "LblAutoBilling", true);
+        AddCheckBox(mainGrid, "chkAutoBilling", 1, new Thickness(3, 4, 3, 4), "ChkAutoBilling");
 
         // User start disabled
-        AddLabel(mainGrid, "lblUserStartDisabled", 2, "UserStartDisabled", true);
-        AddCheckBox(mainGrid, "chkUserStartDisabled", 2, new Thickness(3, 4, 3, 4), "UserStartDisabledBool");
+        AddLabel(mainGrid, "lblUserStartDisabled", 2, "LblUserStartDisabled", true);
+        AddCheckBox(mainGrid, "chkUserStartDisabled", 2, new Thickness(3, 4, 3, 4), "ChkUserStartDisabled");
 
         // Itemized bill
-        AddLabel(mainGrid, "lblItemized", 3, "Itemized", false);
+        AddLabel(mainGrid, "lblItemized", 3, "LblItemized", false);
 
         var grbItemized = new Border();
         Register(grbItemized, "grbItemized");
@@ -162,57 +163,57 @@ public partial class UcBillingSettingsView : MaskeView
         grbItemized.Child = itemizedGrid;
 
         // Itemised rows are created unnamed, so they cannot be found through the name scope.
-        AddLabel(itemizedGrid, null, 0, "ItemizedText0", true);
-        AddComboBox(itemizedGrid, null, 0, 1, 161, "Dataview0", "SelectedItemItemized0");
+        AddLabel(itemizedGrid, null, 0, "LblListCredits", true);
+        AddComboBox(itemizedGrid, null, 0, 1, 161, "ListCreditsItems", "DrpListCredits");
 
-        AddLabel(itemizedGrid, null, 1, "ItemizedText1", true);
-        AddCheckBox(itemizedGrid, null, 1, new Thickness(3, 3, 3, 3), "CheckedValues1");
+        AddLabel(itemizedGrid, null, 1, "LblListPools", true);
+        AddCheckBox(itemizedGrid, null, 1, new Thickness(3, 3, 3, 3), "ChkListPools");
 
-        AddLabel(itemizedGrid, null, 2, "ItemizedText2", true);
-        AddCheckBox(itemizedGrid, null, 2, new Thickness(3, 3, 3, 3), "CheckedValues2");
+        AddLabel(itemizedGrid, null, 2, "LblPoolsDetailed", true);
+        AddCheckBox(itemizedGrid, null, 2, new Thickness(3, 3, 3, 3), "ChkPoolsDetailed");
 
-        AddLabel(itemizedGrid, null, 3, "ItemizedText3", true);
-        AddComboBox(itemizedGrid, null, 3, 1, 161, "Dataview1", "SelectedItemItemized1");
+        AddLabel(itemizedGrid, null, 3, "LblListModeUnauthDrawings", true);
+        AddComboBox(itemizedGrid, null, 3, 1, 161, "UnauthDrawingsItems", "DrpListModeUnauthDrawings");
 
-        AddLabel(itemizedGrid, null, 4, "ItemizedText4", true);
-        AddComboBox(itemizedGrid, null, 4, 1, 161, "Dataview2", "SelectedItemItemized2");
+        AddLabel(itemizedGrid, null, 4, "LblListModeUnauthTapActivities", true);
+        AddComboBox(itemizedGrid, null, 4, 1, 161, "UnauthTapActivitiesItems", "DrpListModeUnauthTapActivities");
 
-        AddLabel(itemizedGrid, null, 5, "ItemizedText5", true);
-        AddComboBox(itemizedGrid, null, 5, 1, 161, "Dataview3", "SelectedItemItemized3");
+        AddLabel(itemizedGrid, null, 5, "LblListModeUnusedCredits", true);
+        AddComboBox(itemizedGrid, null, 5, 1, 161, "UnusedCreditsItems", "DrpListModeUnusedCredits");
 
-        AddLabel(itemizedGrid, null, 6, "ItemizedText6", true);
-        AddCheckBox(itemizedGrid, null, 6, new Thickness(3, 3, 3, 3), "CheckedValues6");
+        AddLabel(itemizedGrid, null, 6, "LblListErrors", true);
+        AddCheckBox(itemizedGrid, null, 6, new Thickness(3, 3, 3, 3), "ChkListErrors");
 
-        AddLabel(itemizedGrid, null, 7, "ItemizedText7", true);
-        AddCheckBox(itemizedGrid, null, 7, new Thickness(3, 3, 3, 3), "CheckedValues7");
+        AddLabel(itemizedGrid, null, 7, "LblListLogEvents", true);
+        AddCheckBox(itemizedGrid, null, 7, new Thickness(3, 3, 3, 3), "ChkListLogEvents");
 
-        AddLabel(itemizedGrid, null, 8, "ItemizedText8", true);
-        AddCheckBox(itemizedGrid, null, 8, new Thickness(3, 3, 3, 3), "CheckedValues8");
+        AddLabel(itemizedGrid, null, 8, "LblListFlowCounterValues", true);
+        AddCheckBox(itemizedGrid, null, 8, new Thickness(3, 3, 3, 3), "ChkListFlowCounterValues");
 
         // Export file
-        AddLabel(mainGrid, "lblExportFile", 4, "ExportFile", true);
-        AddCheckBox(mainGrid, "chkExportFile", 4, new Thickness(3, 4, 3, 4), "ExportFileBool");
+        AddLabel(mainGrid, "lblExportFile", 4, "LblExportFile", true);
+        AddCheckBox(mainGrid, "chkExportFile", 4, new Thickness(3, 4, 3, 4), "ChkExportFile");
 
         // E-mail settings
-        AddLabel(mainGrid, "lblEmailSettings", 5, "EmailSettings", true);
-        AddComboBox(mainGrid, "drpEmailSettings", 5, 3, 335, "EmailSettingsList", "SelectedEmailSettings");
+        AddLabel(mainGrid, "lblEmailSettings", 5, "LblEmailSettings", true);
+        AddComboBox(mainGrid, "drpEmailSettings", 5, 3, 335, "EmailSettingsItems", "DrpEmailSettings");
 
         // Summarized user view
-        AddLabel(mainGrid, "lblSummarizedUserView", 6, "SummarizedUserView", true);
-        AddComboBox(mainGrid, "drpSummarizedUserView", 6, 3, 335, "SummarizedUserViewList", "SelectedSummarizedUserView");
+        AddLabel(mainGrid, "lblSummarizedUserView", 6, "LblSummarizedUserView", true);
+        AddComboBox(mainGrid, "drpSummarizedUserView", 6, 3, 335, "SummarizedUserViewItems", "DrpSummarizedUserView");
 
         // Shift report
-        AddLabel(mainGrid, "lblShiftReport", 7, "ShiftReport", true);
-        AddCheckBox(mainGrid, "chkShiftReport", 7, new Thickness(3, 4, 3, 4), "ShiftReportBool");
+        AddLabel(mainGrid, "lblShiftReport", 7, "LblShiftReport", true);
+        AddCheckBox(mainGrid, "chkShiftReport", 7, new Thickness(3, 4, 3, 4), "ChkShiftReport");
 
         // Shift transition minutes
-        var lblShiftTransitionMinutes = AddLabel(mainGrid, "lblShiftTransitionMinutes", 8, "ShiftTransitionMinutes", true);
+        var lblShiftTransitionMinutes = AddLabel(mainGrid, "lblShiftTransitionMinutes", 8, "LblShiftTransitionMinutes", true);
         // Label, check box and minutes box in row 8 all share the same visibility binding and must
         // be changed together.
-        lblShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("IsShiftTransitionVisible"));
+        lblShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("ShiftTransitionVisible"));
 
-        var chkShiftTransitionMinutes = AddCheckBox(mainGrid, "chkShiftTransitionMinutes", 8, new Thickness(3, 4, 3, 4), "ShiftTransitionMinutesBool");
-        chkShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("IsShiftTransitionVisible"));
+        var chkShiftTransitionMinutes = AddCheckBox(mainGrid, "chkShiftTransitionMinutes", 8, new Thickness(3, 4, 3, 4), "ChkShiftTransitionMinutes");
+        chkShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("ShiftTransitionVisible"));
 
         var nmShiftTransitionMinutes = new TextBox();
         Register(nmShiftTransitionMinutes, "nmShiftTransitionMinutes");
@@ -222,25 +223,25 @@ public partial class UcBillingSettingsView : MaskeView
         nmShiftTransitionMinutes.Margin = new Thickness(3, 3, 3, 3);
         nmShiftTransitionMinutes.HorizontalAlignment = HorizontalAlignment.Left;
         nmShiftTransitionMinutes.Classes.Add("taltanor");
-        nmShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("IsShiftTransitionVisible"));
+        nmShiftTransitionMinutes.Bind(Visual.IsVisibleProperty, new Binding("ShiftTransitionVisible"));
         // The minutes box is editable only while the transition check box is ticked.
-        nmShiftTransitionMinutes.Bind(InputElement.IsEnabledProperty, new Binding("ShiftTransitionMinutesBool"));
-        nmShiftTransitionMinutes.Bind(TextBox.TextProperty, new Binding("NrShiftTransitionMinutes"));
+        nmShiftTransitionMinutes.Bind(InputElement.IsEnabledProperty, new Binding("ChkShiftTransitionMinutes"));
+        nmShiftTransitionMinutes.Bind(TextBox.TextProperty, new Binding("NmShiftTransitionMinutes"));
         mainGrid.Children.Add(nmShiftTransitionMinutes);
 
         var shiftTransitionInactive = new TextBlock();
         Grid.SetRow(shiftTransitionInactive, 8);
         Grid.SetColumn(shiftTransitionInactive, 3);
-        shiftTransitionInactive.Bind(TextBlock.TextProperty, new Binding("ShiftTransitionInactive"));
+        shiftTransitionInactive.Bind(TextBlock.TextProperty, new Binding("LblShiftTransitionMinutesNotActive"));
         // The "!" prefix negates the bound value, so this text appears only while the check box is
         // off, filling column 3 next to the disabled minutes box.
-        shiftTransitionInactive.Bind(Visual.IsVisibleProperty, new Binding("!ShiftTransitionMinutesBool"));
+        shiftTransitionInactive.Bind(Visual.IsVisibleProperty, new Binding("!ChkShiftTransitionMinutes"));
         shiftTransitionInactive.VerticalAlignment = VerticalAlignment.Center;
         shiftTransitionInactive.Margin = new Thickness(3, 0, 3, 0);
         mainGrid.Children.Add(shiftTransitionInactive);
 
         // Shift times per day
-        AddLabel(mainGrid, "lblShiftDayTimes", 9, "ShiftDayTimes", true);
+        AddLabel(mainGrid, "lblShiftDayTimes", 9, "LblShiftDayTimes", true);
 
         var dgvShiftDayTimes = new DataGrid();
         Register(dgvShiftDayTimes, "dgvShiftDayTimes");
@@ -252,7 +253,7 @@ public partial class UcBillingSettingsView : MaskeView
         dgvShiftDayTimes.Margin = new Thickness(3, 3, 3, 3);
         dgvShiftDayTimes.HorizontalAlignment = HorizontalAlignment.Left;
         dgvShiftDayTimes.Classes.Add("taltanor");
-        dgvShiftDayTimes.Bind(DataGrid.ItemsSourceProperty, new Binding("ShiftDayTimesList"));
+        dgvShiftDayTimes.Bind(DataGrid.ItemsSourceProperty, new Binding("ShiftDayTimes"));
         // Columns are built by hand below; automatic generation would add a column per property of
         // the row items.
         dgvShiftDayTimes.AutoGenerateColumns = false;
@@ -274,25 +275,25 @@ public partial class UcBillingSettingsView : MaskeView
         {
             Width = new DataGridLength(40),
             IsReadOnly = true,
-            CellTemplate = new FuncDataTemplate<SchichtZeit>((_, _) => (Control)XamlClosure_22.Build_1(serviceProvider))
+            CellTemplate = NummerZellenVorlage()
         });
 
         var timeColumn = new DataGridTemplateColumn();
         // The header binds to the view itself rather than to a row item, because column headers
         // lie outside the rows' data context.
-        timeColumn.Bind(DataGridColumn.HeaderProperty, new Binding("HeaderShiftTime") { Source = view });
+        timeColumn.Bind(DataGridColumn.HeaderProperty, new Binding("DataContext.HdrTime") { Source = view });
         timeColumn.Width = new DataGridLength(120);
-        timeColumn.CellTemplate = new FuncDataTemplate<SchichtZeit>((_, _) => (Control)XamlClosure_22.Build_2(serviceProvider));
+        timeColumn.CellTemplate = BezeichnungZellenVorlage();
         // Only this column has an editing template; the other two are read-only, so only the time
         // can be edited in place.
-        timeColumn.CellEditingTemplate = new FuncDataTemplate<SchichtZeit>((_, _) => (Control)XamlClosure_22.Build_3(serviceProvider));
+        timeColumn.CellEditingTemplate = BezeichnungBearbeitenVorlage();
         dgvShiftDayTimes.Columns.Add(timeColumn);
 
         dgvShiftDayTimes.Columns.Add(new DataGridTemplateColumn
         {
             Width = new DataGridLength(60),
             IsReadOnly = true,
-            CellTemplate = new FuncDataTemplate<SchichtZeit>((_, _) => (Control)XamlClosure_22.Build_4(serviceProvider))
+            CellTemplate = view.LoeschenZellenVorlage()
         });
 
         mainGrid.Children.Add(dgvShiftDayTimes);

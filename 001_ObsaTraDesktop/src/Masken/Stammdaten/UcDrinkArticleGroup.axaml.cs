@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using static ObsaTra.Model.Data.PosGridFormat;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten;
 
@@ -160,7 +159,7 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
         TlpGlobalVisible = true;
         if (cloneDrinkArticleGroup != null)
         {
-            SetButtonFooter(enableEdit: true, NeuAnlageModus);
+            SetButtonFooter(exists: true, NeuAnlageModus);
             // Deleting is offered only for an existing, deletable group with no assigned articles;
             // FillArticleAssigned can still hide it later once the list is loaded.
             LoeschenSichtbar = !NeuAnlageModus && cloneDrinkArticleGroup.Deleteable && (articleAssigned == null || articleAssigned.Count == 0);
@@ -288,7 +287,7 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
     protected override bool DataValid()
     => cloneDrinkArticleGroup == null
         ? true
-        : DataValid(cloneDrinkArticleGroup, spcOnly: false, PopupMode);
+        : DataValid(cloneDrinkArticleGroup, keepPriorMessages: false, PopupMode);
 
     public override bool SaveData()
     {

@@ -5,6 +5,7 @@ using ObsaTra.Model.Mux;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.DataManager;
 using System;
+using Range = ObsaTra.Model.Range;
 namespace ObsaTra.Desktop.Masken.Stammdaten
 {
     public partial class UcGlobalSettingsCreditViewModel : MaskeViewModel

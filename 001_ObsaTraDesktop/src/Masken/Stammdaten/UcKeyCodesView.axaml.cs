@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using ObsaTra.Desktop.ViewModel.Stammdaten;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten;
 

@@ -248,7 +248,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                 if (Menue == null || !Menue.EntferneKachel(FormConnector))
                 {
                     TlpGlobalVisible = false;
-                    SetButtonFooter(false);
+                    SetButtonFooter(false, false);
                 }
 
                 DatenGespeichertMelden();

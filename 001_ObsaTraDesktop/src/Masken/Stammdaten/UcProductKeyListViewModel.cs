@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ObsaTra.Desktop.Components;
 using ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
 using ObsaTra.Desktop.Masken.Stammdaten.Tasten;
 using System.Collections.ObjectModel;

@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.Masken.NewFrontend.Masken.Stammdaten;
 using ObsaTra.Model;
 using ObsaTra.Model.Tools;
 using System;

@@ -160,7 +160,7 @@ public partial class UcRcdProductViewModel
 			{
 				PnlGlobalVisible = false;
 				cloneRcdArticle = null;
-				SetButtonFooter(false);
+				SetButtonFooter(false, false);
 				_laden = false;
 				return null;
 			}
@@ -533,7 +533,7 @@ public partial class UcRcdProductViewModel
 				if (Menue == null || !Menue.EntferneKachel(FormConnector))
 				{
 					PnlGlobalVisible = false;
-					SetButtonFooter(false);
+					SetButtonFooter(false, false);
 				}
 				DatenGespeichertMelden();
 			}

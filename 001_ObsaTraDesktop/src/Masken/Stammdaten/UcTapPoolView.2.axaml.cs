@@ -1,4 +1,3 @@
-using ObsaTra.Core;
 using ObsaTra.Model;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten;

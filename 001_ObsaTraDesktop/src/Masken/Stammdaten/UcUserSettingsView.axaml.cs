@@ -11,16 +11,9 @@ using System.Xml.Serialization;
 using Avalonia.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ObsaTra.BasisStrukturen;
-using ObsaTra.Controls;
 using ObsaTra.Desktop;
-using ObsaTra.Desktop.BasisStrukturen;
-using ObsaTra.Desktop.BasisStrukturen.DatenAbfrage;
-using ObsaTra.Desktop.Kassenbuch;
 using ObsaTra.Desktop.Masken;
-using ObsaTra.Desktop.Masken.Administration;
 using ObsaTra.Desktop.ViewModels;
-using ObsaTra.Model.Daten.ViewModelDaten;
 using static System.Collections.Specialized.BitVector32;
 using static System.Net.WebRequestMethods;
 

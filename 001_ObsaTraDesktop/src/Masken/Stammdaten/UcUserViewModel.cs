@@ -11,9 +11,9 @@ using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.Repository;
 using ObsaTra.DataManager;
 using Avalonia.Controls;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten
 {

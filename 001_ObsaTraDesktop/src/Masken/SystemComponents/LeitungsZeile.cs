@@ -3,7 +3,6 @@ using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken.Schema;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
-using static ObsaTra.Library.SmartMessageService;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {

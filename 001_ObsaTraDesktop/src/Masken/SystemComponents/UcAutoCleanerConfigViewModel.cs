@@ -263,11 +263,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         private void ApplyLyeTypeState()
         {
-            // Uses the dropdown value when set, else the record's value, else NoContainer, so the
+            // Uses the dropdown value when set, else the record's value, else a lye doser, so the
             // container fields get a defined state before any selection exists.
             LyeTypeEnum lyeType = DrpLyeType?.Id != null
                 ? (LyeTypeEnum)DrpLyeType.Id
-                : cloneConfig?.LyeType ?? LyeTypeEnum.NoContainer;
+                : cloneConfig?.LyeType ?? LyeTypeEnum.DOSATRON_LYE_DOSER;
             LyeContainerFieldsEnabled = MuxAutoCleaning.LyeContainerFieldsEnabled(lyeType);
         }
 
@@ -351,7 +351,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // The program node is looked up under the grandparent first and under the parent as a
             // fallback, so its icon revalidates after the configuration changes.
             MenueKnoten? autoCleaningNode = FormConnector!.GetParent()?.GetParent() ?? FormConnector.GetParent();
-            MenueKnoten? programNode = autoCleaningNode?.TreeChilds?.FirstOrDefault(x => x.FormConnectorEnum == FormConnectorEnum.AutoCleaningProgram);
+            MenueKnoten? programNode = autoCleaningNode?.TreeChilds?.FirstOrDefault(x => x.FormConnectorEnum == FormConnectorEnum.AUTOCLEANING_PROGRAM);
             programNode?.ValidateTreeNode();
         }
 
@@ -363,11 +363,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Unknown || cloneConfig == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneConfig == null)
                 return;
             if (IsForeignModuleData())
                 return;
-            if (await FormUtils.AskDeleteAsync(FormConnectorEnum.AutoCleaning.EnumTranslate(), autoCleanerConfigCtl, cloneConfig)
+            if (await FormUtils.AskDeleteAsync(FormConnectorEnum.AUTOCLEANING_CONFIG.EnumTranslate(), autoCleanerConfigCtl, cloneConfig)
                 && autoCleanerConfigCtl.Delete(cloneConfig))
             {
                 cloneConfig = null;

@@ -2,8 +2,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.VisualTree;
 using Avalonia.Controls;
-using ObsaTra.Desktop.Klassen;
-using ObsaTra.Model.Data.ThirdPartyDeviceManagement;
 using System;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;

@@ -290,11 +290,11 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 		// produce the same warning on edtId.
 		if (!int.TryParse((EdtId ?? "").Trim(), out var result2) || result2 <= 0)
 		{
-			TaltanorMessageContainer.Add(MessageType.Warning, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.ProgramNumber + " '" + EdtId + "'"), "edtId");
+			TaltanorMessageContainer.Add(MessageType.WARNING, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.ProgramNumber + " '" + EdtId + "'"), "edtId");
 		}
 		else if (!autoCleaningProgramCtl.IsProgramNumberFree(result2, NeuAnlageModus ? null : SmartProductCompare?.DBKey))
 		{
-			TaltanorMessageContainer.Add(MessageType.Warning, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.ProgramNumber + " " + result2 + " " + Ausgabetexte.IsAlreadyUsed, "edtId");
+			TaltanorMessageContainer.Add(MessageType.WARNING, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.ProgramNumber + " " + result2 + " " + Ausgabetexte.IsAlreadyUsed, "edtId");
 		}
 		HighlightInvalidControls(TaltanorMessageContainer);
 		// Only errors block saving; warnings added here are highlighted but the base result still
@@ -333,7 +333,7 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 				// After an insert the edit clone is dropped and the new tile takes over; the form
 				// is not reloaded from this instance.
 				cloneProgramm = null;
-				SetNewEditMode(newEditMode: false);
+				SetNewEditMode(newEntryMode: false);
 				Menue?.NeueKachel(smartProduct);
 				return result;
 			}
@@ -354,7 +354,7 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 	protected override async Task DeleteDataAsync()
 	{
 		// A FormConnectorEnum of 0 means no form type is set, and nothing is deleted then.
-		if (!(FormConnector == null) && FormConnector.FormConnectorEnum != 0 && !(cloneProgramm == null) && await FormUtils.AskDeleteAsync(FormConnectorEnum.AutoCleaningProgram.EnumTranslate(), autoCleaningProgramCtl, cloneProgramm) && autoCleaningProgramCtl.Delete(cloneProgramm, null))
+		if (!(FormConnector == null) && FormConnector.FormConnectorEnum != 0 && !(cloneProgramm == null) && await FormUtils.AskDeleteAsync(FormConnectorEnum.AUTOCLEANING_PROGRAM.EnumTranslate(), autoCleaningProgramCtl, cloneProgramm) && autoCleaningProgramCtl.Delete(cloneProgramm, null))
 		{
 			cloneProgramm = null;
 			// When the menu removes the tile it also replaces this form; otherwise the view is
@@ -371,7 +371,7 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 
 	private void FillRinseMedium()
 	{
-        FillCleaningMedium(RinseMediumItems, cloneProgramm.RinseMedium, v => DrpRinseMedium = v, CleaningMediumEnum.Water, CleaningMediumEnum.Compressor);
+        FillCleaningMedium(RinseMediumItems, cloneProgramm.RinseMedium, v => DrpRinseMedium = v, CleaningMediumEnum.WATER, CleaningMediumEnum.SODA);
     }
 
     private void FillFlushMedium()

@@ -146,7 +146,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         public string RdbtnMainIndegientText => Util.EnumTranslate(TapLayoutTypeEnum.MIX_MAIN_INGEDIENT);
         public string RdbtnAdditionDosedText => Util.EnumTranslate(TapLayoutTypeEnum.MIX_ADDITION_DOSED);
         public string RdbtnAdditionManualText => Util.EnumTranslate(TapLayoutTypeEnum.MIX_ADDITION_MANUAL);
-        public string RdbtnTapText => Util.EnumTranslate(TapLayoutTypeEnum.MANUAL_TAP);
+        public string RdbtnTapText => Util.EnumTranslate(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT);
         public string RdbtnTapPoolText => Ausgabetexte.TapPool;
         public string BtnAddValveText => Ausgabetexte.Valve;
         public string BtnAddEmptyIndicatorText => Ausgabetexte.EmptyIndicator;
@@ -183,7 +183,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         public string MenuDelete => Ausgabetexte.Delete;
         public string MenuConvert => Ausgabetexte.ConvertToManualTap;
 
-        public string MenuConvertBild => MuxBeverageLine.GetResourcesImageName(TapLayoutTypeEnum.MANUAL_TAP);
+        public string MenuConvertBild => MuxBeverageLine.GetResourcesImageName(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT);
 
         public UcBeverageLinesViewModel()
         {
@@ -374,7 +374,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             // A layout is listed only if its category's filter box is checked. A type that belongs
             // to none of the three categories is never listed.
-            if ((item.Type == TapLayoutTypeEnum.TAPPOOL && ChkTapPool)
+            if ((item.Type == TapLayoutTypeEnum.TAP_POOL && ChkTapPool)
                 || (MuxTaplayout.IsMainCategory(item.Type) && ChkMainIngedient)
                 || (MuxTaplayout.IsAdditionCategory(item.Type) && ChkAddition))
             {
@@ -593,13 +593,13 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         partial void OnRdbtnTapPoolChanged(bool value)
         {
             if (value && !_fuellen)
-                SetNewBeveragesLine(TapLayoutTypeEnum.TAPPOOL);
+                SetNewBeveragesLine(TapLayoutTypeEnum.TAP_POOL);
         }
 
         partial void OnRdbtnTapChanged(bool value)
         {
             if (value && !_fuellen)
-                SetNewBeveragesLine(TapLayoutTypeEnum.MANUAL_TAP);
+                SetNewBeveragesLine(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT);
         }
 
         partial void OnCmbxFlowCounterChanged(object value)
@@ -677,7 +677,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                     flowCounterValidator.Validate(beverageLine.FlowCounter, container);
                     // A manual tap depends on its flow counter, so the tap layout is checked
                     // together with the flow-counter column.
-                    if (beverageLine.TapLayout.Type == TapLayoutTypeEnum.MANUAL_TAP)
+                    if (beverageLine.TapLayout.Type == TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT)
                     {
                         tapLayoutValidator.Validate(beverageLine.TapLayout, container);
                     }
@@ -846,7 +846,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             StringBuilder summary = new();
             summary.AppendLine($"{Ausgabetexte.BeverageLine} {plan.MasterTapLayout.DisplayMember}: "
-                + $"{Util.EnumTranslate(TapLayoutTypeEnum.TAPPOOL)} → {Util.EnumTranslate(TapLayoutTypeEnum.MANUAL_TAP)}");
+                + $"{Util.EnumTranslate(TapLayoutTypeEnum.TAP_POOL)} → {Util.EnumTranslate(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT)}");
             foreach (TapPoolConversionModule module in plan.Modules)
             {
                 foreach (TapPoolConversionKey key in module.Keys)
@@ -900,7 +900,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 var (auswahl, gewaehlt) = await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(
                     beverageLinesCtl.GetAvailableValves(beverageLine.ModuleNr).Cast<SmartProduct>().ToList(),
-                    Ausgabetexte.Valve);
+                    Ausgabetexte.Valve, true);
                 ergebnis = auswahl;
                 if (auswahl == AuswahlErgebnis.Ok && gewaehlt != null)
                 {
@@ -938,7 +938,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                     .Cast<SmartProduct>().ToList();
                 var (auswahl, gewaehlt) = await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(
                     emptyIndicators,
-                    Ausgabetexte.EmptyIndicator);
+                    Ausgabetexte.EmptyIndicator, true);
                 ergebnis = auswahl;
                 if (auswahl == AuswahlErgebnis.Ok)
                 {
@@ -968,7 +968,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 var (auswahl, gewaehlt) = await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(
                 GetDataLoader().GetTapPoolCtl().GetSmartReservoir().GetSmartProducts<SmartProduct>(beverageLine.ModuleNr),
-                Ausgabetexte.TapPool);
+                Ausgabetexte.TapPool, true);
                 ergebnis = auswahl;
                 if (auswahl == AuswahlErgebnis.Ok && gewaehlt != null)
                 {
@@ -1023,7 +1023,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 var (auswahl, gewaehlt) = await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(
                     GetDataLoader().GetDrinkArticleGroupsCtl().GetDrinkArticleGroups().OfType<SmartProduct>().ToList(),
-                    Ausgabetexte.DrinkArticleGroupEnum_POOL);
+                    Ausgabetexte.DrinkArticleGroupEnum_POOL, true);
                 // "New" opens a separate creation dialog. Its outcome replaces ergebnis, so only a
                 // group that was actually created counts as Ok.
                 ergebnis = auswahl;
@@ -1033,7 +1033,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 }
                 else if (auswahl == AuswahlErgebnis.Neu)
                 {
-                    var popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.CreateDrinkArticleGroup, null);
+                    var popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_GROUP, null);
                     if (await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.DrinkArticleGroupEnum_POOL))
                     {
                         if (popup.PopupErgebnis is Data.DrinkArticleGroup created)
@@ -1432,7 +1432,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 RdbtnMainIndegient = tapLayoutTypeEnum == TapLayoutTypeEnum.MIX_MAIN_INGEDIENT;
                 RdbtnAdditionDosed = tapLayoutTypeEnum == TapLayoutTypeEnum.MIX_ADDITION_DOSED;
                 RdbtnAdditionManual = tapLayoutTypeEnum == TapLayoutTypeEnum.MIX_ADDITION_MANUAL;
-                RdbtnTap = tapLayoutTypeEnum == TapLayoutTypeEnum.MANUAL_TAP;
+                RdbtnTap = tapLayoutTypeEnum == TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT;
                 // Any type that is not one of the four above selects the tap-pool button, so
                 // exactly one button is always checked.
                 RdbtnTapPool = !RdbtnMainIndegient && !RdbtnAdditionDosed && !RdbtnAdditionManual && !RdbtnTap;
@@ -1452,9 +1452,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (RdbtnAdditionManual)
                 return TapLayoutTypeEnum.MIX_ADDITION_MANUAL;
             if (RdbtnTap)
-                return TapLayoutTypeEnum.MANUAL_TAP;
+                return TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT;
             if (RdbtnTapPool)
-                return TapLayoutTypeEnum.TAPPOOL;
+                return TapLayoutTypeEnum.TAP_POOL;
 
             // -1 means none selected. SetNewBeveragesLine then hides every component except the
             // valve.
@@ -1470,7 +1470,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             switch (tapLayoutTypeEnum)
             {
-                case TapLayoutTypeEnum.TAPPOOL:
+                case TapLayoutTypeEnum.TAP_POOL:
                     // Tap pools come first in the form layout, with the valve last. All other
                     // types show the valve first and hide the pool.
                     RowTapPool = 0;
@@ -1486,7 +1486,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 case TapLayoutTypeEnum.MIX_MAIN_INGEDIENT:
                 case TapLayoutTypeEnum.MIX_ADDITION_DOSED:
                 case TapLayoutTypeEnum.MIX_ADDITION_MANUAL:
-                case TapLayoutTypeEnum.MANUAL_TAP:
+                case TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT:
                     RowValve = 0;
                     ValveVisible = true;
                     RowFlowCounter = 1;

@@ -13,7 +13,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Domain;
 using ObsaTra.Model.InitData;
-using ObsaTra.Model.TreeView;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {
@@ -275,7 +274,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // A subscriber takes module, bus and number from the share fields (each -1 when empty
             // or not numeric) and keeps no CAN node of its own, so the board and number dropdowns
             // are skipped here.
-            if (shareMode == ShareMode.SUBSCRIBER)
+            if (shareMode == ShareMode.SUBSCRIBE)
             {
                 cloneCanFailureInput.SubscribeTo(EdtShareModuleNr.ToInt16OrDefault(-1),
                     EdtShareBusId.ToIntOrDefault(-1), EdtShareNumber.ToIntOrDefault(-1));
@@ -434,7 +433,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // Only these four severities can be chosen, in this order.
             foreach (var item in new[]
                      {
-                         ServertyEnum.ALARM, ServertyEnum.FAULT, ServertyEnum.INFORMATION, ServertyEnum.ERROR_REACTION
+                         ServertyEnum.ERROR, ServertyEnum.WARNING, ServertyEnum.INFO, ServertyEnum.EMPTY_INDICATION
                      })
             {
                 // The text is the key built from the enum name.
@@ -468,7 +467,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.NONE || cloneCanFailureInput == null) return;
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneCanFailureInput == null) return;
 
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Sensor, canFailureInputCtl, cloneCanFailureInput)
                 && canFailureInputCtl.Delete(cloneCanFailureInput))
@@ -569,7 +568,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         protected override async Task DuplicateAsync()
         {
-            var auswahl = new UcDomainCanNodeEntitysViewModel(FormConnectorEnum.CAN_FAILUREINPUT);
+            var auswahl = new UcDomainCanNodeEntitysViewModel(FormConnectorEnum.CAN_NODE_FAILURE_SENSOR);
             if (!await TaltanorPopupFenster.ZeigeAsync(auswahl, Ausgabetexte.CanFailureInput)
                 || auswahl.PopupErgebnis is not CanFailureInputs r) return;
             var msg = new TaltanorMessageContainer("Duplizieren von CanFailureInputs");

@@ -10,7 +10,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Domain;
 using ObsaTra.Model.InitData;
-using ObsaTra.Model.Interfaces;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 
@@ -308,7 +307,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
             if (FormConnector.DBKeyIsEmpty())
             {
                 TlpGlobalVisible = false;
-                SetButtonFooter(anzeigen: false, neu: false);
+                SetButtonFooter(exists: false, newEntryMode: false);
                 cloneCanTempSensor = null;
                 NeuSichtbar = true;
                 return null;
@@ -320,7 +319,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
             LogWriter.Instance.Log(MessageType.ERROR, $"Keinen Sensor gefunden für {FormConnector}");
             return null;
         }
-        SetButtonFooter(anzeigen: true, NeuAnlageModus);
+        SetButtonFooter(exists: true, NeuAnlageModus);
         SetHeaderInfos(cloneCanTempSensor);
         HighlightInvalidControls(TaltanorMessageContainer);
         // Snapshot taken after the clone is created so the field trackers in the constructor
@@ -346,7 +345,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
         _anzeigen = true;
         try
         {
-            CircuitBoard circuitBoard = circuitBoardCtl.GetCircuitBoard(cloneCanTempSensor.CanNode, forceLoadingFromDB: true);
+            CircuitBoard circuitBoard = circuitBoardCtl.GetCircuitBoard(cloneCanTempSensor.CanNode, true);
             // Selects the instance held in CircuitBoards so the dropdown recognises it; a board
             // not in the list leaves the selection empty.
             DrpCircuitBoard = ((circuitBoard == null) ? null : CircuitBoards.FirstOrDefault((x) => x.Equals(circuitBoard)));
@@ -358,7 +357,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
             NmOffsetDegrees = Text1(cloneCanTempSensor.OffsetDegrees);
             FillTrvDisplays();
             TlpGlobalVisible = true;
-            SetButtonFooter(anzeigen: true, NeuAnlageModus);
+            SetButtonFooter(exists: true, NeuAnlageModus);
             if (!NeuAnlageModus)
             {
                 // Existing sensors are validated on display so invalid fields show immediately;
@@ -416,7 +415,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
 
     protected override async Task DeleteDataAsync()
     {
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.None || cloneCanTempSensor == null)
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneCanTempSensor == null)
         {
             return;
         }
@@ -426,7 +425,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
             if (Menue == null || !Menue.EntferneKachel(FormConnector))
             {
                 TlpGlobalVisible = false;
-                SetButtonFooter(anzeigen: false, neu: false);
+                SetButtonFooter(exists: false, newEntryMode: false);
             }
             DatenGespeichertMelden();
         }
@@ -438,7 +437,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
         {
             return true;
         }
-        return DataValid(cloneCanTempSensor, modifyMode: false, neueAnlage: false);
+        return DataValid(cloneCanTempSensor, false, false);
     }
 
     private void FillTrvDisplays()
@@ -515,7 +514,7 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
 
     protected override async Task DuplicateAsync()
     {
-        UcDomainCanNodeEntitysViewModel ucDomainCanNodeEntitysViewModel = new UcDomainCanNodeEntitysViewModel( FormConnectorEnum.TempSensorDomain);
+        UcDomainCanNodeEntitysViewModel ucDomainCanNodeEntitysViewModel = new UcDomainCanNodeEntitysViewModel( FormConnectorEnum.CAN_NODE_TEMP_SENSOR);
         if (!(await TaltanorPopupFenster.ZeigeAsync(ucDomainCanNodeEntitysViewModel, Ausgabetexte.TemperatureSensor, null)) || ucDomainCanNodeEntitysViewModel.PopupErgebnis is not CanTempSensor result)
         {
             return;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.GlobalControls;
 using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
@@ -27,7 +26,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     /// </summary>
     public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
 
-    public override (int Breit, int Hoch) PopupGroesse => (914, 769);
+    public override (int Breite, int Hoehe) PopupGroesse => (914, 769);
     public int EdtTextMaxLength { get => DataLoaderFactory.Instance.TaltanorBasicSettings.MaxDescriptionTxtLength; }
 
     public string LblSensorMainType => Ausgabetexte.Application;
@@ -307,12 +306,12 @@ public partial class UcCanSensorViewModel : MaskeViewModel
         canSensorCtl = GetDataLoader().GetCanSensorCtl();
         circuitBoardCtl = GetDataLoader().GetCircuitBoardCtl();
         restrictedSensorMainType = MuxCanSensor.GetMainType(sensorTypeEnum);
-        onlyPressureControllerSlots = restrictedSensorMainType == SensorMainType.PRESSURE_CONTROLLER_VALVE;
+        onlyPressureControllerSlots = restrictedSensorMainType == SensorMainType.PRESSURE;
         InitForm();
         NeuAnlageModus = true;
         // The popup node points at a key with number int.MinValue, meaning no slot assigned yet,
         // because the real sensor is created lazily through popupStart.
-        PopupKnoten = new(FormConnectorEnum.CAN_SENSORS, new CanSensor(GetActModuleNr(), int.MinValue).DBKey);
+        PopupKnoten = new(FormConnectorEnum.CAN_NODE_SENSOR, new CanSensor(GetActModuleNr(), int.MinValue).DBKey);
         popupStart = () =>
         {
             CanSensor nextSensor = InitDataManager.Instance.InitNextCanSensor(GetActModuleNr(), sensorTypeEnum);
@@ -331,14 +330,14 @@ public partial class UcCanSensorViewModel : MaskeViewModel
         : this()
     {
         NeuAnlageModus = false;
-        PopupKnoten = new MenueKnoten(FormConnectorEnum.CAN_SENSORS, canSensor.DBKey, canSensorCtl);
+        PopupKnoten = new MenueKnoten(FormConnectorEnum.CAN_NODE_SENSOR, canSensor.DBKey, canSensorCtl);
     }
 
     private void InitForm()
     {
         // Only ROOT users see the checkbox that unlocks calibration points and the extra limit
         // fields.
-        ChkbxAdditionalVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.ROOT;
+        ChkbxAdditionalVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.DEVELOPMENT;
         FillSensorMainType();
         FillDrpFormat();
         FillDrpShare();
@@ -402,9 +401,9 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     {
         SetNewEditMode(true);
         // The new entry keeps the current sensor's type. Without a current sensor it falls back to
-        // THERMOMETER.
+        // a KTY 81 temperature sensor.
         SetEditable(LoadData(InitDataManager.Instance.InitNextCanSensor(GetActModuleNr(),
-            cloneCanSensor?.SensorTypeEnum ?? SensorTypeEnum.THERMOMETER)));
+            cloneCanSensor?.SensorTypeEnum ?? SensorTypeEnum.TEMPERATURE_KTY_81)));
         InitFormData();
         SetVisible();
         SelectDefaultSensorSubType();
@@ -605,7 +604,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     {
         // When no share item is selected, the sensor's current share mode is kept.
         ShareMode selectedShare = (ShareMode)FormUtils.GetDrpValue(DrpShare, (int)cloneCanSensor!.ShareMode);
-        if (selectedShare == ShareMode.Subscriber)
+        if (selectedShare == ShareMode.SUBSCRIBE)
         {
             // A subscriber's address points at the source sensor. Values that cannot be parsed
             // become -1, and the sensor's own board and number are not touched.
@@ -964,7 +963,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     private void ForecastDescription()
     {
         if (NeuAnlageModus && cloneCanSensor!.CanNode != null &&
-            cloneCanSensor.CanNode.Type == CanNodeTypeEnum.SmartModulBase)
+            cloneCanSensor.CanNode.Type == CanNodeTypeEnum.SIGNAL_MODULE)
         {
             EdtText = cloneCanSensor.CanNode.Description;
         }
@@ -1012,7 +1011,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     protected override async Task DeleteDataAsync()
     {
         if (FormConnector == null ||
-            FormConnector.FormConnectorEnum == FormConnectorEnum.FORM_UNDEFINIERT || cloneCanSensor == null)
+            FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneCanSensor == null)
         {
             return;
         }
@@ -1363,7 +1362,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
 
     protected override async Task DuplicateAsync()
     {
-        var auswahl = new UcDomainCanNodeEntitysViewModel(FormConnectorEnum.CAN_SENSORS);
+        var auswahl = new UcDomainCanNodeEntitysViewModel(FormConnectorEnum.CAN_NODE_SENSOR);
         if (!await TaltanorPopupFenster.ZeigeAsync(auswahl, Ausgabetexte.Sensor)
             || auswahl.PopupErgebnis is not CanSensor cloneCanSensor)
         {

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
-using Ausgabetexte = ObsaTra.Desktop.Properties.Resources;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 
@@ -26,7 +25,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
 
     public override bool PopupMitKopfUndFuss => false;
 
-    public override (int width, int height) PopupGroesse => (466, 517);
+    public override (int Breite, int Hoehe) PopupGroesse => (466, 517);
 
     public string LblSelectType => Ausgabetexte.Select;
 
@@ -60,7 +59,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
     /// </summary>
     public UcDomainCanNodeEntitysViewModel()
     {
-        calledByformConnectorEnum = FormConnectorEnum.None;
+        calledByformConnectorEnum = FormConnectorEnum.UNKNOWN;
         FillDrpSelectType();
     }
 
@@ -73,7 +72,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
         calledByformConnectorEnum = calledBy;
         // Opened by a caller: the selector is locked, so the listed type stays whatever the
         // selector holds.
-        PopupKnoten = new MenueKnoten(FormConnectorEnum.DomainCanNodeEntitys, null);
+        PopupKnoten = new MenueKnoten(FormConnectorEnum.CAN_DOMAIN_ENTITYS, null);
         FillDrpSelectType();
         DrpSelectTypeEnabled = false;
     }
@@ -98,10 +97,10 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
 
         // Opened standalone (no caller), the current module's own parts are included; when a
         // caller opens it, that flag is false.
-        bool loadIncActModule = calledByformConnectorEnum == FormConnectorEnum.None;
+        bool loadIncActModule = calledByformConnectorEnum == FormConnectorEnum.UNKNOWN;
         // With no selector entry chosen, valves are listed; the selector Id is cast straight to
         // FormConnectorEnum, so its items must carry enum values.
-        FormConnectorEnum calledByDrp = (FormConnectorEnum)(DrpSelectType?.Id ?? (int) FormConnectorEnum.DomainValve);
+        FormConnectorEnum calledByDrp = (FormConnectorEnum)(DrpSelectType?.Id ?? (int) FormConnectorEnum.VALVES_AND_TAPS);
 
         var nodes = GetSmartCanAddressItems(loadIncActModule, calledByDrp);
 
@@ -153,6 +152,27 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
                                 item.BusId.Equals(actItem.BusId) &&
                                 item.Number.Equals(actItem.Number));
 
+    /// <summary>
+    /// Fills the type selector with the entity types GetSmartCanAddressItems lists; the caller's
+    /// type is preselected, else the first one.
+    /// </summary>
+    private void FillDrpSelectType()
+    {
+        _anzeigen = true;
+        SelectTypeItems.Clear();
+        foreach (var typ in new[]
+                 {
+                     FormConnectorEnum.CAN_NODE_NO_DISPLAY, FormConnectorEnum.VALVES_AND_TAPS, FormConnectorEnum.FLOW_COUNTER,
+                     FormConnectorEnum.EMPTY_INDICATOR, FormConnectorEnum.CAN_NODE_TEMP_SENSOR, FormConnectorEnum.CAN_NODE_SENSOR,
+                     FormConnectorEnum.CAN_NODE_FAILURE_SENSOR, FormConnectorEnum.SCALES, FormConnectorEnum.SCALE_DOOR_SENSORS
+                 })
+        {
+            SelectTypeItems.Add(new SelectorItem(Util.EnumTranslate(typ), (int)typ));
+        }
+        DrpSelectType = SelectTypeItems.FirstOrDefault(x => x.Id == (int)calledByformConnectorEnum) ?? SelectTypeItems.FirstOrDefault();
+        _anzeigen = false;
+    }
+
     private List<SmartCanAddress> GetSmartCanAddressItems(bool loadIncActModule, FormConnectorEnum calledByDrp)
     {
         var domainManager = GetDataLoader().GetDomainManager();
@@ -161,7 +181,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
         // Types without a case return an empty list, giving columns without tiles.
         switch (calledByDrp)
         {
-            case FormConnectorEnum.DomainCanNode:
+            case FormConnectorEnum.CAN_NODE_NO_DISPLAY:
                 foreach (CanNode newNode in domainManager
                              .GetDomainCanNodes(GetActModuleNr(), loadIncActModule)
                              .OrderBy(x => x.ModuleNr)
@@ -173,28 +193,28 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
                 }
 
                 break;
-            case FormConnectorEnum.DomainValve:
+            case FormConnectorEnum.VALVES_AND_TAPS:
                 tmpItems.AddRange(domainManager.GetDomainValves(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.FlowCounter:
+            case FormConnectorEnum.FLOW_COUNTER:
                 tmpItems.AddRange(domainManager.GetDomainFlowCounters(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.EmptyIndicator:
+            case FormConnectorEnum.EMPTY_INDICATOR:
                 tmpItems.AddRange(domainManager.GetDomainEmptyIndicators(GetActModuleNr(), loadIncActModule, false));
                 break;
-            case FormConnectorEnum.DomainTempSensor:
+            case FormConnectorEnum.CAN_NODE_TEMP_SENSOR:
                 tmpItems.AddRange(domainManager.GetDomainTempSensors(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.DomainCanSensor:
+            case FormConnectorEnum.CAN_NODE_SENSOR:
                 tmpItems.AddRange(domainManager.GetDomainCanSensors(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.HeightControl:
+            case FormConnectorEnum.CAN_NODE_FAILURE_SENSOR:
                 tmpItems.AddRange(domainManager.GetDomainFailureInputSensors(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.SDI12Scale:
+            case FormConnectorEnum.SCALES:
                 tmpItems.AddRange(domainManager.GetDomainScales(GetActModuleNr(), loadIncActModule));
                 break;
-            case FormConnectorEnum.DomainScaleDoorSensor:
+            case FormConnectorEnum.SCALE_DOOR_SENSORS:
                 tmpItems.AddRange(domainManager.GetDomainScaleDoorSensors(GetActModuleNr(), loadIncActModule));
                 break;
         }
@@ -217,7 +237,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
     public override bool SaveData()
     {
         // Formularoperationen
-        if (calledByformConnectorEnum != FormConnectorEnum.None && Auswahl != null)
+        if (calledByformConnectorEnum != FormConnectorEnum.UNKNOWN && Auswahl != null)
         {
             // Auswahl an Aufrufer zurückgeben
             PopupBeenden(Auswahl);
@@ -229,7 +249,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
     public void KachelKlick(DomaenenKachel kachel)
     {
         // Selecting tiles only makes sense when a caller waits for a result.
-        if (calledByformConnectorEnum == FormConnectorEnum.None || kachel == null)
+        if (calledByformConnectorEnum == FormConnectorEnum.UNKNOWN || kachel == null)
         {
             return;
         }
@@ -246,7 +266,7 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
 
     public void KachelDoppelklick(DomaenenKachel kachel)
     {
-        if (calledByformConnectorEnum == FormConnectorEnum.None || kachel == null)
+        if (calledByformConnectorEnum == FormConnectorEnum.UNKNOWN || kachel == null)
         {
             return;
         }

@@ -170,7 +170,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             NeuAnlageModus = newEntryMode;
 
             // A new entry has no DBKey yet, so its menu node gets null.
-            PopupKnoten = newEntryMode ? new MenueKnoten(FormConnectorEnum.EmptyIndicator, null) : new MenueKnoten(FormConnectorEnum.EmptyIndicator, actBeverageLine.EmptyIndicator.DBKey);
+            PopupKnoten = newEntryMode ? new MenueKnoten(FormConnectorEnum.EMPTY_INDICATOR, null) : new MenueKnoten(FormConnectorEnum.EMPTY_INDICATOR, actBeverageLine.EmptyIndicator.DBKey);
         }
 
         private void InitForm()
@@ -373,7 +373,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // In Subscribe mode the address comes entirely from the three share fields. Each
             // unparsable field becomes -1, and the method returns before the board and input
             // dropdowns are read, so they cannot override the subscribed address.
-            if (shareMode == ShareMode.Subscribe)
+            if (shareMode == ShareMode.SUBSCRIBE)
             {
                 cloneEmptyIndicator.SubscribeTo(
                     Util.ToInt16OrDefault(EdtShareModuleNr, -1),
@@ -410,7 +410,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                     cloneEmptyIndicator = actBeverageLine.EmptyIndicator;
                     cloneEmptyIndicator.Name = actBeverageLine.GetDefaultElementName();
                 }
-                else cloneEmptyIndicator = InitDataManager.Instance.InitEmptyIndicator(GetActModuleNr());
+                else cloneEmptyIndicator = InitDataManager.Instance.InitEmptyIndicator(GetActModuleNr(), null);
                 // SmartProductCompare is null for a new entry. DataChanged therefore reports a
                 // change as long as a clone exists, unless Equals treats null as equal.
                 SmartProductCompare = null;
@@ -592,17 +592,17 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private void FillType()
         {
             TypeItems.Clear();
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.Line), (int)EmptyIndicatorType.Line, null));
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.UserCounter), (int)EmptyIndicatorType.UserCounter, null));
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.LineWithUserCounterAsAlarmsource), (int)EmptyIndicatorType.LineWithUserCounterAsAlarmsource, null));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.STANDARD), (int)EmptyIndicatorType.STANDARD, null));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.FWLINE), (int)EmptyIndicatorType.FWLINE, null));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.INPUT), (int)EmptyIndicatorType.INPUT, null));
         }
 
         private void FillMode()
         {
             ModeItems.Clear();
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.Leak), (int)EmptyIndicatorMode.Leak, null));
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.AL), (int)EmptyIndicatorMode.AL, null));
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.ALAndLeak), (int)EmptyIndicatorMode.ALAndLeak, null));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.STANDARD), (int)EmptyIndicatorMode.STANDARD, null));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.BLOCK), (int)EmptyIndicatorMode.BLOCK, null));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.INFO), (int)EmptyIndicatorMode.INFO, null));
         }
 
         private void FillEmptyIndicatorCanNodeNumber(CircuitBoard circuitBoard)
@@ -644,7 +644,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.unbekannt)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN)
                 return;
 
             if (IsMultiselectActive())

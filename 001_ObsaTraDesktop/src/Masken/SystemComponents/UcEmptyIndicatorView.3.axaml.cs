@@ -1,12 +1,4 @@
 using Avalonia.Controls.ApplicationLifetimes;
-using ObsaTra.BL.Model.Common;
-using ObsaTra.BL.Model.MitgliedENT;
-using ObsaTra.BO.Statics;
-using ObsaTra.Desktop.Masken.AppWindow;
-using ObsaTra.Desktop.Masken.AppWindow.Std;
-using ObsaTra.Desktop.Masken.SkElView;
-using ObsaTra.Desktop.Masken.SpmAppWindow.Std;
-using ObsaTra.Model.Common;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {

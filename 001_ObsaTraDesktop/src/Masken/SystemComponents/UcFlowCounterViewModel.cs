@@ -142,7 +142,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             BeverageLine = beverageLine;
             beverageMode = true;
             NeuAnlageModus = newEntryMode;
-            PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.FlowCounter, newEntryMode ? null : BeverageLine.FlowCounter.DBKey);
+            PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.FLOW_COUNTER, newEntryMode ? null : BeverageLine.FlowCounter.DBKey);
 
             // A line with a valve but an unnamed meter gets a default name up front. This way a
             // freshly opened popup does not start with an empty name.
@@ -182,7 +182,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             var tls = cloneFlowCounter == null ? null : GetDataLoader().GetTapLayoutCtl().GetTapLayouts(cloneFlowCounter);
             if (tls != null && tls.Count == 1)
             {
-                UcTemplateEdit.Zeige(FormConnector.FormConnectorEnum, JsonConvert.SerializeObject(tls[0]), TemplateDataType.TapLayout);
+                UcTemplateEdit.Zeige(FormConnector.FormConnectorEnum, JsonConvert.SerializeObject(tls[0]), TemplateDataType.TAPLAYOUT);
             }
         }
 
@@ -205,7 +205,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 if (beverageMode && NeuAnlageModus)
                 {
                     BeverageLine.FlowCounter = cloneFlowCounter;
-                    PopupBeenden();
+                    PopupBeenden(cloneFlowCounter);
                     return true;
                 }
 

@@ -140,9 +140,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 var menuepunkt = new MenuItem { IsEnabled = freigabe };
 
-                // The icon from Symbol(ziel) takes precedence over the fixed image name; with
-                // neither, the header falls back to plain text.
-                var quelle = Symbol(ziel) ?? Pendantbild(bild);
+                // The icon comes from the image name; without one, the header falls back to plain
+                // text.
+                var quelle = Menue.TaltanorBilder.Hole(bild);
                 if (quelle != null)
                 {
                     menuepunkt.Header = new StackPanel
@@ -165,7 +165,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 // current selection at click time.
                 menuepunkt.Click += async (_, _) =>
                 {
-                    await vm.KontextmenueAktionAsync(zeile, spalte, ziel);
+                    await vm.MenuAsync(ziel, zeile, spalte);
                 };
                 return menuepunkt;
             }

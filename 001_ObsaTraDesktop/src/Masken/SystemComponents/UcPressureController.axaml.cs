@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Desktop.Services;
 using System;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents

@@ -515,13 +515,13 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.NoConnectorPresent
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN
                 || clonePressureController == null)
             {
                 return;
             }
 
-            if (await FormUtils.AskDeleteAsync(Util.EnumTranslate(FormConnectorEnum.PressureController),
+            if (await FormUtils.AskDeleteAsync(Util.EnumTranslate(FormConnectorEnum.PRESSURE_CONTROLLER),
                     pressureControllerCtl, clonePressureController))
             {
                 // Only the main controller is passed to Delete.
@@ -666,16 +666,16 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // are dropped.
             if (TypeItems.IndexOf(value) == 1)
             {
-                clonePressureController.Type = PressureControllerTypeEnum.PneumaticSwitch;
+                clonePressureController.Type = PressureControllerTypeEnum.STAND_BY;
                 clonePressureControllerOperation = new PressureController(GetActModuleNr())
                 {
-                    Type = PressureControllerTypeEnum.PneumaticSwitchOperation,
+                    Type = PressureControllerTypeEnum.OPERATION,
                 };
                 Fill(PressureSensorOperationItems, pressureControllerCtl.GetPressureSensorList(clonePressureControllerOperation));
             }
             else
             {
-                clonePressureController.Type = PressureControllerTypeEnum.Standard;
+                clonePressureController.Type = PressureControllerTypeEnum.STANDARD;
                 clonePressureControllerOperation = null;
             }
             // UpdateData saves the current inputs into the clone before DisplayData rebuilds the
@@ -779,17 +779,17 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         public async Task BtnAddPressureSensorAsync()
         {
-            await AddSensorAsync(clonePressureController, SensorTypeEnum.PressureSensor, SensorSubType.Pressure, true, false);
+            await AddSensorAsync(clonePressureController, SensorTypeEnum.PRESSURE_HU_505_4, SensorSubType.DruckGetränkefass, true, false);
         }
 
         public async Task BtnAddPressureSensorOperationAsync()
         {
-            await AddSensorAsync(clonePressureControllerOperation, SensorTypeEnum.PressureSensor, SensorSubType.Pressure, true, true);
+            await AddSensorAsync(clonePressureControllerOperation, SensorTypeEnum.PRESSURE_HU_505_4, SensorSubType.DruckGetränkefass, true, true);
         }
 
         public async Task BtnAddTemperatureSensorAsync()
         {
-            await AddSensorAsync(clonePressureController, SensorTypeEnum.TemperatureSensor, SensorSubType.Standard, false, false);
+            await AddSensorAsync(clonePressureController, SensorTypeEnum.TEMPERATURE_KTY_81, SensorSubType.TemperaturSonstiges, false, false);
         }
 
         private async Task AddSensorAsync(PressureController regler, SensorTypeEnum typ, SensorSubType subTyp, bool druck, bool betrieb)

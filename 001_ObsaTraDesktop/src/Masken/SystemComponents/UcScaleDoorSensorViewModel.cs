@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Desktop.Erfassung;
 using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
@@ -65,7 +64,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             PopupMode = popup;
             // In popup mode the form is bound to the scale door of the active module and always
             // starts as a new entry.
-            PopupKnoten = new Desktop.Menue.MenueKnoten(FormConnectorEnum.ScaleDoorSensor, new ScaleDoor(GetActModuleNr()).DBKey);
+            PopupKnoten = new Desktop.Menue.MenueKnoten(FormConnectorEnum.SCALE_DOOR_SENSORS, new ScaleDoor(GetActModuleNr()).DBKey);
             SetNewEditMode(true);
         }
 
@@ -124,7 +123,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             if (cloneScaleDoorSensor == null)
             {
-                LogWriter.Instance.Log(MessageType.System, "Keinen ScaleDoorSensor gefunden für " + FormConnector);
+                LogWriter.Instance.Log(MessageType.ERROR, "Keinen ScaleDoorSensor gefunden für " + FormConnector);
                 return null;
             }
 
@@ -333,7 +332,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         -----------------------------------------------------------------------*/
         protected override async Task DeleteDataAsync()
         {
-            if ((FormConnector == null) || (FormConnector.FormConnectorEnum == FormConnectorEnum.Unknown) || (cloneScaleDoorSensor == null))
+            if ((FormConnector == null) || (FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN) || (cloneScaleDoorSensor == null))
             {
                 return;
             }

@@ -3,9 +3,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.SystemComponents;
-using ObsaTra.Desktop.AuswahlFormulare;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Abstract;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {

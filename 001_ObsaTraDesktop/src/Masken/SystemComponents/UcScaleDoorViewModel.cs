@@ -172,7 +172,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // not held by the menu node.
             DBKey dBKey = (scaleDoor == null) ? new ScaleDoor(scale.ModuleNr, int.MinValue).DBKey : ScaleDoor.Clone(scaleDoor).DBKey;
 
-            PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.ScaleDoor, dBKey, new ScaleDoorValidator());
+            PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.SCALE_DOORS, dBKey, new ScaleDoorValidator());
         }
         #endregion
 
@@ -357,7 +357,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                                                                                 DisplaysAndMainLocks,
                                                                                 cloneScaleDoor.LockDisplayLock,
                                                                                 lockCtl,
-                                                                                canDisplayCtl);
+                                                                                canDisplayCtl, false, false);
 
             FillValves();
             FillScaleDooreSensor();
@@ -460,7 +460,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // is logged.
             if (s != null && s.CanNode == null)
             {
-                LogWriter.Instance.Log(MessageType.Fehler, "ScaleDoorSensor hat keinen gültigen CanNode: ", s);
+                LogWriter.Instance.Log(MessageType.ERROR, "ScaleDoorSensor hat keinen gültigen CanNode: ", s);
                 return "Error CanNode -> " + Ausgabetexte.NotUsed;
             }
 
@@ -477,15 +477,15 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             /*
              * Normale Anlagen
              */
-            selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.SendMux.EnumTranslate(), (int)ScaleDoorWorkModeEnum.SendMux));
-            selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.SendMuxIdle.EnumTranslate(), (int)ScaleDoorWorkModeEnum.SendMuxIdle));
+            selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.AUTHORIZATION.EnumTranslate(), (int)ScaleDoorWorkModeEnum.AUTHORIZATION));
+            selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.IMMEDIATELY.EnumTranslate(), (int)ScaleDoorWorkModeEnum.IMMEDIATELY));
 
             /*
              * NLE-Anlagen
              */
             if (DataLoaderFactory.Instance.GetMajorVersion() >= 51)
             {
-                selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.MuxGlobalIdle.EnumTranslate(), (int)ScaleDoorWorkModeEnum.MuxGlobalIdle));
+                selector.Add(new SelectorItem(ScaleDoorWorkModeEnum.USER_MAPPING.EnumTranslate(), (int)ScaleDoorWorkModeEnum.USER_MAPPING));
             }
 
             WorkModes.Clear();
@@ -501,9 +501,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             Scales.Clear();
             foreach (var scale in scaleCtl.GetScales(cloneScaleDoor))
             {
-                Scales.Add(new WaagenZeile(scale.BusId.ToString() + "." + scale.Number.ToString(),
-                                               scale.Name,
-                                               scale.Mode.EnumTranslate()));
+                Scales.Add(new WaagenZeile { CanTeilnehmer = scale.BusId.ToString() + "." + scale.Number.ToString(),
+                                               Bezeichnung = scale.Name,
+                                               Betriebsmodus = scale.Mode.EnumTranslate() });
             }
         }
         private void SetVisibleScaleDoorUser(ScaleDoorWorkModeEnum mode)
@@ -649,7 +649,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             if (cloneScaleDoor == null) return;
 
-            UcCanNodeViewModel? popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum>() { CircuitBoardEnum.DisplaylockCan1 });
+            UcCanNodeViewModel? popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum>() { CircuitBoardEnum.DISPLAY_MODULE });
             // The second popup only opens when a CAN node was chosen in the first; canceling
             // either step leaves the lock unchanged.
             bool done = popup != null;
@@ -672,7 +672,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                                                                                 DisplaysAndMainLocks,
                                                                                 cloneScaleDoor.LockDisplayLock,
                                                                                 lockCtl,
-                                                                                canDisplayCtl);
+                                                                                canDisplayCtl, false, false);
         }
 
         #endregion

@@ -245,7 +245,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             popupScale = scale;
             NeuAnlageModus = false;
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.MASK_SCALES, scale.DBKey);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, scale.DBKey);
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             popupNeu = neu;
             NeuAnlageModus = true;
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.MASK_SCALES);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, null);
         }
 
         #endregion
@@ -666,7 +666,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             // Deleting needs a defined form connector and a loaded scale, and it runs only after
             // the user confirms.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNDEF || cloneScale == null) return;
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneScale == null) return;
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Device, scaleCtl, cloneScale))
             {
                 if (scaleCtl.Delete(cloneScale))
@@ -879,7 +879,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             if (cloneScale == null) return;
             // Only scale board types can be created from this screen.
-            var auswahl = new List<CircuitBoardEnum> { CircuitBoardEnum.SCALE, CircuitBoardEnum.SCALE2, };
+            var auswahl = new List<CircuitBoardEnum> { CircuitBoardEnum.SCALE_MODULE_6610, CircuitBoardEnum.SCALE_MODULE_6612, };
             var popup = await UcCanNodeViewModel.PopupAsync(auswahl);
             if (popup != null && await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.Scales))
             {

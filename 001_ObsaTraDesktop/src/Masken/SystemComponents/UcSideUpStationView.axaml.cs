@@ -2,9 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Input;
 using ObsaTra.Desktop.Masken.SystemComponents;
-using ObsaTra.Configuration;
-using ObsaTra.Database;
-using ObsaTra.XModel.Master;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 

@@ -304,7 +304,7 @@ public partial class UcSideUpStationViewModel: MaskeViewModel
     protected override async Task DeleteDataAsync()
     {
         // Deleting needs a connected form and a loaded station.
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.none || cloneSideUpStation == null) return;
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneSideUpStation == null) return;
             
         if (await FormUtils.AskDeleteAsync(Ausgabetexte.SideUpCup, sideUpStationCtl, cloneSideUpStation)
             && sideUpStationCtl.Delete(cloneSideUpStation))
@@ -348,7 +348,7 @@ public partial class UcSideUpStationViewModel: MaskeViewModel
 
         if (feld.Contains("Valve"))
         {
-            var p = InitDataManager.Instance.InitNextValve(cloneSideUpStation.ModuleNr, ValveTypeEnum.unknown, titelBasis);
+            var p = InitDataManager.Instance.InitNextValve(cloneSideUpStation.ModuleNr, ValveTypeEnum.UNKNOWN, titelBasis);
             var uc = new UcValvesViewModel(p, true);
             if (await TaltanorPopupFenster.ZeigeAsync(uc, Ausgabetexte.Valve))
             {

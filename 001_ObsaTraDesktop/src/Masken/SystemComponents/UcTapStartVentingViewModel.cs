@@ -13,6 +13,7 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Domain;
 using ObsaTra.Model.InitData;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {
@@ -79,12 +80,12 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             };
             NoVenting = new Valve(GetActModuleNr(), -1)
             {
-                Type = ValveTypeEnum.VentingValve,
+                Type = ValveTypeEnum.VENTING,
                 Name = Ausgabetexte.NotAssigned
             };
             NoWaterFlushing = new Valve(GetActModuleNr(), -1)
             {
-                Type = ValveTypeEnum.WaterFlushingValve,
+                Type = ValveTypeEnum.WATER_FLUSHING,
                 Name = Ausgabetexte.NotAssigned
             };
 
@@ -181,9 +182,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (NeuAnlageModus)
             {
                 cloneTapStartVenting = new(GetActModuleNr());
-                // The discard only drops the return value; the call fills the new entry with its
-                // defaults.
-                _ = InitDataManager.Instance.InitSmartProduct(cloneTapStartVenting);
+                // The call fills the new entry with its defaults.
+                InitDataManager.Instance.InitSmartProduct(cloneTapStartVenting);
             }
             else
             {
@@ -219,8 +219,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 cloneTapStartVenting.SetWaterFlushingValve(NoWaterFlushing);
             }
 
-            Fill(VentingValves, GetValveList(ValveTypeEnum.VentingValve));
-            Fill(WaterFlushingValves, GetValveList(ValveTypeEnum.WaterFlushingValve));
+            Fill(VentingValves, GetValveList(ValveTypeEnum.VENTING));
+            Fill(WaterFlushingValves, GetValveList(ValveTypeEnum.WATER_FLUSHING));
             Fill(EmptyIndicators, GetEmptyIndicatorList());
             // The water-flushing list gets the "not assigned" placeholder appended so it stays
             // selectable; the venting list relies on GetVentingValvesAvailableToUse, which is
@@ -258,7 +258,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         private List<Valve> GetValveList(ValveTypeEnum valveTypeEnum)
         {
-            return valveTypeEnum == ValveTypeEnum.VentingValve
+            return valveTypeEnum == ValveTypeEnum.VENTING
                 ? tapStartVentingCtl.GetVentingValvesAvailableToUse(cloneTapStartVenting!.ModuleNr, cloneTapStartVenting.VentingValve)
                 : valveCtl.GetReservoir().GetSmartProducts(cloneTapStartVenting!.ModuleNr).Where(valve => valve.Type == valveTypeEnum).ToList();
         }
@@ -270,9 +270,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             foreach (EmptyIndicator item in emptyIndicatorList)
             {
-                // Sensor number 1 on a TSVSensorNode is never offered as an empty-line sensor.
+                // Sensor number 1 on a signal module is never offered as an empty-line sensor.
                 if (item.CanNode is not null
-                    && item.CanNode.Type == CanNodeTypeEnum.TSVSensorNode
+                    && item.CanNode.Type == CanNodeTypeEnum.SIGNAL_MODULE
                     && item.Number == 1)
                 {
                     continue;
@@ -429,7 +429,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 return;
             }
             SetNewEditMode(true);
-            _ = SetEditable(LoadData());
+            SetEditable(LoadData());
             DisplayData();
         }
 
@@ -487,7 +487,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             // The confirmation is awaited first; Delete runs only if the user agreed, because of
             // && short-circuit evaluation.
-            if (await FormUtils.AskDeleteAsync(FormConnectorEnum.TapStartVentingMask.EnumTranslate(), tapStartVentingCtl, cloneTapStartVenting)
+            if (await FormUtils.AskDeleteAsync(FormConnectorEnum.TAP_START_VENTING.EnumTranslate(), tapStartVentingCtl, cloneTapStartVenting)
                 && tapStartVentingCtl.Delete(cloneTapStartVenting, null)
             )
             {
@@ -540,9 +540,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
         }
 
-        public Task BtnAddVentingValveAsync() => NeuesVentilAsync(ValveTypeEnum.VentingValve);
+        public Task BtnAddVentingValveAsync() => NeuesVentilAsync(ValveTypeEnum.VENTING);
 
-        public Task BtnAddWaterFlushingValveAsync() => NeuesVentilAsync(ValveTypeEnum.WaterFlushingValve);
+        public Task BtnAddWaterFlushingValveAsync() => NeuesVentilAsync(ValveTypeEnum.WATER_FLUSHING);
 
         private async Task NeuesVentilAsync(ValveTypeEnum typ)
         {
@@ -561,15 +561,15 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 UpdateData();
                 tapStartVentingCtl.EnsureElementDuplicatesInDomain(newValve, duplicateModules, TaltanorMessageContainer);
 
-                if (typ == ValveTypeEnum.VentingValve)
+                if (typ == ValveTypeEnum.VENTING)
                 {
-                    Fill(VentingValves, GetValveList(ValveTypeEnum.VentingValve));
+                    Fill(VentingValves, GetValveList(ValveTypeEnum.VENTING));
                     DisplayData();
                     CmbxVentingValve = VentingValves.FirstOrDefault(x => x.Id == newValve.Id);
                 }
                 else
                 {
-                    Fill(WaterFlushingValves, GetValveList(ValveTypeEnum.WaterFlushingValve));
+                    Fill(WaterFlushingValves, GetValveList(ValveTypeEnum.WATER_FLUSHING));
                     // Refilling clears the placeholder, so it is added again, as in LoadData.
                     WaterFlushingValves.Add(NoWaterFlushing);
                     DisplayData();

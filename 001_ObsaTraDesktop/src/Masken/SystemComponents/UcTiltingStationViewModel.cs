@@ -4,6 +4,7 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.InitData;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {
@@ -229,7 +230,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
 			// Prepare ComboBoxes
 			Valve? descentValve = cloneTiltingStation.DescentValve;
-			bool hasRealDescentValve = IsRealValve(descentValve) && cloneTiltingStation.Valve!.DBKeyEquals(descentValve!);
+			bool hasRealDescentValve = IsRealValve(descentValve) && DBUtilities.DBKeyEquals(cloneTiltingStation.Valve!, descentValve!);
 			FillDrpValve(hasRealDescentValve ? null : descentValve);
 			FillDrpDescentValve(hasRealDescentValve ? null : cloneTiltingStation.Valve);
 			FillDrpState();
@@ -390,7 +391,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 			// The sentinel and unsaved valves have an empty key, so they never exclude anything.
 			if(IsRealValve(exclude))
 			{
-				string excludeKey = exclude!.DBKey!;
+				DBKey excludeKey = exclude!.DBKey!;
 				// Removes every entry with this key, not just the first one.
 				result.RemoveAll(x => x.DBKey!.Equals(excludeKey));
 			}
@@ -447,7 +448,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 				return;
 
 			// Show input form for new valve
-			Valve? valve = InitDataManager.Instance.InitNextValve(cloneTiltingStation.ModuleNr, ValveTypeEnum.BorerstationValve, EdtDescription);
+			Valve? valve = InitDataManager.Instance.InitNextValve(cloneTiltingStation.ModuleNr, ValveTypeEnum.ACTUATOR, EdtDescription);
 			var popVal = await AskNewValveAsync(valve);
 			if(popVal != null)
 			{
@@ -467,7 +468,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 				return;
 
 			// Show input form for new valve
-			Valve? valve = InitDataManager.Instance.InitNextValve(cloneTiltingStation.ModuleNr, ValveTypeEnum.BorerstationValve, EdtDescription);
+			Valve? valve = InitDataManager.Instance.InitNextValve(cloneTiltingStation.ModuleNr, ValveTypeEnum.ACTUATOR, EdtDescription);
 			var popVal = await AskNewValveAsync(valve);
 			if(popVal != null)
 			{

@@ -229,6 +229,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         #region Konstruktoren
 
+        public UcValvesViewModel()
+        {
+            InitForm();
+        }
+
         /// <summary>
         /// Legt einen neuen Valve mit dem gewünschten Typ und einer MixValveGroupId an.
         /// </summary>
@@ -263,7 +268,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             this.BeverageLine = beverageLine;
             this.beverageMode = true;
             // A beverage line without a valve starts with type NoValid.
-            ValveTypeEnum valveTypeEnum = BeverageLine.Valve != null ? BeverageLine.Valve.Type : ValveTypeEnum.NoValid;
+            ValveTypeEnum valveTypeEnum = BeverageLine.Valve != null ? BeverageLine.Valve.Type : ValveTypeEnum.UNKNOWN;
             if (newEntryMode)
             {
                 beverageLine.NameNewValveAfterTapPoolArticle();
@@ -277,8 +282,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // Without a valve, the key uses int.MinValue as the id, which is the marker this form
             // uses for "no stored record".
             PopupKnoten = valve == null
-                ? new MenueKnoten(FormConnectorEnum.Valve, new DBKey(GetActModuleNr(), int.MinValue), new ValveValidator())
-                : new MenueKnoten(FormConnectorEnum.Valve, valve.DBKey, new ValveValidator());
+                ? new MenueKnoten(FormConnectorEnum.VALVES_AND_TAPS, new DBKey(GetActModuleNr(), int.MinValue), new ValveValidator())
+                : new MenueKnoten(FormConnectorEnum.VALVES_AND_TAPS, valve.DBKey, new ValveValidator());
             NeuAnlageModus = newEntryMode;
             GridKeyVisible = false;
         }
@@ -367,7 +372,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             ObsaTra.Desktop.Masken.Auswahl.UcTemplateEdit.Zeige(
                 FormConnector.FormConnectorEnum,
                 Newtonsoft.Json.JsonConvert.SerializeObject(this.cloneTapLayout),
-                TemplateDataType.TapLayout);
+                TemplateDataType.TAPLAYOUT);
             return Task.CompletedTask;
         }
 
@@ -702,7 +707,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
             else
             {
-                LogWriter.Instance.Log(MessageType.Info, Ausgabetexte.NoNumber.Replace("{0}", EdtFlowTimePerLiterMs));
+                LogWriter.Instance.Log(MessageType.INFO, Ausgabetexte.NoNumber.Replace("{0}", EdtFlowTimePerLiterMs));
             }
         }
 
@@ -778,7 +783,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
             if (cloneValve == null)
             {
-                LogWriter.Instance.Log(MessageType.Error, $"Keinen {"Valve"} gefunden für {FormConnector}");
+                LogWriter.Instance.Log(MessageType.ERROR, $"Keinen {"Valve"} gefunden für {FormConnector}");
                 return null;
             }
             SetHeaderInfos(cloneValve);
@@ -809,9 +814,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 TlpGlobalVisible = true;
                 SetVisible(cloneValve);
-                // Only scale valves show their door. The door is found by the valve id within the
+                // Only power-locked (scale) valves show their door. The door is found by the valve id within the
                 // same module.
-                if (cloneValve.Type == ValveTypeEnum.ScaleValve)
+                if (cloneValve.Type == ValveTypeEnum.POWER_LOCKED)
                 {
                     ScaleDoor door = scaleDoorCtl.GetReservoir().GetSmartProducts(cloneValve.ModuleNr)
                         .FirstOrDefault(x => x.Valve != null && x.Valve.Id == cloneValve.Id);
@@ -857,7 +862,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                     // The valve's mirrored group is used first. A new mix valve then gets the
                     // controller's proposed default group instead.
                     SetNmValue(cloneValve._TapLayoutValveGroup);
-                    if (NeuAnlageModus && cloneTapLayout.Type == TapLayoutTypeEnum.Mix)
+                    if (NeuAnlageModus && cloneTapLayout.Type == TapLayoutTypeEnum.MIX_MAIN_INGEDIENT)
                     {
                         SetNmValue(valveCtl.GetDefaultMixValveGroup(cloneValve, cloneTapLayout.Type, cloneTapLayout, null));
                     }
@@ -1017,9 +1022,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private void FillDrpFlowCounter()
         {
             this.FlowCounterItems.Clear();
-            // Every type except inlet valves gets the time control entry with id int.MinValue. An
-            // inlet valve therefore cannot run without a flow counter here.
-            if (cloneValve.Type != ValveTypeEnum.InletValve)
+            // Every type except stop (inlet) valves gets the time control entry with id int.MinValue. An
+            // stop valve therefore cannot run without a flow counter here.
+            if (cloneValve.Type != ValveTypeEnum.STOP)
             {
                 FlowCounterItems.Add(new SelectorItem(Ausgabetexte.ZeitsteuerungAktiv, int.MinValue, null));
             }
@@ -1032,7 +1037,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         private void SetDrpFlowCounter(FlowCounter flowCounter)
         {
-            // A missing counter selects the time control entry. For an inlet valve nothing is
+            // A missing counter selects the time control entry. For a stop valve nothing is
             // selected in that case.
             int id = flowCounter?.Id ?? int.MinValue;
             DrpFlowCounter = FlowCounterItems.FirstOrDefault(x => x.Id == id);
@@ -1093,14 +1098,14 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 return;
             }
             MixPartnerItems.Clear();
-            MixPartnerItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.None), int.MinValue, null));
+            MixPartnerItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue, null));
             // Partners are looked up for the current group, with an empty group treated as group
             // 1. This is why a group change refills this list.
             List<Valve> mixpartners = valveCtl.GetMixpartnerAvaliable(cloneValve, (int)(EdtValveGroup ?? 1));
             foreach (Valve valve in mixpartners)
             {
                 // Only mix valves other than this one can be partners.
-                if (valve.Type == ValveTypeEnum.Mixvalve && valve.Id != cloneValve.Id)
+                if (valve.Type == ValveTypeEnum.MIX && valve.Id != cloneValve.Id)
                 {
                     MixPartnerItems.Add(new SelectorItem(valve.DisplayMember, valve.Id, valve));
                 }
@@ -1124,7 +1129,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // An unknown layout type falls back to the None entry. If that is also absent, nothing
             // is selected.
             DrpDrinkArticleType = DrinkArticleTypeItems.FirstOrDefault(x => x.Id == (int)tapLayoutTypeEnum)
-                ?? DrinkArticleTypeItems.FirstOrDefault(x => x.Id == (int)TapLayoutTypeEnum.None);
+                ?? DrinkArticleTypeItems.FirstOrDefault(x => x.Id == (int)TapLayoutTypeEnum.INVALD);
         }
 
         private void SetPartnerInfo(Valve valve)
@@ -1156,7 +1161,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private void FillDrpTapPool()
         {
             TapPoolItems.Clear();
-            TapPoolItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.None), int.MinValue, null));
+            TapPoolItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue, null));
             foreach (TapPool tapPool in tapPoolCtl.GetReservoir().GetSmartProducts(cloneValve.ModuleNr))
             {
                 // A tap pool without a drink article is still listed, under an error text.
@@ -1188,7 +1193,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             DefaultPowerPercentVisible = !MuxValve.IsCodeCap(valve);
             SetBeverageLineVisible(false);
             // The timeout is editable only from the administrator login level upward.
-            NmTimeoutSecondsEnabled = !MuxValve.IsCodeCap(valve) && !beverageLineNew && ObsaTraConfig.Instance.GetLoginLevel() >= LoginLevel.Administrator;
+            NmTimeoutSecondsEnabled = !MuxValve.IsCodeCap(valve) && !beverageLineNew && ObsaTraConfig.Instance.GetLoginLevel() >= TaltanorUserLevel.TECHNICIAN;
             // The lever-to-key field needs major version 63 or higher and the jumper setting,
             // which defaults to enabled.
             LeverToKeyNumVisible = DataLoaderFactory.Instance.GetMajorVersion() >= 63 && !MuxValve.IsActuator(valve) 
@@ -1254,7 +1259,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         protected override async Task DeleteDataAsync()
         {
             // An empty form or an unknown connector has nothing to delete.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Unknown || cloneValve == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneValve == null)
             {
                 return;
             }
@@ -1298,9 +1303,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // The key is captured before deletion, so the selection can move on from the removed
             // entry.
             DBKey alterKey = FormConnector?.DBKey;
-            int? deletedCount = await DeleteMultiselectAsync(
+            int? deletedCount = (await DeleteMultiselectAsync(
                 $"{Ausgabetexte.Valve} - {string.Format(Ausgabetexte.EntriesSelected, entries.Count)}",
-                entries);
+                entries))?.Count;
             // A null count means the dialog was cancelled, so the form is left untouched.
             if (deletedCount == null)
             {
@@ -1434,7 +1439,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
             if (DrinkArticleTypeVisible)
             {
-                TapLayoutTypeEnum oldType = cloneTapLayout != null ? cloneTapLayout.Type : TapLayoutTypeEnum.NoValid;
+                TapLayoutTypeEnum oldType = cloneTapLayout != null ? cloneTapLayout.Type : TapLayoutTypeEnum.INVALD;
                 TapLayoutTypeEnum newType = (TapLayoutTypeEnum)value.Id;
                 // A layout type change may call for a proposed valve group, which then replaces
                 // the current input.
@@ -1489,7 +1494,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (cloneValve.AutomaticReverse == null)
             {
                 cloneValve.AutomaticReverse = GetDataLoader().GetCanNodeObjectCtl().GetCanNodeObject(((SmartCanAddress)cloneValve).CanNode,
-                    ObjectIndexEnum.AutomaticReverse, ((SmartCanAddress)cloneValve).Number, true, "", "");
+                    ObjectIndexEnum.AUTOMATIC_REVERSE, ((SmartCanAddress)cloneValve).Number, true, "", "");
             }
         }
 
@@ -1560,7 +1565,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 Switchings.Add(new HakenEintrag(valve.DisplayMember, valve, false, SwitchingHakenGeaendert));
                 switchingValves.Add(valve);
             }
-            foreach (Valve valve in GetDataLoader().GetDomainManager().GetDomainValves(GetActModuleNr()).Where(MuxValve.IsSwitching))
+            foreach (Valve valve in GetDataLoader().GetDomainManager().GetDomainValves(GetActModuleNr(), true).Where(MuxValve.IsSwitching))
             {
                 // Domain valves are skipped when a switching valve with the same display text is
                 // already listed. The others are labelled with their module.
@@ -1630,7 +1635,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         public async Task BtnAddSwitchingAsync()
         {
             // The popup creates a new valve of any type, with group 1.
-            UcValvesViewModel ucValves = new UcValvesViewModel(ValveTypeEnum.NoValid, 1);
+            UcValvesViewModel ucValves = new UcValvesViewModel(ValveTypeEnum.UNKNOWN, 1);
             if (await TaltanorPopupFenster.ZeigeAsync(ucValves, Ausgabetexte.Valve))
             {
                 Valve newSwitching = ucValves.PopupErgebnis as Valve;
@@ -1670,7 +1675,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         protected override async Task DuplicateAsync()
         {
             List<SmartProduct> existingValves = new List<SmartProduct>();
-            foreach (Valve valve in GetDataLoader().GetDomainManager().GetDomainValves(GetActModuleNr()))
+            foreach (Valve valve in GetDataLoader().GetDomainManager().GetDomainValves(GetActModuleNr(), true))
             {
                 // Only valves without a tap layout are offered, and only those with no valve at
                 // the same bus and number in the current module.
@@ -1727,7 +1732,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 return;
             }
-            await FrmProductKey.OeffnenAsync(key);
+            await FrmProductKey.OeffnenAsync(key, true);
             if (cloneValve != null)
             {
                 FillKeyGrid(cloneValve);
@@ -1749,7 +1754,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
 
             // The popup is limited to board types that match the valve type.
-            int[] valveCanNodeQuantity = ((CircuitBoardFactory)GetDataLoader().GetCircuitBoardCtl().GetFactory()).GetEnumsValvesQuantity(cloneValve.Type);
+            List<CircuitBoardEnum> valveCanNodeQuantity = ((CircuitBoardFactory)GetDataLoader().GetCircuitBoardCtl().GetFactory()).GetEnumsValvesQuantity(cloneValve.Type);
             UcCanNodeViewModel popup = await UcCanNodeViewModel.PopupAsync(valveCanNodeQuantity);
             // A null popup skips the window and counts as cancelled.
             Boolean OkWasPressed = popup != null && await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.CanNode);

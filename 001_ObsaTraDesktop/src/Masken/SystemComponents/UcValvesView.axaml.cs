@@ -3,10 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using ObsaTra.Desktop.ViewHandling;
-using ObsaTra.Desktop.Views.Popups;
 using ObsaTra.Desktop.Masken.SystemComponents;
-using ObsaTra.Desktop.Masken.Handler;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {
@@ -35,12 +32,6 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             if (Vm is not null)
                 await Vm.BtnEditSwitchingAsync();
-        }
-        private async void Popup_Click(object? sender, RoutedEventArgs e)
-        {
-            if (Vm == null) return;
-            // Opens the bus node editor.
-            await Vm.EditCanNodeAsync();
         }
         #endregion Zugeordnete Events
     }

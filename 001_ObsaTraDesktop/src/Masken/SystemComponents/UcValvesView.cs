@@ -8,7 +8,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model.Data;
-using ObsaTra.ViewModels;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents
 {

@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using ObsaTra.Desktop.Core.Events;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
 using Avalonia.Markup.Xaml;

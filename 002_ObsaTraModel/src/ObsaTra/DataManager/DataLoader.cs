@@ -12,7 +12,6 @@ using ObsaTra.Model.DataFactory;
 using ObsaTra.Model.Domain;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
-using ObsaTra.Model.TableMapper;
 using ObsaTra.Model.Validater;
 using Module = ObsaTra.Model.Data.Module;
 
@@ -257,7 +256,7 @@ namespace ObsaTra.DataManager
             // need not be this instance. Each result is merged with its machine elements included.
             foreach (TaltanorValidator taltanorValidator in DataLoaderFactory.Instance.GetDataLoader().GetAllValidators())
             {
-                taltanorMessageContainer.Add(taltanorValidator.Validate(), addCheckMachtineElements: true);
+                taltanorMessageContainer.Add(taltanorValidator.Validate(), noDuplicate: true);
             }
             return taltanorMessageContainer;
         }
@@ -703,7 +702,7 @@ Console.WriteLine($"Ladezeit von GetDrinkArticleCtl: {sw.ElapsedMilliseconds} ms
                 // call also guarantees that the domainManager field used in the loop is no longer
                 // null.
                 this.GetDomainManager().SyncDoNotTouchCanNodes();
-                CanNode[] canNodes = canNodesCtl.GetSmartReservoir().GetSmartProducts<CanNode>(true);
+                List<CanNode> canNodes = canNodesCtl.GetSmartReservoir().GetSmartProducts<CanNode>(true);
                 foreach (CanNode canNode in canNodes)
                 {
                     if (!canNode.DoNotTouch)

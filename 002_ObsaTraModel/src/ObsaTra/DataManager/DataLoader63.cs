@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ObsaTra.Utility;
 using ObsaTra.Model;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.DataFactory;

@@ -1,4 +1,3 @@
-using ObsaTra.Utility;
 using ObsaTra.Model;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.DataFactory;

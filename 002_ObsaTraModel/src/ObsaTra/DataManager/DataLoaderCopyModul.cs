@@ -300,7 +300,7 @@ namespace ObsaTra.DataManager
         {
             using (SQLiteCommand command = new SQLiteCommand(newModulConnection.SQLiteConnection))
             {
-                const PaymentInterfaceType boCashInterface = PaymentInterfaceType.CASH_BACKOFFICE;
+                const InterfaceBaseTypeEnum boCashInterface = InterfaceBaseTypeEnum.NETWORK;
 
                 command.CommandText =
                     "DELETE FROM NetworkInterfaces WHERE id IN (SELECT interfaceId FROM Cashes WHERE interfaceType = "

@@ -5,13 +5,6 @@ using ObsaTra.Model;
 
 namespace ObsaTra.DataManager
 {
-    enum NewModuleNumberState
-    {
-        Valid,
-        AlreadyExists,
-        OutOfRange
-    }
-
     class ModuleImportCtl
     {
         internal int MaxModuleCount { get { return DataLoaderFactory.Instance.TaltanorBasicSettings.MaxModuleCount; } }

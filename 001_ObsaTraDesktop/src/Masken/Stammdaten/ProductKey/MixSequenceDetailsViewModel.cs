@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 {

@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.Input;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.Stammdaten.Key;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
 

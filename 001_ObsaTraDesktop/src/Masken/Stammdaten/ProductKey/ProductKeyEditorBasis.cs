@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
+using ObsaTra.Model.Data;
 using ObsaTra.Model.Tools;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Configuration;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
@@ -12,11 +11,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ObsaTra.Desktop.Masken.Auswahl;
-using ObsaTra.Desktop.Masken.Output.Bitmaps;
-using ObsaTra.Desktop.Masken.Stammdaten.CircuitBoard;
-using V2Texte = ObsaTra.Model.Texte.Anzeigetexte;
-using Ausgabetexte = ObsaTra.Model.Texte.Ausgabetexte;
 using Avalonia.Media.Imaging;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 {
@@ -142,6 +138,21 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 
             KeyComponentsAssembly.Key.SetDrinkArticle(selection);
             return true;
+        }
+
+        /// <summary>
+        /// Waehlt im Artikeldialog einen Folgekredit und haengt ihn an die Key-Baugruppe; false bei
+        /// Abbruch oder wenn der Artikel dort schon Folgekredit ist.
+        /// </summary>
+        public async Task<bool> AddFollowLoanViaDialogAsync(KeyComponentsAssembly kca)
+        {
+            DrinkArticle selection = await FrmSelectArticle.AuswaehlenAsync(
+                Ausgabetexte.FollowLoans,
+                drinkArticleCtl.GetDrinkArticles(),
+                null,
+                SelectArtikelFormParmFactory.FollowLoans());
+
+            return selection != null && kca.AddFollowLoan(selection);
         }
 
         public bool ShowDrinkArticleImage()
@@ -350,7 +361,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             // panel data.
             if (node != null && (panelData == null || !node.Equals(panelData.CanNode)))
             {
-                panelData = ultraLightCtl.GetPanelData(node);
+                panelData = ultraLightCtl.GetPanelData(node, true);
             }
         }
 

@@ -15,7 +15,6 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;
-using ObsaTra.Model.Util;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 {
@@ -156,7 +155,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                     BaumKnoten keyKnoten = new()
                     {
                         Text = key.DrinkArticle != null ? key.DrinkArticle.DisplayMember : V2Texte.MK_KeinArtikel,
-                        Bild = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions) ?? "Circuitboard_On_16px",
+                        Bild = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions, KeyTypeIconSize.Px16) ?? "Circuitboard_On_16px",
                         Key = key,
                         Eltern = canKnoten,
                     };

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ObsaTra.Desktop.Masken.Stammdaten.ImageAdmin;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;

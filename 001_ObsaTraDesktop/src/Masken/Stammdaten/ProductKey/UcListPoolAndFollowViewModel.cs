@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.Masken.Stammdaten.DrinkArticle;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Data.Converters;
-using static ObsaTra.Desktop.Ausgabeform;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 {

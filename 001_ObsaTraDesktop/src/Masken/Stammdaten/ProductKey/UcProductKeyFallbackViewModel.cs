@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Desktop.Masken.Stammdaten.ImageAdmin;
 using ObsaTra.Model.Data;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey

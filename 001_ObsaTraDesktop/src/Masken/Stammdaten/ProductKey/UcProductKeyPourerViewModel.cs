@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Desktop.Masken.UserControls;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 

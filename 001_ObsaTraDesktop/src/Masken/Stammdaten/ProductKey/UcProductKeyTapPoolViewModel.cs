@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ObsaTra.Desktop.Masken.Stammdaten.ProductKey.ProductKeyPool;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
 

@@ -13,7 +13,6 @@ using ObsaTra.Model.Components;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.InitData;
-using ObsaTra.Model.KeyNavigation;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;
 

@@ -260,7 +260,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
             {
                 // After the article popup the article is refreshed from the reservoir so edits
                 // made there show up in this key.
-                cloneKey.DrinkArticle.Update((SmartProduct)GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProduct(((SmartProduct)cloneKey.DrinkArticle).DBKey, true)!);
+                cloneKey.DrinkArticle.Update(GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProduct(((SmartProduct)cloneKey.DrinkArticle).DBKey, true)!);
                 ShowSelectedArticle();
             }
         }

@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls.Shapes;
 using Avalonia.Data;
-using ObsaTra.Desktop.Basis;
 using ObsaTra.Model.Data;
 using System;
 

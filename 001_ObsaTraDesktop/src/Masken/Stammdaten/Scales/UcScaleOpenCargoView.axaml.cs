@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ObsaTra.Desktop.Util;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.Scales;
 public partial class UcScaleOpenCargoView : MaskeView

@@ -6,19 +6,18 @@ using SkiaSharp;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Desktop.Masken.SystemComponents;
 using ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
-using ObsaTra.Desktop.Util;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
-using ObsaTra.Model.Resource;
 using System.Collections.ObjectModel;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
+using Range = ObsaTra.Model.Range;
 
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
@@ -259,7 +258,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
 				{
 					TlpGlobalVisible = false;
 					cloneContainerScalePool = null;
-					SetButtonFooter(false);
+					SetButtonFooter(false, false);
 					return null;
 				}
 
@@ -628,7 +627,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
                 if (Menue == null || !Menue.EntferneKachel(FormConnector))
                 {
                     TlpGlobalVisible = false;
-                    SetButtonFooter(false);
+                    SetButtonFooter(false, false);
                 }
 
                 DatenGespeichertMelden();

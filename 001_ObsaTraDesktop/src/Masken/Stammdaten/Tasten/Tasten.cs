@@ -114,7 +114,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 // same column. The lower row uses PosY 2 with PosX 0 to 4.
                 if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayType, true))
                 {
-                    string? resName = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions, KeyTypeIconSize.Size32px);
+                    string? resName = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions, KeyTypeIconSize.Px32);
                     string texte = Util.EnumTranslate(key.Type) + (key.Type == KeyTypeEnum.Pump ? $" {Util.EnumTranslate(key.Restrictions)}" : "");
 
                     // If a type/restriction combination has no icon, the error icon is shown in

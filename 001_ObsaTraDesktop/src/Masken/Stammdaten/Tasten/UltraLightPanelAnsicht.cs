@@ -15,6 +15,7 @@ using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;
 using ObsaTra.Model.UltraLight;
+using Key = ObsaTra.Model.Data.Key;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
 {
@@ -41,7 +42,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
 
         public UltraLightPanelAnsicht(CanNode canNode, double zoom, double dsp2800Punkt)
         {
-            UltraLightPanelData daten = new UltraLightCtl().GetPanelData(canNode, unpasted: true);
+            UltraLightPanelData daten = new UltraLightCtl().GetPanelData(canNode, incAdons: true);
             CanNode = daten.CanNode;
             // The zoom offset depends on main module and hardware platform, so panels of different
             // modules can scale differently.

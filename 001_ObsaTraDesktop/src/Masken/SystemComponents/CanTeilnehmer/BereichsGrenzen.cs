@@ -5,11 +5,8 @@ using Avalonia.Controls;
 using ObsaTra.Model;
 using ObsaTra.Model.Components;
 using ObsaTra.Model.Data;
-using ObsaTra.Desktop.Masken.TankTeilnehmer;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
-using ObsaTra.Desktop.Tool;
-using ObsaTra.Desktop.Auftrag;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 

@@ -10,7 +10,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using ObsaTra.Model;
-using ObsaTra.Model.SmartZubehoer;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SkiaSharp;
@@ -19,22 +18,10 @@ using Point = Avalonia.Point;
 using Size = Avalonia.Size;
 using ObsaTra.DataManager;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Controller;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Interfaces;
 using ReservoirKey = System.String;
-using ObsaTra.Desktop.Masken.TankTeilnehmer;
-using FertigKesselTriebSysComponents;
 using ObsaTra.Desktop.Menue;
 using PdfSharp.Pdf;
-using OptionPanel;
-using Ask.Frage;
-using ObsaTra.Desktop.Tool;
-using AppFramework.AliveBase;
-using ObsaTra.Desktop.Auftrag;
-using ObsaTra.Model.MBusClasses;
-using MBusBase.MBusClasses;
-using ObsaTra.UI.Desktop;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 
@@ -42,9 +29,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 /// View model for one bus node's settings screen; edits go to cloneCircuitBoard and are saved from
 /// there.
 /// </summary>
-public class UcCanNodeViewModel : MaskeViewModel
+public partial class UcCanNodeViewModel : MaskeViewModel
 {
-    private sealed record Start (bool AutoCleaning, bool Terminated, int BusId, string Lock, string Description, int Board, bool NodeInactive, string Z1, string Z2, string Z3, int KeyMode);
     protected virtual async Task<bool> DoSaveDateAsync()
     {
         // int.MinValue here means no bus id was entered; DataValid is run only for its messages
@@ -86,9 +72,9 @@ public class UcCanNodeViewModel : MaskeViewModel
         return result;
     }
 
-    public async Task BaseSaveDataAsync()
+    public async Task NeuanlageAsync()
     {
-        DisplayMode = FormConnector?.FormConnectorEnum == FormConnectorEnum.GeoController;
+        DisplayMode = FormConnector?.FormConnectorEnum == FormConnectorEnum.CAN_NODE_ONLY_DISPLAY;
         SetNewEditMode(true);
 
         if (!DisplayMode && await FrageDomaeneAsync() == false)
@@ -131,7 +117,7 @@ public class UcCanNodeViewModel : MaskeViewModel
             // before the popup closes with the saved node.
             if (PopupMode)
             {
-                if (cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.Mdb && cloneCircuitBoard.CanNode.DoNotTouch == false)
+                if (cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.DEVICE_AP_MODULE && cloneCircuitBoard.CanNode.DoNotTouch == false)
                 {
                     circuitBoardCtl.CreateMdbSlave(cloneCircuitBoard);
                 }
@@ -145,12 +131,12 @@ public class UcCanNodeViewModel : MaskeViewModel
             // shows the bus node itself rather than the board.
             if (NeuAnlageModus)
             {
-                if (cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.Mdb && cloneCircuitBoard.CanNode.DoNotTouch == false)
+                if (cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.DEVICE_AP_MODULE && cloneCircuitBoard.CanNode.DoNotTouch == false)
                 {
                     var mdbCtlr = circuitBoardCtl.CreateMdbSlave(cloneCircuitBoard);
                     Menue?.KachelHinzufuegen(DisplayMode ? mdbCtlr.CanNode : mdbCtlr);
                 }
-                var newProduct = DisplayMode ? canNode : circuitBoardCtl.GetCircuitBoard(canNode);
+                var newProduct = DisplayMode ? (SmartProduct)canNode : circuitBoardCtl.GetCircuitBoard(canNode);
                 // Clearing the clone ends the new-entry mode, so a second save returns false.
                 cloneCircuitBoard = null;
                 SetNewEditMode(false);

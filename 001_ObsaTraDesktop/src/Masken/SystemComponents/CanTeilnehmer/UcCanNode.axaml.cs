@@ -10,61 +10,17 @@ using PdfSharp.Pdf;
 using SkiaSharp;
 using Svg.Skia;
 using System.Linq;
-using ObsaTra.Desktop.Hilfsklassen;
-using ObsaTra.Desktop.Masken.AddFoam;
-using ObsaTra.Desktop.Masken.EncryptionKeyDropdownAssign;
-using ObsaTra.Desktop.Masken.EncryptionKeyDropdownAssign.KeyContainer;
-using ObsaTra.Desktop.Masken.RiserEditor;
-using ObsaTra.Desktop.Masken.RiserEditor.RiserEditorView;
-using ObsaTra.Desktop.Masken.SystemComponents.AirplanetControlUnit;
-using ObsaTra.Desktop.Masken.SystemComponents.BorderLine;
-using ObsaTra.Desktop.Masken.SystemComponents.EulenburgControlUnit;
-using ObsaTra.Desktop.Masken.SystemInspector;
 using ObsaTra.Model;
-using ObsaTra.Model.Backup;
-using ObsaTra.Model.CertificateFtp;
 using ObsaTra.Model.Components;
-using ObsaTra.Model.Components.Marriage;
-using ObsaTra.Model.Components.Marriage.Inavtive;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Data.EncryptionKeyDropdownAssign;
-using ObsaTra.Model.Data.EncryptionKeyDropdownAssign.Container;
-using ObsaTra.Model.Data.GeneralLibraryObject;
-using ObsaTra.Model.Data.Types;
 using ObsaTra.Model.Export;
-using ObsaTra.Model.GeneralSystemComponents;
-using ObsaTra.Model.Importer;
 using ObsaTra.Model.InitData;
-using ObsaTra.Model.Lib.Barrel;
-using ObsaTra.Model.Lib.InspectorSchow;
-using ObsaTra.Model.Lib.SystemComponents;
-using ObsaTra.Model.Lib.SystemComponents.LiquidCrystalDisplay;
-using ObsaTra.Model.Lib.SystemComponents.LiquidCrystalDisplay.General;
-using ObsaTra.Model.Lib.SystemComponents.LiquidCrystalDisplay.Motronic;
-using ObsaTra.Model.Lib.SystemComponents.LiquidCrystalDisplay.MotronicIV;
-using ObsaTra.Model.Lib.SystemComponents.LiquidCrystalDisplay.MotronicIVPlus;
-using ObsaTra.Model.Lib.SystemComponents.Motronic;
-using ObsaTra.Model.Lib.SystemComponents.Motronic.MotronicIV;
-using ObsaTra.Model.Lib.SystemComponents.Motronic.MotronicIV.MotronicIVPlus;
-using ObsaTra.Model.Lib.SystemComponents.Motronic.MotronicIV.MotronicIVPlus.Eulenburg;
-using ObsaTra.Model.Log;
-using ObsaTra.Model.LogFileCanEdit;
-using ObsaTra.Model.ProductInfo;
-using ObsaTra.Model.Products.Riser;
-using ObsaTra.Model.PumpenKalibrierung;
-using ObsaTra.Model.RuntimeWindow;
 using System.Text.Json;
 using System.Net.Http.Json;
-using Svg.Model.Transforms;
-using static ObsaTra.Desktop.Masken.RetransmitGraph.UcRetransmit;
-using static ObsaTra.Desktop.Masken.RetransmitGraph.UcRetransmitEulenburg;
-using static ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer.UcCanNode;
 using Newtonsoft.Json.Linq;
 using Avalonia.Layout;
 using Avalonia.Controls.Shapes;
 using Avalonia.Media.Imaging;
-using ObsaTra.Desktop.Masken.Diagnosis;
-using ObsaTra.Model.Passwords;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 {
@@ -238,18 +194,18 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
         /// Bits 43 and 44 of the status drive switch SW1, bits 45 and 46 drive SW2; each bit
         /// chooses the ON or OFF label and the matching explanation text passed in by the caller.
         /// </summary>
-        private void ShowDipSwitches(string sw1Dip1On, string sw1Dip1Off, string sw1Dip2On, string sw1Dip2Off, string sw2Dip1On, string sw2Dip1Off, string sw2Dip2On, string sw2Dip2Off, ref aax status)
+        private void FillMaxCleanerDips(CanNodeStateInfo s, string sw1Dip1On, string sw1Dip1Off, string sw1Dip2On, string sw1Dip2Off, string sw2Dip1On, string sw2Dip1Off, string sw2Dip2On, string sw2Dip2Off)
         {
-            PbxSw1 = Dip(status.s.Bit43, status.s.Bit44);
-            LblSw1Dip1 = status.s.Bit43 ? "SW1 Dip1 ON" : "SW1 Dip1 OFF";
-            LblSw1Dip1Info = status.s.Bit43 ? sw1Dip1On : sw1Dip1Off;
-            LblSw1Dip2 = status.s.Bit44 ? "SW1 Dip2 ON" : "SW1 Dip2 OFF";
-            LblSw1Dip2Info = status.s.Bit44 ? sw1Dip2On : sw1Dip2Off;
-            PbxSw2 = Dip(status.s.Bit45, status.s.Bit46);
-            LblSw2Dip1 = status.s.Bit45 ? "SW2 Dip1 ON" : "SW2 Dip1 OFF";
-            LblSw2Dip1Info = status.s.Bit45 ? sw2Dip1On : sw2Dip1Off;
-            LblSw2Dip2 = status.s.Bit46 ? "SW2 Dip2 ON" : "SW2 Dip2 OFF";
-            LblSw2Dip2Info = status.s.Bit46 ? sw2Dip2On : sw2Dip2Off;
+            PbxSw1 = Dip(s.Bit43, s.Bit44);
+            LblSw1Dip1 = s.Bit43 ? "SW1 Dip1 ON" : "SW1 Dip1 OFF";
+            LblSw1Dip1Info = s.Bit43 ? sw1Dip1On : sw1Dip1Off;
+            LblSw1Dip2 = s.Bit44 ? "SW1 Dip2 ON" : "SW1 Dip2 OFF";
+            LblSw1Dip2Info = s.Bit44 ? sw1Dip2On : sw1Dip2Off;
+            PbxSw2 = Dip(s.Bit45, s.Bit46);
+            LblSw2Dip1 = s.Bit45 ? "SW2 Dip1 ON" : "SW2 Dip1 OFF";
+            LblSw2Dip1Info = s.Bit45 ? sw2Dip1On : sw2Dip1Off;
+            LblSw2Dip2 = s.Bit46 ? "SW2 Dip2 ON" : "SW2 Dip2 OFF";
+            LblSw2Dip2Info = s.Bit46 ? sw2Dip2On : sw2Dip2Off;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
         protected override SmartProduct? LoadData()
         {
-            DisplayMode = FormConnector?.FormConnectorEnum == FormConnectorEnum.CreateDummyCanDisplay;
+            DisplayMode = FormConnector?.FormConnectorEnum == FormConnectorEnum.CAN_NODE_ONLY_DISPLAY;
             cloneCircuitBoard = null;
             crtDuplicat = false;
             circuitBoardChanged = false;
@@ -55,11 +55,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 else if (DisplayMode)
                 {
                     cloneCircuitBoard = circuitBoardCtl.CreateNewDisplay(GetActModuleNr(), lastBusId);
-                    SetCircuitBoard(CircuitBoardEnum.J8_Display);
+                    SetCircuitBoard(CircuitBoardEnum.DISPLAY_MODULE);
                 }
                 else
                 {
-                    cloneCircuitBoard = circuitBoardCtl.CreateNew(CircuitBoardEnum.NONE, GetActModuleNr());
+                    cloneCircuitBoard = circuitBoardCtl.CreateNew(CircuitBoardEnum.UNKNOWN, GetActModuleNr());
                     // With no board chosen there is no valid address yet. int.MinValue marks the
                     // bus address as unset.
                     cloneCircuitBoard.CanNode.BusId = int.MinValue;
@@ -82,7 +82,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 CanNode? node = canNodeCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey);
                 if (node == null)
                 {
-                    LogWriter.Instance.Log(MessageType.Error, "Für den FormConnector konnte kein CanNode erstellt werden! " + FormConnector.DBKey);
+                    LogWriter.Instance.Log(MessageType.ERROR, "Für den FormConnector konnte kein CanNode erstellt werden! " + FormConnector.DBKey);
                     return null;
                 }
 
@@ -167,9 +167,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                     }
                 }
 
-                // A J23 node's address can only be picked when the node is created. Any node
+                // A coprocessor node's address can only be picked when the node is created. Any node
                 // marked DoNotTouch is never addressable here.
-                DrpAddressEnabled = (NeuAnlageModus || cb.Type != CanNodeTypeEnum.J23) && !cb.DoNotTouch;
+                DrpAddressEnabled = (NeuAnlageModus || cb.Type != CanNodeTypeEnum.COPROCESSOR) && !cb.DoNotTouch;
 
                 DisplayParameter();
                 FillParameterKnz(cloneCircuitBoard);
@@ -299,7 +299,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
             // The button only appears at service login level. It is enabled only for saved nodes
             // this module may edit.
-            BtnAdditionalParamsVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.Service && coCtl != null;
+            BtnAdditionalParamsVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.TECHNICIAN && coCtl != null;
             BtnAdditionalParamsEnabled = !NeuAnlageModus && hasNode && !cloneCircuitBoard!.CanNode.DoNotTouch;
 
             int count = 0;
@@ -318,9 +318,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
         private void FillDrpLocks()
         {
-            // A J39 node gets a lock list without the display controller. Both trailing flags
-            // follow the same J39 test.
-            bool dspCtl = cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.J39;
+            // A display node gets a lock list without the display controller. Both trailing flags
+            // follow the same display test.
+            bool dspCtl = cloneCircuitBoard.CanNode.Type == CanNodeTypeEnum.DISPLAY_MODULE;
             // Reset to null first, so that assigning the filled result counts as a change even
             // when it equals the old value.
             DrpDisplaysAndMainLocks = null;
@@ -347,10 +347,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
             var selectableTypes = new[]
             {
-                CircuitBoardTypeEnum.ShakerSwitcher, CircuitBoardTypeEnum.CO2, CircuitBoardTypeEnum.DoseSensor,
-                CircuitBoardTypeEnum.FlowCounter, CircuitBoardTypeEnum.IceBank, CircuitBoardTypeEnum.LidController,
-                CircuitBoardTypeEnum.Main, CircuitBoardTypeEnum.Co2_Main, CircuitBoardTypeEnum.Pazi,
-                CircuitBoardTypeEnum.Switching, CircuitBoardTypeEnum.Unimatik, CircuitBoardTypeEnum.Dummy
+                CircuitBoardTypeEnum.TASTEN, CircuitBoardTypeEnum.ZÄHLER_SENSOREN, CircuitBoardTypeEnum.KOMBIBOARD_16,
+                CircuitBoardTypeEnum.KOMBIBOARD_8, CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.SENSORBOARD,
+                CircuitBoardTypeEnum.WIEGETECHNIK, CircuitBoardTypeEnum.GERÄTE_AUTOMATEN, CircuitBoardTypeEnum.UMSCHALTER,
+                CircuitBoardTypeEnum.REINIGUNG, CircuitBoardTypeEnum.GETRÄNKETECHNIK, CircuitBoardTypeEnum.KOMPRESSORMANAGEMENT
             };
 
             foreach (CircuitBoardTypeEnum e in selectableTypes)
@@ -373,7 +373,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             IEnumerable<SelectorItem> items;
             if (DisplayMode)
             {
-                items = circuitBoardCtl.GetCreateableCircuitBoardEnums(FormConnector!.FormConnectorEnum == FormConnectorEnum.CreateDummyCanDisplay)
+                items = circuitBoardCtl.GetCreateableCircuitBoardEnums(FormConnector!.FormConnectorEnum == FormConnectorEnum.CAN_NODE_ONLY_DISPLAY)
                     .Select(x => new SelectorItem(x.EnumTranslate(), (int)x));
             }
             else if (newEntryMode)
@@ -429,7 +429,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             // the list, which puts the selection back on the current board.
             if (cloneCircuitBoard!.CircuitBoardEnum != circuitBoardEnum && !NeuAnlageModus)
             {
-                if (await Dialog.ZeigeAsync(Ausgabetexte.AskChangeProductCode, Ausgabetexte.Warning, DialogKnoepfe.JaNeinAbbrechen) != DialogResult.Ja)
+                if (await Dialog.ZeigeAsync(Ausgabetexte.AskChangeProductCode, Ausgabetexte.Warning, DialogKnoepfe.JaNeinAbbrechen) != DialogErgebnis.Ja)
                 {
                     FillDrpCircuitBoard(NeuAnlageModus);
                     return;
@@ -462,7 +462,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             IEnumerable<SelectorItem> items;
             if (DisplayMode)
             {
-                items = circuitBoardCtl.GetCreateableCircuitBoardEnums(FormConnector!.FormConnectorEnum == FormConnectorEnum.CreateDummyCanDisplay)
+                items = circuitBoardCtl.GetCreateableCircuitBoardEnums(FormConnector!.FormConnectorEnum == FormConnectorEnum.CAN_NODE_ONLY_DISPLAY)
                     .Select(x => new SelectorItem(x.EnumTranslate(), (int)x));
             }
             else if (NeuAnlageModus)
@@ -514,7 +514,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 // starts with no lock type.
                 cloneCircuitBoard.CanNode.LockDisplayLock = FormConnector?.GetSmartProductPreset() is CircuitBoard preset && preset.IsDisplay()
                     ? preset.CanNode.LockDisplayLock
-                    : new LockDisplayLock(cloneCircuitBoard.ModuleNr, LockTypeEnum.NONE, 0);
+                    : new LockDisplayLock(cloneCircuitBoard.ModuleNr, LockTypeEnum.LOCK_TYPE_UNKNOWN, 0);
             }
         }
 
@@ -529,7 +529,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
             _anzeigen = oldMode;
 
-            if (circuitBoard.CircuitBoardEnum == CircuitBoardEnum.NONE)
+            if (circuitBoard.CircuitBoardEnum == CircuitBoardEnum.UNKNOWN)
             {
                 return;
             }
@@ -573,7 +573,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 }
                 else
                 {
-                    LogWriter.Instance.Log(MessageType.Warning, Ausgabetexte.None + " " + Ausgabetexte.CanAddress + " " + Ausgabetexte.Available);
+                    LogWriter.Instance.Log(MessageType.WARNING, Ausgabetexte.None + " " + Ausgabetexte.CanAddress + " " + Ausgabetexte.Available);
                 }
 
                 // The flag is restored before SetVisible, because SetVisible saves and restores it
@@ -596,7 +596,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 
             DrpTapPool = null;
             TapPoolItems.Clear();
-            TapPoolItems.Add(new SelectorItem(FlowCounterModeEnum.FlowCounterModeNone.EnumTranslate(), int.MinValue));
+            TapPoolItems.Add(new SelectorItem(FlowCounterModeEnum.NOT_ASSIGNED.EnumTranslate(), int.MinValue));
 
             var tapCtl = GetDataLoader().GetTapPoolCtl();
 

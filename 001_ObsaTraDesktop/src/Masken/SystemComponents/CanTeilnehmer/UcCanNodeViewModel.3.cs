@@ -9,7 +9,6 @@ using ObsaTra.Model.Components;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Validater;
 using ObsaTra.Model.Domain;
-using ObsaTra.ServiceLocator;
 using ObsaTra.DataManager;
 
 
@@ -48,9 +47,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 {
                     var va = valves.Find(x => x.Number == nr);
                     var kna = Element(va);
-                    // Only valves of type Leinig are checked for a blocked address; other types
+                    // Only call valves are checked for a blocked address; other types
                     // and empty slots are shown as they are.
-                    if (va != null && va.Type == ValveTypeEnum.Leinig)
+                    if (va != null && va.Type == ValveTypeEnum.CALL)
                     {
                         kna = PruefeGesperrt(kna, cb, new Valve(cn, nr));
                     }
@@ -73,13 +72,13 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                     KnzKaestchen k;
                     switch (dkna)
                     {
-                        case RetrievalSignalDisplayState.None:
-                        case RetrievalSignalDisplayState.Normal:
+                        case RetrievalSignalDisplayState.NO_VALVE:
+                        case RetrievalSignalDisplayState.CALL:
                             k = PruefeGesperrt(Element(va), cb, new Valve(cn, nr));
                             break;
-                        // NoDisplay shows "=" without a frame, the same look PruefeGesperrt gives
+                        // A valve of another type shows "=" without a frame, the same look PruefeGesperrt gives
                         // a blocked address that is not in use.
-                        case RetrievalSignalDisplayState.NoDisplay:
+                        case RetrievalSignalDisplayState.OTHER_TYPE:
                             k = Element(null);
                             k.Text = "=";
                             k.Rahmen = false;
@@ -312,21 +311,21 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             // Boards with no DIP display case leave the switch and label properties as they were.
             switch (amv)
             {
-                case ObsaTra.Model.DipDisplayCase.MaxCleaner:
+                case ObsaTra.Model.DipDisplayCase.MAX_CLEANER:
                    FillMaxCleanerDips(s,
                         Ausgabetexte.MaxCleaner_Sw1_Dip1_On, Ausgabetexte.MaxCleaner_Sw1_Dip1_Off,
                         Ausgabetexte.MaxCleaner_Sw1_Dip2_On, Ausgabetexte.MaxCleaner_Sw1_Dip2_Off,
                         Ausgabetexte.MaxCleaner_Sw2_Dip1_On, Ausgabetexte.MaxCleaner_Sw2_Dip1_Off,
                         Ausgabetexte.MaxCleaner_Sw2_Dip2_On, Ausgabetexte.MaxCleaner_Sw2_Dip2_Off);
                     break;
-                case ObsaTra.Model.DipDisplayCase.BarrelSwitcher3141:
+                case ObsaTra.Model.DipDisplayCase.BARREL_SWITCHER_3141:
                     FillMaxCleanerDips(s,
                         Ausgabetexte.Barrel_Switcher_3141_Sw1_Dip1_On, Ausgabetexte.Barrel_Switcher_3141_Sw1_Dip1_Off,
                         Ausgabetexte.Barrel_Switcher_3141_Sw1_Dip2_On, Ausgabetexte.Barrel_Switcher_3141_Sw1_Dip2_Off,
                         Ausgabetexte.Barrel_Switcher_3141_Sw2_Dip1_On, Ausgabetexte.Barrel_Switcher_3141_Sw2_Dip1_Off,
                         Ausgabetexte.Barrel_Switcher_3141_Sw2_Dip2_On, Ausgabetexte.Barrel_Switcher_3141_Sw2_Dip2_Off);
                     break;
-                case ObsaTra.Model.DipDisplayCase.BaseLoadSwitcher3140:
+                case ObsaTra.Model.DipDisplayCase.BASE_LOAD_SWITCHER:
                     PbxSw1 = Dip(s.Bit43, s.Bit44);
                     count = MuxBaseLoadSwitcher.GetCompressorCount(s.Bit43, s.Bit44);
                     LblSw1Dip1 = Ausgabetexte.CompressorCount;
@@ -479,56 +478,15 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 return false;
             }
 
-            bool result = false;
-            // The key is taken before saving so the same button can be selected again after the
-            // buttons are rebuilt.
-            var alterKey = FormConnector?.DBKey;
-            try
-            {
-                result = await DoSaveDateAsync();
-                if (result)
-                {
-                    circuitBoardCtl.RebuildCircuitBoards();
-                    OutputTabInMeldungPlaceholders(Ausgabetexte.TitleCanNode, Ausgabetexte.TxtCreateInMainfieldInfo);
-                    // Clearing the old board makes the next change check start from the saved
-                    // state.
-                    oldCircuitBoard = null;
-                    DatenGespeichertMelden();
-                }
-            }
-            finally
-            {
-                // Runs even when saving fails or throws, so the buttons still follow controller
-                // changes.
-                if (circuitBoardCtl.UpdateRequired)
-                {
-                    RebuildButtonsAndSelectKey(alterKey);
-                }
-            }
-            return result;
-        }
-
-        private async Task<bool> DoSaveDateAsync()
-        {
-            // If the node cannot be set up and no bus exists at all, the user is told and nothing
-            // is saved. If buses exist, saving goes on anyway.
-            if (!CircuitBoardDigitalHelper.TryInitializeCanNode(cloneCircuitBoard, DrpAddress?.Id))
-            {
-                if (GetDataLoader().GetBusCtl().GetObjectList(null, false).Count == 0)
-                {
-                    await FormUtils.ShowInfoAsync(Ausgabetexte.MK_InfoNoBusAvailable);
-                    return false;
-                }
-            }
-
-            // The node and its board are saved together through the node controller's callback.
-            return canNodeCtl.Save(cloneCircuitBoard.CanNode, (cn) => circuitBoardCtl.SaveCircuitBoard(cloneCircuitBoard));
+            // The whole save (check, core record, special data, follow-ups and tiles) runs in
+            // SaveAsync.
+            return await SaveAsync();
         }
 
         protected override async Task DeleteDataAsync()
         {
             // Minor forms, missing boards and unsaved new entries are never deleted.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Minor || cloneCircuitBoard == null || NeuAnlageModus)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneCircuitBoard == null || NeuAnlageModus)
             {
                 return;
             }
@@ -542,19 +500,19 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             var ok = false;
             switch (circuitBoardCtl.GetDeleteMode(cloneCircuitBoard))
             {
-                case CircuitBoardDeleteMode.NotDeletable_CanNodeReferenced_MySqlSlave:
+                case CircuitBoardDeleteMode.BLOCKED_MDB_SLAVE:
                     await FormUtils.ShowInfoAsync(Ausgabetexte.CanNodeDeleteMdbSlave);
                     return;
-                case CircuitBoardDeleteMode.NotDeletable_CanNodeReferenced_UsedInModule:
+                case CircuitBoardDeleteMode.BLOCKED_USED_IN_MODULE:
                     await FormUtils.ShowInfoAsync(Ausgabetexte.CanNodeDeleteUsedInModule);
                     return;
-                case CircuitBoardDeleteMode.DeleteByCanNodeDelete:
+                case CircuitBoardDeleteMode.LOCAL_CAN_NODE_ONLY:
                     // The delete mode decides which controller deletes; the confirmation question
                     // is asked first, and delete only runs if the user agrees.
                     ok = await FormUtils.AskDeleteAsync(Ausgabetexte.CanNode, canNodeCtl, cloneCircuitBoard.CanNode)
                         && canNodeCtl.Delete(cloneCircuitBoard.CanNode);
                     break;
-                case CircuitBoardDeleteMode.DeleteByCircuitBaordDelete:
+                case CircuitBoardDeleteMode.CIRCUIT_BOARD:
                     ok = await FormUtils.AskDeleteAsync(Ausgabetexte.Device, circuitBoardCtl, cloneCircuitBoard)
                         && circuitBoardCtl.Delete(cloneCircuitBoard);
                     break;
@@ -593,13 +551,13 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                 var button = buttons[i];
                 switch (circuitBoardCtl.GetDeleteMode(board))
                 {
-                    case CircuitBoardDeleteMode.DeleteByCircuitBaordDelete:
+                    case CircuitBoardDeleteMode.CIRCUIT_BOARD:
                         entries.Add(new MultiselectDeleteEntry(button, circuitBoardCtl, board, null));
                         break;
-                    case CircuitBoardDeleteMode.DeleteByCanNodeDelete:
+                    case CircuitBoardDeleteMode.LOCAL_CAN_NODE_ONLY:
                         entries.Add(new MultiselectDeleteEntry(button, canNodeCtl, board.CanNode, null));
                         break;
-                    case CircuitBoardDeleteMode.NotDeletable_CanNodeReferenced_MySqlSlave:
+                    case CircuitBoardDeleteMode.BLOCKED_MDB_SLAVE:
                         // A slave whose master is also selected is left out, because removing the
                         // master is expected to take the slave with it; otherwise it is listed as
                         // blocked.
@@ -609,7 +567,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                         }
                         entries.Add(new MultiselectDeleteEntry(button, circuitBoardCtl, board, Ausgabetexte.DeleteBlockedMdbSlave));
                         break;
-                    case CircuitBoardDeleteMode.NotDeletable_CanNodeReferenced_UsedInModule:
+                    case CircuitBoardDeleteMode.BLOCKED_USED_IN_MODULE:
                         entries.Add(new MultiselectDeleteEntry(button, canNodeCtl, board.CanNode, Ausgabetexte.DeleteBlockedUsedInModule));
                         break;
                 }

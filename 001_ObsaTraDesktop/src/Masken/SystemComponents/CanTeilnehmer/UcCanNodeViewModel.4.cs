@@ -1,12 +1,9 @@
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Masken.Stammdaten;
-using ObsaTra.Desktop.Masken.SystemComponents.Barrels;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.DeviceIO;
-using ObsaTra.Model.Interface;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Tools;
 using System;
@@ -218,7 +215,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
             await ShowKegSwitcherSetupIssuesAsync();
             return;
         }
-        if (await TaltanorPopupFenster.ZeigeAsync(new UcKegSwitchViewModel(kegSwitcher), Ausgabetexte.KegSwitch, FormConnectorEnum.MaskKegswitch))
+        if (await TaltanorPopupFenster.ZeigeAsync(new UcKegSwitchViewModel(kegSwitcher), Ausgabetexte.KegSwitch, FormConnectorEnum.KEG_SWITCH))
         {
             InitChkEdtUmschaltdruck();
         }
@@ -305,11 +302,11 @@ public partial class UcCanNodeViewModel : MaskeViewModel
             // pressure sensor and input 2 for the failure input.
             msg += "- " + issue switch
             {
-                KegSwitcherSetupIssue.MissingRecord => Ausgabetexte.KegSwitcherMissingRecord,
-                KegSwitcherSetupIssue.Sw2Dip1NotOn => Ausgabetexte.KegSwitcherSw2Dip1Off,
-                KegSwitcherSetupIssue.MissingPressureSensor => Ausgabetexte.KegSwitcherMissingPressureSensor.Replace("{0}", 1.ToString()),
+                KegSwitcherSetupIssue.RecordMissing => Ausgabetexte.KegSwitcherMissingRecord,
+                KegSwitcherSetupIssue.Sw2Dip1Off => Ausgabetexte.KegSwitcherSw2Dip1Off,
+                KegSwitcherSetupIssue.PressureSensorMissing => Ausgabetexte.KegSwitcherMissingPressureSensor.Replace("{0}", 1.ToString()),
                 KegSwitcherSetupIssue.PressureSensorWrongNumber => Ausgabetexte.KegSwitcherPressureSensorWrongNumber.Replace("{0}", 1.ToString()),
-                KegSwitcherSetupIssue.MissingFailureInput => Ausgabetexte.KegSwitcherMissingFailureInput.Replace("{0}", 2.ToString()),
+                KegSwitcherSetupIssue.LastBarrelFailureInputMissing => Ausgabetexte.KegSwitcherMissingFailureInput.Replace("{0}", 2.ToString()),
                 _ => throw new NotSupportedException(issue.ToString())
             } + Environment.NewLine;
         }
@@ -397,7 +394,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
                 0);
         }
 
-        if (message.MessageType == MessageType.DatabaseFail)
+        if (message.MessageType == MessageType.ERROR)
         {
             await Dialog.ZeigeAsync(message.MessageText,
                 Ausgabetexte.Error,
@@ -590,8 +587,8 @@ public partial class UcCanNodeViewModel : MaskeViewModel
             // A failed update is written to the log and also shown to the user, because the tuning
             // values would otherwise be lost without any sign.
             string text = V2Texte.MK_BaseLoadNichtGespeichert + " " + bls.GetTechnicalDescription();
-            LogWriter.Instance.Log(MessageType.Error, text);
-            LogWriter.Instance.LogUserNotification(MessageType.Error, text);
+            LogWriter.Instance.Log(MessageType.ERROR, text);
+            LogWriter.Instance.LogUserNotification(MessageType.ERROR, text);
         }
     }
 
@@ -675,7 +672,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
             return;
         }
 
-        if (await TaltanorPopupFenster.ZeigeAsync(new UcMaxCleanerViewModel(mc), Ausgabetexte.MaxCleaner, FormConnectorEnum.MaskMaxCleaner))
+        if (await TaltanorPopupFenster.ZeigeAsync(new UcMaxCleanerViewModel(mc), Ausgabetexte.MaxCleaner, FormConnectorEnum.MAX_CLEANER))
         {
             // Reloading under _anzeigen keeps the refreshed values from marking the screen as
             // changed.
@@ -694,7 +691,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
         }
 
         if (await Dialog.ZeigeAsync(Ausgabetexte.CanNodeSetDoTouch,
-                Ausgabetexte.Warning, DialogKnoepfe.JaNeinAbbrechen) == DialogAntworten.Ja)
+                Ausgabetexte.Warning, DialogKnoepfe.JaNeinAbbrechen) == DialogErgebnis.Ja)
         {
             // Claiming the node takes away its shared state; it is saved right away so the state
             // on screen matches the database.
@@ -735,7 +732,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
             // The entered data is taken over before the display popup opens, so it is not lost
             // while the popup is shown.
             UpdateData();
-            var canNodeViewModel = await PopupAsync([CircuitBoardEnum.DISPLAY]);
+            var canNodeViewModel = await PopupAsync([CircuitBoardEnum.DISPLAY_MODULE]);
 
             if (canNodeViewModel != null
                 && await TaltanorPopupFenster.ZeigeAsync(canNodeViewModel, Ausgabetexte.Display, null))

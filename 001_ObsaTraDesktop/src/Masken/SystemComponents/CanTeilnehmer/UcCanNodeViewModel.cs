@@ -482,7 +482,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             Init();
             validTypes = myValidTypes;
             PopupMode = true;
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.CalibrationMasterFromPlantView, new CanNode(GetActModuleNr(), int.MinValue).DBKey);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.CAN_NODE_NO_DISPLAY, new CanNode(GetActModuleNr(), int.MinValue).DBKey);
             // Switches to new-entry mode right away, because a popup is always used to create a
             // node.
             SetNewEditMode(true);
@@ -610,10 +610,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
                     : NeuanlageAsync();
         }
         /// <summary>
-        /// A node opened from the plant view already has its board type fixed, so focus starts on
+        /// A node opened as a popup already has its board type fixed, so focus starts on
         /// the description field.
         /// </summary>
-        private string FokusNachModus => FormConnector?.FormConnectorEnum == FormConnectorEnum.CanNodeFromPlantView
+        private string FokusNachModus => PopupMode
                     ? "edtDescription"
                     : "drpCircuitBoardType";
 

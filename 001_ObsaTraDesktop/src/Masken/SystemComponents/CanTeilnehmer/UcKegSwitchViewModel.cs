@@ -6,6 +6,7 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Validater;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 {
@@ -144,7 +145,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             kegSwitcherCtl = GetDataLoader().GetKegSwitcherCtl();
             // The popup node binds this screen to the unit's key, its validator and the shared
             // controller; it is set before any field tracking is registered.
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.UcKegSwitch, kegSwitcher.DBKey, new KegSwitchValidator(), kegSwitcherCtl);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.KEG_SWITCH, kegSwitcher.DBKey, new KegSwitchValidator(), kegSwitcherCtl);
             // Each tracker pairs a label and an input field with a test that compares clone and
             // tracker start. The null-forgiving operators assume the tests only run after LoadData
             // has set both copies.

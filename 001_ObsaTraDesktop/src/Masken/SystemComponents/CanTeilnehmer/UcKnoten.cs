@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Avalonia.Controls;
 
-using ObsaTra.Model.Controller;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Interfaces;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 
@@ -20,7 +18,7 @@ public class ParameterZeile
 
         public string Label { get; }
         public string Wert { get; }
-        public bool Sichtbar { get; init; } = true;
+        public bool Sichtbar { get; set; } = true;
 
         public List<KnzKaestchen> Kaestchen { get; } = new List<KnzKaestchen>();
 }

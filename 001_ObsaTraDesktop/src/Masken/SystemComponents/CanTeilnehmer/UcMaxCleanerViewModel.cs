@@ -7,6 +7,7 @@ using ObsaTra.Model.Validater;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
 {
@@ -33,7 +34,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
         /// <summary>
         /// A size of (0, 0) is returned for this screen.
         /// </summary>
-        public override (int width, int height) PopupGroesse => (0, 0);
+        public override (int Breite, int Hoehe) PopupGroesse => (0, 0);
 
         public ObservableCollection<SelectorItem> Co2Items { get; }
         public ObservableCollection<SelectorItem> LyeItems { get; }
@@ -184,7 +185,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             fillFlowCounter = maxCleanerCtl?.GetFillFlowCounter(maxCleaner?.CanNode);
             // The key comes from the passed MaxCleaner, which therefore must not be null even
             // though the line above tolerates it.
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.Nothing, maxCleaner.DBKey, new MaxCleanerValidator(), maxCleanerCtl);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.MAX_CLEANER, maxCleaner.DBKey, new MaxCleanerValidator(), maxCleanerCtl);
 
             Co2Items.Add(new SelectorItem(Ausgabetexte.SystemDefaultDip, (int)Co2CleaningEnum.SystemDefault));
             Co2Items.Add(new SelectorItem(Ausgabetexte.WithWater, (int)Co2CleaningEnum.Wasser));

@@ -1,0 +1,3 @@
+-- Update to database version 66 (global database). The schema changes of version 66 are made by
+-- DataLoader66 when the file is loaded; this script records the update.
+INSERT INTO ChangeLog (version, scriptName, applied) VALUES (24, 'ConfigGlobal_update_script_24.sql', datetime('now'));

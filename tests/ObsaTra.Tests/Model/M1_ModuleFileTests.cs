@@ -1,0 +1,116 @@
+using System.Data.SQLite;
+using ObsaTra.DataManager;
+using ObsaTra.Model;
+using ObsaTra.Tests;
+
+namespace ObsaTra.Tests.Model
+{
+    /// <summary>
+    /// The module-file jobs of the model core: create a new file, open and check it, upgrade an
+    /// older one, and the error paths of opening (missing, broken, too new, too old).
+    /// </summary>
+    public class M1_ModuleFileTests
+    {
+        private static string TempFolder => DataLoaderFactory.Instance.GetTempFolder();
+
+        /// <summary>
+        /// Changes the opened file in its temp folder and packs it as a new module file.
+        /// </summary>
+        private static string Rewrite(string newFile, string globalSql, string moduleSql = null)
+        {
+            DataLoaderFactory.Instance.ShutDown(false);
+            Execute(Path.Combine(TempFolder, "ConfigGlobal.sqlite"), globalSql);
+            if (moduleSql != null)
+            {
+                Execute(Path.Combine(TempFolder, DBUtilities.GetModuleName(1)), moduleSql);
+            }
+            Assert.True(FileUtilities.CreateTarBZip2(TempFolder, newFile, new List<string>()));
+            return newFile;
+        }
+
+        private static void Execute(string databaseFile, string sql)
+        {
+            using SQLiteConnection connection = new SQLiteConnection(DBUtilities.CrtConnectionString(Path.GetDirectoryName(databaseFile), Path.GetFileName(databaseFile)));
+            connection.Open();
+            using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+            {
+                command.ExecuteNonQuery();
+            }
+            connection.Close();
+        }
+
+        [Fact]
+        public void NewModuleFile_OpensInTheCurrentVersion_AndPassesTheCheck()
+        {
+            string file = TestModuleFile.Create("neu", 2);
+
+            Assert.EndsWith(".66.taltanor", file);
+            DataLoader loader = TestModuleFile.Open(file);
+            Assert.NotNull(loader);
+            Assert.False(loader.ErrorOpeningFile);
+            Assert.Equal(66, loader.GetMajorVersion());
+            Assert.Equal(new List<short> { 1, 2 }, DataLoaderFactory.Instance.GetModuls().Select(m => m.Number).ToList());
+            Assert.NotNull(loader.GetModuleCtl().GetModule(2));
+
+            DBCheckMessageContainer check = new DBCheckMessageContainer();
+            new DBCheck(loader).DoCheck(check, false);
+            Assert.False(check.HasErrorMessages(), string.Join(Environment.NewLine, check.ReportStringList()));
+        }
+
+        [Fact]
+        public void OlderModuleFile_IsUpgradedByTheUpdateScriptAndTheVersionedDataLoader()
+        {
+            string file = TestModuleFile.Create("alt");
+            Assert.NotNull(TestModuleFile.Open(file));
+            string oldFile = Rewrite(Path.Combine(Path.GetDirectoryName(file), "alt.65.taltanor"),
+                "UPDATE KeyValueStore SET value='65.0.0' WHERE key='obsaTraVersion'",
+                "DROP TABLE BaseLoadSwitchers");
+
+            DataLoader oldLoader = TestModuleFile.Open(oldFile);
+            Assert.Equal(65, oldLoader.GetMajorVersion());
+            List<string> versions = new DBUpdate().GetAvalableUpdateVersions(DBUtilities.GetMaxSupportedMainDBVersion());
+            Assert.Equal(new List<string> { "66.x.x" }, versions);
+
+            DataLoaderFactory.Instance.CloseKonfigConnections();
+            Assert.True(new DBUpdate().Update(ObsaTraConfig.Instance.GetDBUpdateScriptPath(), DataLoaderFactory.Instance.GetVersion(true), versions[0]));
+            string newFile = FileUtilities.SetTaltanorExtension(FileUtilities.RemoveVersion(oldFile, "65"), versions[0]);
+            Assert.True(DataLoaderFactory.Instance.PackTempDataBaseAsNewTarFile(newFile));
+
+            DataLoader newLoader = TestModuleFile.Open(newFile);
+            Assert.Equal(66, newLoader.GetMajorVersion());
+            Assert.True(DBUtilities.TableExists(DBUtilities.GetModuleName(1), "BaseLoadSwitchers", DbId.CONFIG_MODULE, TempFolder));
+            Assert.NotNull(newLoader.GetBaseLoadSwitcherCtl());
+            Assert.False(newLoader.ErrorOpeningFile);
+        }
+
+        [Fact]
+        public void MissingOrBrokenFile_IsNotOpened()
+        {
+            string folder = Path.Combine(TestModuleFile.Folder, "errors");
+            Directory.CreateDirectory(folder);
+            Assert.Null(TestModuleFile.Open(Path.Combine(folder, "fehlt.66.taltanor")));
+
+            string broken = Path.Combine(folder, "kaputt.66.taltanor");
+            File.WriteAllBytes(broken, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            Assert.Null(TestModuleFile.Open(broken));
+        }
+
+        [Fact]
+        public void NewerFile_OpensWithTheNewestLoaderAndAWarning_OlderThanSupported_HasToBeConverted()
+        {
+            string file = TestModuleFile.Create("version");
+            Assert.NotNull(TestModuleFile.Open(file));
+            string newer = Rewrite(Path.Combine(TestModuleFile.Folder, "files", "version.70.taltanor"),
+                "UPDATE KeyValueStore SET value='70.0.0' WHERE key='obsaTraVersion'");
+            DataLoader newerLoader = TestModuleFile.Open(newer);
+            Assert.IsAssignableFrom<DataLoader66>(newerLoader);
+            Assert.True(newerLoader.TaltanorMessageContainer.HasWarning());
+
+            string older = Rewrite(Path.Combine(TestModuleFile.Folder, "files", "version.44.taltanor"),
+                "UPDATE KeyValueStore SET value='44.0.0' WHERE key='obsaTraVersion'");
+            DataLoader olderLoader = TestModuleFile.Open(older);
+            Assert.True(olderLoader.DataHasToBeConverted);
+            Assert.True(olderLoader.TaltanorMessageContainer.HasError());
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using ObsaTra.Model;
+using ObsaTra.Model.Mux;
+
+namespace ObsaTra.Tests.Model
+{
+    /// <summary>
+    /// Rules of the multiplexer that decide what goes to the device.
+    /// </summary>
+    public class M5_MuxTests
+    {
+        [Fact]
+        public void UploadGateFollowsTheCheckResultAndTheLoginLevel()
+        {
+            // A clean check always passes, a serious error always blocks.
+            Assert.Equal(UploadGate.Allowed, MuxUpload.GetUploadGate(false, false, TaltanorUserLevel.CUSTOMER));
+            Assert.Equal(UploadGate.Blocked, MuxUpload.GetUploadGate(true, true, TaltanorUserLevel.DEVELOPMENT));
+            // A minor error may be confirmed by a technician or above, never by a customer.
+            Assert.Equal(UploadGate.AllowedWithConfirm, MuxUpload.GetUploadGate(true, false, TaltanorUserLevel.TECHNICIAN));
+            Assert.Equal(UploadGate.Blocked, MuxUpload.GetUploadGate(true, false, TaltanorUserLevel.CUSTOMER));
+        }
+
+        [Fact]
+        public void DefaultRendererDependsOnThePageKind()
+        {
+            Assert.Equal("2T", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.KREDIT, true));
+            Assert.Equal("2T", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.POOL_ADDITIONAL, false));
+            Assert.Equal("IH", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.KEY, true));
+            Assert.Equal("3T", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.KEY_EXPLECITE, false));
+            Assert.Equal("3T", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.PORTIONIERER, true));
+            // Without Qt5 any renderer is allowed; with Qt5 a pool page offers the image renderers.
+            Assert.Null(MuxUltraLightRenderer.GetAllowedRendererNames(UltraLightPageEnum.POOL, false));
+            Assert.Equal(new[] { "2T", "I2", "IH" }, MuxUltraLightRenderer.GetAllowedRendererNames(UltraLightPageEnum.POOL, true));
+        }
+    }
+}
