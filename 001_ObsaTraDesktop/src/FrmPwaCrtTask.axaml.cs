@@ -251,8 +251,8 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 			gr.dpnMain.Children.Add(gr.cvContent);
 			Fenster.Content = gr.dpnMain;
 
-			BtnDelete.IsVisible = mode == PwaTaskMode.Del;
-			BtnSave.IsVisible = mode != PwaTaskMode.Del;
+			BtnDelete.IsVisible = mode == PwaTaskMode.DELETE_TASK;
+			BtnSave.IsVisible = mode != PwaTaskMode.DELETE_TASK;
 
 			// Texts are set before FillData, which then decides visibility per mode.
 			TranslateComponent();
@@ -327,9 +327,9 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 			// Only these modes schedule a run, so date, time and expiry show only for them; in Del
 			// they stay visible but are disabled below.
 			bool order = new[]{
-				PwaTaskMode.Create,
-				PwaTaskMode.Assign,
-				PwaTaskMode.Del
+				PwaTaskMode.ASK_EXECUTE_TIME,
+				PwaTaskMode.DEFAULT_EXECUTE_NOW,
+				PwaTaskMode.DELETE_TASK
 			}.Contains(mode);
 
 			DtpckScheduledDate.IsVisible = order;
@@ -340,7 +340,7 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 			LblExpireMinutes.IsVisible = order;
 			LblExpireMe.IsVisible = order;
 
-			if (mode == PwaTaskMode.Del)
+			if (mode == PwaTaskMode.DELETE_TASK)
 			{
 				DtpckScheduledDate.IsEnabled = false;
 				DtpckScheduledTime.IsEnabled = false;
@@ -350,7 +350,7 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 				NmExpire.IsEnabled = false;
 			}
 
-			bool vncMode = mode == PwaTaskMode.Vnc;
+			bool vncMode = mode == PwaTaskMode.ASK_PORT;
 			BtnOpenVNC.IsVisible = vncMode;
 			BtnOpenSlaveVNC.IsVisible = vncMode;
 			BtnOpenCustomPort.IsVisible = vncMode;

@@ -954,11 +954,11 @@ internal static partial class StartArgumente
                     // without showing a window.
                     switch ( auftrag )
                     {
-                        case PleaseWaitJob.UploadObsatra: form.SetUploadObsatraParm( text ); break;
-                        case PleaseWaitJob.DownloadData: form.SetDownloadDataParm( text ); break;
+                        case PleaseWaitJob.UPLOAD_DATA: form.SetUploadObsatraParm( text ); break;
+                        case PleaseWaitJob.DOWNLOAD_DATA: form.SetDownloadDataParm( text ); break;
                         // The update job takes the file and a checksum file of the same name with
                         // ".md5" appended, so "a.zip" expects "a.zip.md5".
-                        case PleaseWaitJob.UpdateObsatra: form.SetAutoUpdateParm( false, text, text + ".md5", "", 1, false ); break;
+                        case PleaseWaitJob.UPLOAD_OBSATRA_UPDATE: form.SetAutoUpdateParm( false, text, text + ".md5", "", 1, false ); break;
                         default: Console.WriteLine( "bitte-warten: Auftrag im Test nicht erlaubt (Netz)" ); return;
                     }
                     PleaseWaitForm.Automatik = async f =>
@@ -1266,12 +1266,12 @@ internal static partial class StartArgumente
                 // are created, dated one to three days ago.
                 var anzahl = int.Parse( wert );
                 for ( int i = 1; i <= anzahl; ++i )
-                    verbindung.PwaFileInfos.Add( new PwaFileInfo( FileType.Backup ) {
+                    verbindung.PwaFileInfos.Add( new PwaFileInfo( FileType.CONFIGURATION_BACKUP ) {
                         FileId = 500 + i, FileName = "Konfig_" + i + ".66.taltanor",
                         Created = (int)DateTimeOffset.UtcNow.AddDays( -i ).ToUnixTimeSeconds() } );
                 // One file of another type is always added, so the backup list must filter by
                 // type.
-                verbindung.PwaFileInfos.Add( new PwaFileInfo( FileType.LogsToUpload ) {
+                verbindung.PwaFileInfos.Add( new PwaFileInfo( FileType.TEMP_SSA_LOGS ) {
                     FileId = 999, FileName = "logs.zip", Created = 0 } );
                 Console.WriteLine( "app-backups: " + anzahl + " Backups + 1 andere Datei" );
                 break;

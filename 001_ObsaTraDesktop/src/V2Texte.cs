@@ -114,8 +114,8 @@ public static class V2Texte
     public static string AZ_Besitzer => T("AZ_Besitzer");
     public static string AZ_BlattFuss => T("AZ_BlattFuss");
     public static string AZ_Buchungstaste => T("AZ_Buchungstaste");
-    public static string AZ_CanAbschlussJa => T("");
-    public static string AZ_CanAbschlussNein => T("");
+    public static string AZ_CanAbschlussJa => T("AZ_CanAbschlussJa");
+    public static string AZ_CanAbschlussNein => T("AZ_CanAbschlussNein");
     public static string AZ_CanAdresseLegende => T("AZ_CanAdresseLegende");
     public static string AZ_CanBus => T("AZ_CanBus");
     public static string AZ_CanBusName => T("AZ_CanBusName");
@@ -182,7 +182,7 @@ public static class V2Texte
     public static string AZ_Reinigung => T("AZ_Reinigung");
     public static string AZ_Reinigungsautomat => T("AZ_Reinigungsautomat");
     public static string AZ_Reinigungskonzentrat => T("AZ_Reinigungskonzentrat");
-    public static string AZ_Reinigungsprogramm => T("");
+    public static string AZ_Reinigungsprogramm => T("AZ_Reinigungsprogramm");
     public static string AZ_ReserveReinigung => T("AZ_ReserveReinigung");
     public static string AZ_RezeptBeimischung => T("AZ_RezeptBeimischung");
     public static string AZ_RezeptBeimischungManuell => T("AZ_RezeptBeimischungManuell");
@@ -214,7 +214,7 @@ public static class V2Texte
     public static string AZ_Terminiert => T("AZ_Terminiert");
     public static string AZ_TestExportWaagen => T("AZ_TestExportWaagen");
     public static string AZ_TuerNr => T("AZ_TuerNr");
-    public static string AZ_Tuerschloss => T("");
+    public static string AZ_Tuerschloss => T("AZ_Tuerschloss");
     public static string AZ_Tuersensor => T("AZ_Tuersensor");
     public static string AZ_UebersichtCanBus => T("AZ_UebersichtCanBus");
     public static string AZ_UntenWeiter => T("AZ_UntenWeiter");
@@ -287,7 +287,7 @@ public static class V2Texte
     public static string FS_NameNeuesSchema => T("FS_NameNeuesSchema");
     public static string FS_NeuerName => T("FS_NeuerName");
     public static string FS_NeuesSchema => T("FS_NeuesSchema");
-    public static string FS_Programmschrift => T("");
+    public static string FS_Programmschrift => T("FS_Programmschrift");
     public static string FS_Schema => T("FS_Schema");
     public static string FS_SchlechtLesbar => T("FS_SchlechtLesbar");
     public static string FS_Schriftart => T("FS_Schriftart");
@@ -383,9 +383,9 @@ public static class V2Texte
     public static string MK_PoolWirklichLoeschen => T("MK_PoolWirklichLoeschen");
     public static string MK_PositionNichtGetauscht => T("MK_PositionNichtGetauscht");
     public static string MK_Produkte => T("MK_Produkte");
-    public static string MK_RangeAbrechnungsgruppe => T("");
+    public static string MK_RangeAbrechnungsgruppe => T("MK_RangeAbrechnungsgruppe");
     public static string MK_RangeTeam => T("MK_RangeTeam");
-    public static string MK_RechnerischeRelevanzschwelle => T("");
+    public static string MK_RechnerischeRelevanzschwelle => T("MK_RechnerischeRelevanzschwelle");
     public static string MK_SU_Becherbeleuchtung => T("MK_SU_Becherbeleuchtung");
     public static string MK_SU_S1 => T("MK_SU_S1");
     public static string MK_SU_S2 => T("MK_SU_S2");

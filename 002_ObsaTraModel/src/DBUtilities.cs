@@ -195,7 +195,7 @@ namespace ObsaTra.Model
 
         #region time
 
-        public static long ToUnixTimeUTC(DateTime dateTime)
+        public static long ToUnixTimeUTC(this DateTime dateTime)
         {
             return new DateTimeOffset(dateTime.ToUniversalTime()).ToUnixTimeSeconds();
         }
@@ -256,22 +256,22 @@ namespace ObsaTra.Model
 
         #region parameters (the "no value" placeholder is written as NULL)
 
-        public static object GetIntOrNull(int value)
+        public static int? GetIntOrNull(int value)
         {
-            return value == int.MinValue ? DBNull.Value : value;
+            return value == int.MinValue ? null : value;
         }
 
-        public static object GetDoubleOrNull(double value)
+        public static double? GetDoubleOrNull(double value)
         {
-            return value == double.MinValue ? DBNull.Value : value;
+            return value == double.MinValue ? null : value;
         }
 
         /// <summary>
         /// The id of a referenced product, or NULL where there is none.
         /// </summary>
-        public static object GetIntOrNullKey1(SmartProduct smartProduct)
+        public static int? GetIntOrNullKey1(SmartProduct smartProduct)
         {
-            if (smartProduct == null || smartProduct.DBKey == null) return DBNull.Value;
+            if (smartProduct == null || smartProduct.DBKey == null) return null;
             return GetIntOrNull(smartProduct.DBKey.Key1.KeyInt32);
         }
 

@@ -49,6 +49,10 @@ public class ObsaTraConfig
     {
         try
         {
+            // The log has to be started before anything logs (LogWriter.Start); until the store
+            // that names its folder is loaded, it writes to the store's default temp folder, so the
+            // store's own messages of a first start are logged too.
+            LogWriter.Instance.Start(Path.Combine(Path.GetTempPath(), "obsatra"));
             myDataLoaderConfigurator = new ObsaTraConfigDataLoader();
             TreeNodesNotExpand = new List<FormConnectorEnum>();
             TaltanorKeyValueStoreCtl = myDataLoaderConfigurator.GetTaltanorKeyValueStoreCtl();
@@ -57,8 +61,8 @@ public class ObsaTraConfig
             SystemJournalEventCtl = myDataLoaderConfigurator.GetSystemJournalEventCtl();
             TemplateDispencerCtl = myDataLoaderConfigurator.GetTemplateDispencerCtl();
             TemplateDispencerDataCtl = myDataLoaderConfigurator.GetTemplateDispencerDataCtl();
-            // Logging starts only after the key-value store controller is loaded, because the log
-            // directory itself is read from the store. No Log call may move above this line.
+            // The log moves to its configured folder once the key-value store controller is loaded,
+            // because the log directory itself is read from the store.
             LogWriter.Instance.Start(GetConfigValueStr(ObsaTraConfigEnum.TEMP_DIRECTORY));
             LogWriter.Instance.Log(MessageType.BASIC, "Start ObsaTraConfig...");
 

@@ -48,6 +48,35 @@ namespace ObsaTra.Model
             DeleteMeFlag = false;
         }
 
+        /// <summary>
+        /// Module number of a product that is not loaded yet (made for the JSON reader).
+        /// </summary>
+        protected const short ModuleNrNotInitialized = short.MinValue;
+
+        public SmartProduct(short moduleNr) : this()
+        {
+            ModuleNr = moduleNr;
+        }
+
+        /// <summary>
+        /// Takes a copy of the key, so the product does not share the caller's key.
+        /// </summary>
+        public SmartProduct(short moduleNr, DBKey dBKey) : this()
+        {
+            _dBKey = DBKey.Clone(dBKey);
+            ModuleNr = moduleNr;
+        }
+
+        /// <summary>
+        /// The key of a product numbered by type and index within its module: Key1 the type, Key2
+        /// the index.
+        /// </summary>
+        public SmartProduct(short moduleNr, int type, int index) : this()
+        {
+            _dBKey = new DBKey(moduleNr, type, index);
+            ModuleNr = moduleNr;
+        }
+
 
         /// <summary>
         /// Error Deeplog, alle Variablen mit Name+Inhalt

@@ -35,6 +35,11 @@ namespace ObsaTra.Model
             valuesStringBuilder = new StringBuilder();
         }
 
+        internal void AddParameterInt32(String parameterName)
+        {
+            AddParameterInt32(parameterName, null, false);
+        }
+
         internal void AddParameterInt32(String parameterName, Int32? value)
         {
             AddParameterInt32(parameterName, value, false);
@@ -58,6 +63,11 @@ namespace ObsaTra.Model
                     command.Parameters.Add(parameterName, DbType.Int32).Value = value;
             }
             
+        }
+
+        internal void AddParameterInt64(String parameterName, Int64? value)
+        {
+            AddParameterInt64(parameterName, value, false);
         }
 
         internal void AddParameterInt64(String parameterName, Int64? value, Boolean usedAsWhere)
@@ -91,10 +101,20 @@ namespace ObsaTra.Model
             AddParameter(parameterName, DbType.String, value, usedAsWhere);
         }
 
+        internal void AddParameterString(String parameterNameKey, String parameterNameValue, String value)
+        {
+            AddParameterString(parameterNameKey, parameterNameValue, value, false);
+        }
+
         internal void AddParameterString(String parameterNameKey, String parameterNameValue, String value, Boolean usedAsWhere)
         {
             AppendStringBuilder(parameterNameKey, parameterNameValue, usedAsWhere);
             AddParameter(parameterNameKey, DbType.String, value, usedAsWhere);
+        }
+
+        internal void AddParameterDateTime(String parameterName, DateTime value)
+        {
+            AddParameterDateTime(parameterName, value, false);
         }
 
         internal void AddParameterDateTime(String parameterName, DateTime value, Boolean usedAsWhere)
@@ -132,6 +152,11 @@ namespace ObsaTra.Model
                 AppendStringBuilder(parameterName, usedAsWhere);
                 AddParameter(parameterName, DbType.Double, value, usedAsWhere);
             }
+        }
+
+        internal void AddParameterBoolean(String parameterName, Boolean value)
+        {
+            AddParameterBoolean(parameterName, value, false);
         }
 
         internal void AddParameterBoolean(String parameterName, Boolean value, Boolean usedAsWhere)

@@ -352,7 +352,17 @@ namespace ObsaTra.Model
         /// <summary>
         /// Drehschalter mit Basislast.
         /// </summary>
-        BASE_LOAD_SWITCHER = 13
+        BASE_LOAD_SWITCHER = 13,
+
+        /// <summary>
+        /// Strommessplatine
+        /// </summary>
+        CURRENTBOARD = 14,
+
+        /// <summary>
+        /// Verkaufsautomaten-Schnittstelle
+        /// </summary>
+        VENDINTERFACE = 15
     }
 
     /// <summary>

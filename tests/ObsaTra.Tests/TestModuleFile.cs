@@ -29,6 +29,7 @@ namespace ObsaTra.Tests
         internal static void UseTempSettingsFolder()
         {
             Directory.CreateDirectory(Path.Combine(Folder, "home"));
+            Directory.CreateDirectory(Path.Combine(Folder, "config"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Folder, "home"));
         }

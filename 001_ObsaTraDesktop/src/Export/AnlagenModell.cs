@@ -105,9 +105,9 @@ public sealed class AnlagenModell
             var node = k.Value.node;
             var modul = k.Value.modul;
             var bg = Sicher(() => dl.GetCircuitBoardCtl().GetCircuitBoard(node, false));
-            var istDisplay = node.Type == CanNodeTypeEnum.DisplayPanel;
+            var istDisplay = node.Type == CanNodeTypeEnum.DISPLAY_MODULE;
             var teil = Registrieren(new Bauteil {
-                Id = "Bus:" + nr + ":" + k.Key, Art = istDisplay ? BauteilArt.Display : BauteilArt.Mux,
+                Id = "Bus:" + nr + ":" + k.Key, Art = istDisplay ? BauteilArt.Display : BauteilArt.CanTeilnehmer,
                 Name = Text(node.Description, string.Format(V2Texte.AZ_TeilnehmerNr, k.Key)),
                 Typ = bg != null ? bg.CircuitBoardEnum.ToString() : node.Type.ToString(),
                 Modul = modul, Bus = k.Key });
@@ -177,7 +177,7 @@ public sealed class AnlagenModell
         // Zapfpools zuerst, Kontrollzähler zuletzt
         var layouts = Sicher(() => dl.GetTapLayoutCtl().GetReservoir().GetSmartProducts(m))
             .OrderBy(t => t.Type == TapLayoutTypeEnum.TAP_POOL ? 0
-                        : t.Type == TapLayoutTypeEnum.MASTER_COUNTER ? 2 : 1)
+                        : t.Type == TapLayoutTypeEnum.KONTROLL ? 2 : 1)
             .ThenBy(t => t.MixValveGroupId).ThenBy(t => t.Id).ToList();
 
         var gruppen = new Dictionary<string, StrangGruppe>();
@@ -191,7 +191,7 @@ public sealed class AnlagenModell
             // pool falls into its valve group.
             var schlüssel = tl.Type == TapLayoutTypeEnum.TAP_POOL && tl.TapPool != null
                             ? "P" + tl.TapPool.Id
-                            : tl.Type != TapLayoutTypeEnum.MASTER_COUNTER ? "G" + tl.MixValveGroupId : "K";
+                            : tl.Type != TapLayoutTypeEnum.KONTROLL ? "G" + tl.MixValveGroupId : "K";
 
             if (!gruppen.TryGetValue(schlüssel, out var gruppe))
             {
@@ -329,7 +329,7 @@ public sealed class AnlagenModell
             return new StrangGruppe { Titel = string.Format(V2Texte.AZ_ZapfstelleName, ziel.Name),
                                       Untertitel = LockText(tl.TapPool.LockDisplayLock), Ziel = ziel };
         }
-        if (tl.Type == TapLayoutTypeEnum.MASTER_COUNTER)
+        if (tl.Type == TapLayoutTypeEnum.KONTROLL)
             return new StrangGruppe { Titel = V2Texte.AZ_Kontrollzaehler, Untertitel = V2Texte.AZ_NurMengenzaehlung };
         // Mix-line groups are titled from the participants already read for the domain; that is
         // why the participants must be read before the modules.
@@ -399,7 +399,7 @@ public sealed class AnlagenModell
         foreach (var door in Sicher(() => dl.GetScaleDoorCtl().GetReservoir().GetSmartProducts(m)))
         {
             var bg = new Baugruppe { Titel = V2Texte.AZ_WaagenTuer, Untertitel = LockText(door.LockDisplayLock),
-                Kopf = Holen(door, BauteilArt.WaageTuer, Text(door.Description, string.Format(V2Texte.AZ_TuerNr, door.Id)), door.Mode.ToString()) };
+                Kopf = Holen(door, BauteilArt.WaagenTuer, Text(door.Description, string.Format(V2Texte.AZ_TuerNr, door.Id)), door.Mode.ToString()) };
             P(bg, V2Texte.AZ_Schlossventil, door.Valve);
             P(bg, V2Texte.AZ_Tuersensor, door.ScaleDoorSensor);
             foreach (var w in waagen.Where(w => w.ScaleDoor != null && w.ScaleDoor.Id == door.Id))
@@ -596,68 +596,68 @@ public sealed class AnlagenModell
     {
         KeyTypeEnum.DEVICE          => string.Format(V2Texte.AZ_AnGeraet, k.ParentId),
         KeyTypeEnum.TOUCH_AND_POUR  => string.Format(V2Texte.AZ_AnGeraet, k.ParentId),
-        KeyTypeEnum.NUMBER_OF_ITEMS => string.Format(V2Texte.AZ_AnWaage, k.ParentId),
-        KeyTypeEnum.PORTIONER       => V2Texte.AZ_Portionierer,
-        KeyTypeEnum.CODE_CAP        => "CodeCap",
+        KeyTypeEnum.PIECES => string.Format(V2Texte.AZ_AnWaage, k.ParentId),
+        KeyTypeEnum.POURER       => V2Texte.AZ_Portionierer,
+        KeyTypeEnum.CODECAP        => "CodeCap",
         _                           => k.ParentId > 0 ? string.Format(V2Texte.AZ_AnCan, k.ParentId) : Ausgabetexte.Modul,
     };
 
     private static string TastenTyp(KeyTypeEnum t) => t switch
     {
         KeyTypeEnum.DEVICE          => V2Texte.AZ_Geraetetaste,
-        KeyTypeEnum.CASH_DESK       => V2Texte.AZ_Buchungstaste,
-        KeyTypeEnum.TAP_POOL        => V2Texte.AZ_Zapfpooltaste,
+        KeyTypeEnum.MODULE       => V2Texte.AZ_Buchungstaste,
+        KeyTypeEnum.TAPPOOL        => V2Texte.AZ_Zapfpooltaste,
         KeyTypeEnum.TAP             => V2Texte.AZ_Zapftaste,
-        KeyTypeEnum.PORTIONER       => V2Texte.AZ_Portionierer,
-        KeyTypeEnum.START_STOP      => V2Texte.AZ_StartStopp,
-        KeyTypeEnum.NUMBER_OF_ITEMS => V2Texte.AZ_Stueckgut,
-        KeyTypeEnum.OPEN_DRINK      => V2Texte.AZ_Offenausschank,
-        KeyTypeEnum.BALANCE         => V2Texte.AZ_Guthabenanzeige,
+        KeyTypeEnum.POURER       => V2Texte.AZ_Portionierer,
+        KeyTypeEnum.START      => V2Texte.AZ_StartStopp,
+        KeyTypeEnum.PIECES => V2Texte.AZ_Stueckgut,
+        KeyTypeEnum.CONTAINER      => V2Texte.AZ_Offenausschank,
+        KeyTypeEnum.CREDIT_VIEW         => V2Texte.AZ_Guthabenanzeige,
         KeyTypeEnum.TOUCH_AND_POUR  => "Touch&Pour",
-        KeyTypeEnum.CODE_CAP        => "CodeCap",
-        KeyTypeEnum.MENU_NAVIGATION => V2Texte.AZ_Navigation,
-        KeyTypeEnum.CASH_DESK_VNC   => V2Texte.AZ_KasseVnc,
-        KeyTypeEnum.SELFSERVICE_INFO => V2Texte.AZ_SelfserviceInfo,
+        KeyTypeEnum.CODECAP        => "CodeCap",
+        KeyTypeEnum.NAVIGATION => V2Texte.AZ_Navigation,
+        KeyTypeEnum.VNC_CASH   => V2Texte.AZ_KasseVnc,
+        KeyTypeEnum.SELF_INFO => V2Texte.AZ_SelfserviceInfo,
         _                           => V2Texte.AZ_Taste,
     };
 
     internal static string VentilTyp(ValveTypeEnum t) => t switch
     {
-        ValveTypeEnum.SHUT_OFF_VALVE  => V2Texte.AZ_Absperrventil,
+        ValveTypeEnum.STOP  => V2Texte.AZ_Absperrventil,
         ValveTypeEnum.PUMP            => V2Texte.AZ_Pumpe,
-        ValveTypeEnum.CALL_OFF_VALVE  => V2Texte.AZ_VentilAbruf,
-        ValveTypeEnum.DOOR_LOCK       => V2Texte.AZ_Tuerschloss,
-        ValveTypeEnum.MIX_TAP_VALVE   => V2Texte.AZ_ZapfventilMix,
-        ValveTypeEnum.SWITCHING_VALVE => V2Texte.AZ_Schaltventil,
+        ValveTypeEnum.CALL  => V2Texte.AZ_VentilAbruf,
+        ValveTypeEnum.POWER_LOCKED       => V2Texte.AZ_Tuerschloss,
+        ValveTypeEnum.MIX   => V2Texte.AZ_ZapfventilMix,
+        ValveTypeEnum.SWITCHING => V2Texte.AZ_Schaltventil,
         ValveTypeEnum.CODE_CAP        => "CodeCap",
         ValveTypeEnum.ACTUATOR        => V2Texte.AZ_Aktor,
-        ValveTypeEnum.GAS_PRESSURE    => V2Texte.AZ_Gasdruck,
-        ValveTypeEnum.TAP_START_VENTING => V2Texte.AZ_Entlueftung,
-        ValveTypeEnum.TAP_START_WATER => V2Texte.AZ_Wasserspuelung,
-        ValveTypeEnum.CLEANER_VALVE   => V2Texte.AZ_Reinigungskonzentrat,
-        ValveTypeEnum.SPARE_CLEANING  => V2Texte.AZ_ReserveReinigung,
+        ValveTypeEnum.GAS_CONTROL    => V2Texte.AZ_Gasdruck,
+        ValveTypeEnum.VENTING => V2Texte.AZ_Entlueftung,
+        ValveTypeEnum.WATER_FLUSHING => V2Texte.AZ_Wasserspuelung,
+        ValveTypeEnum.CLEANING_CONCENTRAT_VALVE   => V2Texte.AZ_Reinigungskonzentrat,
+        ValveTypeEnum.RESERVE_CLEANING_VALVE  => V2Texte.AZ_ReserveReinigung,
         ValveTypeEnum.SIGNALING_OUTPUT => V2Texte.AZ_Signalausgang,
-        ValveTypeEnum.CIRCULATION_PUMP => V2Texte.AZ_Hilfspumpe,
+        ValveTypeEnum.AUXILIARY_PUMP => V2Texte.AZ_Hilfspumpe,
         _                             => Ausgabetexte.Valve,
     };
 
     private static string LeitungsTyp(TapLayoutTypeEnum t) => t switch
     {
         TapLayoutTypeEnum.TAP_POOL              => Ausgabetexte.TapPool,
-        TapLayoutTypeEnum.MIX_MAIN_INGRIDIENT   => V2Texte.AZ_Hauptzutat,
+        TapLayoutTypeEnum.MIX_MAIN_INGEDIENT   => V2Texte.AZ_Hauptzutat,
         TapLayoutTypeEnum.MIX_ADDITION_DOSED    => Ausgabetexte.TapLayoutTypeEnum_MIX_ADDITION_DOSED,
         TapLayoutTypeEnum.MIX_ADDITION_MANUAL   => Ausgabetexte.TapLayoutTypeEnum_MIX_ADDITION_MANUAL,
-        TapLayoutTypeEnum.MIX_MAIN_INGRIDIENT_TAP => V2Texte.AZ_HauptzutatZapfhahn,
-        TapLayoutTypeEnum.MASTER_COUNTER        => V2Texte.AZ_Kontrollzaehler,
+        TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT => V2Texte.AZ_HauptzutatZapfhahn,
+        TapLayoutTypeEnum.KONTROLL        => V2Texte.AZ_Kontrollzaehler,
         _                                       => t.ToString(),
     };
 
     private static string RezeptText(MixSequence ms) => ms.Type switch
     {
-        MixSequenceTypeEnum.MAIN_INGRIDIENT          => string.Format(V2Texte.AZ_RezeptHaupt, ms.SequenceNumber, ms.StepAmountMl),
-        MixSequenceTypeEnum.MAIN_INGRIDIENT_AMOUNT   => string.Format(V2Texte.AZ_RezeptMitHaupt, ms.SequenceNumber, ms.StepAmountMl),
-        MixSequenceTypeEnum.ADDITIONAL_DOSED         => string.Format(V2Texte.AZ_RezeptBeimischung, ms.SequenceNumber, ms.AdditionRatio.ToString("0.##", Kultur)),
-        MixSequenceTypeEnum.ADDITIONAL_MANUAL        => string.Format(V2Texte.AZ_RezeptBeimischungManuell, ms.SequenceNumber),
+        MixSequenceTypeEnum.MAIN_PRODUCT          => string.Format(V2Texte.AZ_RezeptHaupt, ms.SequenceNumber, ms.StepAmountMl),
+        MixSequenceTypeEnum.WITH_MAIN_PRODUCT   => string.Format(V2Texte.AZ_RezeptMitHaupt, ms.SequenceNumber, ms.StepAmountMl),
+        MixSequenceTypeEnum.ADMIXTURE_LIMITED         => string.Format(V2Texte.AZ_RezeptBeimischung, ms.SequenceNumber, ms.AdditionRatio.ToString("0.##", Kultur)),
+        MixSequenceTypeEnum.ADMIXTURE_NOT_LIMITED        => string.Format(V2Texte.AZ_RezeptBeimischungManuell, ms.SequenceNumber),
         MixSequenceTypeEnum.PAUSE                    => string.Format(V2Texte.AZ_RezeptPause, ms.SequenceNumber),
         _                                            => ms.SequenceNumber + ".",
     };

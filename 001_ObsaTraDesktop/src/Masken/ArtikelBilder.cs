@@ -165,7 +165,7 @@ public static class ArtikelBilder
             {
                 continue;
             }
-            ctl.SaveImage(ZuBase64(bild), int.MinValue, Model.ImageType.Product);
+            ctl.SaveImage(ZuBase64(bild), int.MinValue, Model.ImageType.PRODUCT_IMAGE);
             n++;
         }
         return n;

@@ -136,10 +136,10 @@ namespace ObsaTra.Desktop.Masken
 
             // For an MDB master the undefined entry is replaced by an MDB entry with the same id,
             // so choosing "no port" shows as MDB; in every case that id heads the list.
-            if (actDevice.Protocol == DeviceProtocolEnum.MDB_MASTER)
+            if (actDevice.Protocol == DeviceProtocolEnum.MDBMASTER)
             {
                 selector.Remove(selector.GetSelectorItem((int)SerialInterfacePortEnum.Undefined));
-                selector.Add(new SelectorItem("MDB_SLAVE", (int)SerialInterfacePortEnum.Undefined, InterfaceBaseTypeEnum.MDB.EnumTranslate()));
+                selector.Add(new SelectorItem("MDB_SLAVE", (int)SerialInterfacePortEnum.Undefined, InterfaceBaseTypeEnum.MDB_SLAVE.EnumTranslate()));
                 selector.SetFirst(selector.GetSelectorItem((int)SerialInterfacePortEnum.Undefined));
             }
             else
@@ -202,7 +202,7 @@ namespace ObsaTra.Desktop.Masken
 
                 // MDB master is offered only when the active module still allows one for this
                 // device.
-                if (protocol != DeviceProtocolEnum.MDB_MASTER || mdbMasterAvailable)
+                if (protocol != DeviceProtocolEnum.MDBMASTER || mdbMasterAvailable)
                 {
                     auswahl.Add(item);
                 }

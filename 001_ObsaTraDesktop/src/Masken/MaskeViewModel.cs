@@ -66,7 +66,7 @@ namespace ObsaTra.Desktop.Masken
 
         public virtual bool KopfSichtbar => true;
         public virtual FussArt Fuss => FussArt.SpeichernAbbrechen;
-        public bool FussSichtbar => Fuss != FussArt.Keiner;
+        public bool FussSichtbar => Fuss != FussArt.Keine;
         public virtual string LoeschenText => Ausgabetexte.Delete;
 
         public string VorlageBild => VorlageModus == VorlagenModus.Aufzeichnen ? 

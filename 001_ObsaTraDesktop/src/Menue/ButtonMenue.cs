@@ -53,8 +53,8 @@ namespace ObsaTra.Desktop.Menue
 
         public bool DomaeneAn => ObsaTraConfig.Instance.GetShowElementsOfDomain();
 
-        public bool ZeigeSortierSchalter => Sortierungen.Contains(TaltanorButtonOrder.OrderByDescription)
-                                            || Sortierungen.Contains(TaltanorButtonOrder.OrderByNumber);
+        public bool ZeigeSortierSchalter => Sortierungen.Contains(TaltanorButtonOrder.DESCRIPTION)
+                                            || Sortierungen.Contains(TaltanorButtonOrder.NUMBER);
         
         public string SuchBild => string.IsNullOrEmpty(SuchText) ? "Search_16px" : "Search_Cancel_16px";
         public string DomaenenBild => DomaeneAn ? "ShowAll_16px" : "ShowOnlyModule_16px";
@@ -66,14 +66,14 @@ namespace ObsaTra.Desktop.Menue
 
         public string SortierBild => Sortierung switch
         {
-            TaltanorButtonOrder.OrderByDescription => "OrderByDescription_16px",
-            TaltanorButtonOrder.OrderByNumber => "OrderByNumber_16px",
+            TaltanorButtonOrder.DESCRIPTION => "OrderByDescription_16px",
+            TaltanorButtonOrder.NUMBER => "OrderByNumber_16px",
             _ => "OrderByDefault_16px"
         };
         public string SortierTooltip => NaechsteSortierung() switch
         {
-            TaltanorButtonOrder.OrderByDescription => Ausgabetexte.OrderByDescription,
-            TaltanorButtonOrder.OrderByNumber => IstArtikelMenue(BaumKnoten.FormConnectorEnum)
+            TaltanorButtonOrder.DESCRIPTION => Ausgabetexte.OrderByDescription,
+            TaltanorButtonOrder.NUMBER => IstArtikelMenue(BaumKnoten.FormConnectorEnum)
                 ? Ausgabetexte.OrderByPlu
                 : Ausgabetexte.OrderByNumber,
             _ => Ausgabetexte.OrderByDefault
@@ -88,12 +88,12 @@ namespace ObsaTra.Desktop.Menue
             BaumKnoten = baumKnoten;
             switch (baumKnoten.FormConnectorEnum)
             {
-                case FormConnectorEnum.MixingSettingsList:
-                case FormConnectorEnum.Drinks:
-                case FormConnectorEnum.DrinkArticleMenu:
-                case FormConnectorEnum.DrinkArticleList:
-                case FormConnectorEnum.IngredientsMenu:
-                case FormConnectorEnum.Ingredients:
+                case FormConnectorEnum.ARTICLE_TABLE:
+                case FormConnectorEnum.DRINK_ARTICLE:
+                case FormConnectorEnum.ARTICLE_KNOWN:
+                case FormConnectorEnum.ARTICLE_ALL:
+                case FormConnectorEnum.ARTICLE_UNKNOWN:
+                case FormConnectorEnum.ARTICLE_IGNORED:
                     int moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
                     foreach (var drinkArticleInUse in DataLoaderFactory.Instance.GetDataLoader().GetDrinkArticlesInUseCtl(false)
                                  .GetReservoir().GetSmartProducts()
@@ -102,27 +102,27 @@ namespace ObsaTra.Desktop.Menue
                     {
                         _modulFilterListe.Add(drinkArticleInUse.DrinkArticle);
                     }
-                    // Mixing settings and drinks still get the module filter list but keep the
+                    // The article table and the drink articles still get the module filter list but keep the
                     // default sort and a one-entry Sortierungen array.
-                    if (baumKnoten.FormConnectorEnum != FormConnectorEnum.MixingSettingsList
-                        && baumKnoten.FormConnectorEnum != FormConnectorEnum.Drinks)
+                    if (baumKnoten.FormConnectorEnum != FormConnectorEnum.ARTICLE_TABLE
+                        && baumKnoten.FormConnectorEnum != FormConnectorEnum.DRINK_ARTICLE)
                     {
-                        _sortierung = TaltanorButtonOrder.OrderByNumber;
-                        Sortierungen = new[] { TaltanorButtonOrder.OrderByNumber, TaltanorButtonOrder.OrderByDescription };
+                        _sortierung = TaltanorButtonOrder.NUMBER;
+                        Sortierungen = new[] { TaltanorButtonOrder.NUMBER, TaltanorButtonOrder.DESCRIPTION };
                     }
                     break;
-                case FormConnectorEnum.ArticleList:
-                case FormConnectorEnum.AddressList:
-                case FormConnectorEnum.GlassList:
-                case FormConnectorEnum.MixingMethods:
-                case FormConnectorEnum.PosClientForm:
-                case FormConnectorEnum.SalesInformation:
-                case FormConnectorEnum.PlanningInfoList:
-                case FormConnectorEnum.PosClientFormSaleModes:
-                case FormConnectorEnum.PosClientBarFlowMap:
-                case FormConnectorEnum.PosClientPopUpAlarm:
-                case FormConnectorEnum.PosClientPopUpInformation:
-                    Sortierungen = new[] { TaltanorButtonOrder.OrderByDefault, TaltanorButtonOrder.OrderByDescription };
+                case FormConnectorEnum.USER:
+                case FormConnectorEnum.USER_GROUPS:
+                case FormConnectorEnum.KEY_CODES:
+                case FormConnectorEnum.MAIL_ACCOUNT:
+                case FormConnectorEnum.MAIL_RECIPIENT:
+                case FormConnectorEnum.DEVICES:
+                case FormConnectorEnum.CASHES:
+                case FormConnectorEnum.PRINTER:
+                case FormConnectorEnum.SCANNER:
+                case FormConnectorEnum.CODE_CAP:
+                case FormConnectorEnum.TAPPOOL:
+                    Sortierungen = new[] { TaltanorButtonOrder.DEFAULT, TaltanorButtonOrder.DESCRIPTION };
                     break;
             }
             // Registers this menu on the node before filling, since the fill calls receive this
@@ -137,51 +137,56 @@ namespace ObsaTra.Desktop.Menue
         {
             switch (fce)
             {
-                case FormConnectorEnum.Glass:
-                case FormConnectorEnum.GlassCutter:
-                case FormConnectorEnum.IceCrusher:
-                case FormConnectorEnum.IceScraper:
-                case FormConnectorEnum.Kicker:
-                case FormConnectorEnum.Calculator:
-                case FormConnectorEnum.Method:
-                case FormConnectorEnum.MixingSettings:
-                case FormConnectorEnum.MixingSettingsList:
-                case FormConnectorEnum.DrinkDispenser:
-                case FormConnectorEnum.Drinks:
-                case FormConnectorEnum.Ingredients:
-                case FormConnectorEnum.IngredientsMenu:
-                case FormConnectorEnum.DrinkArticleMenu:
-                case FormConnectorEnum.Domain:
-                case FormConnectorEnum.DrinkArticleList:
-                case FormConnectorEnum.ArticleList:
-                case FormConnectorEnum.Article:
-                case FormConnectorEnum.AddressList:
-                case FormConnectorEnum.Address:
-                case FormConnectorEnum.ArticleCategory:
-                case FormConnectorEnum.Recipe:
-                case FormConnectorEnum.RecipeList:
-                case FormConnectorEnum.PlanningInfoList:
-                case FormConnectorEnum.LabelList:
-                case FormConnectorEnum.Mixture:
-                case FormConnectorEnum.MixtureList:
-                case FormConnectorEnum.Label:
-                case FormConnectorEnum.YieldList:
-                case FormConnectorEnum.Yield:
-                case FormConnectorEnum.GlassList:
-                case FormConnectorEnum.GlassSize:
-                case FormConnectorEnum.MixingMethods:
-                case FormConnectorEnum.PosClientForm:
-                case FormConnectorEnum.SubdivisionList:
-                case FormConnectorEnum.Subdivision:
-                case FormConnectorEnum.SubdivisionCategory:
-                case FormConnectorEnum.SalesInformation:
-                case FormConnectorEnum.Measures:
-                case FormConnectorEnum.PosClientFormSaleModes:
-                case FormConnectorEnum.PosClientBarFlowMap:
-                case FormConnectorEnum.PosClientPopUpAlarm:
-                case FormConnectorEnum.PosClientPopUpInformation:
-                case FormConnectorEnum.PourMonitor:
-                case FormConnectorEnum.PourMonitorList:
+                case FormConnectorEnum.DEVICES:
+                case FormConnectorEnum.DEVICES_KEY:
+                case FormConnectorEnum.CASHES:
+                case FormConnectorEnum.PRINTER:
+                case FormConnectorEnum.PORTIONING:
+                case FormConnectorEnum.SCANNER:
+                case FormConnectorEnum.CODE_CAP:
+                case FormConnectorEnum.CODE_CAP_KEY:
+                case FormConnectorEnum.RCS_PRODUCT:
+                case FormConnectorEnum.SELFSERVICE_REMOTE_POINT:
+                case FormConnectorEnum.SELFSERVICE_POINT:
+                case FormConnectorEnum.CAN_NODE_NO_DISPLAY:
+                case FormConnectorEnum.CAN_NODE_ONLY_DISPLAY:
+                case FormConnectorEnum.CAN_NODE_TEMP_SENSOR:
+                case FormConnectorEnum.CAN_NODE_FAILURE_SENSOR:
+                case FormConnectorEnum.CAN_NODE_SENSOR:
+                case FormConnectorEnum.BEVERAGE_LINES:
+                case FormConnectorEnum.FLOW_COUNTER:
+                case FormConnectorEnum.VALVES_AND_TAPS:
+                case FormConnectorEnum.EMPTY_INDICATOR:
+                case FormConnectorEnum.AUTOCLEANING_CONFIG:
+                case FormConnectorEnum.AUTOCLEANING_PROGRAM:
+                case FormConnectorEnum.TILTING_STATION:
+                case FormConnectorEnum.PRESSURE_CONTROLLER:
+                case FormConnectorEnum.TAP_START_VENTING:
+                case FormConnectorEnum.SIDE_UP_STATION:
+                case FormConnectorEnum.SCALES:
+                case FormConnectorEnum.SCALE_DOORS:
+                case FormConnectorEnum.SCALE_DOOR_SENSORS:
+                case FormConnectorEnum.GENERAL_CARGO:
+                case FormConnectorEnum.OPEN_CARGO:
+                case FormConnectorEnum.MAIL_ACCOUNT:
+                case FormConnectorEnum.MAIL_RECIPIENT:
+                case FormConnectorEnum.USER:
+                case FormConnectorEnum.USER_GROUPS:
+                case FormConnectorEnum.KEY_CODES:
+                case FormConnectorEnum.DRINK_ARTICLE:
+                case FormConnectorEnum.ARTICLE_KNOWN:
+                case FormConnectorEnum.ARTICLE_UNKNOWN:
+                case FormConnectorEnum.ARTICLE_IGNORED:
+                case FormConnectorEnum.ARTICLE_ALL:
+                case FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP:
+                case FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT:
+                case FormConnectorEnum.TAPPOOL:
+                case FormConnectorEnum.PRODUCT_KEY_LIST:
+                case FormConnectorEnum.WAITER_LOCKS:
+                case FormConnectorEnum.LOCK_GROUP:
+                case FormConnectorEnum.GLOBAL_LOCKS:
+                case FormConnectorEnum.CAN_DOMAIN_NAME:
+                case FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR:
                     return true;
                 default: return false;
             }
@@ -189,15 +194,15 @@ namespace ObsaTra.Desktop.Menue
 
         public static bool UnterstuetztDomaene(MenueKnoten k) =>
             !k.GlobalData
-            && k.FormConnectorEnum != FormConnectorEnum.ArticleCategory
-            && k.FormConnectorEnum != FormConnectorEnum.Drinks
-            && k.FormConnectorEnum != FormConnectorEnum.Domain;
+            && k.FormConnectorEnum != FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP
+            && k.FormConnectorEnum != FormConnectorEnum.DRINK_ARTICLE
+            && k.FormConnectorEnum != FormConnectorEnum.CAN_DOMAIN_NAME;
 
         public static bool IstArtikelMenue(FormConnectorEnum fce)
-            => fce is FormConnectorEnum.Ingredients
-                   or FormConnectorEnum.IngredientsMenu
-                   or FormConnectorEnum.DrinkArticleMenu
-                   or FormConnectorEnum.DrinkArticleList;
+            => fce is FormConnectorEnum.ARTICLE_IGNORED
+                   or FormConnectorEnum.ARTICLE_UNKNOWN
+                   or FormConnectorEnum.ARTICLE_KNOWN
+                   or FormConnectorEnum.ARTICLE_ALL;
 
         void Fuellen()
         {
@@ -273,7 +278,7 @@ namespace ObsaTra.Desktop.Menue
             // The comparison ignores Produkt order whenever either tile has no Produkt and returns
             // 0, so tiles without a product keep no defined position under the description or
             // number orders; only OrderByDefault compares SortDbKey for every pair.
-            _alle.Sort((x, y) => Sortierung == TaltanorButtonOrder.OrderByDefault
+            _alle.Sort((x, y) => Sortierung == TaltanorButtonOrder.DEFAULT
                 ? x.SortDbKey.CompareTo(y.SortDbKey)
                 : x.Produkt == null || y.Produkt == null
                     ? 0
@@ -299,7 +304,7 @@ namespace ObsaTra.Desktop.Menue
         {
             var ordnungen = new[]
             {
-                TaltanorButtonOrder.OrderByDefault, TaltanorButtonOrder.OrderByDescription, TaltanorButtonOrder.OrderByNumber
+                TaltanorButtonOrder.DEFAULT, TaltanorButtonOrder.DESCRIPTION, TaltanorButtonOrder.NUMBER
             };
             // Cycles Default → Description → Number → Default and skips orders that are not in
             // Sortierungen. Example: with {Number, Description} and the current order Number, the
@@ -311,7 +316,7 @@ namespace ObsaTra.Desktop.Menue
                 if (Sortierungen.Contains(kandidat)) return kandidat;
             }
             // Reached only if no order in the cycle is allowed.
-            return TaltanorButtonOrder.OrderByDefault;
+            return TaltanorButtonOrder.DEFAULT;
         }
 
         public void SortierungWeiterschalten() => Sortierung = NaechsteSortierung();

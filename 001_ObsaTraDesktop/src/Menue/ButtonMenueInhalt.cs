@@ -19,14 +19,14 @@ namespace ObsaTra.Desktop.Menue
 			DataLoader dataLoader = DataLoaderFactory.Instance.GetDataLoader();
 			switch (myConnector.FormConnectorEnum)
 			{
-				case FormConnectorEnum.DkGroupOverview:
-				case FormConnectorEnum.DkGroups:
+				case FormConnectorEnum.DEVICES:
+				case FormConnectorEnum.DEVICES_KEY:
 					foreach (Device device in dataLoader.GetDeviceCtl().GetDevives(moduleNr))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, device, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.TeGroupOverview:
+				case FormConnectorEnum.CAN_NODE_NO_DISPLAY:
 					// The false here and the true in the board list below select different sets of
 					// nodes; nodes with a board get the board as the tile, the rest get the bare
 					// node.
@@ -49,13 +49,13 @@ namespace ObsaTra.Desktop.Menue
 						}
 					}
 					break;
-				case FormConnectorEnum.FlowMeterAdjustment:
+				case FormConnectorEnum.FLOW_COUNTER:
 					foreach (FlowCounter flowCounter in dataLoader.GetFlowCounterCtl().GetReservoir().GetSmartProducts(moduleNr))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, flowCounter, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.CircuitBoardVerwaltung:
+				case FormConnectorEnum.CAN_NODE_ONLY_DISPLAY:
 					foreach (CanNode canNode2 in dataLoader.GetCanNodeCtl().GetReservoir().GetSmartProducts(moduleNr, true))
 					{
 						ButtonKachel buttonKachel2 = AddButtonToMenue(taltanorButtonMenue, myConnector, canNode2, showTreeNodeState, showAllOfDomain);
@@ -65,7 +65,7 @@ namespace ObsaTra.Desktop.Menue
 						}
 					}
 					break;
-				case FormConnectorEnum.RcdArticleDataOverview:
+				case FormConnectorEnum.RCS_PRODUCT:
 					// Articles come from the active module, not from moduleNr, so this list
 					// ignores the module passed in.
 					foreach (RcdArticle rcdArticle in dataLoader.GetRcdArticleCtl().LoadRcdArticles(DataLoaderFactory.Instance.GetActiveModuleNr()))
@@ -73,14 +73,14 @@ namespace ObsaTra.Desktop.Menue
 						AddButtonToMenue(taltanorButtonMenue, myConnector, rcdArticle, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.CodeCapKeySelector:
+				case FormConnectorEnum.CODE_CAP_KEY:
 					// This list takes no module number, so every module sees the same keys.
 					foreach (CodeCapKey codeCapKey in dataLoader.GetCodeCapKeyCtl().CrtFirstOfCodeCapKeys())
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, codeCapKey, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.TwinLayout:
+				case FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR:
 					UltraLightCtl ultraLightCtl = new UltraLightCtl();
 					// Each page gets its data set before its tile is made, so the tile is built
 					// from a filled page.
@@ -90,7 +90,7 @@ namespace ObsaTra.Desktop.Menue
 						AddButtonToMenue(taltanorButtonMenue, myConnector, ultraLightPageSmartProduct, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.CoffeeMachineExtensionModel:
+				case FormConnectorEnum.SELFSERVICE_POINT:
 					// From major version 63 on these items are read with module number 0 instead
 					// of the current module.
 					if (DataLoaderFactory.Instance.GetMajorVersion() >= 63)
@@ -108,7 +108,7 @@ namespace ObsaTra.Desktop.Menue
 						}
 					}
 					break;
-				case FormConnectorEnum.DrinkArticleRecommendedSales:
+				case FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP:
 					// Null entries are dropped before the loop because a null item would reach the
 					// validator and the domain check.
 					foreach (DrinkArticleGroup drinkArticleGroup in dataLoader.GetDrinkArticleGroupCtl().GetReservoir().GetSmartProducts(moduleNr, ObsaTraConfig.Instance.GetShowElementsOfDomain()).FindAll((DrinkArticleGroup x) => x != null))
@@ -116,38 +116,38 @@ namespace ObsaTra.Desktop.Menue
 						AddButtonToMenue(taltanorButtonMenue, myConnector, drinkArticleGroup, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.DrinkArticleGroupOverview:
+				case FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT:
 					foreach (DrinkArticleGroup drinkArticleGroup2 in dataLoader.GetDrinkArticleGroupCtl().GetReservoir().GetSmartProducts(moduleNr, ObsaTraConfig.Instance.GetShowElementsOfDomain()).FindAll((DrinkArticleGroup x) => x != null))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, drinkArticleGroup2, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.EmptyIndicatorOverview:
+				case FormConnectorEnum.EMPTY_INDICATOR:
 					foreach (EmptyIndicator emptyIndicator in dataLoader.GetEmptyIndicatorCtl().GetReservoir().GetSmartProducts(moduleNr, ObsaTraConfig.Instance.GetShowElementsOfDomain()))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, emptyIndicator, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.TwUpSsOverview:
+				case FormConnectorEnum.SIDE_UP_STATION:
 					foreach (SideUpStation sideUpStation in dataLoader.GetSideUpStationCtl().GetReservoir().GetSmartProducts(moduleNr))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, sideUpStation, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.TapStartingVentingOverview:
+				case FormConnectorEnum.TAP_START_VENTING:
 					foreach (TapStartVenting tapStartVenting in dataLoader.GetTapStartVentingCtl().GetReservoir().GetSmartProducts(moduleNr))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, tapStartVenting, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.Scale:
+				case FormConnectorEnum.SCALES:
 					// Only scales in acquisition mode get a tile.
-					foreach (Scale scale in dataLoader.GetScaleCtl().GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Mode == ScaleModeEnum.Acquisition))
+					foreach (Scale scale in dataLoader.GetScaleCtl().GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Mode == ScaleModeEnum.OPEN_CARGO))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, scale, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.PressureController:
+				case FormConnectorEnum.PRESSURE_CONTROLLER:
 					// Controller types that the mux type rules mark as hidden get no tile.
 					foreach (PressureController pressureController in dataLoader.GetPressureControllerCtl().GetReservoir().GetSmartProducts(moduleNr).Where(pc => MuxPressureController.IsVisibleInMenu(pc.Type)))
 					{
@@ -166,13 +166,27 @@ namespace ObsaTra.Desktop.Menue
 		}
 
 		/// <summary>
+		/// Adds the tiles of the connector's global data: the items the reservoir keeps under
+		/// module 0. A connector without global data or without a product control adds none.
+		/// </summary>
+		internal static void FillGlobalData(ButtonMenue taltanorButtonMenue, MenueKnoten myConnector, ShowTreeNodeState showTreeNodeState)
+		{
+			if (!myConnector.GlobalData || myConnector.MySmartProductCtl == null)
+				return;
+			foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0))
+			{
+				AddButtonToMenue(taltanorButtonMenue, myConnector, smartProduct, showTreeNodeState, false);
+			}
+		}
+
+		/// <summary>
 		/// Returns the new tile, or null when the state filter or the domain check drops the item,
 		/// so callers must null-check before setting layout images.
 		/// </summary>
 		private static ButtonKachel AddButtonToMenue(ButtonMenue taltanorButtonMenue, MenueKnoten myConnector, SmartProduct smartProduct, ShowTreeNodeState showTreeNodeState, bool showAllOfDomain)
 		{
 			ButtonKachel result;
-			if (showTreeNodeState == ShowTreeNodeState.ShowAll)
+			if (showTreeNodeState == ShowTreeNodeState.ALL)
 			{
 				result = DoAddButtonToMenue(taltanorButtonMenue, myConnector, smartProduct, showAllOfDomain);
 			}
@@ -198,11 +212,11 @@ namespace ObsaTra.Desktop.Menue
 		{
 			switch (showTreeNodeState)
 			{
-				case ShowTreeNodeState.ShowWarning:
+				case ShowTreeNodeState.WARING:
 					return hasWarning;
-				case ShowTreeNodeState.ShowError:
+				case ShowTreeNodeState.ERROR:
 					return hasError;
-				case ShowTreeNodeState.ShowInfo:
+				case ShowTreeNodeState.INFO:
 					return hasInfo;
 				default:
 					return false;

@@ -366,9 +366,9 @@ namespace ObsaTra.Desktop.Menue
             MenueKnoten globaleEinstellungenIDENT = CrtFormConnectorKey(FormConnectorEnum.TIME_LIMITS, new DBKey(defaultStr),
                 new GlobalSettingsValidator(), loader.GetGlobalSettingsCtl());
 
-            MenueKnoten artikel_Bier = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_KNOWN, new DrinkArticleValidator(DrinkArticleTypeEnum.GENERATOR), loader.GetDrinkArticleCtl());
-            MenueKnoten artikel_Softdrinks = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_UNKNOWN, new DrinkArticleValidator(DrinkArticleTypeEnum.SOFT, DrinkArticleTypeEnum.SOFT_OUTDOOR), loader.GetDrinkArticleCtl());
-            MenueKnoten artikel_FremdTransferApp = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_IGNORED, new DrinkArticleValidator(DrinkArticleTypeEnum.FOREIGN_DRINK), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_Bier = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_KNOWN, new DrinkArticleValidator(new[] { DrinkArticleTypeEnum.KNOWN }), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_Softdrinks = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_UNKNOWN, new DrinkArticleValidator(new[] { DrinkArticleTypeEnum.UNKNOWN, DrinkArticleTypeEnum.NOT_ASSIGNED }), loader.GetDrinkArticleCtl());
+            MenueKnoten artikel_FremdTransferApp = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_IGNORED, new DrinkArticleValidator(new[] { DrinkArticleTypeEnum.IGNORED }), loader.GetDrinkArticleCtl());
             MenueKnoten artikel_alle = CrtFormConnectorNullKey(FormConnectorEnum.ARTICLE_ALL, new DrinkArticleValidator(), loader.GetDrinkArticleCtl());
 
             MenueKnoten tap = CrtFormConnectorKey(FormConnectorEnum.PRODUCT_KEY_LIST, myModuleDbKey, new KeyValidator(), loader.GetKeyCtl());
@@ -547,7 +547,7 @@ namespace ObsaTra.Desktop.Menue
 
             switch (showTreeNodeState)
             {
-                case ShowTreeNodeState.WARNING:
+                case ShowTreeNodeState.WARING:
                     // Under the quality filters the user level is not checked here, only whether
                     // the node reports a finding.
                     return formConnector.HasWarning();
@@ -555,7 +555,7 @@ namespace ObsaTra.Desktop.Menue
                 case ShowTreeNodeState.ERROR:
                     return formConnector.HasError();
 
-                case ShowTreeNodeState.INFORMATION:
+                case ShowTreeNodeState.INFO:
                     return formConnector.HasInfo();
 
                 default:

@@ -65,7 +65,7 @@ namespace ObsaTra.Desktop.Menue
             };
             DBKey = dbKey;
             FormConnectorEnum = fce;
-            _text = fce == FormConnectorEnum.FCE_UNKNOWN ? nameof(FormConnectorEnum.FCE_UNKNOWN) : fce.EnumTranslate();
+            _text = fce == FormConnectorEnum.UNKNOWN ? nameof(FormConnectorEnum.UNKNOWN) : fce.EnumTranslate();
             _messages = new TaltanorMessageContainer(fce.ToString());
             MyImageKey = MuxTreeIcon.GetTreeIconName(fce);
             RibbonImageKey = MuxTreeIcon.GetRibbonIconName(fce);
@@ -303,7 +303,7 @@ namespace ObsaTra.Desktop.Menue
         /// Hat das Projekt mindestens 'eine' Warnung?
         /// </summary>
         /// <returns></returns>
-        public bool HasWarning(bool incChilds = false) => incChilds ? HasStateRecursive(ShowTreeNodeState.WARNING) : _messages.HasWarning();
+        public bool HasWarning(bool incChilds = false) => incChilds ? HasStateRecursive(ShowTreeNodeState.WARING) : _messages.HasWarning();
 
         /// <summary>
         /// Hat das Projekt mindestens 'einen' Fehler?
@@ -321,7 +321,7 @@ namespace ObsaTra.Desktop.Menue
             {
                 case ShowTreeNodeState.INFO:
                     return _messages.HasInfo();
-                case ShowTreeNodeState.WARNING:
+                case ShowTreeNodeState.WARING:
                     return _messages.HasWarning();
                 case ShowTreeNodeState.ERROR:
                     return _messages.HasError();
@@ -334,7 +334,7 @@ namespace ObsaTra.Desktop.Menue
         {
             get
             {
-                if (_parent == null || _parent.FormConnectorEnum == FormConnectorEnum.FCE_ROOT)
+                if (_parent == null || _parent.FormConnectorEnum == FormConnectorEnum.ROOT)
                     return Text;
                 return _parent.Baumpfad + "\\" + Text;
             }

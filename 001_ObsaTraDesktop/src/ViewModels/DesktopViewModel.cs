@@ -126,8 +126,8 @@ public static class ProgrammUpdate
         if (pfad.Length == 0)
             return "";
         var level = ObsaTra.Model.ObsaTraConfig.Instance.GetLoginLevel();
-        var stufe = level == ObsaTra.Model.TaltanorUserLevel.Admin
-            ? ObsaTra.Model.TaltanorUserLevel.AutoClient
+        var stufe = level == ObsaTra.Model.TaltanorUserLevel.EXPERT_PLUS
+            ? ObsaTra.Model.TaltanorUserLevel.DEVELOPMENT
             : level;
         string pfadStufe = stufe.ToString().ToLower();
 

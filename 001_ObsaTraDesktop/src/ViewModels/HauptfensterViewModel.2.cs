@@ -92,9 +92,9 @@ public partial class HauptfensterViewModel : ViewModelBase
             // message. Any other state, for example an unfiltered view, is always listed.
             var istBesetzt = st switch
             {
-                ShowTreeNodeState.Information => hasInfo,
-                ShowTreeNodeState.Warning => hasWarn,
-                ShowTreeNodeState.Error => hasErr,
+                ShowTreeNodeState.INFO => hasInfo,
+                ShowTreeNodeState.WARING => hasWarn,
+                ShowTreeNodeState.ERROR => hasErr,
                 _ => true
             };
             if (!istBesetzt)
@@ -113,9 +113,9 @@ public partial class HauptfensterViewModel : ViewModelBase
 
     private static string QualitaetsBildFuer(ShowTreeNodeState st) => st switch
     {
-        ShowTreeNodeState.Information => "Info_On_16px",
-        ShowTreeNodeState.Warning => "Warning_On_16px",
-        ShowTreeNodeState.Error => "Error_On_16px",
+        ShowTreeNodeState.INFO => "Info_On_16px",
+        ShowTreeNodeState.WARING => "Warning_On_16px",
+        ShowTreeNodeState.ERROR => "Error_On_16px",
         _ => "All_On_16px"
     };
 
@@ -132,7 +132,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         // The selected enum has to be read before the tree is rebuilt, because afterwards
         // AusgewaehlterKnoten would refer to a node that has been replaced.
         var bisher = AusgewaehlterKnoten?.FormConnectorEnum
-                     ?? FormConnectorEnum.CMD_LOGGED_OFF;
+                     ?? FormConnectorEnum.UNKNOWN;
         _showTreeNodeState = st;
         QualitaetsBild = QualitaetsBildFuer(st);
         PrepareDataLoaderSwap();
@@ -590,10 +590,10 @@ public partial class HauptfensterViewModel : ViewModelBase
         {
             weitereMenues.Add(new MenueEintrag(Ausgabetexte.MN_mniAdminValidTree, "MenuPermissions_16px",
                 BerechtigungMenueCommand));
-            if (config.IsVisible(FormConnectorEnum.SYSTEM_JOURNAL_CUSTOMER))
+            if (config.IsVisible(FormConnectorEnum.MNI_SYSTEM_JOURNAL_CUSTOMER))
                 weitereMenues.Add(new MenueEintrag(Ausgabetexte.MN_mniSystemJournalCustomer, "SystemJournal_16px",
                     SystemJournalCommand));
-            if (config.GetLoginLevel() == TaltanorUserLevel.Admin)
+            if (config.GetLoginLevel() == TaltanorUserLevel.EXPERT_PLUS)
                 weitereMenues.Add(new MenueEintrag(Ausgabetexte.MN_mniCanNodeObjects, "CanNodeObjects_16px",
                     CanNodeObjekteCommand));
         }

@@ -220,14 +220,14 @@ namespace ObsaTra.Desktop.ViewModels
             // without a cap.
             var msg = $"{pruefung.GetMessageString(new[] { ObsaTra.Model.MessageType.ERROR_SERIOUS, ObsaTra.Model.MessageType.ERROR }, false, int.MaxValue)}";
 
-            // The gate decides from error, serious error and login level: Keine uploads without
-            // asking, Ignorieren lets the user override with OK, anything else blocks the upload.
+            // The gate decides from error, serious error and login level: Allowed uploads without
+            // asking, AllowedWithConfirm lets the user override with OK, anything else blocks the upload.
             switch (ObsaTra.Model.Mux.MuxUpload.GetUploadGate(pruefung.HasError(), pruefung.HasErrorSerious(), ObsaTra.Model.ObsaTraConfig.Instance.GetLoginLevel()))
             {
-                case ObsaTra.Model.Mux.UploadGate.Keine:
+                case ObsaTra.Model.Mux.UploadGate.Allowed:
                     return true;
 
-                case ObsaTra.Model.Mux.UploadGate.Ignorieren: // Benutzer darf die Fehler ignorieren ("Meldung überstimmen")
+                case ObsaTra.Model.Mux.UploadGate.AllowedWithConfirm: // Benutzer darf die Fehler ignorieren ("Meldung überstimmen")
                     return await Dialog.ZeigeAsync(Ausgabetexte.IgnoreUploadErrorInConfig + Environment.NewLine + Environment.NewLine + msg,
                                                    Ausgabetexte.Error,
                                                    DialogKnoepfe.OkAbbrechen) == DialogErgebnis.Ok;
@@ -307,7 +307,7 @@ namespace ObsaTra.Desktop.ViewModels
                 var version = await ObsaTra.Model.Client.ObsaTraClientProzessor.GetVersionShort(ip);
                 var serialNumber = await ObsaTra.Model.Client.ObsaTraClientProzessor.GetSerialNumber(ip);
 
-                var warte = new ObsaTra.Desktop.Masken.Auswahl.PleaseWaitForm(ObsaTra.Model.Client.PleaseWaitJob.DownloadData);
+                var warte = new ObsaTra.Desktop.Masken.Auswahl.PleaseWaitForm(ObsaTra.Model.Client.PleaseWaitJob.DOWNLOAD_DATA);
                 warte.SetDownloadDataParm(ip);
                 if (await warte.ZeigeAsync() == ObsaTra.Desktop.Masken.Auswahl.BitteWartenErgebnis.Ok)
                 {
@@ -346,7 +346,7 @@ namespace ObsaTra.Desktop.ViewModels
             var factory = DataLoaderFactory.Instance;
             if (factory.IsClosed() || factory.GetDataLoader() == null) return;
             var ergebnis = await Masken.Auswahl.SynchronisationForm.ZeigeAsync();
-            if (ergebnis == Masken.Auswahl.SynchronisationErgebnis.Keine) return;
+            if (ergebnis == Masken.Auswahl.SynchronisationErgebnis.Abbruch) return;
             // The module number is read before reloading, because the reload closes the
             // connections it comes from.
             short nr = factory.GetActiveModuleNr();
@@ -418,7 +418,7 @@ namespace ObsaTra.Desktop.ViewModels
                 menue.Add(new MenueEintrag(Ausgabetexte.MN_mniAdminValidFields, "FieldPermissions_16px",
                     geradeGeoeffnet ? FeldBerechtigungCommand : null));
             // The SQL script entry is hidden only for an operator whose file failed to open.
-            if (!geradeGeoeffnet || !actLoader.ErrorOpeningFile || userLevel != ObsaTra.Model.TaltanorUserLevel.Operator)
+            if (!geradeGeoeffnet || !actLoader.ErrorOpeningFile || userLevel != ObsaTra.Model.TaltanorUserLevel.CUSTOMER)
                 menue.Add(new MenueEintrag(Ausgabetexte.MN_mniSqlScript, "SqlScript_16px", SqlSkriptCommand));
 
             menue.Add(new Avalonia.Controls.Separator());
@@ -427,7 +427,7 @@ namespace ObsaTra.Desktop.ViewModels
             menue.Add(new MenueEintrag(Ausgabetexte.MN_mniSystemJournal, "SystemJournal_16px", geradeGeoeffnet ? SystemJournalCommand : null));
             menue.Add(new MenueEintrag(Ausgabetexte.MN_mniTransaktionen, "TransactionJournal_16px", geradeGeoeffnet ? TransaktionenCommand : null));
             // Screenshots appear with no data loaded or for developers; the entry has no command.
-            if (!geradeGeoeffnet || userLevel == ObsaTra.Model.TaltanorUserLevel.Developer)
+            if (!geradeGeoeffnet || userLevel == ObsaTra.Model.TaltanorUserLevel.DEVELOPMENT)
             {
                 menue.Add(new Avalonia.Controls.Separator());
                 menue.Add(new MenueEintrag(Ausgabetexte.MN_mniScreenshots, "Screenshots_16px", null));
@@ -587,7 +587,7 @@ namespace ObsaTra.Desktop.ViewModels
             factory.PackActTempDataBase();
             ObsaTra.Desktop.Masken.BackupDatei.Erzeugen(factory.GetTempFolder(), tarFile, factory.FilesToExclude(factory.GetTempFolder()));
 
-            var warte = new Masken.Auswahl.PleaseWaitForm(ObsaTra.Model.Client.PleaseWaitJob.UploadFtpLog);
+            var warte = new Masken.Auswahl.PleaseWaitForm(ObsaTra.Model.Client.PleaseWaitJob.UPLOAD_FTP_LOG);
             warte.SetUploadFtpLog(tarFile, LogWriter.Instance.GetLogFilePathAndName());
             await warte.ZeigeAsync();
             // The upload closed the configuration, so the saved module is loaded again.

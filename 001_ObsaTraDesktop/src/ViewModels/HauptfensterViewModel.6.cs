@@ -112,7 +112,7 @@ namespace ObsaTra.Desktop.ViewModels
             {
                 // A connection for the module's main database is opened before its data is cleared
                 // and is closed again before the module file is deleted.
-                var con = factory.GetConnection(DbId.Main, modul.Number);
+                var con = factory.GetConnection(DbId.CONFIG_MODULE, modul.Number);
                 // Module data is cleared before its file is removed and before the key-value
                 // store, drink articles in use and images drop the module, so a failure part way
                 // leaves the file still on disk.
@@ -153,7 +153,7 @@ namespace ObsaTra.Desktop.ViewModels
         private static string BuildeModulImagePath(ObsaTraModule m) =>
     MuxTaltanorModule.GetModuleNrImageName(
     DataLoaderFactory.Instance.TaltanorComposite
-        .GetTaltanorModule((short)m.Number)?.NetworkState ?? TaltanorCompositeNetworkState.NoModule,
+        .GetTaltanorModule((short)m.Number)?.NetworkState ?? TaltanorCompositeNetworkState.UNKNOWN,
     m.Number);
 
         /// <summary>

@@ -31,14 +31,14 @@ public partial class HauptfensterViewModel : ViewModelBase
 		short zielNr = neuNr.ToInt16OrDefault(-1);
 		switch (imp.CheckNewModuleNr(zielNr, quellDatei, quellNr, out meldung))
 		{
-			case NewModuleNumberState.InvalidModuleNr:
+			case NewModuleNumberState.OutOfRange:
 				await Dialog.ZeigeAsync(Ausgabetexte.ZahlZwischen_Und_Eingeben.Replace("{0}", "1").Replace("{1}", imp.MaxModuleCount.ToString()), Ausgabetexte.ErrorInput, DialogKnoepfe.Ok);
 				return short.MinValue;
 			case NewModuleNumberState.AlreadyExists:
 				await Dialog.ZeigeAsync(Ausgabetexte.ModulIdAlreadyExists + " :" + zielNr, Ausgabetexte.ErrorInput, DialogKnoepfe.Ok);
 				return short.MinValue;
 			// FileNotFound falls through to the copy, as does any state not listed here.
-			case NewModuleNumberState.FileNotFound:
+			case NewModuleNumberState.Valid:
 				break;
 		}
 		// meldung from CheckNewModuleNr is passed on to CopyModule.

@@ -442,14 +442,14 @@ public partial class HauptfensterViewModel : ViewModelBase
             ResetKonfigurator();
             return;
         }
-        _showTreeNodeState = ShowTreeNodeState.Alle;
+        _showTreeNodeState = ShowTreeNodeState.ALL;
         FillTreeNode();
         QualitaetsMenueAufbauen();
         DatenGeladen = true;
         RefreshModule();
         SetProgramTitle();
         SetFooterText();
-        SelectTreeNode(FormConnectorEnum.SystemInfo);
+        SelectTreeNode(FormConnectorEnum.MODULE_SETTINGS);
         // Right after loading, the data counts as saved, so FrageObSpeichernAsync does not ask to
         // save a file that nobody has changed yet.
         DataLoaderFactory.Instance.TaltanorComposite!.ConfigSaved = true;

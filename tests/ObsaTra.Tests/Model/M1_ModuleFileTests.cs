@@ -18,13 +18,14 @@ namespace ObsaTra.Tests.Model
         /// </summary>
         private static string Rewrite(string newFile, string globalSql, string moduleSql = null)
         {
-            DataLoaderFactory.Instance.ShutDown(false);
-            Execute(Path.Combine(TempFolder, "ConfigGlobal.sqlite"), globalSql);
+            string folder = TempFolder;
+            DataLoaderFactory.Instance.CloseKonfigConnections();
+            Execute(Path.Combine(folder, "ConfigGlobal.sqlite"), globalSql);
             if (moduleSql != null)
             {
-                Execute(Path.Combine(TempFolder, DBUtilities.GetModuleName(1)), moduleSql);
+                Execute(Path.Combine(folder, DBUtilities.GetModuleName(1)), moduleSql);
             }
-            Assert.True(FileUtilities.CreateTarBZip2(TempFolder, newFile, new List<string>()));
+            Assert.True(FileUtilities.CreateTarBZip2(folder, newFile, new List<string>()));
             return newFile;
         }
 
@@ -52,6 +53,9 @@ namespace ObsaTra.Tests.Model
             Assert.Equal(new List<short> { 1, 2 }, DataLoaderFactory.Instance.GetModuls().Select(m => m.Number).ToList());
             Assert.NotNull(loader.GetModuleCtl().GetModule(2));
 
+            // As the program opens a file: the connections are opened and DBCheck repairs, then checks.
+            DataLoaderFactory.Instance.OpenKonfigConnections();
+            new DBCheck(loader).DoFix();
             DBCheckMessageContainer check = new DBCheckMessageContainer();
             new DBCheck(loader).DoCheck(check, false);
             Assert.False(check.HasErrorMessages(), string.Join(Environment.NewLine, check.ReportStringList()));

@@ -45,7 +45,7 @@ namespace ObsaTra.Desktop.Masken.DateiMenue
             {
                 PopupMode = true,
                 // Form is called by the file menu of the active module
-                PopupKnoten = new MenueKnoten(FormConnectorEnum.mlDateiMenue, new DBKey(mdNr, mdNr)),
+                PopupKnoten = new MenueKnoten(FormConnectorEnum.BASIC_SETTINGS, new DBKey(mdNr, mdNr)),
             };
         }
 

@@ -140,7 +140,7 @@ public partial class UcArticleImagesViewModel : MaskeViewModel
 		popupMode = true;
 		actDrinkArticle = artikel;
 		PopupMode = true;
-		PopupKnoten = new MenueKnoten(FormConnectorEnum.ARTICLE_IMAGES, artikel.DBKey);
+		PopupKnoten = new MenueKnoten(FormConnectorEnum.ARTICLE_IMAGE_GALERY, artikel.DBKey);
 	}
 	protected override SmartProduct LoadData()
 	{

@@ -211,7 +211,7 @@ public partial class UcArticleViewModel : MaskeViewModel
     public UcArticleViewModel(DrinkArticle artikel) : this()
     {
         PopupMode = true;
-        PopupKnoten = new MenueKnoten(FormConnectorEnum.FormArticlePopup, artikel.DBKey);
+        PopupKnoten = new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE, artikel.DBKey);
         SetNewEditMode(false);
     }
 
@@ -220,7 +220,7 @@ public partial class UcArticleViewModel : MaskeViewModel
         UcArticleViewModel maske = new UcArticleViewModel
         {
             PopupMode = true,
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.FormArticlePopupNew, new DBKey())
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE, new DBKey())
         };
         maske.SetNewEditMode(true);
         return maske;
@@ -264,9 +264,9 @@ public partial class UcArticleViewModel : MaskeViewModel
 
         switch (FormConnector.FormConnectorEnum)
         {
-            case FormConnectorEnum.FormArticle:
+            case FormConnectorEnum.ARTICLE_KNOWN:
                 break;
-            case FormConnectorEnum.FormArticlePopup:
+            case FormConnectorEnum.DRINK_ARTICLE:
                 NeuSichtbar = true;
                 LoeschenSichtbar = false;
                 break;
@@ -317,7 +317,7 @@ public partial class UcArticleViewModel : MaskeViewModel
 
         if (cloneDrinkArticle == null)
         {
-            LogWriter.Instance.Log(MessageType.Exception, "Keinen Artikel gefunden für " + FormConnector);
+            LogWriter.Instance.Log(MessageType.ERROR, "Keinen Artikel gefunden für " + FormConnector);
             return null;
         }
         trackerStart = DrinkArticle.Clone(cloneDrinkArticle);
@@ -340,10 +340,10 @@ public partial class UcArticleViewModel : MaskeViewModel
         EdtCashArticleName = cloneDrinkArticle.CashArticleName;
         NmPlu = NmWert(cloneDrinkArticle.Plu);
         NmPluRange = NmWert(cloneDrinkArticle.PluRange);
-        NmPrice1InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price1InCent);
-        NmPrice2InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price2InCent);
-        NmPrice3InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price3InCent);
-        NmPrice4InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price4InCent);
+        NmPrice1InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price1InCent, true);
+        NmPrice2InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price2InCent, true);
+        NmPrice3InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price3InCent, true);
+        NmPrice4InCent = Util.CentToCurrencyString(cloneDrinkArticle.Price4InCent, true);
         FillDrpState();
         FillDrpProductGroup();
         FillDrpBeverageGroup();
@@ -365,6 +365,30 @@ public partial class UcArticleViewModel : MaskeViewModel
     private static decimal NmWert(int wert)
     {
         return wert < 0 ? 0 : wert;
+    }
+
+    /// <summary>
+    /// Artikeltypen der Liste, aus der die Maske geoeffnet wurde; ein Artikel, dessen Typ nach dem
+    /// Speichern nicht mehr dazu passt, verlaesst die Liste. Ohne Artikelliste gilt jeder Typ.
+    /// </summary>
+    private void GueltigeTypenSetzen()
+    {
+        validDrinkArticleTypeEnum.Clear();
+        switch (FormConnector?.FormConnectorEnum)
+        {
+            case FormConnectorEnum.ARTICLE_KNOWN:
+                validDrinkArticleTypeEnum.Add(DrinkArticleTypeEnum.KNOWN);
+                break;
+            case FormConnectorEnum.ARTICLE_UNKNOWN:
+                validDrinkArticleTypeEnum.AddRange([DrinkArticleTypeEnum.UNKNOWN, DrinkArticleTypeEnum.NOT_ASSIGNED]);
+                break;
+            case FormConnectorEnum.ARTICLE_IGNORED:
+                validDrinkArticleTypeEnum.Add(DrinkArticleTypeEnum.IGNORED);
+                break;
+            default:
+                validDrinkArticleTypeEnum.AddRange(Enum.GetValues<DrinkArticleTypeEnum>());
+                break;
+        }
     }
 
     private void FillDrpState()
@@ -406,7 +430,7 @@ public partial class UcArticleViewModel : MaskeViewModel
         if(ctl == null)
             return;
                                          
-        foreach (DrinkArticleGroup gr in ctl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.ArticleGroup))
+        foreach (DrinkArticleGroup gr in ctl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.PRODUCT, true))
         {
             ProductGroups.Add(gr);
         }
@@ -415,10 +439,10 @@ public partial class UcArticleViewModel : MaskeViewModel
         // assigned" entry.
         if (DataLoaderFactory.Instance.GetMajorVersion() >= 65)
         {
-            DrinkArticleGroup soll = cloneDrinkArticle.DrinkArticleGroup ?? ctl.NotAssigned(DrinkArticleGroupTypeEnum.ArticleGroup);
+            DrinkArticleGroup soll = cloneDrinkArticle.DrinkArticleGroup ?? ctl.NotAssigned(DrinkArticleGroupTypeEnum.PRODUCT);
             DrpProductGroup = ProductGroups.FirstOrDefault(x =>
                       x.Equals(soll)) ??
-                  ProductGroups.FirstOrDefault(x => x.Equals(ctl.NotAssigned(DrinkArticleGroupTypeEnum.ArticleGroup)));
+                  ProductGroups.FirstOrDefault(x => x.Equals(ctl.NotAssigned(DrinkArticleGroupTypeEnum.PRODUCT)));
         }
         else
         {
@@ -426,15 +450,15 @@ public partial class UcArticleViewModel : MaskeViewModel
             // and selected.
             if (cloneDrinkArticle.ProductGroupId__obsolete == -1)
             {
-                DrinkArticleGroup drinkArticleGroup = ctl.NotAssignedMinusOne(DrinkArticleGroupTypeEnum.ArticleGroup);
+                DrinkArticleGroup drinkArticleGroup = ctl.NotAssignedMinusOne(DrinkArticleGroupTypeEnum.PRODUCT);
                 ProductGroups.Add(drinkArticleGroup);
                 DrpProductGroup = drinkArticleGroup;
             }
             else
             {
-                DrinkArticleGroup soll = ctl.GetReservoir().GetSmartProduct(DrinkArticleGroupTypeEnum.ArticleGroup,
+                DrinkArticleGroup soll = ctl.GetReservoir().GetSmartProduct(DrinkArticleGroupTypeEnum.PRODUCT,
                         cloneDrinkArticle.ProductGroupId__obsolete) ??
-                    ctl.NotAssigned(DrinkArticleGroupTypeEnum.ArticleGroup);
+                    ctl.NotAssigned(DrinkArticleGroupTypeEnum.PRODUCT);
 
                 DrpProductGroup = ProductGroups.FirstOrDefault(x =>
                     x.Equals(soll));          
@@ -450,13 +474,13 @@ public partial class UcArticleViewModel : MaskeViewModel
         if(ctl == null)
             return;
                                          
-        foreach (DrinkArticleGroup gr in ctl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.Beverages))
+        foreach (DrinkArticleGroup gr in ctl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, true))
         {
             BeverageGroups.Add(gr);
         }
         DrpBeverageGroup = BeverageGroups.FirstOrDefault(x =>
                   x.Equals(cloneDrinkArticle.DrinkArticleGroup)) ??
-              BeverageGroups.FirstOrDefault(x => x.Equals(ctl.NotAssigned(DrinkArticleGroupTypeEnum.Beverages)));
+              BeverageGroups.FirstOrDefault(x => x.Equals(ctl.NotAssigned(DrinkArticleGroupTypeEnum.POOL)));
     }
     
     private void FillGrid()
@@ -793,7 +817,7 @@ public partial class UcArticleViewModel : MaskeViewModel
     }
 
     protected override bool MehrfachauswahlErlaubt =>
-        FormConnector?.FormConnectorEnum is FormConnectorEnum.FormArticle or FormConnectorEnum.FormArticleInactive;
+        FormConnector?.FormConnectorEnum is FormConnectorEnum.ARTICLE_KNOWN or FormConnectorEnum.ARTICLE_IGNORED;
 
     private List<SmartProduct> GetSelectedDrinkArticles()
     {
@@ -878,7 +902,7 @@ public partial class UcArticleViewModel : MaskeViewModel
 
     protected override async Task DeleteDataAsync() 
     {
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Undefined)
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN)
             return;
         if (!LoeschenSichtbar)
             return;
@@ -924,7 +948,7 @@ public partial class UcArticleViewModel : MaskeViewModel
     }
     public async Task AddProductGroupAsync()
     {
-        UcDrinkArticleGroupViewModel popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.FormArticleProductGroupPopup, null);
+        UcDrinkArticleGroupViewModel popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT, null);
         await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.ProductGroup);
         // Applied to the clone before refilling, so the new group can be found and selected in the
         // refilled list.
@@ -936,7 +960,7 @@ public partial class UcArticleViewModel : MaskeViewModel
     }
     public async Task AddBeverageGroupAsync()
     {
-        UcDrinkArticleGroupViewModel popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.FormArticleBeverageGroupPopup, null);
+        UcDrinkArticleGroupViewModel popup = new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP, null);
         await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.BeverageGroup);
         if (popup.PopupErgebnis is DrinkArticleGroup group && cloneDrinkArticle != null)
         {
@@ -984,7 +1008,7 @@ public partial class UcArticleViewModel : MaskeViewModel
         String base64Img = ArtikelBilder.ZuBase64(actNewImage);
         // actNewImageId is int.MinValue for a new image. A returned int.MinValue means the save
         // failed, and ImageId is then left unchanged.
-        int savedId = smartImageCtl.SaveImage(base64Img, actNewImageId, ImageType.Article);
+        int savedId = smartImageCtl.SaveImage(base64Img, actNewImageId, ImageType.PRODUCT_IMAGE);
         if (savedId != int.MinValue)
         {
             actNewImageId = savedId;

@@ -192,7 +192,7 @@ public partial class UcCodeCapKeyViewModel : MaskeViewModel
         }
 
         FillAvailableModuls();
-        LblModuleInfoVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.EXPERT && !NeuAnlageModus;
+        LblModuleInfoVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.EXPERT_PLUS && !NeuAnlageModus;
         // Expert-only diagnostic text listing, for each module the key belongs to, the related key
         // and article ids.
         var pool = Ausgabetexte.Modul + " " + string.Join(", ", codeCapKeyCtl.GetModules(cloneCodeKeyCap));
@@ -275,7 +275,7 @@ public partial class UcCodeCapKeyViewModel : MaskeViewModel
         TlpDataVisible = visible;
         SetButtonFooter(cloneCodeKeyCap != null, NeuAnlageModus);
         ModulVisible = visible && !NeuAnlageModus;
-        LblModuleInfoVisible = visible && ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.EXPERT && !NeuAnlageModus;
+        LblModuleInfoVisible = visible && ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.EXPERT_PLUS && !NeuAnlageModus;
     }
 
     private void FillAvailableModuls()
@@ -324,7 +324,7 @@ public partial class UcCodeCapKeyViewModel : MaskeViewModel
         if (GetDataLoader().GetDrinkArticleGroupsCtl() != null)
         {
             foreach (var group in GetDataLoader().GetDrinkArticleGroupsCtl().GetReservoir()
-                .GetSmartProducts(DrinkArticleGroupTypeEnum.STANDARD, true))
+                .GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, true))
                 BeverageGroups.Add(group);
         }
         var soll = GetBeverageGroup(cloneCodeKeyCap!);

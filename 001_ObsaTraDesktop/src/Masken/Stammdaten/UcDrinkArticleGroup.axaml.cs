@@ -30,7 +30,7 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
     public string LblNumber => Ausgabetexte.Number;
     public string LblName => Ausgabetexte.Name;
     public string HdrDrinkArticle => Ausgabetexte.DrinkArticle;
-    public string LstArticlesAssignedInfo => (FormConnector?.FormConnectorEnum == FormConnectorEnum.OnDemandProductGroup ? Ausgabetexte.ThingsUsingProductGroups : Ausgabetexte.ThingsUsingBeverageGroup);
+    public string LstArticlesAssignedInfo => (FormConnector?.FormConnectorEnum == FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT ? Ausgabetexte.ThingsUsingProductGroups : Ausgabetexte.ThingsUsingBeverageGroup);
     public string LstArticlesAvailableInfo => Ausgabetexte.NotAssigned;
 
     [ObservableProperty]
@@ -120,8 +120,8 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
     private DrinkArticleGroupTypeEnum GetGroupType()
     => FormConnector?.FormConnectorEnum switch
     {
-        FormConnectorEnum.DrinkArticleGroup => DrinkArticleGroupTypeEnum.drink,
-        FormConnectorEnum.OnDemandProductGroup => DrinkArticleGroupTypeEnum.snack,
+        FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP => DrinkArticleGroupTypeEnum.POOL,
+        FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT => DrinkArticleGroupTypeEnum.PRODUCT,
         _ => (DrinkArticleGroupTypeEnum)(-1)
     };
 
@@ -176,8 +176,8 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
         // articles without a product group; any other form type gets an empty list.
         articleAvailable = GetGroupType() switch
         {
-            DrinkArticleGroupTypeEnum.drink => [.. drinkArticlesCtl.GetReservoir().GetSmartProducts().Where(x => !x.HasBeverageGroup())],
-            DrinkArticleGroupTypeEnum.snack => [.. drinkArticlesCtl.GetDrinkArticles().Where(x => !x.HasProductGroup_obsolete())],
+            DrinkArticleGroupTypeEnum.POOL => [.. drinkArticlesCtl.GetReservoir().GetSmartProducts().Where(x => !x.HasBeverageGroup())],
+            DrinkArticleGroupTypeEnum.PRODUCT => [.. drinkArticlesCtl.GetDrinkArticles().Where(x => !x.HasProductGroup_obsolete())],
             _ => [],
         };
         FillLstvwArticleAvailable();
@@ -191,11 +191,11 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
         articleAssigned = [];
         if (cloneDrinkArticleGroup != null)
         {
-            if (FormConnector.FormConnectorEnum == FormConnectorEnum.DrinkArticleGroup)
+            if (FormConnector.FormConnectorEnum == FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP)
             {
                 articleAssigned = GetDataLoader().GetDrinkArticleCtl().GetDrinkArticlesByBeverageGroup(cloneDrinkArticleGroup.Id);
             }
-            if (FormConnector.FormConnectorEnum == FormConnectorEnum.OnDemandProductGroup)
+            if (FormConnector.FormConnectorEnum == FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT)
             {
                 articleAssigned = [.. GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProducts().Where(x => x.ProductGroupId__obsolete == cloneDrinkArticleGroup.Id)];
             }
@@ -358,7 +358,7 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
     protected override async Task DeleteDataAsync()
     {
         if (FormConnector == null) return;
-        if (FormConnector.FormConnectorEnum == FormConnectorEnum.NONE) return;
+        if (FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN) return;
 
         if (cloneDrinkArticleGroup == null) return;
         if (!cloneDrinkArticleGroup.Deleteable) return;

@@ -232,7 +232,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Undefined || cloneEmailAccount == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneEmailAccount == null)
             {
                 return;
             }

@@ -28,13 +28,13 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         private bool _tlpGlobalVisible = true;
 
         [ObservableProperty]
-        private string _edtEmail = NotInitialized<string>();
+        private string _edtEmail = default!;
 
         [ObservableProperty]
-        private SelectorItem _drpEmailAction = NotInitialized<SelectorItem>();
+        private SelectorItem _drpEmailAction = default!;
 
         [ObservableProperty]
-        private EmailAccount _drpEmailAccount = NotInitialized<EmailAccount>();
+        private EmailAccount _drpEmailAccount = default!;
 
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.None || cloneEmailRecipient == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneEmailRecipient == null)
             {
                 return;
             }

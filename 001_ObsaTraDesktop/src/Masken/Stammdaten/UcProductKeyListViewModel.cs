@@ -192,7 +192,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
                 // alle relevanten Tasten ziehbar machen
                 foreach (var k in panel.Kacheln.Where(k => MuxKey.GetValidKeyTypeEnums().Contains(k.Darstellung.Key.Type) ||
-                                                      k.Darstellung.Key.Type == KeyTypeEnum.KeyType_empty))
+                                                      k.Darstellung.Key.Type == KeyTypeEnum.NEW_EMPTY))
                     k.TasteAbgelegt += (quelle, ziel, block) => KeySwapDragDropAsync(quelle, ziel.Darstellung.Key, block);
 
                 // Taste auf ein freies, nicht von Tasten belegtes Feld ablegen
@@ -341,7 +341,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                 // on module, Id, bus id and sequence. The dragged key may be a detached copy, and
                 // then the dragged key itself is used.
                 var result = keyCtl.MoveKeysUpOrDown(AngezeigteTaste(quelle) ?? quelle, ziel);
-                if (result.HasError()) await Dialog.ZeigeAsync(result.MessageText);
+                if (result.HasError()) await Dialog.ZeigeAsync(result.MessageText, Ausgabetexte.Error);
             }
             else
                 if (!keyCtl.SwapSequenceNumber(quelle, Key.Clone(ziel), true, out var message))
@@ -423,7 +423,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         public async Task<string> TestZiehen(int panel, int seqQ, int seqZ, bool block)
         {
             var xkeys = Panels[panel].Kacheln.Select(k => k.Darstellung.Key).ToList();
-            Dialog.MerkeText();
+            Dialog.MerkeText(null);
             // The source key is cloned, as it would be for a real drag, while the target is the
             // displayed instance. Dialog.MerkeText records the message so it can be returned.
             await KeySwapDragDropAsync(Key.Clone(xkeys.First(k => k.SequenceNumber == seqQ)), xkeys.First(k => k.SequenceNumber == seqZ), block);
@@ -467,7 +467,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         {
             // The new key is created empty at no fixed sequence on the panel's node. It is
             // initialised before the dialog opens.
-            var key = keyCtl.CreateNewKey(int.MinValue, panel.CanNode, KeyTypeEnum.KeyType_empty);
+            var key = keyCtl.CreateNewKey(int.MinValue, panel.CanNode, KeyTypeEnum.NEW_EMPTY);
             InitDataManager.Instance.InitKey(key, -1);
             return TasteBearbeitenAsync(key);
         }

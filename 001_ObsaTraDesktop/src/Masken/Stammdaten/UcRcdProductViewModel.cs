@@ -171,7 +171,7 @@ public partial class UcRcdProductViewModel
 		// detect edits by equality. In new-entry mode it is loaded with the current DBKey.
 		SmartProductCompare = rcdArticleCtl.CreateRcdArticle(GetActModuleNr(), FormConnector.DBKey);
 		SetButtonFooter(SmartProductCompare != null, NeuAnlageModus);
-		LogWriter.Instance.Log(MessageType.Data, cloneRcdArticle.ToJson());
+		LogWriter.Instance.Log(MessageType.DBLOG, cloneRcdArticle.ToJson());
 
 		EdtDescription = cloneRcdArticle.DrinkArticle.Name;
 		FillKeyGrid();
@@ -208,7 +208,7 @@ public partial class UcRcdProductViewModel
 		BeverageGroups.Clear();
 		if (GetDataLoader().GetDrinkArticleGroupsCtl() != null)
 		{
-			foreach (DrinkArticleGroup bg in GetDataLoader().GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.NormalGroups, false))
+			foreach (DrinkArticleGroup bg in GetDataLoader().GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, false))
 			{
 				BeverageGroups.Add(bg);
 			}
@@ -518,7 +518,7 @@ public partial class UcRcdProductViewModel
 	protected override async Task DeleteDataAsync()
 	{
 		// Deleting is refused for unsaved new entries and when no article is loaded.
-		if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Neu || cloneRcdArticle == null)
+		if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneRcdArticle == null)
 		{
 			return;
 		}

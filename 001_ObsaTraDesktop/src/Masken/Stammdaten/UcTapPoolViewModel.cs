@@ -168,7 +168,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
         public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
 
-        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.ZapfPool);
+        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.TAPPOOL);
 
         public override (int Breite, int Hoehe) PopupGroesse => (850, 335);
 
@@ -380,9 +380,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             beverageLine = leitung;
 
             if (leitung == null)
-                PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.ZapfPool, new TapPool(DataLoaderFactory.Instance.GetActiveModuleNr(), int.MinValue).DBKey);
+                PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.TAPPOOL, new TapPool(DataLoaderFactory.Instance.GetActiveModuleNr(), int.MinValue).DBKey);
             else
-                PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.ZapfPool, leitung.TapPool.DBKey, new TapPoolValidator(), null);
+                PopupKnoten = new ObsaTra.Desktop.Menue.MenueKnoten(FormConnectorEnum.TAPPOOL, leitung.TapPool.DBKey, new TapPoolValidator(), null);
 
             SetNewEditMode(neu);
         }
@@ -489,7 +489,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
             if (cloneTapPool == null)
             {
-                LogWriter.Instance.Log(MessageType.error, $"Keinen Zapfpool gefunden für {FormConnector}");
+                LogWriter.Instance.Log(MessageType.ERROR, $"Keinen Zapfpool gefunden für {FormConnector}");
                 return null;
             }
 
@@ -612,7 +612,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                 // In new-entry mode a blank placeholder article with Plu int.MinValue is added and
                 // selected, so the pool starts with no existing article linked.
                 var drinkArticleKennzeichnungZapfpool = new DrinkArticle { Plu = int.MinValue, Name = string.Empty };
-                drinkArticleKennzeichnungZapfpool.SetType(DrinkArticleTypeEnum.ZapfPool);
+                drinkArticleKennzeichnungZapfpool.SetType(DrinkArticleTypeEnum.TAP_POOL);
                 TapPoolArticles.Add(drinkArticleKennzeichnungZapfpool);
                 toSelect = drinkArticleKennzeichnungZapfpool;
             }
@@ -640,7 +640,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             if (GetDataLoader().GetDrinkArticleGroupsCtl() != null)
             {
                 foreach (var rs in GetDataLoader().GetDrinkArticleGroupsCtl()
-                    .GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.Beverage, false))
+                    .GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, false))
                 {
                     BeverageGroups.Add(rs);
                 }
@@ -655,7 +655,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             {
                 var tempBeverageGroup = new DrinkArticleGroup(-1)
                 {
-                    Type = DrinkArticleGroupTypeEnum.Beverage,
+                    Type = DrinkArticleGroupTypeEnum.POOL,
                     Name = Ausgabetexte.CreateTapBeverageGroup,
                     Number = -1,
                     Deleteable = true
@@ -702,7 +702,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             ZapfpoolGruppeItems.Clear();
             List<SelectorItem> items = [new SelectorItem(Ausgabetexte.NotAssigned, 0)];
 
-            var ugl = drinkArticleCtl.GetReservoir().GetSmartProducts().Where(x => x.Type == DrinkArticleTypeEnum.ZapfPool).ToList();
+            var ugl = drinkArticleCtl.GetReservoir().GetSmartProducts().Where(x => x.Type == DrinkArticleTypeEnum.TAP_POOL).ToList();
             // alle Gruppen
             foreach (DrinkArticle rs in ugl.Where(x => x.GroupId_obsolete != 0 && x.GroupId_obsolete != int.MinValue))
             {
@@ -871,7 +871,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             }
             else
             {
-                cloneTapPool.SetLockDisplayLock(cloneTapPool.ModuleNr, LockTypeEnum.None, 0);
+                cloneTapPool.SetLockDisplayLock(cloneTapPool.ModuleNr, LockTypeEnum.LOCK_TYPE_UNKNOWN, 0);
             }
 
             int billable = DrpBillableKey?.Id ?? int.MinValue;
@@ -942,7 +942,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Nothing || cloneTapPool == null) return;
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneTapPool == null) return;
 
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.TapPool, tapPoolCtl, cloneTapPool) && tapPoolCtl.Delete(cloneTapPool, null))
             {
@@ -960,7 +960,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         {
             if (cloneTapPool == null) return;
 
-            var behaelter = await UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.Keeper]);
+            var behaelter = await UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.DISPLAY_MODULE]);
             if (behaelter != null && await TaltanorPopupFenster.ZeigeAsync(behaelter, Ausgabetexte.Display))
             {
                 cloneTapPool.SetLockDisplayLock(GetDataLoader().GetLockDisplayLockCtl().CreateLockDisplayLock(behaelter.PopupErgebnis as CanNode));
@@ -973,7 +973,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         public async Task CmdEdtBeverageGroupAsync()
         {
             if (cloneTapPool?.DrinkArticle == null) return;
-            await TaltanorPopupFenster.ZeigeAsync(new UcDrinkArticleGroupViewModel(FormConnectorEnum.Getraenkegruppe, new DBKey(0, cloneTapPool.DrinkArticle.DrinkArticleGroup.Id)), Ausgabetexte.BeverageGroup);
+            await TaltanorPopupFenster.ZeigeAsync(new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP, new DBKey(0, cloneTapPool.DrinkArticle.DrinkArticleGroup.Id)), Ausgabetexte.BeverageGroup);
             FillDrpBeverageGroup();
         }
 
@@ -982,7 +982,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             if (cloneTapPool == null) return;
 
             DrinkArticle? actDrinkArticle = cloneTapPool.DrinkArticle;
-            if (await Dialog.ZeigeAsync(V2Texte.MK_ZapfpoolNeueArtikelId, Ausgabetexte.Question, DialogKnoepfe.JaNein) != DialogAntwort.Ja)
+            if (await Dialog.ZeigeAsync(V2Texte.MK_ZapfpoolNeueArtikelId, Ausgabetexte.Question, DialogKnoepfe.JaNein) != DialogErgebnis.Ja)
                 return;
 
             // A new article id is created only when the pool has no unsaved edits, because the
@@ -999,7 +999,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             if (actDrinkArticle == null)
             {
                 newDrinkArticle = new DrinkArticle { Name = "Tap Pool" };
-                newDrinkArticle.SetType(DrinkArticleTypeEnum.ZapfPool);
+                newDrinkArticle.SetType(DrinkArticleTypeEnum.TAP_POOL);
             }
             else
             {
@@ -1026,7 +1026,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             if (cloneTapPool?.DrinkArticle != null)
             {
                 var bilderViewModel = new UcArticleImagesViewModel(cloneTapPool.DrinkArticle);
-                await TaltanorPopupFenster.ZeigeAsync(bilderViewModel, Ausgabetexte.ImageUsed, FormConnectorEnum.ArticleImagesView);
+                await TaltanorPopupFenster.ZeigeAsync(bilderViewModel, Ausgabetexte.ImageUsed, FormConnectorEnum.ARTICLE_IMAGE_GALERY);
 
                 if (bilderViewModel.BildGeaendert)
                 {
@@ -1066,7 +1066,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
             cloneTapPool.Mode = (TapPoolModeEnum)value.Id;
 
-            if (cloneTapPool.Mode == TapPoolModeEnum.Individually)
+            if (cloneTapPool.Mode == TapPoolModeEnum.SINGLE_QUANTITY)
             {
                 // Switching to Individually first saves the delay the user typed. The field then
                 // shows the mode's delay, worked out from that saved value.

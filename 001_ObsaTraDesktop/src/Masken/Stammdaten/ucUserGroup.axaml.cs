@@ -266,7 +266,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                 // invalid row adds the same error.
                 if (HappyHourZeilen.Any(z => !IsValidTime(z.Zeit)))
                 {
-                    TaltanorMessageContainer.Add(MessageType.Error, cloneUserGroup.GetTechnicalDescription(),
+                    TaltanorMessageContainer.Add(MessageType.ERROR, cloneUserGroup.GetTechnicalDescription(),
                         Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.Time), "");
                     SetHeaderInfo(TaltanorMessageContainer, cloneUserGroup);
                     valid = false;

@@ -6,6 +6,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 {
     public partial class UcPressureControllerView : MaskeView
     {
+        public UcPressureControllerView()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Shared click handler for all add/edit buttons; the button's Tag selects the view-model
         /// action. It is async void as an event handler, so an exception thrown by an awaited

@@ -6,9 +6,9 @@ using Avalonia.Media;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 
-public partial class UcScales : UserControl
+public partial class UcScalesView : MaskeView
 {
-    public UcScales()
+    public UcScalesView()
     {
         InitializeComponent();
     }

@@ -36,7 +36,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
       {
         DataContext = (object) vm
       };
-      FensterPosition.Anbinden((Window) fenster, FormConnectorEnum.ProductComponentMask, !singleEditMode);
+      FensterPosition.Anbinden((Window) fenster, FormConnectorEnum.PRODUCT_KEY, !singleEditMode);
       vm.KeyChanged += (EventHandler<KeyChangedEventArgs>) ((_, e) =>
       {
         Action<KeyChangedEventArgs> action = geaendert;

@@ -177,7 +177,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             if (auswahl.Sequence1 != null)
                 return auswahl.Sequence1.Type switch
                 {
-                    MixSequenceTypeEnum.Pause => -1,
+                    MixSequenceTypeEnum.PAUSE => -1,
                     MixSequenceTypeEnum.Foam => auswahl.Sequence1.StepAmountMl,
                     _ => auswahl.Step.GetMainProductSumAmount()
                 };
@@ -191,7 +191,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                 // Pause and Foam keep their amount on the sequence itself and produce no message;
                 // other types go through the step, which may return a message shown under the
                 // field.
-                if (auswahl.Sequence1.Type is MixSequenceTypeEnum.Pause or MixSequenceTypeEnum.Foam)
+                if (auswahl.Sequence1.Type is MixSequenceTypeEnum.PAUSE or MixSequenceTypeEnum.Foam)
                 {
                     // Пауза/Вспенивание — собственный StepAmount дозировки.
                     auswahl.Sequence1.StepAmountMl = amount;
@@ -533,7 +533,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         {
             // Pause seconds apply only when the leading sequence is itself a Pause; otherwise the
             // input is ignored.
-            if (!StepEditable || Leading?.Type != MixSequenceTypeEnum.Pause) return;
+            if (!StepEditable || Leading?.Type != MixSequenceTypeEnum.PAUSE) return;
             pause.SetValue(value);
             Leading.SetPauseSeconds(pause.Value);
             TexteAuffrischen();
@@ -575,7 +575,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             if (boost == null || !MuxMixSequence.IsAdmixture(boost.Type))
             {
                 var err = kca.GetRecipieMessage();
-                err.Add(new TaltanorMessage(MessageType.MK_Fehler, V2Texte.MK_AddonErwartet + boost?.Type));
+                err.Add(new TaltanorMessage(MessageType.ERROR, V2Texte.MK_AddonErwartet + boost?.Type));
                 MessageReported?.Invoke(err);
                 return;
             }

@@ -266,7 +266,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             };
 
             // Only tilting keys of this module can serve as start keys, listed by bus id.
-            foreach (Key key in keyCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type == KeyTypeEnum.TiltingKey).OrderBy(x => x.GetBusId()))
+            foreach (Key key in keyCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type == KeyTypeEnum.START).OrderBy(x => x.GetBusId()))
             {
                 // Display modules are shown by bus id alone; other nodes add the sequence number
                 // after "-00".
@@ -315,10 +315,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             // circuit board carries at least one key.
             var liste = new List<SelectorItem> { new(may.Description, may.BusId, may) };
 
-            foreach (var n in canNodeCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type == CanNodeTypeEnum.CanDisplay))
+            foreach (var n in canNodeCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type == CanNodeTypeEnum.DISPLAY_MODULE))
                 liste.Add(new(ModulText(n), n.BusId, n));
 
-            foreach (var n in canNodeCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type != CanNodeTypeEnum.CanDisplay))
+            foreach (var n in canNodeCtl.GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Type != CanNodeTypeEnum.DISPLAY_MODULE))
             {
                 var board = circuitBoardCtl.GetCircuitBoard(n, true);
                 // Nodes without a circuit board or with a board that has no keys are left out,

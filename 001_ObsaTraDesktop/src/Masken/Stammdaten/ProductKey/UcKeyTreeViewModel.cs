@@ -124,9 +124,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 
         static string QualitaetsBild(ShowTreeNodeState s) => s switch
         {
-            ShowTreeNodeState.Information => "Info_On_16px",
-            ShowTreeNodeState.Warning => "Warning_On_16px",
-            ShowTreeNodeState.Error => "Error_On_16px",
+            ShowTreeNodeState.INFO => "Info_On_16px",
+            ShowTreeNodeState.WARING => "Warning_On_16px",
+            ShowTreeNodeState.ERROR => "Error_On_16px",
             _ => "All_On_16px",
         };
 

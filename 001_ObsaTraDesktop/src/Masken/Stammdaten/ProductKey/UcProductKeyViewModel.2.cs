@@ -1,11 +1,19 @@
 using Avalonia.Media;
 using Avalonia.Threading;
+using ObsaTra.Desktop.Additional;
+using ObsaTra.Desktop.Masken.Suche;
+using ObsaTra.Gemeinsam.Datenbank.SchankAppLight;
 using Newtonsoft.Json;
+using ObsaTra.Gemeinsam.Datenbanken;
+using ObsaTra.Gemeinsam.Wertebereiche;
 using static ObsaTra.Gemeinsam.Wertebereiche.SmAbmessungen;
+using ObsaTra.Desktop.Additional.Meldungen;
 using CommunityToolkit.Mvvm.Input;
+using ObsaTra.Model.Selektoren;
 using ObsaTra.Desktop.Masken;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.Model;
+using ObsaTra.Gemeinsam.Datenbank.Dienste;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
 

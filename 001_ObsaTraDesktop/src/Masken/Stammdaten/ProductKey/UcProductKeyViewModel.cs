@@ -150,13 +150,13 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         /// </summary>
         public List<TypWahl> Typen { get; } = new List<TypWahl>
         {
-            new TypWahl(KeyTypeEnum.Tap, 110),          // Zapfanlage
-            new TypWahl(KeyTypeEnum.Container, 136),    // Behälter
-            new TypWahl(KeyTypeEnum.TapPool, 131),      // Zapfanlagenpool
-            new TypWahl(KeyTypeEnum.Module, 126),       // Modul
-            new TypWahl(KeyTypeEnum.Navigation, 116),   // Navigationstaste
-            new TypWahl(KeyTypeEnum.VerkaufsNode, 134), // VNC-Kasse
-            new TypWahl(KeyTypeEnum.SelfInfo, 127),     // Selbstinformation über Guthaben und Zapfanlage
+            new TypWahl(KeyTypeEnum.TAP, 110),          // Zapfanlage
+            new TypWahl(KeyTypeEnum.CONTAINER, 136),    // Behälter
+            new TypWahl(KeyTypeEnum.TAPPOOL, 131),      // Zapfanlagenpool
+            new TypWahl(KeyTypeEnum.MODULE, 126),       // Modul
+            new TypWahl(KeyTypeEnum.NAVIGATION, 116),   // Navigationstaste
+            new TypWahl(KeyTypeEnum.VNC_CASH, 134), // VNC-Kasse
+            new TypWahl(KeyTypeEnum.SELF_INFO, 127),     // Selbstinformation über Guthaben und Zapfanlage
         };
         //==================================================
         public UcProductKeyViewModel(Key myKey, bool mySingleEditMode)
@@ -171,7 +171,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             // Neuer Key ohne festen Typ wird vorbelegt
             if (myKey.Id == int.MinValue)
             {
-                if (myKey.Type == KeyTypeEnum.Auto || myKey.Type == KeyTypeEnum.Undefined)
+                if (myKey.Type == KeyTypeEnum.NEW_EMPTY || myKey.Type == KeyTypeEnum.INVALID)
                 {
                     InitDataManager.Instance.InitKey(myKey, myKey.SequenceNumber);
                 }
@@ -381,25 +381,25 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         {
             switch (type)
             {
-                case KeyTypeEnum.Navigation:
+                case KeyTypeEnum.NAVIGATION:
                     return new UcProductKeyNavigationViewModel(Helper);
-                case KeyTypeEnum.Tap:
+                case KeyTypeEnum.TAP:
                     return new UcProductKeyTapViewModel(Helper);
-                case KeyTypeEnum.TapPool:
+                case KeyTypeEnum.TAPPOOL:
                     return new UcProductKeyTapPoolViewModel(Helper);
-                case KeyTypeEnum.Module:
+                case KeyTypeEnum.MODULE:
                     return new UcProductKeyModuleViewModel(Helper);
-                case KeyTypeEnum.VerkaufsNode:
+                case KeyTypeEnum.VNC_CASH:
                     return new UcProductKeyVncCashViewModel(Helper);
-                case KeyTypeEnum.SelfInfo:
+                case KeyTypeEnum.SELF_INFO:
                     return new UcProductKeySelfInfoViewModel(Helper);
-                case KeyTypeEnum.Pourer:
+                case KeyTypeEnum.POURER:
                     return new UcProductKeyPourerViewModel(Helper);
-                case KeyTypeEnum.Device:
+                case KeyTypeEnum.DEVICE:
                     return new UcProductKeyDeviceViewModel(Helper);
-                case KeyTypeEnum.Pieces:
+                case KeyTypeEnum.PIECES:
                     return new UcProductKeyPiecesViewModel(Helper);
-                case KeyTypeEnum.Container:
+                case KeyTypeEnum.CONTAINER:
                     return new UcProductKeyContainerViewModel(Helper);
                 default:
                     return new UcProductKeyFallbackViewModel(Helper);
@@ -673,16 +673,16 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             }
 
             KeyReplaceOutcome replaced = kca.ReplaceKey();
-            // KeyFrei returns false without unlocking the type selection, so the user can go on
+            // SAVE_FAILED returns false without unlocking the type selection, so the user can go on
             // from the same state.
-            if (replaced == KeyReplaceOutcome.KeyFrei)
+            if (replaced == KeyReplaceOutcome.SAVE_FAILED)
             {
                 return false;
             }
             SetOnChangeTypeOnExistingKey(false);
             // Only when the old key was really removed are listeners sent a DELETE. Otherwise the
             // user is told to delete the old key by hand, and the new key is still kept.
-            if (replaced == KeyReplaceOutcome.AlterKeyEntfernt)
+            if (replaced == KeyReplaceOutcome.REPLACED)
             {
                 KeyChanged?.Invoke(this, new KeyChangedEventArgs("Delete ProductKey", Key.Clone(oldKey), null, "DELETE"));
             }
@@ -835,7 +835,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             // The new key gets the type whose radio button is currently selected, or Undefined
             // when none is selected.
             KeyComponentsAssembly? kca = await CrtNewKeyComponentsAssemblyAsync(int.MinValue, canNode,
-                Typen.FirstOrDefault(t => t.Gewaehlt)?.Typ ?? KeyTypeEnum.Undefined);
+                Typen.FirstOrDefault(t => t.Gewaehlt)?.Typ ?? KeyTypeEnum.INVALID);
             if (kca == null)
             {
                 return;
@@ -973,7 +973,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                 dup.Key.SetDrinkArticle(article);
 
                 KeyTypeEnum dupTyp = dup.Key.Type;
-                if (dupTyp == KeyTypeEnum.TapPool || dupTyp == KeyTypeEnum.Tap || dupTyp == KeyTypeEnum.Container)
+                if (dupTyp == KeyTypeEnum.TAPPOOL || dupTyp == KeyTypeEnum.TAP || dupTyp == KeyTypeEnum.CONTAINER)
                 {
                     // Tap/TapPool/Container-Duplikat: die Menge der Zapfung wird nachgefragt
                     string amount = dup.GetAmount().ToString();

@@ -10,6 +10,9 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
+using ObsaTra.Desktop.Common;
+using ObsaTra.Desktop.Enums;
+using ObsaTra.Desktop.Masken.Stammdaten.Article;
 using ObsaTra.Model.Data;
 
 namespace ObsaTra.Desktop.Masken.Stammdaten.Scales;

@@ -186,7 +186,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
             newBeverageGroup = new()
             {
                 Name = Ausgabetexte.CreateTapBeverageGroup,
-                Type = DrinkArticleGroupTypeEnum.BEVERAGE,
+                Type = DrinkArticleGroupTypeEnum.POOL,
                 Deleteable = true
             };
             #region Eingabeverfolgen
@@ -219,14 +219,14 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
             PopupMode = true;
             // A new pool has no key yet, so the popup node gets the key of a placeholder pool with
             // id int.MinValue.
-            PopupKnoten = new(FormConnectorEnum.POOLSETTINGS, new ContainerScalePool(GetActModuleNr(), int.MinValue).DBKey);
+            PopupKnoten = new(FormConnectorEnum.OPEN_CARGO, new ContainerScalePool(GetActModuleNr(), int.MinValue).DBKey);
 			SetNewEditMode(true);
 		}
 
 		public UcScaleOpenCargoViewModel(ContainerScalePool pool) : this()
 		{
             PopupMode = true;
-			PopupKnoten = new(FormConnectorEnum.POOLSETTINGS, pool.DBKey);
+			PopupKnoten = new(FormConnectorEnum.OPEN_CARGO, pool.DBKey);
             SetNewEditMode(false);
         }
 
@@ -357,7 +357,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
 
             // In new mode the placeholder group is listed first, followed by the real beverage
             // groups.
-            foreach (DrinkArticleGroup beverage in drinkArticleGroupsCtl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.BEVERAGE, false))
+            foreach (DrinkArticleGroup beverage in drinkArticleGroupsCtl.GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, false))
 			{
 				BeverageGroups.Add(beverage);
 			}
@@ -379,7 +379,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
 			DrpScalePoolArticles = null;
             ScalePoolArticles.Clear();
 
-            foreach (DrinkArticle dcArt in GetDataLoader().GetDrinkArticleCtl().GetDrinkArticles(DrinkArticleTypeEnum.SCALES))
+            foreach (DrinkArticle dcArt in GetDataLoader().GetDrinkArticleCtl().GetDrinkArticles(DrinkArticleTypeEnum.SCALE_CONTAINER))
             {
                 ScalePoolArticles.Add(dcArt);
             }
@@ -583,7 +583,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.KEINE || cloneContainerScalePool == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneContainerScalePool == null)
             {
                 return;
             }
@@ -600,7 +600,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
 
             if (keyList.Count > 0)
             {
-                string title = ObsaTra.Model.Util.EnumTranslate(KeyTypeEnum.POOL_SETTING_KEY) + " " + Ausgabetexte.Delete;
+                string title = ObsaTra.Model.Util.EnumTranslate(KeyTypeEnum.CONTAINER) + " " + Ausgabetexte.Delete;
                 // Any answer other than yes to the first warning cancels the whole delete.
                 if (await Dialog.ZeigeAsync(string.Format(V2Texte.MK_PoolNochTasten, keyList.Count) + " " + Environment.NewLine + V2Texte.MK_PoolWirklichLoeschen, title, DialogKnoepfe.JaNeinAbbrechen) != DialogErgebnis.Ja)
                 {

@@ -79,7 +79,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
             // Status icons are built only for a non-empty key.
             if (Ctl.GetKeyCtl().IsEmpty(key) == false && RenderingZeigtSymbole(rendering))
             {
-                bool unterIconZeigen = cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayNegativeMarks, true);
+                bool unterIconZeigen = cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_NOT_ACTIVE, true);
 
                 TaltanorMessageContainer container = new TaltanorMessageContainer("");
                 new KeyValidator().Validate(key, container);
@@ -103,7 +103,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 }
                 else
                 {
-                    if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayOKMark, true))
+                    if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_CONF_VALID, true))
                     {
                         string texte = Ausgabetexte.Configuration + " " + Ausgabetexte.Ok;
                         symbole.Add(new TastenSymbol(TaltanorBilder.Hole("Ok_On_32px")!, 0, 0, texte, false));
@@ -112,7 +112,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
 
                 // PosX 99 places the type icon (row 0) and the follow-loan icon (row 1) in the
                 // same column. The lower row uses PosY 2 with PosX 0 to 4.
-                if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayType, true))
+                if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KEY_TYPE, true))
                 {
                     string? resName = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions, KeyTypeIconSize.Px32);
                     string texte = Util.EnumTranslate(key.Type) + (key.Type == KeyTypeEnum.Pump ? $" {Util.EnumTranslate(key.Restrictions)}" : "");
@@ -129,28 +129,28 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 // also needs the negative-marks setting.
                 if (Ctl.GetDedicatedArticleCtl().HasFollowLoans(key))
                 {
-                    if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayFollowLoanActive, true))
+                    if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_FOLLOW_LOANS, true))
                         symbole.Add(new TastenSymbol(TaltanorBilder.Hole("FollowCredit_On_32px")!, 99, 1, Ausgabetexte.Folgekredite + ": " + Ausgabetexte.Yes, false));
                 }
                 else
                 {
-                    if (unterIconZeigen && cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayFollowLoanActive, true))
+                    if (unterIconZeigen && cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_FOLLOW_LOANS, true))
                         symbole.Add(new TastenSymbol(TaltanorBilder.Hole("FollowCredit_Off_32px")!, 99, 1, Ausgabetexte.Folgekredite + ": " + Ausgabetexte.No, false));
                 }
 
 
-                Unten(symbole, 0, ObsaTraConfigEnum.KeyIconDisplayStaff, key.StaffAllowed, unterIconZeigen, "Staff", Ausgabetexte.StaffAllowed + " :" + Ausgabetexte.Yes, Ausgabetexte.StaffAllowed + " :" + Ausgabetexte.No);
-                Unten(symbole, 1, ObsaTraConfigEnum.KeyIconDisplayBreakfast, key.BreakfastAllowed, unterIconZeigen, "Breakfast", Ausgabetexte.BreakfastAllowed + ": " + Ausgabetexte.Yes, Ausgabetexte.BreakfastAllowed + ": " + Ausgabetexte.No);
-                bool ccia = key.CreditAutomode == CreditAutomodeEnum.CAM_ACTIVE_UNTIL_NEXT_KEY || key.CreditAutomode == CreditAutomodeEnum.CAM_ACTIVE_UNTIL_TIMEOUT;
-                Unten(symbole, 2, ObsaTraConfigEnum.KeyIconDisplayAutostartCredit, ccia, unterIconZeigen, "Autostart", Ausgabetexte.CreditAutomode + " " + Ausgabetexte.CreditAutomodeEnum_ACTIVE, Ausgabetexte.CreditAutomode + " " + Ausgabetexte.Inactiv);
+                Unten(symbole, 0, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_PERSONAL, key.StaffAllowed, unterIconZeigen, "Staff", Ausgabetexte.StaffAllowed + " :" + Ausgabetexte.Yes, Ausgabetexte.StaffAllowed + " :" + Ausgabetexte.No);
+                Unten(symbole, 1, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_BREAKFIRST, key.BreakfastAllowed, unterIconZeigen, "Breakfast", Ausgabetexte.BreakfastAllowed + ": " + Ausgabetexte.Yes, Ausgabetexte.BreakfastAllowed + ": " + Ausgabetexte.No);
+                bool ccia = key.CreditAutomode == CreditAutomodeEnum.ACTIVE || key.CreditAutomode == CreditAutomodeEnum.IMMEDIATELY;
+                Unten(symbole, 2, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KREDITAUTOSTART, ccia, unterIconZeigen, "Autostart", Ausgabetexte.CreditAutomode + " " + Ausgabetexte.CreditAutomodeEnum_ACTIVE, Ausgabetexte.CreditAutomode + " " + Ausgabetexte.Inactiv);
 
                 // The continuous-portion icon applies only to gravity-flow and pump keys. It
                 // counts as active when permanent debit is either active or allowed.
                 if (key.Type == KeyTypeEnum.GravityFlow || key.Type == KeyTypeEnum.Pump)
-                    Unten(symbole, 3, ObsaTraConfigEnum.KeyIconDisplayContinuousPortion, key.PermanentDebitActive || key.PermanentDebitAllowed, unterIconZeigen, "ContinuousPortion", Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Active, Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Inactiv);
+                    Unten(symbole, 3, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_DAUERPORTION, key.PermanentDebitActive || key.PermanentDebitAllowed, unterIconZeigen, "ContinuousPortion", Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Active, Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Inactiv);
 
 
-                if (key.Type == KeyTypeEnum.Pump && cfg.GetConfigValueBool(ObsaTraConfigEnum.KeyIconDisplayStartStopBehaviour, true))
+                if (key.Type == KeyTypeEnum.Pump && cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_START_STOP_VERHALTEN, true))
                 {
                     // Relies on DBKey being set for pump keys that reach this point.
                     TapKey? tk = Ctl.GetTapKeyCtl().GetReservoir().GetSmartProduct(key.DBKey!, true);
@@ -158,9 +158,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                     string? resName;
                     switch (tk?.StartStopBehaviour)
                     {
-                        case StartStopBehaviourEnum.StartStopPausesAndContinues: resName = "StartPause_On_32px"; break;
-                        case StartStopBehaviourEnum.StartAbortsStopIsIgnored: resName = "StartAbort_On_32px"; break;
-                        case StartStopBehaviourEnum.StartKeyInternal: resName = "StartKeyInternal_On_32px"; break;
+                        case StartStopBehaviourEnum.START_INSTANTLY_STOP_PAUSE: resName = "StartPause_On_32px"; break;
+                        case StartStopBehaviourEnum.START_INSTANDLY_STOP_ABORT: resName = "StartAbort_On_32px"; break;
+                        case StartStopBehaviourEnum.INTERNAL: resName = "StartKeyInternal_On_32px"; break;
                         // A missing tap key or an unlisted behaviour adds no icon, so the tk!
                         // below is only reached with tk set.
                         default: resName = null; break;

@@ -97,7 +97,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                         SeiteAnfuegen(ziel);
                     }
                     ziel.NeuanlageAnlegen(
-                        keyCtl.CreateNewKey(nummer.Value, CanNode, KeyTypeEnum.UltraLight_Standard));
+                        keyCtl.CreateNewKey(nummer.Value, CanNode, KeyTypeEnum.NEW_EMPTY));
                 }
             }
             // Must run after all pages exist, since separator visibility depends on the visible

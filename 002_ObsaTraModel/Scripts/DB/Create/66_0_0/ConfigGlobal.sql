@@ -216,3 +216,22 @@ CREATE TABLE Users (
     priceGroup INTEGER DEFAULT 0
 );
 INSERT INTO KeyValueStore (key, value) VALUES ('obsaTraVersion', '66.0.0');
+-- User groups (UserGroupEnum), valid the whole day, and the two administrators (SpecialUserEnum).
+INSERT INTO UserGroups (id, timeEnabled, timeDisabled, lockGroup1, lockGroup2, lockGroup3) VALUES
+    (1, 0, 86399, 1, 0, 0), (2, 0, 86399, 1, 0, 0), (3, 0, 86399, 1, 0, 0), (4, 0, 86399, 1, 0, 0),
+    (5, 0, 86399, 1, 0, 0), (6, 0, 86399, 1, 0, 0), (7, 0, 86399, 1, 0, 0), (8, 0, 86399, 1, 0, 0),
+    (9, 0, 86399, 1, 0, 0), (10, 0, 86399, 1, 0, 0), (11, 0, 86399, 1, 0, 0), (12, 0, 86399, 1, 0, 0),
+    (13, 0, 86399, 1, 0, 0), (14, 0, 86399, 1, 0, 0), (15, 0, 86399, 1, 0, 0), (16, 0, 86399, 1, 0, 0);
+INSERT INTO Users (id, team, deletable, billingGroup, userGroupId, priceGroup) VALUES
+    (9000, 0, 0, 1000, 9, 0), (9999, 0, 0, 1000, 9, 0);
+-- The one set of global settings and billing settings (as the new file assistant sets them).
+INSERT INTO GlobalSettings (description, dayChangeTime, creditMaxAmount, creditPluValidation, creditDeleteMinutes,
+    minusCreditDeleteMinutes, heelDeleteMinutes, lowerDeleteMinutes, poolSettleMinutes, poolDebitConversionMinutes,
+    valveSettleMinutes, articleSettleMinutes, currencySymbol, currencyText, allDebitToCash, freeDrawingsToCash,
+    cashSpecialsDisabled, cloudSynchronisation, cashShowWarnings, selfserviceToCash)
+VALUES ('default', 0, 0, 0, 0, 30, 12, 0, 3, 15, 0, 0, '€', 'EUR', 1, 1, 0, 0, 0, 0);
+INSERT INTO BillingSettings (description, autoBilling, listCredits, listPools, poolsDetailed, exportFile, listSystemJournal,
+    listModeUnauthDrawings, maxCountUnauthDrawings, listModeUnauthTapActivities, maxCountUnauthTapActivities,
+    listModeUnusedCredits, maxCountUnusedCredits, listErrors, listLogEvents, listFlowCounterValues, userStartDisabled,
+    emailSettings, summarizedUserView, shiftReport, shiftDayTimes, shiftTransitionMinutes, automaticBillingGroup)
+VALUES ('default', 0, 0, 0, 0, 0, 0, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, '', 0, 0);

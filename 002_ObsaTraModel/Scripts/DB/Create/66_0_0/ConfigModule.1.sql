@@ -631,3 +631,5 @@ VALUES ('Modul 1', 'de', 'Europe/Berlin', 0, 5, 4,
     10, 0, 0, 0,
     0, 0, 0, 0, 0, 0,
     21, 1, 30, 1, '0');
+-- The module's main lock (onboard lock 0), to which the assistant gives the default user.
+INSERT INTO Locks (type, lockIndex, showInverted) VALUES (0, 0, 0);
