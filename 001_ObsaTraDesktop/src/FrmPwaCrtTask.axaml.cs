@@ -59,6 +59,20 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 
 		public TextBlock LblExpireMe { get; } = new();
 
+		public Button BtnOpenVNC { get; }
+
+		public Button BtnOpenSlaveVNC { get; }
+
+		public Button BtnOpenCustomPort { get; }
+
+		public Button BtnOpenWebInterface { get; }
+
+		public Button BtnSave { get; }
+
+		public Button BtnDelete { get; }
+
+		public Button BtnCancel { get; }
+
 		// Start
 		public static async Task<bool> ZeigeAsync(PwaConnection pwaConnection, PwaTask ioPwaTask, PwaTaskMode mode, string info = null)
 		{
@@ -77,7 +91,7 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 				f.Fenster.Opened += (_, _) => automatik(f);
 			}
 
-			await f.Fenster.ZeigenAsync();
+			await ImportTabelle.ZeigenAsync(f.Fenster);
 			return f.Ok;
 		}
 

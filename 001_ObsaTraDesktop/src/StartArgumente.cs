@@ -24,22 +24,6 @@ namespace ObsaTra.Desktop;
 
 internal static partial class StartArgumente
 {
-    /// <summary>
-    /// Testlauf (<c>--testlauf</c>): ein Startskript steuert das Programm; nichts geht an
-    /// Server oder Geräte, und die Einstellungen bleiben unberührt.
-    /// </summary>
-    internal static bool TestLauf { get; set; }
-
-    /// <summary>
-    /// Wertet die Startparameter vor dem Aufbau des Hauptfensters aus. True, wenn der Start
-    /// zuerst den Login verlangt; ein Testlauf fragt keinen Login ab.
-    /// </summary>
-    internal static bool VorDemStart(string[] args)
-    {
-        TestLauf = args.Contains("--testlauf");
-        return !TestLauf && UserLogin.Instance.LoginNessesery();
-    }
-
 static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf = new();
     /// <summary>
     /// Zählt in einer Maske alle sichtbaren Texte, die nicht in ihren Platz passen,

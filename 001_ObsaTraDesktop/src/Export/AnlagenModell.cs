@@ -350,15 +350,15 @@ public sealed class AnlagenModell
             // Only parts that end up in an assembly are marked used; members given as plain text
             // carry no part.
             if (bg.Kopf != null) bg.Kopf.Verwendet = true;
-            foreach (var g in bg.Glieder) if (g.bauteil != null) g.bauteil.Verwendet = true;
+            foreach (var g in bg.Glieder) if (g.Teil != null) g.Teil.Verwendet = true;
             md.Baugruppen.Add(bg);
         }
 
         foreach (var pc in Sicher(() => dl.GetPressureControllerCtl().GetReservoir().GetSmartProducts(m)))
         {
             var bg = new Baugruppe { Titel = V2Texte.AZ_Druckregler,
-                Untertitel = Text(pc.Description, "") + " · " + pc.Type };
-            bg.Kopf = Holen(pc, BauteilArt.Druckregler, Text(pc.Description, V2Texte.AZ_Druckregler), pc.Type.ToString());
+                Untertitel = Text(pc.Description, "") + " · " + pc.Type,
+                Kopf = Holen(pc, BauteilArt.Druckregler, Text(pc.Description, V2Texte.AZ_Druckregler), pc.Type.ToString()) };
             P(bg, V2Texte.AZ_Drucksensor, pc.PressureSensor);
             P(bg, V2Texte.AZ_Temperatursensor, pc.TemperatureSensor);
             P(bg, V2Texte.AZ_LeermelderFass, pc.EmptyIndicatorKeg);
@@ -703,13 +703,13 @@ public sealed class AnlagenModell
                     foreach (var s in g.Straenge)
                         b.AppendLine("      " + s.Titel + " (" + s.Typ + ") " + s.Leermelder + " → " + s.Zaehler + " → " + s.Ventil);
                     foreach (var t in g.Tasten)
-                        b.AppendLine("      Taste " + t.Taste + ": " + string.Join("; ", t.Straenge.Select(x => x.strang.Titel + " " + x.text)));
+                        b.AppendLine("      Taste " + t.Taste + ": " + string.Join("; ", t.Straenge.Select(x => x.Strang.Titel + " " + x.Rolle)));
                 }
                 foreach (var v in m.Querverbindungen)
                     b.AppendLine("    Quer " + v.Art + ": " + v.Von + " → " + v.Nach + " " + v.Text);
                 foreach (var bg in m.Baugruppen)
                     b.AppendLine("    Baugruppe " + bg.Titel + " " + bg.Untertitel + (bg.Kopf != null ? " " + bg.Kopf : "") + ": "
-                                 + string.Join("; ", bg.Glieder.Select(g => g.rolle + " " + (g.bauteil?.ToString() ?? g.text))));
+                                 + string.Join("; ", bg.Glieder.Select(g => g.Rolle + " " + (g.Teil?.ToString() ?? g.Info))));
                 foreach (var u in m.NichtZugeordnet) b.AppendLine("    nicht zugeordnet: " + u);
             }
         }

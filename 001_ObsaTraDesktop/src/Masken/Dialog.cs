@@ -220,7 +220,7 @@ public static class Dialog
         return ergebnis;
     }
 
-    public static async Task<DialogErgebnis> ZeigeAsync(string text, string titel, DialogKnoepfe knoepfe = DialogKnoepfe.Ok)
+    public static async Task<DialogErgebnis> ZeigeAsync(string text, string titel = "", DialogKnoepfe knoepfe = DialogKnoepfe.Ok)
     {
         LetzterText = text;
         var festeAntwort = FesteAntwort;

@@ -195,7 +195,7 @@ namespace ObsaTra.Desktop.Masken
             foreach (var item in new Selector(typeof(DeviceProtocolEnum)).GetSelectors())
             {
                 var protocol = (DeviceProtocolEnum)item.Id;
-                if (!protocol.IsProtocolRelevantForForm(connectorEnum))
+                if (!ObsaTra.Model.Mux.MuxDevice.IsProtocolRelevantForForm(protocol, connectorEnum))
                 {
                     continue;
                 }

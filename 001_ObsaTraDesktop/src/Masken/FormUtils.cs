@@ -223,6 +223,6 @@ public static class FormUtils
     public static Task ShowErrorAsync(TaltanorMessageContainer taltanorMessageContainer)
     {
         // Only warnings and errors are shown, under the error caption.
-        return ShowErrorAsync(taltanorMessageContainer.GetMessageString([MessageType.WARNING, MessageType.ERROR], false));
+        return ShowErrorAsync(taltanorMessageContainer.GetMessageString([MessageType.WARNING, MessageType.ERROR], false, 5));
     }
 }

@@ -329,6 +329,9 @@ namespace ObsaTra.Desktop.Masken
             return ok;
         }
 
+        /// <summary>Takt, in dem die Fenster <see cref="DataChangedPruefen"/> aufrufen.</summary>
+        public const int DataChangedIntervallMs = 500;
+
         public void DataChangedPruefen()
         {
             bool geaendert = FormConnector != null && DataChanged();

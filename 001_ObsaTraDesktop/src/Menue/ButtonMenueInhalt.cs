@@ -111,13 +111,13 @@ namespace ObsaTra.Desktop.Menue
 				case FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP:
 					// Null entries are dropped before the loop because a null item would reach the
 					// validator and the domain check.
-					foreach (DrinkArticleGroup drinkArticleGroup in dataLoader.GetDrinkArticleGroupCtl().GetReservoir().GetSmartProducts(moduleNr, ObsaTraConfig.Instance.GetShowElementsOfDomain()).FindAll((DrinkArticleGroup x) => x != null))
+					foreach (DrinkArticleGroup drinkArticleGroup in dataLoader.GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.POOL, false).FindAll((DrinkArticleGroup x) => x != null))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, drinkArticleGroup, showTreeNodeState, showAllOfDomain);
 					}
 					break;
 				case FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT:
-					foreach (DrinkArticleGroup drinkArticleGroup2 in dataLoader.GetDrinkArticleGroupCtl().GetReservoir().GetSmartProducts(moduleNr, ObsaTraConfig.Instance.GetShowElementsOfDomain()).FindAll((DrinkArticleGroup x) => x != null))
+					foreach (DrinkArticleGroup drinkArticleGroup2 in dataLoader.GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts(DrinkArticleGroupTypeEnum.PRODUCT, false).FindAll((DrinkArticleGroup x) => x != null))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, drinkArticleGroup2, showTreeNodeState, showAllOfDomain);
 					}

@@ -73,7 +73,7 @@ namespace ObsaTra.Desktop.Menue
             IstKategorieWurzel = MuxMenuCategory.IsCategoryRoot(fce);
             _bildSchluessel = MyImageKey;
             WikiPage = MuxFormConnector.GetWikiPage(fce);
-            GlobalData = fce.IsGlobalSetting(DataLoaderFactory.Instance.GetMajorVersion());
+            GlobalData = MuxFormConnector.IsGlobalSetting(fce, DataLoaderFactory.Instance.GetMajorVersion());
         }
 
 

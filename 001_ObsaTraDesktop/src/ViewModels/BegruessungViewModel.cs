@@ -161,7 +161,7 @@ public partial class BegruessungViewModel : ObservableObject
             // Resetting to MinValue makes the next timer tick treat all known modules as new and
             // reload the list once more after the forced search.
             _lastUpdateSSAs = DateTime.MinValue;
-            await _discovery.SearchAsync(force: true);
+            await _discovery.SearchAsync(forgetKnownModules: true);
             LoadDownloadMenu();
         }
         finally { SucheLaeuft = false; }

@@ -283,7 +283,9 @@ namespace ObsaTra.Model.Components
                 return null;
             }
 
-            string[] emptyFiles = Directory.GetFiles(ObsaTraConfig.Instance.GetEmptyDBFilePath(NewVersion.GetAnswerString()));
+            // Sorted by name as on Windows: ConfigGlobal is copied before the module files, whose
+            // CAN domain step writes into it.
+            string[] emptyFiles = Directory.GetFiles(ObsaTraConfig.Instance.GetEmptyDBFilePath(NewVersion.GetAnswerString())).OrderBy(x => x, StringComparer.Ordinal).ToArray();
             foreach (string emptyFilePath in emptyFiles)
             {
                 string dbFilePath = Path.Combine(extractPath, Path.GetFileName(emptyFilePath));

@@ -115,22 +115,21 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// Start of the time window as "HH:mm:ss". Text that is no time of day ("HH:mm" or
-        /// "HH:mm:ss") leaves the value as it is.
+        /// Start of the time window as "HH:mm" (see Util.SecondsToTimeStamp).
         /// </summary>
         public string TimeEnabled
         {
-            get => SecondsToTimeText(_timeEnabled);
-            set => _timeEnabled = TimeTextToSeconds(value, _timeEnabled);
+            get => Util.SecondsToTimeStamp(_timeEnabled);
+            set => _timeEnabled = Util.TimeStampToSeconds(value);
         }
 
         /// <summary>
-        /// End of the time window as "HH:mm:ss", like TimeEnabled.
+        /// End of the time window as "HH:mm", like TimeEnabled.
         /// </summary>
         public string TimeDisabled
         {
-            get => SecondsToTimeText(_timeDisabled);
-            set => _timeDisabled = TimeTextToSeconds(value, _timeDisabled);
+            get => Util.SecondsToTimeStamp(_timeDisabled);
+            set => _timeDisabled = Util.TimeStampToSeconds(value);
         }
 
         /// <summary>
@@ -188,36 +187,6 @@ namespace ObsaTra.Model.Data
         private void SetFlag(ExtendedSettingsFlags flag, bool value)
         {
             ExtendedSettings = value ? ExtendedSettings | (int)flag : ExtendedSettings & ~(int)flag;
-        }
-
-        private static string SecondsToTimeText(int seconds)
-        {
-            return (seconds / 3600).ToString("00") + ":" + (seconds / 60 % 60).ToString("00") + ":" + (seconds % 60).ToString("00");
-        }
-
-        /// <summary>
-        /// "7:30" gives 27000, "23:59:59" gives 86399; anything else gives oldValue.
-        /// </summary>
-        private static int TimeTextToSeconds(string text, int oldValue)
-        {
-            string[] parts = (text ?? string.Empty).Trim().Split(':');
-            if (parts.Length < 2 || parts.Length > 3)
-            {
-                return oldValue;
-            }
-            int[] values = new int[3];
-            for (int i = 0; i < parts.Length; i++)
-            {
-                if (!int.TryParse(parts[i], out values[i]) || values[i] < 0)
-                {
-                    return oldValue;
-                }
-            }
-            if (values[0] > 23 || values[1] > 59 || values[2] > 59)
-            {
-                return oldValue;
-            }
-            return values[0] * 3600 + values[1] * 60 + values[2];
         }
 
         public int GetTimeEnabled() => _timeEnabled;

@@ -3,1739 +3,295 @@
 namespace ObsaTra {
     internal partial class Ausgabetexte {
 
-        internal static string ConvertKeyListLine {
-            get {
-                return ResourceManager.GetString("ConvertKeyListLine", resourceCulture);
-            }
-        }
-
-        internal static string ConvertNotPossibleKeyMultiplePools {
-            get {
-                return ResourceManager.GetString("ConvertNotPossibleKeyMultiplePools", resourceCulture);
-            }
-        }
-
-        internal static string ConvertNotPossibleMissingInModule {
-            get {
-                return ResourceManager.GetString("ConvertNotPossibleMissingInModule", resourceCulture);
-            }
-        }
-
-        internal static string ConvertNotPossibleNoFlowCounter {
-            get {
-                return ResourceManager.GetString("ConvertNotPossibleNoFlowCounter", resourceCulture);
-            }
-        }
-
-        internal static string ConvertNotPossibleTapPoolMultipleLines {
-            get {
-                return ResourceManager.GetString("ConvertNotPossibleTapPoolMultipleLines", resourceCulture);
-            }
-        }
-
-        internal static string ConvertNotPossibleWrongType {
-            get {
-                return ResourceManager.GetString("ConvertNotPossibleWrongType", resourceCulture);
-            }
-        }
-
-        internal static string ConvertTapPoolNotDeleted {
-            get {
-                return ResourceManager.GetString("ConvertTapPoolNotDeleted", resourceCulture);
-            }
-        }
-
-        internal static string ConvertToManualTap {
-            get {
-                return ResourceManager.GetString("ConvertToManualTap", resourceCulture);
-            }
-        }
-
-        internal static string ConvertToManualTapFailed {
-            get {
-                return ResourceManager.GetString("ConvertToManualTapFailed", resourceCulture);
-            }
-        }
-
-        internal static string ConvertToManualTapInfo {
-            get {
-                return ResourceManager.GetString("ConvertToManualTapInfo", resourceCulture);
-            }
-        }
-
-        internal static string ConvertToManualTapNotPossible {
-            get {
-                return ResourceManager.GetString("ConvertToManualTapNotPossible", resourceCulture);
-            }
-        }
-
-        internal static string DrinkTemperatureDegrees {
-            get {
-                return ResourceManager.GetString("DrinkTemperatureDegrees", resourceCulture);
-            }
-        }
-
-        internal static string KeysOnCanNode {
-            get {
-                return ResourceManager.GetString("KeysOnCanNode", resourceCulture);
-            }
-        }
-
-        internal static string NoLockSelected {
-            get {
-                return ResourceManager.GetString("NoLockSelected", resourceCulture);
-            }
-        }
-
-        internal static string NoModuleWithCleaner {
-            get {
-                return ResourceManager.GetString("NoModuleWithCleaner", resourceCulture);
-            }
-        }
-
-        internal static string NoName {
-            get {
-                return ResourceManager.GetString("NoName", resourceCulture);
-            }
-        }
-
-        internal static string NoNumber {
-            get {
-                return ResourceManager.GetString("NoNumber", resourceCulture);
-            }
-        }
-
-        internal static string NoRefreshInterval {
-            get {
-                return ResourceManager.GetString("NoRefreshInterval", resourceCulture);
-            }
-        }
-
-        internal static string NoResponce {
-            get {
-                return ResourceManager.GetString("NoResponce", resourceCulture);
-            }
-        }
-
-        internal static string NoSynchronisation {
-            get {
-                return ResourceManager.GetString("NoSynchronisation", resourceCulture);
-            }
-        }
-
-        internal static string NoUploadErrorInConfig {
-            get {
-                return ResourceManager.GetString("NoUploadErrorInConfig", resourceCulture);
-            }
-        }
-
-        internal static string NoValidFlowCounterForTapPool {
-            get {
-                return ResourceManager.GetString("NoValidFlowCounterForTapPool", resourceCulture);
-            }
-        }
-
-        internal static string NoValidFlowCounterMode {
-            get {
-                return ResourceManager.GetString("NoValidFlowCounterMode", resourceCulture);
-            }
-        }
-
-        internal static string NoValidFollowLoan {
-            get {
-                return ResourceManager.GetString("NoValidFollowLoan", resourceCulture);
-            }
-        }
-
-        internal static string NoValidMailAddress {
-            get {
-                return ResourceManager.GetString("NoValidMailAddress", resourceCulture);
-            }
-        }
-
-        internal static string NoValidThing {
-            get {
-                return ResourceManager.GetString("NoValidThing", resourceCulture);
-            }
-        }
-
-        internal static string NoValidThingForThing {
-            get {
-                return ResourceManager.GetString("NoValidThingForThing", resourceCulture);
-            }
-        }
-
-        internal static string NoXYZ {
-            get {
-                return ResourceManager.GetString("NoXYZ", resourceCulture);
-            }
-        }
-
-        internal static string None {
-            get {
-                return ResourceManager.GetString("None", resourceCulture);
-            }
-        }
-
-        internal static string NotAssigned {
-            get {
-                return ResourceManager.GetString("NotAssigned", resourceCulture);
-            }
-        }
-
-        internal static string NotConfigured {
-            get {
-                return ResourceManager.GetString("NotConfigured", resourceCulture);
-            }
-        }
-
-        internal static string NotFound {
-            get {
-                return ResourceManager.GetString("NotFound", resourceCulture);
-            }
-        }
-
-        internal static string NotSet {
-            get {
-                return ResourceManager.GetString("NotSet", resourceCulture);
-            }
-        }
-
-        internal static string NotUsed {
-            get {
-                return ResourceManager.GetString("NotUsed", resourceCulture);
-            }
-        }
-
-        internal static string NotValid {
-            get {
-                return ResourceManager.GetString("NotValid", resourceCulture);
-            }
-        }
-
-        internal static string Nr {
-            get {
-                return ResourceManager.GetString("Nr", resourceCulture);
-            }
-        }
-
-        internal static string Number {
-            get {
-                return ResourceManager.GetString("Number", resourceCulture);
-            }
-        }
-
-        internal static string Offline {
-            get {
-                return ResourceManager.GetString("Offline", resourceCulture);
-            }
-        }
-
-        internal static string OfflineNotification {
-            get {
-                return ResourceManager.GetString("OfflineNotification", resourceCulture);
-            }
-        }
-
-        internal static string OffsetDegrees {
-            get {
-                return ResourceManager.GetString("OffsetDegrees", resourceCulture);
-            }
-        }
-
-        internal static string Ok {
-            get {
-                return ResourceManager.GetString("Ok", resourceCulture);
-            }
-        }
-
-        internal static string OneDay {
-            get {
-                return ResourceManager.GetString("OneDay", resourceCulture);
-            }
-        }
-
-        internal static string OneMonth {
-            get {
-                return ResourceManager.GetString("OneMonth", resourceCulture);
-            }
-        }
-
-        internal static string OneWeek {
-            get {
-                return ResourceManager.GetString("OneWeek", resourceCulture);
-            }
-        }
-
-        internal static string Online {
-            get {
-                return ResourceManager.GetString("Online", resourceCulture);
-            }
-        }
-
-        internal static string OnlyArticlesWithoutImage {
-            get {
-                return ResourceManager.GetString("OnlyArticlesWithoutImage", resourceCulture);
-            }
-        }
-
-        internal static string OnlyBonFormatWithKreditMode {
-            get {
-                return ResourceManager.GetString("OnlyBonFormatWithKreditMode", resourceCulture);
-            }
-        }
-
-        internal static string OnlyCheckedIn {
-            get {
-                return ResourceManager.GetString("OnlyCheckedIn", resourceCulture);
-            }
-        }
-
-        internal static string OnlyMultimodulCanBeDuplicated {
-            get {
-                return ResourceManager.GetString("OnlyMultimodulCanBeDuplicated", resourceCulture);
-            }
-        }
-
-        internal static string OnlyNumber {
-            get {
-                return ResourceManager.GetString("OnlyNumber", resourceCulture);
-            }
-        }
-
-        internal static string OnlyUnusedImages {
-            get {
-                return ResourceManager.GetString("OnlyUnusedImages", resourceCulture);
-            }
-        }
-
-        internal static string OpenBackup {
-            get {
-                return ResourceManager.GetString("OpenBackup", resourceCulture);
-            }
-        }
-
-        internal static string OpenConfig {
-            get {
-                return ResourceManager.GetString("OpenConfig", resourceCulture);
-            }
-        }
-
-        internal static string OpenConnection {
-            get {
-                return ResourceManager.GetString("OpenConnection", resourceCulture);
-            }
-        }
-
-        internal static string OpenFile {
-            get {
-                return ResourceManager.GetString("OpenFile", resourceCulture);
-            }
-        }
-
-        internal static string OpenLastConfig {
-            get {
-                return ResourceManager.GetString("OpenLastConfig", resourceCulture);
-            }
-        }
-
-        internal static string OpenLastConfigDescription {
-            get {
-                return ResourceManager.GetString("OpenLastConfigDescription", resourceCulture);
-            }
-        }
-
-        internal static string OperatingMode {
-            get {
-                return ResourceManager.GetString("OperatingMode", resourceCulture);
-            }
-        }
-
-        internal static string Option {
-            get {
-                return ResourceManager.GetString("Option", resourceCulture);
-            }
-        }
-
-        internal static string OrderByDefault {
-            get {
-                return ResourceManager.GetString("OrderByDefault", resourceCulture);
-            }
-        }
-
-        internal static string OrderByDescription {
-            get {
-                return ResourceManager.GetString("OrderByDescription", resourceCulture);
-            }
-        }
-
-        internal static string OrderByNumber {
-            get {
-                return ResourceManager.GetString("OrderByNumber", resourceCulture);
-            }
-        }
-
-        internal static string OrderByPlu {
-            get {
-                return ResourceManager.GetString("OrderByPlu", resourceCulture);
-            }
-        }
-
-        internal static string Ort {
-            get {
-                return ResourceManager.GetString("Ort", resourceCulture);
-            }
-        }
-
-        internal static string OutputConfirming {
-            get {
-                return ResourceManager.GetString("OutputConfirming", resourceCulture);
-            }
-        }
-
-        internal static string OutputPercentageRangeError {
-            get {
-                return ResourceManager.GetString("OutputPercentageRangeError", resourceCulture);
-            }
-        }
-
-        internal static string OutputQuantity {
-            get {
-                return ResourceManager.GetString("OutputQuantity", resourceCulture);
-            }
-        }
-
-        internal static string OverPressHighMbar {
-            get {
-                return ResourceManager.GetString("OverPressHighMbar", resourceCulture);
-            }
-        }
-
-        internal static string OverPressIdleMbar {
-            get {
-                return ResourceManager.GetString("OverPressIdleMbar", resourceCulture);
-            }
-        }
-
-        internal static string OverPressLowMbar {
-            get {
-                return ResourceManager.GetString("OverPressLowMbar", resourceCulture);
-            }
-        }
-
-        internal static string OverPressStandbyMbar {
-            get {
-                return ResourceManager.GetString("OverPressStandbyMbar", resourceCulture);
-            }
-        }
-
-        internal static string OverTolerance {
-            get {
-                return ResourceManager.GetString("OverTolerance", resourceCulture);
-            }
-        }
-
-        internal static string OverToleranceMax {
-            get {
-                return ResourceManager.GetString("OverToleranceMax", resourceCulture);
-            }
-        }
-
-        internal static string OverToleranceRange {
-            get {
-                return ResourceManager.GetString("OverToleranceRange", resourceCulture);
-            }
-        }
-
-        internal static string Page {
-            get {
-                return ResourceManager.GetString("Page", resourceCulture);
-            }
-        }
-
-        internal static string PairParametersDiffer {
-            get {
-                return ResourceManager.GetString("PairParametersDiffer", resourceCulture);
-            }
-        }
-
-        internal static string PairPartnerMissing {
-            get {
-                return ResourceManager.GetString("PairPartnerMissing", resourceCulture);
-            }
-        }
-
-        internal static string Params {
-            get {
-                return ResourceManager.GetString("Params", resourceCulture);
-            }
-        }
-
-        internal static string Parität {
-            get {
-                return ResourceManager.GetString("Parität", resourceCulture);
-            }
-        }
-
-        internal static string Partner {
-            get {
-                return ResourceManager.GetString("Partner", resourceCulture);
-            }
-        }
-
-        internal static string Partnerschloss {
-            get {
-                return ResourceManager.GetString("Partnerschloss", resourceCulture);
-            }
-        }
-
-        internal static string Password {
-            get {
-                return ResourceManager.GetString("Password", resourceCulture);
-            }
-        }
-
-        internal static string PathForUpdate {
-            get {
-                return ResourceManager.GetString("PathForUpdate", resourceCulture);
-            }
-        }
-
-        internal static string Pause {
-            get {
-                return ResourceManager.GetString("Pause", resourceCulture);
-            }
-        }
-
-        internal static string PercentMe {
-            get {
-                return ResourceManager.GetString("PercentMe", resourceCulture);
-            }
-        }
-
-        internal static string PhoneNumber {
-            get {
-                return ResourceManager.GetString("PhoneNumber", resourceCulture);
-            }
-        }
-
-        internal static string Piece {
-            get {
-                return ResourceManager.GetString("Piece", resourceCulture);
-            }
-        }
-
-        internal static string Pieces {
-            get {
-                return ResourceManager.GetString("Pieces", resourceCulture);
-            }
-        }
-
-        internal static string PinLength {
-            get {
-                return ResourceManager.GetString("PinLength", resourceCulture);
-            }
-        }
-
-        internal static string PlaceNumberActive {
-            get {
-                return ResourceManager.GetString("PlaceNumberActive", resourceCulture);
-            }
-        }
-
-        internal static string PlaceNumberMax {
-            get {
-                return ResourceManager.GetString("PlaceNumberMax", resourceCulture);
-            }
-        }
-
-        internal static string PlayTemplate {
-            get {
-                return ResourceManager.GetString("PlayTemplate", resourceCulture);
-            }
-        }
-
-        internal static string PleaseCallTheSupport {
-            get {
-                return ResourceManager.GetString("PleaseCallTheSupport", resourceCulture);
-            }
-        }
-
-        internal static string PleaseCheckArticleTypeNotAssigned {
-            get {
-                return ResourceManager.GetString("PleaseCheckArticleTypeNotAssigned", resourceCulture);
-            }
-        }
-
-        internal static string PleaseSelect {
-            get {
-                return ResourceManager.GetString("PleaseSelect", resourceCulture);
-            }
-        }
-
-        internal static string PleaseWait {
-            get {
-                return ResourceManager.GetString("PleaseWait", resourceCulture);
-            }
-        }
-
-        internal static string PleaseWaitAutoUpdate {
-            get {
-                return ResourceManager.GetString("PleaseWaitAutoUpdate", resourceCulture);
-            }
-        }
-
-        internal static string Plu {
-            get {
-                return ResourceManager.GetString("Plu", resourceCulture);
-            }
-        }
-
-        internal static string Plu3Digits {
-            get {
-                return ResourceManager.GetString("Plu3Digits", resourceCulture);
-            }
-        }
-
-        internal static string PluKennung {
-            get {
-                return ResourceManager.GetString("PluKennung", resourceCulture);
-            }
-        }
-
-        internal static string PluMaxCheck {
-            get {
-                return ResourceManager.GetString("PluMaxCheck", resourceCulture);
-            }
-        }
-
-        internal static string PluMaxCheckAskDisable {
-            get {
-                return ResourceManager.GetString("PluMaxCheckAskDisable", resourceCulture);
-            }
-        }
-
-        internal static string PluMaxCheckSessionOnly {
-            get {
-                return ResourceManager.GetString("PluMaxCheckSessionOnly", resourceCulture);
-            }
-        }
-
-        internal static string PluMaxWarning {
-            get {
-                return ResourceManager.GetString("PluMaxWarning", resourceCulture);
-            }
-        }
-
-        internal static string PluRange {
-            get {
-                return ResourceManager.GetString("PluRange", resourceCulture);
-            }
-        }
-
-        internal static string PluRangeDescription {
-            get {
-                return ResourceManager.GetString("PluRangeDescription", resourceCulture);
-            }
-        }
-
-        internal static string PointType {
-            get {
-                return ResourceManager.GetString("PointType", resourceCulture);
-            }
-        }
-
-        internal static string PointTypeNotAllowedForRemotePoint {
-            get {
-                return ResourceManager.GetString("PointTypeNotAllowedForRemotePoint", resourceCulture);
-            }
-        }
-
-        internal static string PollingIntervalMs {
-            get {
-                return ResourceManager.GetString("PollingIntervalMs", resourceCulture);
-            }
-        }
-
-        internal static string PoolCleaningDefaultEnabled {
-            get {
-                return ResourceManager.GetString("PoolCleaningDefaultEnabled", resourceCulture);
-            }
-        }
-
-        internal static string PoolDebitConversion {
-            get {
-                return ResourceManager.GetString("PoolDebitConversion", resourceCulture);
-            }
-        }
-
-        internal static string PoolDebitConversionMinutes {
-            get {
-                return ResourceManager.GetString("PoolDebitConversionMinutes", resourceCulture);
-            }
-        }
-
-        internal static string PoolPageAdditional {
-            get {
-                return ResourceManager.GetString("PoolPageAdditional", resourceCulture);
-            }
-        }
-
-        internal static string PoolPageAdditionalRemoved {
-            get {
-                return ResourceManager.GetString("PoolPageAdditionalRemoved", resourceCulture);
-            }
-        }
-
-        internal static string PoolPageTemplate {
-            get {
-                return ResourceManager.GetString("PoolPageTemplate", resourceCulture);
-            }
-        }
-
-        internal static string PoolPageTemplateInfo {
-            get {
-                return ResourceManager.GetString("PoolPageTemplateInfo", resourceCulture);
-            }
-        }
-
-        internal static string PoolPageTemplateInfoMain {
-            get {
-                return ResourceManager.GetString("PoolPageTemplateInfoMain", resourceCulture);
-            }
-        }
-
-        internal static string PoolSettleMinutes {
-            get {
-                return ResourceManager.GetString("PoolSettleMinutes", resourceCulture);
-            }
-        }
-
-        internal static string PoolSettleTime {
-            get {
-                return ResourceManager.GetString("PoolSettleTime", resourceCulture);
-            }
-        }
-
-        internal static string Port {
-            get {
-                return ResourceManager.GetString("Port", resourceCulture);
-            }
-        }
-
-        internal static string PortionDelay {
-            get {
-                return ResourceManager.GetString("PortionDelay", resourceCulture);
-            }
-        }
-
-        internal static string Portionen {
-            get {
-                return ResourceManager.GetString("Portionen", resourceCulture);
-            }
-        }
-
-        internal static string Portioniervorgaben {
-            get {
-                return ResourceManager.GetString("Portioniervorgaben", resourceCulture);
-            }
-        }
-
-        internal static string PortioningTime {
-            get {
-                return ResourceManager.GetString("PortioningTime", resourceCulture);
-            }
-        }
-
-        internal static string Positiv {
-            get {
-                return ResourceManager.GetString("Positiv", resourceCulture);
-            }
-        }
-
-        internal static string PostVentingNumber {
-            get {
-                return ResourceManager.GetString("PostVentingNumber", resourceCulture);
-            }
-        }
-
-        internal static string PostVentingPauseMsec {
-            get {
-                return ResourceManager.GetString("PostVentingPauseMsec", resourceCulture);
-            }
-        }
-
-        internal static string PostVentingTimeMsec {
-            get {
-                return ResourceManager.GetString("PostVentingTimeMsec", resourceCulture);
-            }
-        }
-
-        internal static string Postalcode {
-            get {
-                return ResourceManager.GetString("Postalcode", resourceCulture);
-            }
-        }
-
-        internal static string PostingExternalKeysDisabled {
-            get {
-                return ResourceManager.GetString("PostingExternalKeysDisabled", resourceCulture);
-            }
-        }
-
-        internal static string PourButtonMode {
-            get {
-                return ResourceManager.GetString("PourButtonMode", resourceCulture);
-            }
-        }
-
-        internal static string Pourer {
-            get {
-                return ResourceManager.GetString("Pourer", resourceCulture);
-            }
-        }
-
-        internal static string PourerPageTemplate {
-            get {
-                return ResourceManager.GetString("PourerPageTemplate", resourceCulture);
-            }
-        }
-
-        internal static string PouringDefaultX {
-            get {
-                return ResourceManager.GetString("PouringDefaultX", resourceCulture);
-            }
-        }
-
-        internal static string PouringTransponders {
-            get {
-                return ResourceManager.GetString("PouringTransponders", resourceCulture);
-            }
-        }
-
-        internal static string PowerOpen {
-            get {
-                return ResourceManager.GetString("PowerOpen", resourceCulture);
-            }
-        }
-
-        internal static string PowerPercentHold {
-            get {
-                return ResourceManager.GetString("PowerPercentHold", resourceCulture);
-            }
-        }
-
-        internal static string PreDrawAllowed {
-            get {
-                return ResourceManager.GetString("PreDrawAllowed", resourceCulture);
-            }
-        }
-
-        internal static string PreDrawOnWorkingMode {
-            get {
-                return ResourceManager.GetString("PreDrawOnWorkingMode", resourceCulture);
-            }
-        }
-
-        internal static string PredrawWaiterDisallowed {
-            get {
-                return ResourceManager.GetString("PredrawWaiterDisallowed", resourceCulture);
-            }
-        }
-
-        internal static string Prefix {
-            get {
-                return ResourceManager.GetString("Prefix", resourceCulture);
-            }
-        }
-
-        internal static string PressureControllerType {
-            get {
-                return ResourceManager.GetString("PressureControllerType", resourceCulture);
-            }
-        }
-
-        internal static string PressureControllerTypeChooserEinzelfass {
-            get {
-                return ResourceManager.GetString("PressureControllerTypeChooserEinzelfass", resourceCulture);
-            }
-        }
-
-        internal static string PressureControllerTypeChooserFasswechsler {
-            get {
-                return ResourceManager.GetString("PressureControllerTypeChooserFasswechsler", resourceCulture);
-            }
-        }
-
-        internal static string PressureRecoveryWait {
-            get {
-                return ResourceManager.GetString("PressureRecoveryWait", resourceCulture);
-            }
-        }
-
-        internal static string PressureSensor {
-            get {
-                return ResourceManager.GetString("PressureSensor", resourceCulture);
-            }
-        }
-
-        internal static string PressureSensorOperation {
-            get {
-                return ResourceManager.GetString("PressureSensorOperation", resourceCulture);
-            }
-        }
-
-        internal static string PressureSensorStandBy {
-            get {
-                return ResourceManager.GetString("PressureSensorStandBy", resourceCulture);
-            }
-        }
-
-        internal static string PressureSensorThreshold {
-            get {
-                return ResourceManager.GetString("PressureSensorThreshold", resourceCulture);
-            }
-        }
-
-        internal static string PressureSensorWithoutGasValve {
-            get {
-                return ResourceManager.GetString("PressureSensorWithoutGasValve", resourceCulture);
-            }
-        }
-
-        internal static string PressureValveDependsOnSensor {
-            get {
-                return ResourceManager.GetString("PressureValveDependsOnSensor", resourceCulture);
-            }
-        }
-
-        internal static string PressureValveMissing {
-            get {
-                return ResourceManager.GetString("PressureValveMissing", resourceCulture);
-            }
-        }
-
-        internal static string Prev {
-            get {
-                return ResourceManager.GetString("Prev", resourceCulture);
-            }
-        }
-
-        internal static string PreviousKey {
-            get {
-                return ResourceManager.GetString("PreviousKey", resourceCulture);
-            }
-        }
-
-        internal static string Price {
-            get {
-                return ResourceManager.GetString("Price", resourceCulture);
-            }
-        }
-
-        internal static string PriceGroup {
-            get {
-                return ResourceManager.GetString("PriceGroup", resourceCulture);
-            }
-        }
-
-        internal static string PrintTicket {
-            get {
-                return ResourceManager.GetString("PrintTicket", resourceCulture);
-            }
-        }
-
-        internal static string Printer {
-            get {
-                return ResourceManager.GetString("Printer", resourceCulture);
-            }
-        }
-
-        internal static string ProblemSolved {
-            get {
-                return ResourceManager.GetString("ProblemSolved", resourceCulture);
-            }
-        }
-
-        internal static string ProductGroup {
-            get {
-                return ResourceManager.GetString("ProductGroup", resourceCulture);
-            }
-        }
-
-        internal static string ProductKey {
-            get {
-                return ResourceManager.GetString("ProductKey", resourceCulture);
-            }
-        }
-
-        internal static string ProductKeys {
-            get {
-                return ResourceManager.GetString("ProductKeys", resourceCulture);
-            }
-        }
-
-        internal static string ProductName {
-            get {
-                return ResourceManager.GetString("ProductName", resourceCulture);
-            }
-        }
-
-        internal static string ProductPreselectionEnabled {
-            get {
-                return ResourceManager.GetString("ProductPreselectionEnabled", resourceCulture);
-            }
-        }
-
-        internal static string ProductReleaseForMDB {
-            get {
-                return ResourceManager.GetString("ProductReleaseForMDB", resourceCulture);
-            }
-        }
-
-        internal static string Produktcode {
-            get {
-                return ResourceManager.GetString("Produktcode", resourceCulture);
-            }
-        }
-
-        internal static string ProgramName {
-            get {
-                return ResourceManager.GetString("ProgramName", resourceCulture);
-            }
-        }
-
-        internal static string ProgramNumber {
-            get {
-                return ResourceManager.GetString("ProgramNumber", resourceCulture);
-            }
-        }
-
-        internal static string Protocoll {
-            get {
-                return ResourceManager.GetString("Protocoll", resourceCulture);
-            }
-        }
-
-        internal static string Protokocol {
-            get {
-                return ResourceManager.GetString("Protokocol", resourceCulture);
-            }
-        }
-
-        internal static string PulsingAmount {
-            get {
-                return ResourceManager.GetString("PulsingAmount", resourceCulture);
-            }
-        }
-
-        internal static string PumpCapacity {
-            get {
-                return ResourceManager.GetString("PumpCapacity", resourceCulture);
-            }
-        }
-
-        internal static string PumpPowerPercent {
-            get {
-                return ResourceManager.GetString("PumpPowerPercent", resourceCulture);
-            }
-        }
-
-        internal static string QualityToolsNoError {
-            get {
-                return ResourceManager.GetString("QualityToolsNoError", resourceCulture);
-            }
-        }
-
-        internal static string Question {
-            get {
-                return ResourceManager.GetString("Question", resourceCulture);
-            }
-        }
-
-        internal static string RCDProduct {
-            get {
-                return ResourceManager.GetString("RCDProduct", resourceCulture);
-            }
-        }
-
-        internal static string RangeShouldBetween {
-            get {
-                return ResourceManager.GetString("RangeShouldBetween", resourceCulture);
-            }
-        }
-
-        internal static string ReallyDeleteItem {
-            get {
-                return ResourceManager.GetString("ReallyDeleteItem", resourceCulture);
-            }
-        }
-
-        internal static string RealyDeleteWithParam {
-            get {
-                return ResourceManager.GetString("RealyDeleteWithParam", resourceCulture);
-            }
-        }
-
-        internal static string RecipeInvalidNotSaved {
-            get {
-                return ResourceManager.GetString("RecipeInvalidNotSaved", resourceCulture);
-            }
-        }
-
-        internal static string RecipientEmail {
-            get {
-                return ResourceManager.GetString("RecipientEmail", resourceCulture);
-            }
-        }
-
-        internal static string RecipientEmailAccount {
-            get {
-                return ResourceManager.GetString("RecipientEmailAccount", resourceCulture);
-            }
-        }
-
-        internal static string Refresh {
-            get {
-                return ResourceManager.GetString("Refresh", resourceCulture);
-            }
-        }
-
-        internal static string Refreshintervall {
-            get {
-                return ResourceManager.GetString("Refreshintervall", resourceCulture);
-            }
-        }
-
-        internal static string RelevanceThresholdDigits {
-            get {
-                return ResourceManager.GetString("RelevanceThresholdDigits", resourceCulture);
-            }
-        }
-
-        internal static string RelevanceTimeoutSeconds {
-            get {
-                return ResourceManager.GetString("RelevanceTimeoutSeconds", resourceCulture);
-            }
-        }
-
-        internal static string Remotecontrol {
-            get {
-                return ResourceManager.GetString("Remotecontrol", resourceCulture);
-            }
-        }
-
-        internal static string Remove {
-            get {
-                return ResourceManager.GetString("Remove", resourceCulture);
-            }
-        }
-
-        internal static string RemoveImage {
-            get {
-                return ResourceManager.GetString("RemoveImage", resourceCulture);
-            }
-        }
-
-        internal static string RemoveMissingDomainModule {
-            get {
-                return ResourceManager.GetString("RemoveMissingDomainModule", resourceCulture);
-            }
-        }
-
-        internal static string Rendering {
-            get {
-                return ResourceManager.GetString("Rendering", resourceCulture);
-            }
-        }
-
-        internal static string RenderingHorizontally {
-            get {
-                return ResourceManager.GetString("RenderingHorizontally", resourceCulture);
-            }
-        }
-
-        internal static string RenderingImageAndText {
-            get {
-                return ResourceManager.GetString("RenderingImageAndText", resourceCulture);
-            }
-        }
-
-        internal static string RenderingLeftAndRight {
-            get {
-                return ResourceManager.GetString("RenderingLeftAndRight", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_2Text {
-            get {
-                return ResourceManager.GetString("RenderingQT5_2Text", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_3Text {
-            get {
-                return ResourceManager.GetString("RenderingQT5_3Text", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_Handylike {
-            get {
-                return ResourceManager.GetString("RenderingQT5_Handylike", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_Image2Text {
-            get {
-                return ResourceManager.GetString("RenderingQT5_Image2Text", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_Image3Text {
-            get {
-                return ResourceManager.GetString("RenderingQT5_Image3Text", resourceCulture);
-            }
-        }
-
-        internal static string RenderingQT5_RoundImage2Text {
-            get {
-                return ResourceManager.GetString("RenderingQT5_RoundImage2Text", resourceCulture);
-            }
-        }
-
-        internal static string RenderingSmallButtons {
-            get {
-                return ResourceManager.GetString("RenderingSmallButtons", resourceCulture);
-            }
-        }
-
-        internal static string RenderingTextBelow {
-            get {
-                return ResourceManager.GetString("RenderingTextBelow", resourceCulture);
-            }
-        }
-
-        internal static string Repeat {
-            get {
-                return ResourceManager.GetString("Repeat", resourceCulture);
-            }
-        }
-
-        internal static string ReplaceArticleImport {
-            get {
-                return ResourceManager.GetString("ReplaceArticleImport", resourceCulture);
-            }
-        }
-
-        internal static string ReplaceImage {
-            get {
-                return ResourceManager.GetString("ReplaceImage", resourceCulture);
-            }
-        }
-
-        internal static string ReplaceSystemFiles {
-            get {
-                return ResourceManager.GetString("ReplaceSystemFiles", resourceCulture);
-            }
-        }
-
-        internal static string Restart {
-            get {
-                return ResourceManager.GetString("Restart", resourceCulture);
-            }
-        }
-
-        internal static string RestartAfterChange {
-            get {
-                return ResourceManager.GetString("RestartAfterChange", resourceCulture);
-            }
-        }
-
-        internal static string RestartApplication {
-            get {
-                return ResourceManager.GetString("RestartApplication", resourceCulture);
-            }
-        }
-
-        internal static string RestartObsatra {
-            get {
-                return ResourceManager.GetString("RestartObsatra", resourceCulture);
-            }
-        }
-
-        internal static string Restrictions {
-            get {
-                return ResourceManager.GetString("Restrictions", resourceCulture);
-            }
-        }
-
-        internal static string RetrievalSignals {
-            get {
-                return ResourceManager.GetString("RetrievalSignals", resourceCulture);
-            }
-        }
-
-        internal static string RibbonEntryNotAvailable {
-            get {
-                return ResourceManager.GetString("RibbonEntryNotAvailable", resourceCulture);
-            }
-        }
-
-        internal static string RinseActiveTimeSeconds {
-            get {
-                return ResourceManager.GetString("RinseActiveTimeSeconds", resourceCulture);
-            }
-        }
-
-        internal static string RinseAmount {
-            get {
-                return ResourceManager.GetString("RinseAmount", resourceCulture);
-            }
-        }
-
-        internal static string RinseImpulses {
-            get {
-                return ResourceManager.GetString("RinseImpulses", resourceCulture);
-            }
-        }
-
-        internal static string RinseMedium {
-            get {
-                return ResourceManager.GetString("RinseMedium", resourceCulture);
-            }
-        }
-
-        internal static string RinseMultiplicator10 {
-            get {
-                return ResourceManager.GetString("RinseMultiplicator10", resourceCulture);
-            }
-        }
-
-        internal static string RinsePauseIntervalMinutes {
-            get {
-                return ResourceManager.GetString("RinsePauseIntervalMinutes", resourceCulture);
-            }
-        }
-
-        internal static string Rows {
-            get {
-                return ResourceManager.GetString("Rows", resourceCulture);
-            }
-        }
-
-        internal static string RunTimePressIncrMbar {
-            get {
-                return ResourceManager.GetString("RunTimePressIncrMbar", resourceCulture);
-            }
-        }
-
-        internal static string RunTimePressMaxMbar {
-            get {
-                return ResourceManager.GetString("RunTimePressMaxMbar", resourceCulture);
-            }
-        }
-
-        internal static string Sa21NewButton {
-            get {
-                return ResourceManager.GetString("Sa21NewButton", resourceCulture);
-            }
-        }
-
-        internal static string SaturationPress1Degrees {
-            get {
-                return ResourceManager.GetString("SaturationPress1Degrees", resourceCulture);
-            }
-        }
-
-        internal static string SaturationPress1Mbar {
-            get {
-                return ResourceManager.GetString("SaturationPress1Mbar", resourceCulture);
-            }
-        }
-
-        internal static string SaturationPress2Degrees {
-            get {
-                return ResourceManager.GetString("SaturationPress2Degrees", resourceCulture);
-            }
-        }
-
-        internal static string SaturationPress2Mbar {
-            get {
-                return ResourceManager.GetString("SaturationPress2Mbar", resourceCulture);
-            }
-        }
-
-        internal static string SelectKeyOrCreateNew {
-            get {
-                return ResourceManager.GetString("SelectKeyOrCreateNew", resourceCulture);
-            }
-        }
-
-        internal static string UserId {
-            get {
-                return ResourceManager.GetString("UserId", resourceCulture);
-            }
-        }
-
-        internal static string UserName {
-            get {
-                return ResourceManager.GetString("UserName", resourceCulture);
-            }
-        }
-
-        internal static string VacuumSystemFiles {
-            get {
-                return ResourceManager.GetString("VacuumSystemFiles", resourceCulture);
-            }
-        }
-
-        internal static string ValidPortArea {
-            get {
-                return ResourceManager.GetString("ValidPortArea", resourceCulture);
-            }
-        }
-
-        internal static string ValidityThresholdDigits {
-            get {
-                return ResourceManager.GetString("ValidityThresholdDigits", resourceCulture);
-            }
-        }
-
-        internal static string Value {
-            get {
-                return ResourceManager.GetString("Value", resourceCulture);
-            }
-        }
-
-        internal static string ValueAlredyExistsFor {
-            get {
-                return ResourceManager.GetString("ValueAlredyExistsFor", resourceCulture);
-            }
-        }
-
-        internal static string Valve {
-            get {
-                return ResourceManager.GetString("Valve", resourceCulture);
-            }
-        }
-
-        internal static string ValveDomainDuplicateDiffers {
-            get {
-                return ResourceManager.GetString("ValveDomainDuplicateDiffers", resourceCulture);
-            }
-        }
-
-        internal static string ValveGroup {
-            get {
-                return ResourceManager.GetString("ValveGroup", resourceCulture);
-            }
-        }
-
-        internal static string ValveSettleTime {
-            get {
-                return ResourceManager.GetString("ValveSettleTime", resourceCulture);
-            }
-        }
-
-        internal static string ValveType {
-            get {
-                return ResourceManager.GetString("ValveType", resourceCulture);
-            }
-        }
-
-        internal static string ValveTypeEnum_SIGNALING_OUTPUT {
-            get {
-                return ResourceManager.GetString("ValveTypeEnum_SIGNALING_OUTPUT", resourceCulture);
-            }
-        }
-
-        internal static string Valves {
-            get {
-                return ResourceManager.GetString("Valves", resourceCulture);
-            }
-        }
-
-        internal static string VariableAmountAllowed {
-            get {
-                return ResourceManager.GetString("VariableAmountAllowed", resourceCulture);
-            }
-        }
-
-        internal static string VentTimeReduction {
-            get {
-                return ResourceManager.GetString("VentTimeReduction", resourceCulture);
-            }
-        }
-
-        internal static string VentValveOpenTimeSeconds10 {
-            get {
-                return ResourceManager.GetString("VentValveOpenTimeSeconds10", resourceCulture);
-            }
-        }
-
-        internal static string VentingMaxNumber {
-            get {
-                return ResourceManager.GetString("VentingMaxNumber", resourceCulture);
-            }
-        }
-
-        internal static string VentingPauseMsec {
-            get {
-                return ResourceManager.GetString("VentingPauseMsec", resourceCulture);
-            }
-        }
-
-        internal static string VentingTimeMsec {
-            get {
-                return ResourceManager.GetString("VentingTimeMsec", resourceCulture);
-            }
-        }
-
-        internal static string VentingValve {
-            get {
-                return ResourceManager.GetString("VentingValve", resourceCulture);
-            }
-        }
-
-        internal static string Version {
-            get {
-                return ResourceManager.GetString("Version", resourceCulture);
-            }
-        }
-
-        internal static string VersionNotSupported {
-            get {
-                return ResourceManager.GetString("VersionNotSupported", resourceCulture);
-            }
-        }
-
-        internal static string VersionNotSupportedYet {
-            get {
-                return ResourceManager.GetString("VersionNotSupportedYet", resourceCulture);
-            }
-        }
-
-        internal static string ViaPoti {
-            get {
-                return ResourceManager.GetString("ViaPoti", resourceCulture);
-            }
-        }
-
-        internal static string VirtualFlowCounter {
-            get {
-                return ResourceManager.GetString("VirtualFlowCounter", resourceCulture);
-            }
-        }
-
-        internal static string VolumeLiter {
-            get {
-                return ResourceManager.GetString("VolumeLiter", resourceCulture);
-            }
-        }
-
-        internal static string WaitAfterEmptyIndication {
-            get {
-                return ResourceManager.GetString("WaitAfterEmptyIndication", resourceCulture);
-            }
-        }
-
-        internal static string WaitFirstSwitching {
-            get {
-                return ResourceManager.GetString("WaitFirstSwitching", resourceCulture);
-            }
-        }
-
-        internal static string WaitFurtherSwitching {
-            get {
-                return ResourceManager.GetString("WaitFurtherSwitching", resourceCulture);
-            }
-        }
-
-        internal static string WaitTimeSec {
-            get {
-                return ResourceManager.GetString("WaitTimeSec", resourceCulture);
-            }
-        }
-
-        internal static string Waiter {
-            get {
-                return ResourceManager.GetString("Waiter", resourceCulture);
-            }
-        }
-
-        internal static string Warning {
-            get {
-                return ResourceManager.GetString("Warning", resourceCulture);
-            }
-        }
-
-        internal static string WaterFlushingDelayMsec {
-            get {
-                return ResourceManager.GetString("WaterFlushingDelayMsec", resourceCulture);
-            }
-        }
-
-        internal static string WaterFlushingTimeMsec {
-            get {
-                return ResourceManager.GetString("WaterFlushingTimeMsec", resourceCulture);
-            }
-        }
-
-        internal static string WaterFlushingValve {
-            get {
-                return ResourceManager.GetString("WaterFlushingValve", resourceCulture);
-            }
-        }
-
-        internal static string WaterPreFlushMultiplicator10 {
-            get {
-                return ResourceManager.GetString("WaterPreFlushMultiplicator10", resourceCulture);
-            }
-        }
-
-        internal static string WaterRinse {
-            get {
-                return ResourceManager.GetString("WaterRinse", resourceCulture);
-            }
-        }
-
-        internal static string WaterSafetyTimeMinutes {
-            get {
-                return ResourceManager.GetString("WaterSafetyTimeMinutes", resourceCulture);
-            }
-        }
-
-        internal static string WebInterface {
-            get {
-                return ResourceManager.GetString("WebInterface", resourceCulture);
-            }
-        }
-
-        internal static string Width {
-            get {
-                return ResourceManager.GetString("Width", resourceCulture);
-            }
-        }
-
-        internal static string WithSoda {
-            get {
-                return ResourceManager.GetString("WithSoda", resourceCulture);
-            }
-        }
-
-        internal static string WithWater {
-            get {
-                return ResourceManager.GetString("WithWater", resourceCulture);
-            }
-        }
-
-        internal static string WorkingMode {
-            get {
-                return ResourceManager.GetString("WorkingMode", resourceCulture);
-            }
-        }
-
-        internal static string WrongPassword {
-            get {
-                return ResourceManager.GetString("WrongPassword", resourceCulture);
-            }
-        }
-
-        internal static string WrongPin {
-            get {
-                return ResourceManager.GetString("WrongPin", resourceCulture);
-            }
-        }
-
-        internal static string WrongSmartProductType {
-            get {
-                return ResourceManager.GetString("WrongSmartProductType", resourceCulture);
-            }
-        }
-
-        internal static string WrongVersion {
-            get {
-                return ResourceManager.GetString("WrongVersion", resourceCulture);
-            }
-        }
-
-        internal static string XKeysSelected {
-            get {
-                return ResourceManager.GetString("XKeysSelected", resourceCulture);
-            }
-        }
-
-        internal static string Yes {
-            get {
-                return ResourceManager.GetString("Yes", resourceCulture);
-            }
-        }
-
-        internal static string ZahlZwischen_Und_Eingeben {
-            get {
-                return ResourceManager.GetString("ZahlZwischen_Und_Eingeben", resourceCulture);
-            }
-        }
-
-        internal static string Zapfdisplay {
-            get {
-                return ResourceManager.GetString("Zapfdisplay", resourceCulture);
-            }
-        }
-
-        internal static string Zeichenkodierung {
-            get {
-                return ResourceManager.GetString("Zeichenkodierung", resourceCulture);
-            }
-        }
-
-        internal static string Zeile {
-            get {
-                return ResourceManager.GetString("Zeile", resourceCulture);
-            }
-        }
-
-        internal static string Zeit {
-            get {
-                return ResourceManager.GetString("Zeit", resourceCulture);
-            }
-        }
-
-        internal static string Zeitsteuerung {
-            get {
-                return ResourceManager.GetString("Zeitsteuerung", resourceCulture);
-            }
-        }
-
-        internal static string ZeitsteuerungAktiv {
-            get {
-                return ResourceManager.GetString("ZeitsteuerungAktiv", resourceCulture);
-            }
-        }
-
-        internal static string ZielIp {
-            get {
-                return ResourceManager.GetString("ZielIp", resourceCulture);
-            }
-        }
-
-        internal static string Zip {
-            get {
-                return ResourceManager.GetString("Zip", resourceCulture);
-            }
-        }
-
-        internal static string Zusatz {
-            get {
-                return ResourceManager.GetString("Zusatz", resourceCulture);
-            }
-        }
-
-        internal static string resx {
-            get {
-                return ResourceManager.GetString("resx", resourceCulture);
-            }
-        }
+        internal static string ConvertKeyListLine => ResourceManager.GetString("ConvertKeyListLine", resourceCulture);
+        internal static string ConvertNotPossibleKeyMultiplePools => ResourceManager.GetString("ConvertNotPossibleKeyMultiplePools", resourceCulture);
+        internal static string ConvertNotPossibleMissingInModule => ResourceManager.GetString("ConvertNotPossibleMissingInModule", resourceCulture);
+        internal static string ConvertNotPossibleNoFlowCounter => ResourceManager.GetString("ConvertNotPossibleNoFlowCounter", resourceCulture);
+        internal static string ConvertNotPossibleTapPoolMultipleLines => ResourceManager.GetString("ConvertNotPossibleTapPoolMultipleLines", resourceCulture);
+        internal static string ConvertNotPossibleWrongType => ResourceManager.GetString("ConvertNotPossibleWrongType", resourceCulture);
+        internal static string ConvertTapPoolNotDeleted => ResourceManager.GetString("ConvertTapPoolNotDeleted", resourceCulture);
+        internal static string ConvertToManualTap => ResourceManager.GetString("ConvertToManualTap", resourceCulture);
+        internal static string ConvertToManualTapFailed => ResourceManager.GetString("ConvertToManualTapFailed", resourceCulture);
+        internal static string ConvertToManualTapInfo => ResourceManager.GetString("ConvertToManualTapInfo", resourceCulture);
+        internal static string ConvertToManualTapNotPossible => ResourceManager.GetString("ConvertToManualTapNotPossible", resourceCulture);
+        internal static string DrinkTemperatureDegrees => ResourceManager.GetString("DrinkTemperatureDegrees", resourceCulture);
+        internal static string KeysOnCanNode => ResourceManager.GetString("KeysOnCanNode", resourceCulture);
+        internal static string NoLockSelected => ResourceManager.GetString("NoLockSelected", resourceCulture);
+        internal static string NoModuleWithCleaner => ResourceManager.GetString("NoModuleWithCleaner", resourceCulture);
+        internal static string NoName => ResourceManager.GetString("NoName", resourceCulture);
+        internal static string NoNumber => ResourceManager.GetString("NoNumber", resourceCulture);
+        internal static string NoRefreshInterval => ResourceManager.GetString("NoRefreshInterval", resourceCulture);
+        internal static string NoResponce => ResourceManager.GetString("NoResponce", resourceCulture);
+        internal static string NoSynchronisation => ResourceManager.GetString("NoSynchronisation", resourceCulture);
+        internal static string NoUploadErrorInConfig => ResourceManager.GetString("NoUploadErrorInConfig", resourceCulture);
+        internal static string NoValidFlowCounterForTapPool => ResourceManager.GetString("NoValidFlowCounterForTapPool", resourceCulture);
+        internal static string NoValidFlowCounterMode => ResourceManager.GetString("NoValidFlowCounterMode", resourceCulture);
+        internal static string NoValidFollowLoan => ResourceManager.GetString("NoValidFollowLoan", resourceCulture);
+        internal static string NoValidMailAddress => ResourceManager.GetString("NoValidMailAddress", resourceCulture);
+        internal static string NoValidThing => ResourceManager.GetString("NoValidThing", resourceCulture);
+        internal static string NoValidThingForThing => ResourceManager.GetString("NoValidThingForThing", resourceCulture);
+        internal static string NoXYZ => ResourceManager.GetString("NoXYZ", resourceCulture);
+        internal static string None => ResourceManager.GetString("None", resourceCulture);
+        internal static string NotAssigned => ResourceManager.GetString("NotAssigned", resourceCulture);
+        internal static string NotConfigured => ResourceManager.GetString("NotConfigured", resourceCulture);
+        internal static string NotFound => ResourceManager.GetString("NotFound", resourceCulture);
+        internal static string NotSet => ResourceManager.GetString("NotSet", resourceCulture);
+        internal static string NotUsed => ResourceManager.GetString("NotUsed", resourceCulture);
+        internal static string NotValid => ResourceManager.GetString("NotValid", resourceCulture);
+        internal static string Nr => ResourceManager.GetString("Nr", resourceCulture);
+        internal static string Number => ResourceManager.GetString("Number", resourceCulture);
+        internal static string Offline => ResourceManager.GetString("Offline", resourceCulture);
+        internal static string OfflineNotification => ResourceManager.GetString("OfflineNotification", resourceCulture);
+        internal static string OffsetDegrees => ResourceManager.GetString("OffsetDegrees", resourceCulture);
+        internal static string Ok => ResourceManager.GetString("Ok", resourceCulture);
+        internal static string OneDay => ResourceManager.GetString("OneDay", resourceCulture);
+        internal static string OneMonth => ResourceManager.GetString("OneMonth", resourceCulture);
+        internal static string OneWeek => ResourceManager.GetString("OneWeek", resourceCulture);
+        internal static string Online => ResourceManager.GetString("Online", resourceCulture);
+        internal static string OnlyArticlesWithoutImage => ResourceManager.GetString("OnlyArticlesWithoutImage", resourceCulture);
+        internal static string OnlyBonFormatWithKreditMode => ResourceManager.GetString("OnlyBonFormatWithKreditMode", resourceCulture);
+        internal static string OnlyCheckedIn => ResourceManager.GetString("OnlyCheckedIn", resourceCulture);
+        internal static string OnlyMultimodulCanBeDuplicated => ResourceManager.GetString("OnlyMultimodulCanBeDuplicated", resourceCulture);
+        internal static string OnlyNumber => ResourceManager.GetString("OnlyNumber", resourceCulture);
+        internal static string OnlyUnusedImages => ResourceManager.GetString("OnlyUnusedImages", resourceCulture);
+        internal static string OpenBackup => ResourceManager.GetString("OpenBackup", resourceCulture);
+        internal static string OpenConfig => ResourceManager.GetString("OpenConfig", resourceCulture);
+        internal static string OpenConnection => ResourceManager.GetString("OpenConnection", resourceCulture);
+        internal static string OpenFile => ResourceManager.GetString("OpenFile", resourceCulture);
+        internal static string OpenLastConfig => ResourceManager.GetString("OpenLastConfig", resourceCulture);
+        internal static string OpenLastConfigDescription => ResourceManager.GetString("OpenLastConfigDescription", resourceCulture);
+        internal static string OperatingMode => ResourceManager.GetString("OperatingMode", resourceCulture);
+        internal static string Option => ResourceManager.GetString("Option", resourceCulture);
+        internal static string OrderByDefault => ResourceManager.GetString("OrderByDefault", resourceCulture);
+        internal static string OrderByDescription => ResourceManager.GetString("OrderByDescription", resourceCulture);
+        internal static string OrderByNumber => ResourceManager.GetString("OrderByNumber", resourceCulture);
+        internal static string OrderByPlu => ResourceManager.GetString("OrderByPlu", resourceCulture);
+        internal static string Ort => ResourceManager.GetString("Ort", resourceCulture);
+        internal static string OutputConfirming => ResourceManager.GetString("OutputConfirming", resourceCulture);
+        internal static string OutputPercentageRangeError => ResourceManager.GetString("OutputPercentageRangeError", resourceCulture);
+        internal static string OutputQuantity => ResourceManager.GetString("OutputQuantity", resourceCulture);
+        internal static string OverPressHighMbar => ResourceManager.GetString("OverPressHighMbar", resourceCulture);
+        internal static string OverPressIdleMbar => ResourceManager.GetString("OverPressIdleMbar", resourceCulture);
+        internal static string OverPressLowMbar => ResourceManager.GetString("OverPressLowMbar", resourceCulture);
+        internal static string OverPressStandbyMbar => ResourceManager.GetString("OverPressStandbyMbar", resourceCulture);
+        internal static string OverTolerance => ResourceManager.GetString("OverTolerance", resourceCulture);
+        internal static string OverToleranceMax => ResourceManager.GetString("OverToleranceMax", resourceCulture);
+        internal static string OverToleranceRange => ResourceManager.GetString("OverToleranceRange", resourceCulture);
+        internal static string Page => ResourceManager.GetString("Page", resourceCulture);
+        internal static string PairParametersDiffer => ResourceManager.GetString("PairParametersDiffer", resourceCulture);
+        internal static string PairPartnerMissing => ResourceManager.GetString("PairPartnerMissing", resourceCulture);
+        internal static string Params => ResourceManager.GetString("Params", resourceCulture);
+        internal static string Parität => ResourceManager.GetString("Parität", resourceCulture);
+        internal static string Partner => ResourceManager.GetString("Partner", resourceCulture);
+        internal static string Partnerschloss => ResourceManager.GetString("Partnerschloss", resourceCulture);
+        internal static string Password => ResourceManager.GetString("Password", resourceCulture);
+        internal static string PathForUpdate => ResourceManager.GetString("PathForUpdate", resourceCulture);
+        internal static string Pause => ResourceManager.GetString("Pause", resourceCulture);
+        internal static string PercentMe => ResourceManager.GetString("PercentMe", resourceCulture);
+        internal static string PhoneNumber => ResourceManager.GetString("PhoneNumber", resourceCulture);
+        internal static string Piece => ResourceManager.GetString("Piece", resourceCulture);
+        internal static string Pieces => ResourceManager.GetString("Pieces", resourceCulture);
+        internal static string PinLength => ResourceManager.GetString("PinLength", resourceCulture);
+        internal static string PlaceNumberActive => ResourceManager.GetString("PlaceNumberActive", resourceCulture);
+        internal static string PlaceNumberMax => ResourceManager.GetString("PlaceNumberMax", resourceCulture);
+        internal static string PlayTemplate => ResourceManager.GetString("PlayTemplate", resourceCulture);
+        internal static string PleaseCallTheSupport => ResourceManager.GetString("PleaseCallTheSupport", resourceCulture);
+        internal static string PleaseCheckArticleTypeNotAssigned => ResourceManager.GetString("PleaseCheckArticleTypeNotAssigned", resourceCulture);
+        internal static string PleaseSelect => ResourceManager.GetString("PleaseSelect", resourceCulture);
+        internal static string PleaseWait => ResourceManager.GetString("PleaseWait", resourceCulture);
+        internal static string PleaseWaitAutoUpdate => ResourceManager.GetString("PleaseWaitAutoUpdate", resourceCulture);
+        internal static string Plu => ResourceManager.GetString("Plu", resourceCulture);
+        internal static string Plu3Digits => ResourceManager.GetString("Plu3Digits", resourceCulture);
+        internal static string PluKennung => ResourceManager.GetString("PluKennung", resourceCulture);
+        internal static string PluMaxCheck => ResourceManager.GetString("PluMaxCheck", resourceCulture);
+        internal static string PluMaxCheckAskDisable => ResourceManager.GetString("PluMaxCheckAskDisable", resourceCulture);
+        internal static string PluMaxCheckSessionOnly => ResourceManager.GetString("PluMaxCheckSessionOnly", resourceCulture);
+        internal static string PluMaxWarning => ResourceManager.GetString("PluMaxWarning", resourceCulture);
+        internal static string PluRange => ResourceManager.GetString("PluRange", resourceCulture);
+        internal static string PluRangeDescription => ResourceManager.GetString("PluRangeDescription", resourceCulture);
+        internal static string PointType => ResourceManager.GetString("PointType", resourceCulture);
+        internal static string PointTypeNotAllowedForRemotePoint => ResourceManager.GetString("PointTypeNotAllowedForRemotePoint", resourceCulture);
+        internal static string PollingIntervalMs => ResourceManager.GetString("PollingIntervalMs", resourceCulture);
+        internal static string PoolCleaningDefaultEnabled => ResourceManager.GetString("PoolCleaningDefaultEnabled", resourceCulture);
+        internal static string PoolDebitConversion => ResourceManager.GetString("PoolDebitConversion", resourceCulture);
+        internal static string PoolDebitConversionMinutes => ResourceManager.GetString("PoolDebitConversionMinutes", resourceCulture);
+        internal static string PoolPageAdditional => ResourceManager.GetString("PoolPageAdditional", resourceCulture);
+        internal static string PoolPageAdditionalRemoved => ResourceManager.GetString("PoolPageAdditionalRemoved", resourceCulture);
+        internal static string PoolPageTemplate => ResourceManager.GetString("PoolPageTemplate", resourceCulture);
+        internal static string PoolPageTemplateInfo => ResourceManager.GetString("PoolPageTemplateInfo", resourceCulture);
+        internal static string PoolPageTemplateInfoMain => ResourceManager.GetString("PoolPageTemplateInfoMain", resourceCulture);
+        internal static string PoolSettleMinutes => ResourceManager.GetString("PoolSettleMinutes", resourceCulture);
+        internal static string PoolSettleTime => ResourceManager.GetString("PoolSettleTime", resourceCulture);
+        internal static string Port => ResourceManager.GetString("Port", resourceCulture);
+        internal static string PortionDelay => ResourceManager.GetString("PortionDelay", resourceCulture);
+        internal static string Portionen => ResourceManager.GetString("Portionen", resourceCulture);
+        internal static string Portioniervorgaben => ResourceManager.GetString("Portioniervorgaben", resourceCulture);
+        internal static string PortioningTime => ResourceManager.GetString("PortioningTime", resourceCulture);
+        internal static string Positiv => ResourceManager.GetString("Positiv", resourceCulture);
+        internal static string PostVentingNumber => ResourceManager.GetString("PostVentingNumber", resourceCulture);
+        internal static string PostVentingPauseMsec => ResourceManager.GetString("PostVentingPauseMsec", resourceCulture);
+        internal static string PostVentingTimeMsec => ResourceManager.GetString("PostVentingTimeMsec", resourceCulture);
+        internal static string Postalcode => ResourceManager.GetString("Postalcode", resourceCulture);
+        internal static string PostingExternalKeysDisabled => ResourceManager.GetString("PostingExternalKeysDisabled", resourceCulture);
+        internal static string PourButtonMode => ResourceManager.GetString("PourButtonMode", resourceCulture);
+        internal static string Pourer => ResourceManager.GetString("Pourer", resourceCulture);
+        internal static string PourerPageTemplate => ResourceManager.GetString("PourerPageTemplate", resourceCulture);
+        internal static string PouringDefaultX => ResourceManager.GetString("PouringDefaultX", resourceCulture);
+        internal static string PouringTransponders => ResourceManager.GetString("PouringTransponders", resourceCulture);
+        internal static string PowerOpen => ResourceManager.GetString("PowerOpen", resourceCulture);
+        internal static string PowerPercentHold => ResourceManager.GetString("PowerPercentHold", resourceCulture);
+        internal static string PreDrawAllowed => ResourceManager.GetString("PreDrawAllowed", resourceCulture);
+        internal static string PreDrawOnWorkingMode => ResourceManager.GetString("PreDrawOnWorkingMode", resourceCulture);
+        internal static string PredrawWaiterDisallowed => ResourceManager.GetString("PredrawWaiterDisallowed", resourceCulture);
+        internal static string Prefix => ResourceManager.GetString("Prefix", resourceCulture);
+        internal static string PressureControllerType => ResourceManager.GetString("PressureControllerType", resourceCulture);
+        internal static string PressureControllerTypeChooserEinzelfass => ResourceManager.GetString("PressureControllerTypeChooserEinzelfass", resourceCulture);
+        internal static string PressureControllerTypeChooserFasswechsler => ResourceManager.GetString("PressureControllerTypeChooserFasswechsler", resourceCulture);
+        internal static string PressureRecoveryWait => ResourceManager.GetString("PressureRecoveryWait", resourceCulture);
+        internal static string PressureSensor => ResourceManager.GetString("PressureSensor", resourceCulture);
+        internal static string PressureSensorOperation => ResourceManager.GetString("PressureSensorOperation", resourceCulture);
+        internal static string PressureSensorStandBy => ResourceManager.GetString("PressureSensorStandBy", resourceCulture);
+        internal static string PressureSensorThreshold => ResourceManager.GetString("PressureSensorThreshold", resourceCulture);
+        internal static string PressureSensorWithoutGasValve => ResourceManager.GetString("PressureSensorWithoutGasValve", resourceCulture);
+        internal static string PressureValveDependsOnSensor => ResourceManager.GetString("PressureValveDependsOnSensor", resourceCulture);
+        internal static string PressureValveMissing => ResourceManager.GetString("PressureValveMissing", resourceCulture);
+        internal static string Prev => ResourceManager.GetString("Prev", resourceCulture);
+        internal static string PreviousKey => ResourceManager.GetString("PreviousKey", resourceCulture);
+        internal static string Price => ResourceManager.GetString("Price", resourceCulture);
+        internal static string PriceGroup => ResourceManager.GetString("PriceGroup", resourceCulture);
+        internal static string PrintTicket => ResourceManager.GetString("PrintTicket", resourceCulture);
+        internal static string Printer => ResourceManager.GetString("Printer", resourceCulture);
+        internal static string ProblemSolved => ResourceManager.GetString("ProblemSolved", resourceCulture);
+        internal static string ProductGroup => ResourceManager.GetString("ProductGroup", resourceCulture);
+        internal static string ProductKey => ResourceManager.GetString("ProductKey", resourceCulture);
+        internal static string ProductKeys => ResourceManager.GetString("ProductKeys", resourceCulture);
+        internal static string ProductName => ResourceManager.GetString("ProductName", resourceCulture);
+        internal static string ProductPreselectionEnabled => ResourceManager.GetString("ProductPreselectionEnabled", resourceCulture);
+        internal static string ProductReleaseForMDB => ResourceManager.GetString("ProductReleaseForMDB", resourceCulture);
+        internal static string Produktcode => ResourceManager.GetString("Produktcode", resourceCulture);
+        internal static string ProgramName => ResourceManager.GetString("ProgramName", resourceCulture);
+        internal static string ProgramNumber => ResourceManager.GetString("ProgramNumber", resourceCulture);
+        internal static string Protocoll => ResourceManager.GetString("Protocoll", resourceCulture);
+        internal static string Protokocol => ResourceManager.GetString("Protokocol", resourceCulture);
+        internal static string PulsingAmount => ResourceManager.GetString("PulsingAmount", resourceCulture);
+        internal static string PumpCapacity => ResourceManager.GetString("PumpCapacity", resourceCulture);
+        internal static string PumpPowerPercent => ResourceManager.GetString("PumpPowerPercent", resourceCulture);
+        internal static string QualityToolsNoError => ResourceManager.GetString("QualityToolsNoError", resourceCulture);
+        internal static string Question => ResourceManager.GetString("Question", resourceCulture);
+        internal static string RCDProduct => ResourceManager.GetString("RCDProduct", resourceCulture);
+        internal static string RangeShouldBetween => ResourceManager.GetString("RangeShouldBetween", resourceCulture);
+        internal static string ReallyDeleteItem => ResourceManager.GetString("ReallyDeleteItem", resourceCulture);
+        internal static string RealyDeleteWithParam => ResourceManager.GetString("RealyDeleteWithParam", resourceCulture);
+        internal static string RecipeInvalidNotSaved => ResourceManager.GetString("RecipeInvalidNotSaved", resourceCulture);
+        internal static string RecipientEmail => ResourceManager.GetString("RecipientEmail", resourceCulture);
+        internal static string RecipientEmailAccount => ResourceManager.GetString("RecipientEmailAccount", resourceCulture);
+        internal static string Refresh => ResourceManager.GetString("Refresh", resourceCulture);
+        internal static string Refreshintervall => ResourceManager.GetString("Refreshintervall", resourceCulture);
+        internal static string RelevanceThresholdDigits => ResourceManager.GetString("RelevanceThresholdDigits", resourceCulture);
+        internal static string RelevanceTimeoutSeconds => ResourceManager.GetString("RelevanceTimeoutSeconds", resourceCulture);
+        internal static string Remotecontrol => ResourceManager.GetString("Remotecontrol", resourceCulture);
+        internal static string Remove => ResourceManager.GetString("Remove", resourceCulture);
+        internal static string RemoveImage => ResourceManager.GetString("RemoveImage", resourceCulture);
+        internal static string RemoveMissingDomainModule => ResourceManager.GetString("RemoveMissingDomainModule", resourceCulture);
+        internal static string Rendering => ResourceManager.GetString("Rendering", resourceCulture);
+        internal static string RenderingHorizontally => ResourceManager.GetString("RenderingHorizontally", resourceCulture);
+        internal static string RenderingImageAndText => ResourceManager.GetString("RenderingImageAndText", resourceCulture);
+        internal static string RenderingLeftAndRight => ResourceManager.GetString("RenderingLeftAndRight", resourceCulture);
+        internal static string RenderingQT5_2Text => ResourceManager.GetString("RenderingQT5_2Text", resourceCulture);
+        internal static string RenderingQT5_3Text => ResourceManager.GetString("RenderingQT5_3Text", resourceCulture);
+        internal static string RenderingQT5_Handylike => ResourceManager.GetString("RenderingQT5_Handylike", resourceCulture);
+        internal static string RenderingQT5_Image2Text => ResourceManager.GetString("RenderingQT5_Image2Text", resourceCulture);
+        internal static string RenderingQT5_Image3Text => ResourceManager.GetString("RenderingQT5_Image3Text", resourceCulture);
+        internal static string RenderingQT5_RoundImage2Text => ResourceManager.GetString("RenderingQT5_RoundImage2Text", resourceCulture);
+        internal static string RenderingSmallButtons => ResourceManager.GetString("RenderingSmallButtons", resourceCulture);
+        internal static string RenderingTextBelow => ResourceManager.GetString("RenderingTextBelow", resourceCulture);
+        internal static string Repeat => ResourceManager.GetString("Repeat", resourceCulture);
+        internal static string ReplaceArticleImport => ResourceManager.GetString("ReplaceArticleImport", resourceCulture);
+        internal static string ReplaceImage => ResourceManager.GetString("ReplaceImage", resourceCulture);
+        internal static string ReplaceSystemFiles => ResourceManager.GetString("ReplaceSystemFiles", resourceCulture);
+        internal static string Restart => ResourceManager.GetString("Restart", resourceCulture);
+        internal static string RestartAfterChange => ResourceManager.GetString("RestartAfterChange", resourceCulture);
+        internal static string RestartApplication => ResourceManager.GetString("RestartApplication", resourceCulture);
+        internal static string RestartObsatra => ResourceManager.GetString("RestartObsatra", resourceCulture);
+        internal static string Restrictions => ResourceManager.GetString("Restrictions", resourceCulture);
+        internal static string RetrievalSignals => ResourceManager.GetString("RetrievalSignals", resourceCulture);
+        internal static string RibbonEntryNotAvailable => ResourceManager.GetString("RibbonEntryNotAvailable", resourceCulture);
+        internal static string RinseActiveTimeSeconds => ResourceManager.GetString("RinseActiveTimeSeconds", resourceCulture);
+        internal static string RinseAmount => ResourceManager.GetString("RinseAmount", resourceCulture);
+        internal static string RinseImpulses => ResourceManager.GetString("RinseImpulses", resourceCulture);
+        internal static string RinseMedium => ResourceManager.GetString("RinseMedium", resourceCulture);
+        internal static string RinseMultiplicator10 => ResourceManager.GetString("RinseMultiplicator10", resourceCulture);
+        internal static string RinsePauseIntervalMinutes => ResourceManager.GetString("RinsePauseIntervalMinutes", resourceCulture);
+        internal static string Rows => ResourceManager.GetString("Rows", resourceCulture);
+        internal static string RunTimePressIncrMbar => ResourceManager.GetString("RunTimePressIncrMbar", resourceCulture);
+        internal static string RunTimePressMaxMbar => ResourceManager.GetString("RunTimePressMaxMbar", resourceCulture);
+        internal static string Sa21NewButton => ResourceManager.GetString("Sa21NewButton", resourceCulture);
+        internal static string SaturationPress1Degrees => ResourceManager.GetString("SaturationPress1Degrees", resourceCulture);
+        internal static string SaturationPress1Mbar => ResourceManager.GetString("SaturationPress1Mbar", resourceCulture);
+        internal static string SaturationPress2Degrees => ResourceManager.GetString("SaturationPress2Degrees", resourceCulture);
+        internal static string SaturationPress2Mbar => ResourceManager.GetString("SaturationPress2Mbar", resourceCulture);
+        internal static string SelectKeyOrCreateNew => ResourceManager.GetString("SelectKeyOrCreateNew", resourceCulture);
+        internal static string UserId => ResourceManager.GetString("UserId", resourceCulture);
+        internal static string UserName => ResourceManager.GetString("UserName", resourceCulture);
+        internal static string VacuumSystemFiles => ResourceManager.GetString("VacuumSystemFiles", resourceCulture);
+        internal static string ValidPortArea => ResourceManager.GetString("ValidPortArea", resourceCulture);
+        internal static string ValidityThresholdDigits => ResourceManager.GetString("ValidityThresholdDigits", resourceCulture);
+        internal static string Value => ResourceManager.GetString("Value", resourceCulture);
+        internal static string ValueAlredyExistsFor => ResourceManager.GetString("ValueAlredyExistsFor", resourceCulture);
+        internal static string Valve => ResourceManager.GetString("Valve", resourceCulture);
+        internal static string ValveDomainDuplicateDiffers => ResourceManager.GetString("ValveDomainDuplicateDiffers", resourceCulture);
+        internal static string ValveGroup => ResourceManager.GetString("ValveGroup", resourceCulture);
+        internal static string ValveSettleTime => ResourceManager.GetString("ValveSettleTime", resourceCulture);
+        internal static string ValveType => ResourceManager.GetString("ValveType", resourceCulture);
+        internal static string ValveTypeEnum_SIGNALING_OUTPUT => ResourceManager.GetString("ValveTypeEnum_SIGNALING_OUTPUT", resourceCulture);
+        internal static string Valves => ResourceManager.GetString("Valves", resourceCulture);
+        internal static string VariableAmountAllowed => ResourceManager.GetString("VariableAmountAllowed", resourceCulture);
+        internal static string VentTimeReduction => ResourceManager.GetString("VentTimeReduction", resourceCulture);
+        internal static string VentValveOpenTimeSeconds10 => ResourceManager.GetString("VentValveOpenTimeSeconds10", resourceCulture);
+        internal static string VentingMaxNumber => ResourceManager.GetString("VentingMaxNumber", resourceCulture);
+        internal static string VentingPauseMsec => ResourceManager.GetString("VentingPauseMsec", resourceCulture);
+        internal static string VentingTimeMsec => ResourceManager.GetString("VentingTimeMsec", resourceCulture);
+        internal static string VentingValve => ResourceManager.GetString("VentingValve", resourceCulture);
+        internal static string Version => ResourceManager.GetString("Version", resourceCulture);
+        internal static string VersionNotSupported => ResourceManager.GetString("VersionNotSupported", resourceCulture);
+        internal static string VersionNotSupportedYet => ResourceManager.GetString("VersionNotSupportedYet", resourceCulture);
+        internal static string ViaPoti => ResourceManager.GetString("ViaPoti", resourceCulture);
+        internal static string VirtualFlowCounter => ResourceManager.GetString("VirtualFlowCounter", resourceCulture);
+        internal static string VolumeLiter => ResourceManager.GetString("VolumeLiter", resourceCulture);
+        internal static string WaitAfterEmptyIndication => ResourceManager.GetString("WaitAfterEmptyIndication", resourceCulture);
+        internal static string WaitFirstSwitching => ResourceManager.GetString("WaitFirstSwitching", resourceCulture);
+        internal static string WaitFurtherSwitching => ResourceManager.GetString("WaitFurtherSwitching", resourceCulture);
+        internal static string WaitTimeSec => ResourceManager.GetString("WaitTimeSec", resourceCulture);
+        internal static string Waiter => ResourceManager.GetString("Waiter", resourceCulture);
+        internal static string Warning => ResourceManager.GetString("Warning", resourceCulture);
+        internal static string WaterFlushingDelayMsec => ResourceManager.GetString("WaterFlushingDelayMsec", resourceCulture);
+        internal static string WaterFlushingTimeMsec => ResourceManager.GetString("WaterFlushingTimeMsec", resourceCulture);
+        internal static string WaterFlushingValve => ResourceManager.GetString("WaterFlushingValve", resourceCulture);
+        internal static string WaterPreFlushMultiplicator10 => ResourceManager.GetString("WaterPreFlushMultiplicator10", resourceCulture);
+        internal static string WaterRinse => ResourceManager.GetString("WaterRinse", resourceCulture);
+        internal static string WaterSafetyTimeMinutes => ResourceManager.GetString("WaterSafetyTimeMinutes", resourceCulture);
+        internal static string WebInterface => ResourceManager.GetString("WebInterface", resourceCulture);
+        internal static string Width => ResourceManager.GetString("Width", resourceCulture);
+        internal static string WithSoda => ResourceManager.GetString("WithSoda", resourceCulture);
+        internal static string WithWater => ResourceManager.GetString("WithWater", resourceCulture);
+        internal static string WorkingMode => ResourceManager.GetString("WorkingMode", resourceCulture);
+        internal static string WrongPassword => ResourceManager.GetString("WrongPassword", resourceCulture);
+        internal static string WrongPin => ResourceManager.GetString("WrongPin", resourceCulture);
+        internal static string WrongSmartProductType => ResourceManager.GetString("WrongSmartProductType", resourceCulture);
+        internal static string WrongVersion => ResourceManager.GetString("WrongVersion", resourceCulture);
+        internal static string XKeysSelected => ResourceManager.GetString("XKeysSelected", resourceCulture);
+        internal static string Yes => ResourceManager.GetString("Yes", resourceCulture);
+        internal static string ZahlZwischen_Und_Eingeben => ResourceManager.GetString("ZahlZwischen_Und_Eingeben", resourceCulture);
+        internal static string Zapfdisplay => ResourceManager.GetString("Zapfdisplay", resourceCulture);
+        internal static string Zeichenkodierung => ResourceManager.GetString("Zeichenkodierung", resourceCulture);
+        internal static string Zeile => ResourceManager.GetString("Zeile", resourceCulture);
+        internal static string Zeit => ResourceManager.GetString("Zeit", resourceCulture);
+        internal static string Zeitsteuerung => ResourceManager.GetString("Zeitsteuerung", resourceCulture);
+        internal static string ZeitsteuerungAktiv => ResourceManager.GetString("ZeitsteuerungAktiv", resourceCulture);
+        internal static string ZielIp => ResourceManager.GetString("ZielIp", resourceCulture);
+        internal static string Zip => ResourceManager.GetString("Zip", resourceCulture);
+        internal static string Zusatz => ResourceManager.GetString("Zusatz", resourceCulture);
+        internal static string resx => ResourceManager.GetString("resx", resourceCulture);
 
     }
 }

@@ -70,22 +70,22 @@ namespace ObsaTra.Model.Validater
         /// </summary>
         private void Validate(SpecialUserEnum specialUserEnum, UserGroupEnum userGroupEnum, TaltanorMessageContainer taltanorMessageContainer)
         {
-            User user = DataLoaderFactory.Instance.GetDataLoader().GetUserCtl().GetUser((short)specialUserEnum);
+            User user = DataLoaderFactory.Instance.GetDataLoader().GetUserCtl().GetUser((int)specialUserEnum);
             if (user == null)
             {
-                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((short)specialUserEnum).ToString()) + " --> No User");
+                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((int)specialUserEnum).ToString()) + " --> No User");
                 return;
             }
 
             if (user.UserGroup == null)
             {
-                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((short)specialUserEnum).ToString()) + " --> No UserGroup");
+                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((int)specialUserEnum).ToString()) + " --> No UserGroup");
                 return;
             }
 
             if (user.UserGroup.UserGroupEnum != userGroupEnum)
             {
-                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((short)specialUserEnum).ToString()) + " --> Wrong UserGroup");
+                taltanorMessageContainer.Add(MessageType.ERROR, Ausgabetexte.MissingOrInvalidUser.Replace("{0}", ((int)specialUserEnum).ToString()) + " --> Wrong UserGroup");
             }
         }
 

@@ -20,6 +20,23 @@ namespace ObsaTra.Tests.Model
         }
 
         [Fact]
+        public void BonParserProfileOfACashTakesTheFixedPresetsOfItsProtocol()
+        {
+            Dictionary<string, string> standard = MuxCash.GetBonParserDefaultProfile(CashEntryProtocolEnum.PARSER_OBSATRA);
+            Dictionary<string, string> sinfony = MuxCash.GetBonParserDefaultProfile(CashEntryProtocolEnum.PARSER_SINFONY_II);
+
+            // The values go to the device as the numbers the cash mask shows.
+            Assert.Equal("2", standard["ArticleSeparatorMode"]);
+            Assert.Equal("2", standard["ArticleLines"]);
+            Assert.Equal(("----", "===="), (standard["ArticleListStart"], standard["ArticleListEnd"]));
+            Assert.Equal("3", sinfony["ArticleSeparatorMode"]);
+            Assert.Equal("3", sinfony["ArticleLines"]);
+            Assert.Equal(("====", "----"), (sinfony["ArticleListStart"], sinfony["ArticleListEnd"]));
+            Assert.Equal(standard.Keys.OrderBy(k => k), sinfony.Keys.OrderBy(k => k));
+            Assert.Empty(MuxCash.GetBonParserFixedPresets(CashEntryProtocolEnum.PARSER_OBSATRA));
+        }
+
+        [Fact]
         public void DefaultRendererDependsOnThePageKind()
         {
             Assert.Equal("2T", MuxUltraLightRenderer.GetDefaultRendererName(UltraLightPageEnum.KREDIT, true));

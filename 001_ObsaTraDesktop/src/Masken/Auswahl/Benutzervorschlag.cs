@@ -159,7 +159,7 @@ public static class FrmDefaultUsers
     /// </summary>
     private static Control ZeileBauen(FrmDefaultUsersDaten daten, StandardbenutzerZeile zeile)
     {
-        ComboBox benutzerCombo = new()
+        ComboBox benutzerCombo = new ComboBox()
         {
             Width = 223,
             Height = 23,
@@ -172,7 +172,7 @@ public static class FrmDefaultUsers
         }.Mit(c => c.Bind(SelectingItemsControl.SelectedItemProperty,
                 new Binding("Benutzer") { Mode = BindingMode.TwoWay }));
 
-        TextBox zeitBox = new()
+        TextBox zeitBox = new TextBox()
         {
             Width = 100,
             Height = 23,
@@ -301,7 +301,7 @@ public class FrmDefaultUsersDaten
         DefaultUser d = new(DataLoaderFactory.Instance.GetActiveModuleNr())
         {
             TimeEnabled = 0,
-            Type = LockTypeEnum.Unknown,
+            Type = LockTypeEnum.LOCK_TYPE_UNKNOWN,
             LockIndex = 0,
         };
         d.SetDefaultUser(null);

@@ -4,24 +4,19 @@ using System.Linq;
 
 using Avalonia;
 using Avalonia.Media;
-using ObsaTra.Desktop.Code;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
-using ObsaTra.Desktop.Code.Ausgabe;
 using System.Threading.Tasks;
 using System.IO;
 using ObsaTra.Model.Tools;
 using ObsaTra.Model;
-using ObsaTra.Model.Utils;
 using System.Drawing;
 using Color = Avalonia.Media.Color;
 using TextBox = Avalonia.Controls.TextBox;
 using PdfSharp.Pdf;
 using ObsaTra.Model.Client;
-using ObsaTra.PDF;
 using ObsaTra.Desktop.Masken;
-using ObsaTra.Desktop.Code.Dateien;
 using Window = Avalonia.Controls.Window;
 
 namespace ObsaTra.Desktop.Masken.Auswahl

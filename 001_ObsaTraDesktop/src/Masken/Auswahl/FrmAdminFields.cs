@@ -94,6 +94,72 @@ public static partial class FrmAdminFields
         private MenueKnoten? _formConnector;
         private MaskeView? _ansicht;
         private Boolean _geaendert;
+        private readonly Button _speichern;
+        private readonly Button _abbrechen;
+
+        public Fenster( )
+            {
+            Title      = "ObsaTraConfigurator - Administration";
+            Width      = 472;
+            Height     = 505;
+            Background = new SolidColorBrush( Color.FromRgb( 0xE1, 0xE1, 0xE1 ) );
+
+            // Keys 0 to 3 are the levels stored in the configuration, as in FrmAdminTree.
+            _stufen = new List< KeyValuePair< Int32, String > >
+                {
+                new( 0, TaltanorUserLevel.CUSTOMER.EnumTranslate( ) ),
+                new( 1, TaltanorUserLevel.TECHNICIAN.EnumTranslate( ) ),
+                new( 2, TaltanorUserLevel.EXPERT_PLUS.EnumTranslate( ) ),
+                new( 3, TaltanorUserLevel.DEVELOPMENT.EnumTranslate( ) ),
+                };
+            _liste        = new ObservableCollection< FeldBerechtigung >( );
+            _orgAttribute = new Dictionary< Control, (IBrush?, TextDecorationCollection?) >( );
+            _kopf         = new TextBlock { FontWeight = FontWeight.Bold, Margin = new Thickness( 3 ), VerticalAlignment = VerticalAlignment.Center };
+
+            Stufenwahl = new ComboBox
+                {
+                ItemsSource          = _stufen.Select( s => new SelectorItem( s.Key.ToString( ), s.Key, s.Value ) ).ToList( ),
+                DisplayMemberBinding = new Binding( "Text" ),
+                Width                = 150, MinHeight = 0, Height = 22, Margin = new Thickness( 3 ),
+                };
+            var alle = new Button { Name = "btnAlleZuweisen", Content = Ausgabetexte.Assignment, Margin = new Thickness( 3 ), Classes = { "taltanorKnopf" } };
+            alle.Click += AlleStufeZuweisen;
+
+            Grid = ImportTabelle.Neu( true );
+            Grid.Background = Background;
+            ExtrasSchrift.Setzen( Grid, 11, 11 );
+            Grid.Columns.Add( new DataGridTextColumn { Header = "Field", Binding = new Binding( "Fieldname" ), IsReadOnly = true, Width = new( 200 ) } );
+            Grid.Columns.Add( new DataGridTemplateColumn { Header = V2Texte.AP_SichtbarAbLevel, Width = new( 150 ), CellTemplate = new Avalonia.Controls.Templates.FuncDataTemplate< FeldBerechtigung >( StufenZelleErstellen ) } );
+            Grid.ItemsSource    = _liste;
+            Grid.CellEditEnded += Grid_CellEditEnded;
+
+            _speichern = ImportTabelle.Knopf( Ausgabetexte.Save, "Save_On_32px", 110, 38, 32 );
+            _abbrechen = ImportTabelle.Knopf( Ausgabetexte.Cancel, "Cancel_On_32px", 114, 36, 32 );
+            _speichern.Name = "btnSpeichern";
+            _abbrechen.Name = "btnAbbrechen";
+            _speichern.Click += Speichern_Click;
+            _abbrechen.Click += Abbrechen_Click;
+            KeyDown += Fenster_KeyDown;
+
+            var kopfzeile = new StackPanel { Orientation = Orientation.Horizontal, Children = { _kopf, Stufenwahl, alle } };
+            var fuss      = new Panel { Height = 52, Background = new SolidColorBrush( Color.FromRgb( 197, 197, 197 ) ) };
+            _speichern.HorizontalAlignment = HorizontalAlignment.Left;
+            _speichern.Margin              = new( 3, 7, 0, 0 );
+            _abbrechen.HorizontalAlignment = HorizontalAlignment.Right;
+            _abbrechen.Margin              = new( 0, 7, 3, 0 );
+            _speichern.VerticalAlignment   = _abbrechen.VerticalAlignment = VerticalAlignment.Top;
+            fuss.Children.Add( _speichern );
+            fuss.Children.Add( _abbrechen );
+
+            var dp = new DockPanel( );
+            DockPanel.SetDock( kopfzeile, Dock.Top );
+            DockPanel.SetDock( fuss, Dock.Bottom );
+            dp.Children.Add( kopfzeile );
+            dp.Children.Add( fuss );
+            dp.Children.Add( Grid );
+            Content = dp;
+            Geaendert( false );
+            }
 
         /// <summary>
         /// Without a selected level the current login level is used.

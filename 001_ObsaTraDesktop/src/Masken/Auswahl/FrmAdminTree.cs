@@ -18,6 +18,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 {
     public static partial class FrmAdminTree
     {
+        public static Func<Window, DataGrid, Button, Button, Task>? Automatik { get; set; }
         /// <summary>
         /// Builds and shows the dialog that edits, per menu entry, the lowest visible user level
         /// and the ShowAnyway flag, then saves them to the configuration.
@@ -28,10 +29,10 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // Keys 0 to 3 are the levels stored in the configuration; the order matches the user
             // level enum ranking used in the filter below.
             var stufen = new List<KeyValuePair<int, string>> {
-                new(0, TaltanorUserLevel.IstNormalUser.EnumTranslate()),
-                new(1, TaltanorUserLevel.IstZAL.EnumTranslate()),
-                new(2, TaltanorUserLevel.IstTimmy.EnumTranslate()),
-                new(3, TaltanorUserLevel.IstAdministrator.EnumTranslate()),
+                new(0, TaltanorUserLevel.CUSTOMER.EnumTranslate()),
+                new(1, TaltanorUserLevel.TECHNICIAN.EnumTranslate()),
+                new(2, TaltanorUserLevel.EXPERT_PLUS.EnumTranslate()),
+                new(3, TaltanorUserLevel.DEVELOPMENT.EnumTranslate()),
             };
 
             ObservableCollection<BaumBerechtigung> liste;
@@ -48,7 +49,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                     // A child row is listed only if the logged-in level does not exceed the
                     // entry's visible level, or the user is administrator; its own children are
                     // still walked either way.
-                    if ((int)cfg.GetLoginLevel() <= cfg.GetLevelVisible(kk.FormConnectorEnum) || cfg.GetLoginLevel() == TaltanorUserLevel.IstAdministrator)
+                    if ((int)cfg.GetLoginLevel() <= cfg.GetLevelVisible(kk.FormConnectorEnum) || cfg.GetLoginLevel() == TaltanorUserLevel.DEVELOPMENT)
                     {
                         liste.Add(baumBerechtigungZahl(kk, ebene));//Abhängig vom Userlevel
                     }
@@ -114,10 +115,10 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             var baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
             // The tree is built with administrator rights so every entry exists before the
             // per-level filtering above.
-            baum.CrtFormConnectorTree(TaltanorUserLevel.IstAdministrator);
+            baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
 
             liste = new();
-            foreach (var k in baum.SichtbarenBaumAufbauen(ShowTreeNodeState.ShowAlles))
+            foreach (var k in baum.SichtbarenBaumAufbauen(ShowTreeNodeState.ALL))
             {
                 // Top-level entries are always listed and start with ShowAnyway set to true,
                 // whatever the configuration holds.
@@ -129,7 +130,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
             // Added by hand because this dialog's own entry is not part of the module tree; it is
             // listed at level 0 with its stored settings.
-            var com = new MenueKnoten(FormConnectorEnum.SchankConfigAdministration, new DBKey(0,1));
+            var com = new MenueKnoten(FormConnectorEnum.MAIN_PROGRAMM, new DBKey(0,1));
             liste.Add(baumBerechtigungZahl(com, 0));
 
             fenster = ImportTabelle.Fenster("ObsaTraConfigurator - Administration", 472, 505, true);

@@ -101,7 +101,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 Margin = new Thickness(3, 0)
             };
             // The style shrinks the tab headers to fit the fixed height of 25.
-            _reiter.Styles.Add(new Avalonia.Styling.Style(x => x.OfType<TabStripItem>())
+            _reiter.Styles.Add(new Avalonia.Styling.Style(x => Avalonia.Styling.Selectors.OfType<TabStripItem>(x))
             {
                 Setters =
                 {
@@ -278,7 +278,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 _antworten.Children.Add(label);
 
                 Control eingabe;
-                if (frage.QuestionType == QuestionType.Combo)
+                if (frage.QuestionType == QuestionType.SELECTION)
                 {
                     var combo = new ComboBox
                     {
@@ -458,7 +458,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                     }
                     catch (Exception e)
                     {
-                        LogWriter.Instance.Log(MessageType.Error, e.ToString());
+                        LogWriter.Instance.Log(MessageType.ERROR, e.ToString());
                         await Dialog.ZeigeAsync(e.Message, Ausgabetexte.Error, DialogKnoepfe.Ok);
                         return;
                     }
@@ -504,7 +504,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             }
             catch (Exception e)
             {
-                LogWriter.Instance.Log(MessageType.Error, e.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, e.ToString());
                 // If building a page fails, the page is cleared so that no buttons or questions
                 // are shown, and the tab remains selected.
                 _seite = null;

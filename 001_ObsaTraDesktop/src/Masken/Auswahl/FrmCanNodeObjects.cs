@@ -18,6 +18,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 {
 	public static partial class FrmCanNodeObjects
 	{
+		public static Func<Window, ComboBox, DataGrid, Button, Task>? Automatik { get; set; }
 		public static async Task ZeigeAsync()
 		{
 			DataLoader loader = DataLoaderFactory.Instance.GetDataLoader();

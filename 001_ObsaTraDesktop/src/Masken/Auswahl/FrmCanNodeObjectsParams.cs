@@ -143,15 +143,15 @@ public sealed class FrmCanNodeObjectsParams
 
     private void AddCanNodeObjects() {
         foreach (CanNodeObject canNodeObject in canNodeObjectCtl!.InitCanNodeObjects(circuitBoard)) {
-            if (canNodeObject.ObjectIndex == (int)ObjectIndexEnum.CleaningFunction) {
+            if (canNodeObject.ObjectIndex == (int)ObjectIndexEnum.FUNCTION_CO2_PRESSURE_SHOCK_CLEANING) {
                 // The cleaning functions are shown as one dropdown of generated options instead of
                 // the single loaded object; the last argument differs per function (1 here, 2 for
                 // lye).
-                List<CanNodeObject> canNodeObjects = canNodeObjectInitHelper.CrtCanNodeObjects(circuitBoard.CanNode, ObjectIndexEnum.CleaningFunction, 1);
+                List<CanNodeObject> canNodeObjects = canNodeObjectInitHelper.CrtCanNodeObjects(circuitBoard.CanNode, ObjectIndexEnum.FUNCTION_CO2_PRESSURE_SHOCK_CLEANING, 1);
                 AddCanNodeObjectParam_DropDown(canNodeObjects, canNodeObjectCtl.GetAktuellEingestellterWert(canNodeObjects), Ausgabetexte.Co2SurgeCleaningFunction);
             }
-            else if (canNodeObject.ObjectIndex == (int)ObjectIndexEnum.LyeCleaningFunction) {
-                List<CanNodeObject> canNodeObjects = canNodeObjectInitHelper.CrtCanNodeObjects(circuitBoard.CanNode, ObjectIndexEnum.LyeCleaningFunction, 2);
+            else if (canNodeObject.ObjectIndex == (int)ObjectIndexEnum.FUNCTION_LYE_CLEANING) {
+                List<CanNodeObject> canNodeObjects = canNodeObjectInitHelper.CrtCanNodeObjects(circuitBoard.CanNode, ObjectIndexEnum.FUNCTION_LYE_CLEANING, 2);
                 AddCanNodeObjectParam_DropDown(canNodeObjects, canNodeObjectCtl.GetAktuellEingestellterWert(canNodeObjects), Ausgabetexte.LyeCleaningFunction);
             }
             else {

@@ -14,6 +14,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl;
 
 public static partial class FrmChangeTaltanorUser
 {
+    public static Func<Window, ComboBox, Button, Button, Task>? Automatik { get; set; }
     /// <summary>
     /// Returns true only when Save was pressed; Cancel or closing the window leaves it false.
     /// </summary>

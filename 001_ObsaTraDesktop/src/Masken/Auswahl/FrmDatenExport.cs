@@ -29,6 +29,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
       /// cref="ZeigeAsync"/>
       /// </summary>
       public static Func<FrmDatenExport, Task> Automatik { get; set; }
+      public Button BtnExport, BtnCancel;
       /// <summary>
       /// Checkboxes are keyed by their area label, as set in Bauen. ExportierenAsync looks up the
       /// same label to find out whether an area is ticked.
@@ -182,7 +183,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
       {
          bereiche=Bereiche();
          Fenster = ImportTabelle.Fenster( Ausgabetexte.Export,418,604,true);
-         FensterPosition.Anbinden(Fenster,FormConnectorEnum.FrmDatenExport,true);
+         FensterPosition.Anbinden(Fenster,FormConnectorEnum.EXPORT_FORM,true);
          Fenster.Background=new SolidColorBrush(Color.FromRgb(225,225,225));
          // There are twenty rows of 23 px each, which fits grid row indices 0 to 19. Row 19 is the
          // highest index used by the area entries.

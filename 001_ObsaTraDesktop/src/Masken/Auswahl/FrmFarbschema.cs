@@ -518,7 +518,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             if (Schema.Vorlage)
                 return;
             if (await Dialog.ZeigeAsync(string.Format(V2Texte.FS_LoeschenFrage, Schema.Name),
-                    Ausgabetexte.Delete, DialogKnoepfe.JaNein) != DialogAntwort.Ja)
+                    Ausgabetexte.Delete, DialogKnoepfe.JaNein) != DialogErgebnis.Ja)
                 return;
             // After deletion the selection moves to the scheme named "Standard", or to the first
             // entry if none has that name.

@@ -19,6 +19,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl;
 /// </summary>
 public static partial class FrmHinweis
 {
+    public static Func<Window, Button, Button, ScrollBar, Task>? Automatik { get; set; }
     /// <summary>
     /// Shows one problem at a time; the scroll bar picks the entry, 1-based, and the fix button
     /// works on the shown entry, then moves to the next one.
@@ -150,7 +151,7 @@ public static partial class FrmHinweis
                 }
                 catch (Exception ex)
                 {
-                    LogWriter.Instance.Log(MessageType.Error, ex.ToString());
+                    LogWriter.Instance.Log(MessageType.ERROR, ex.ToString());
                     gelingt = false;
                 }
             }

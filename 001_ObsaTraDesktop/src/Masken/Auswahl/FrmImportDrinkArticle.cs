@@ -26,6 +26,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         // Vom Automatiktest registriert; erhält die Maske, sobald sie geöffnet ist.
         public static Func<FrmImportDrinkArticle, Task>? Automatik { get; set; }
+        public Button BtnImport, BtnCancel;
         public Window? Fenster { get; private set; }
         public DataGrid? Vorschau { get; private set; }
         public DataGrid? ImportDaten { get; private set; }
@@ -254,7 +255,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 Name = z.Werte[1],
                 ShortName1 = z.Werte[2],
                 ShortName2 = z.Werte[3],
-                DrinkArticleGroup = Gruppe(z.Werte[4], DrinkArticleGroupTypeEnum.Filter),
+                DrinkArticleGroup = Gruppe(z.Werte[4], DrinkArticleGroupTypeEnum.PRODUCT),
                 CashArticleName = z.Werte[5],
                 Description = z.Werte[6]
             }).ToList();
@@ -413,10 +414,10 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 }
 
                 // Any type other than these three is forced to AusgabeOnly.
-                if (ziel.Type != DrinkArticleTypeEnum.Glas2 &&
-                    ziel.Type != DrinkArticleTypeEnum.Flsche &&
-                    ziel.Type != DrinkArticleTypeEnum.AusgabeOnly)
-                    ziel.SetType(DrinkArticleTypeEnum.AusgabeOnly);
+                if (ziel.Type != DrinkArticleTypeEnum.UNKNOWN &&
+                    ziel.Type != DrinkArticleTypeEnum.IGNORED &&
+                    ziel.Type != DrinkArticleTypeEnum.KNOWN)
+                    ziel.SetType(DrinkArticleTypeEnum.KNOWN);
 
                 if (!string.IsNullOrEmpty(ziel.Name))
                     ergebnis.Add(ziel);

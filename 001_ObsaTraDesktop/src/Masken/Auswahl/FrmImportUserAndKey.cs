@@ -28,6 +28,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         private string datei;
         private readonly string projektOrdner;
         public static Func<FrmImportUserAndKey, Task> Automatik { get; set; }
+        public Button BtnImport, BtnCancel;
 
         public Window Fenster { get; private set; }
         public DataGrid Vorschau { get; private set; }

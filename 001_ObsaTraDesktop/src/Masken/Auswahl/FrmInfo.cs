@@ -21,6 +21,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl;
 
 public static partial class FrmInfo
 {
+    public static Func<Window, TextBox, Button, Button, Task>? Automatik { get; set; }
     public static async Task ZeigeAsync(IEnumerable<string> zeilen, string titel, string speichernText)
     {
         Window? besitzer = DialogBesitzer.Fenster();
@@ -35,7 +36,7 @@ public static partial class FrmInfo
             ShowInTaskbar = false,
             Background = new SolidColorBrush(Color.FromRgb(225, 225, 225), 1),
         };
-        FensterPosition.Anbinden(fenster, FormConnectorEnum.FrmInfo, true);
+        FensterPosition.Anbinden(fenster, FormConnectorEnum.FRM_SELECT_INFO, true);
 
         TextBox text = new()
         {

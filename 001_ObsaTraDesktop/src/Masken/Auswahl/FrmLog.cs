@@ -116,7 +116,7 @@ public static class FrmLog
 			Background = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240))
 		};
 
-		FensterPosition.Anbinden(fenster, FormConnectorEnum.LogAnzeige, true);
+		FensterPosition.Anbinden(fenster, FormConnectorEnum.LOG_FORM, true);
 
 		var dg = new DataGrid
 		{

@@ -28,12 +28,13 @@ public sealed partial class FrmLogin {
     #region Properties
 
     public static Func<FrmLogin, Task> Automatik { get; set; }
+    public Button BtnLogin, BtnCancel;
 
     public static bool ServerGesperrt { get; set; } = false;
 
     public Window Fenster { get; }
 
-    public LoginState LoginOK { get; private set; } = LoginState.Cancel;
+    public LoginState LoginOK { get; private set; } = LoginState.UNKNOWN;
 
     public LoginMode Modus => _loginMode;
 
@@ -172,8 +173,8 @@ public sealed partial class FrmLogin {
 
         #region Ein- und Ausgaben
 
-        EdtMail.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserEmail));
-        EdtPasword.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserPasswd));
+        EdtMail.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN));
+        EdtPasword.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN_PASSWORD));
 
         FillCmbxSsaWebApp(ObsaTraConfig.Instance.GetPwaApi());
 
@@ -223,26 +224,26 @@ public sealed partial class FrmLogin {
     private void SetComponend(LoginMode loginMode) {
         #region Aufräumarbeiten
 
-        if (loginMode == LoginMode.LoginPin) {
+        if (loginMode == LoginMode.SECURETY_PIN) {
             EdtMail.Text = "administrator@kasse.example";
             EdtPasword.Text = "";
         }
-        if (loginMode == LoginMode.Server) {
-            EdtMail.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserEmail));
-            EdtPasword.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserPasswd));
+        if (loginMode == LoginMode.WEB_APP) {
+            EdtMail.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN));
+            EdtPasword.Text = DecryptString(verschlüsselSchlüssel, ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN_PASSWORD));
         }
 
         #endregion
 
         #region Felder zur Eingabe des Benutzers sichtbar oder unsichtbar
 
-        bool eingabefelderSichtbar = loginMode != LoginMode.Offline;
+        bool eingabefelderSichtbar = loginMode != LoginMode.OFFLINE;
         EdtMail.IsVisible = eingabefelderSichtbar;
         LblMail.IsVisible = eingabefelderSichtbar;
         EdtPasword.IsVisible = eingabefelderSichtbar;
         LblPasword.IsVisible = eingabefelderSichtbar;
 
-        bool pinHinweiseSichtbar = loginMode == LoginMode.LoginPin;
+        bool pinHinweiseSichtbar = loginMode == LoginMode.SECURETY_PIN;
         foreach (TextBlock lbl in _infoZeilen) {
             lbl.IsVisible = pinHinweiseSichtbar;
         }
@@ -264,7 +265,7 @@ public sealed partial class FrmLogin {
 
     private void TranslateComponent(LoginMode mode) {
         LblMail.Text = Ausgabetexte.User;
-        LblPasword.Text = mode == LoginMode.LoginPin ? "PIN" : Ausgabetexte.Password;
+        LblPasword.Text = mode == LoginMode.SECURETY_PIN ? "PIN" : Ausgabetexte.Password;
         AutomationProperties.SetName(EdtPasword, LblPasword.Text!);
         LblServer.Text = Ausgabetexte.Url;
 
@@ -291,7 +292,7 @@ public sealed partial class FrmLogin {
 
     private void LoadCompanyImage() {
         Bitmap? logo = null;
-        string pfad = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.CompanyLogoPath);
+        string pfad = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_LOGIN_IMAGE);
         if (!string.IsNullOrEmpty(pfad)) {
             try { logo = new Bitmap(pfad); } catch (Exception) { logo = null; }
         }
@@ -303,18 +304,18 @@ public sealed partial class FrmLogin {
     #region Events
 
     public async Task BtnLogin_ClickAsync() {
-        LoginOK = LoginState.Cancel;
+        LoginOK = LoginState.UNKNOWN;
 
         string user = EncryptString(verschlüsselSchlüssel, EdtMail.Text ?? "");
         string pasword = EncryptString(verschlüsselSchlüssel, EdtPasword.Text ?? "");
         string server = CmbxSsaWebApp.SelectedItem?.ToString() ?? "";
         bool prod = PwaUtils.GetPwaName("productive").Equals(server);
 
-        if (_loginMode == LoginMode.Server) {
+        if (_loginMode == LoginMode.WEB_APP) {
             if (ServerGesperrt) {
                 Console.WriteLine("Login (Testlauf): Anmeldung am Server '"
                     + server + "' gesperrt, gilt als fehlgeschlagen");
-                LoginOK = LoginState.Failed;
+                LoginOK = LoginState.ERROR;
             } else {
                 PwaApi pwaApi = new(prod);
                 _pwaConnection.InitPwaConnection(prod);
@@ -323,26 +324,26 @@ public sealed partial class FrmLogin {
             }
 
             // wenn PWA Login nicht OK, Auswahl einer alternativen Anmeldung
-            if (LoginOK == LoginState.Failed) {
+            if (LoginOK == LoginState.ERROR) {
                 object? sel = await Dialog.AuswahlAsync(new List<object> {
                     Ausgabetexte.Offline, V2Texte.AP_LoginSecuretyPin
                 }, V2Texte.AP_AlternativeLoginTitel, V2Texte.AP_LoginFehlgeschlagen, -1, Ausgabetexte.Offline);
                 if (sel != null) {
                     if (sel.Equals(Ausgabetexte.Offline)) {
-                        SwitchMode(LoginMode.Offline);
+                        SwitchMode(LoginMode.OFFLINE);
                         await CheckLoginOfflineAsync();
                     }
                     if (sel.Equals(V2Texte.AP_LoginSecuretyPin)) {
-                        SwitchMode(LoginMode.LoginPin);
+                        SwitchMode(LoginMode.SECURETY_PIN);
                         return;
                     }
                 }
             }
         }
-        if (_loginMode == LoginMode.LoginPin) {
+        if (_loginMode == LoginMode.SECURETY_PIN) {
             await CheckLoginRescuePinAsync(EdtPasword.Text ?? "");
         }
-        if (LoginOK is LoginState.Ok or LoginState.Rescue) {
+        if (LoginOK is LoginState.SUCCESS or LoginState.RESCUEPIN_OK) {
             Fenster.Close();
         }
     }
@@ -355,13 +356,13 @@ public sealed partial class FrmLogin {
             LoginOK = lsta;
 
         } catch (Exception e) {
-            LogWriter.Instance.Log(MessageType.Fehler, "Login am Server: " + e.Message);
-            LoginOK = LoginState.Failed;
+            LogWriter.Instance.Log(MessageType.ERROR, "Login am Server: " + e.Message);
+            LoginOK = LoginState.ERROR;
         }
 
         Fenster.Cursor = Cursor.Default;
 
-        if (LoginOK == LoginState.Ok) {
+        if (LoginOK == LoginState.SUCCESS) {
             _pwaConnection.SetUserAsync(user, password);
         } else {
             _pwaConnection.SetUserAsync("", "");
@@ -369,39 +370,39 @@ public sealed partial class FrmLogin {
     }
 
     private async Task CheckLoginOfflineAsync() {
-        int testversion = ObsaTraConfig.Instance.GetConfigValueInt(ObsaTraConfigEnum.TestVersion);
+        int testversion = ObsaTraConfig.Instance.GetConfigValueInt(ObsaTraConfigEnum.TESTKEY);
 
         if (UserLogin.Instance.DaysSinceUsingProgramm() > 5 && UserLogin.Instance.NoLoginSinceFirstUse()) {
-            LoginOK = LoginState.Failed;
+            LoginOK = LoginState.ERROR;
             await Dialog.ZeigeAsync(Ausgabetexte.LoginErrorOffline_05, Ausgabetexte.MessageType_ERROR, DialogKnoepfe.Ok);
-            SwitchMode(LoginMode.Server);
+            SwitchMode(LoginMode.WEB_APP);
 
         } else if (testversion != int.MinValue && UserLogin.Instance.DaysSinceLastLogin() > 30) {
-            LoginOK = LoginState.Failed;
+            LoginOK = LoginState.ERROR;
             await Dialog.ZeigeAsync(Ausgabetexte.LoginErrorOffline_30, Ausgabetexte.MessageType_ERROR, DialogKnoepfe.Ok);
-            SwitchMode(LoginMode.Server);
+            SwitchMode(LoginMode.WEB_APP);
 
         } else {
             int days = UserLogin.Instance.NoLoginSinceFirstUse() ? 5 - UserLogin.Instance.DaysSinceUsingProgramm() :
                 30 - UserLogin.Instance.DaysSinceLastLogin();
             await FormUtils.ShowWarningAsync(Ausgabetexte.TimeToUseProgramm.Replace("{0}", days.ToString()));
-            LoginOK = LoginState.Ok;
+            LoginOK = LoginState.SUCCESS;
         }
     }
 
     private async Task CheckLoginRescuePinAsync(string pin) {
-        bool min = new RescuePin().IsRescuePin(pin, 1, InterconnectionSettings.Mode.KasseToBuero);
+        bool min = new RescuePin().IsRescuePin(pin, 1, InterconnectionSettings.Mode.ModeAlone);
         if (min) {
-            LoginOK = LoginState.Rescue;
+            LoginOK = LoginState.RESCUEPIN_OK;
         } else {
-            LoginOK = LoginState.Failed;
+            LoginOK = LoginState.ERROR;
             await FormUtils.ShowErrorAsync(Ausgabetexte.WrongPin);
-            SwitchMode(LoginMode.Server);
+            SwitchMode(LoginMode.WEB_APP);
         }
     }
 
     public void BtnCancel_Click() {
-        LoginOK = LoginState.Failed;
+        LoginOK = LoginState.ERROR;
         Fenster.Close();
     }
 
@@ -446,9 +447,9 @@ public sealed partial class FrmLogin {
         frm.Fenster.Show();
 
         await tcs.Task;
-        if (frm.LoginOK is LoginState.Ok or LoginState.Rescue) {
-            if (string.IsNullOrEmpty(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserEmail))
-                || string.IsNullOrEmpty(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.UserPasswd))) {
+        if (frm.LoginOK is LoginState.SUCCESS or LoginState.RESCUEPIN_OK) {
+            if (string.IsNullOrEmpty(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN))
+                || string.IsNullOrEmpty(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_USER_LOGIN_PASSWORD))) {
                 await FormUtils.ShowInfoAsync(Ausgabetexte.SaveLoginInfo);
             }
             return pwaConnection;

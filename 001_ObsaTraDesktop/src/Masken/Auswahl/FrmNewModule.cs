@@ -67,7 +67,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.FromRgb(225,225,225))
       };
 
-      short kap = dlÜ.TaltanorBasicSettings.MaxModuleCount;
+      short kap = (short)dlÜ.TaltanorBasicSettings.MaxModuleCount;
       var vorhanden = dlÜ.GetModuls();
       var liste = new List<ObsaTraModule>();
       ObsaTraModule? aktiv = null;
@@ -219,5 +219,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
     public required TextBox Name { get; init; }
     public required RadioButton Slave { get; init; }
     public required RadioButton Master { get; init; }
+    public Button Erstellen { get; set; }
+    public Button Abbrechen { get; set; }
   }
 }

@@ -53,6 +53,7 @@ public partial class FrmOptionen
     public Avalonia.Controls.NumericUpDown NmApiTimeDownload;
 
     public static Func<FrmOptionen, Task>? Automatik { get; set; }
+    public Button BtnVerbindung, BtnSpeichern, BtnBeenden;
 
     public Avalonia.Controls.Window Fenster { get; private set; }
     public Func<string, Task<string?>>? OrdnerWaehlen { get; set; }
@@ -322,10 +323,10 @@ public partial class FrmOptionen
         // combo does not ask for a password during loading.
         laden = true;
 
-        EdtDescription.Text = config.GetConfigValueStr(ObsaTraConfigEnum.Beschreibung);
+        EdtDescription.Text = config.GetConfigValueStr(ObsaTraConfigEnum.DESCRIPTION);
         EdtAutoUpdaterSource.Text = V2Einstellungen.Instanz.UpdatePfadWirksam;
-        EdtTempDirectory.Text = config.GetConfigValueStr(ObsaTraConfigEnum.TempPfad);
-        EdtDatabaseDirectory.Text = config.GetConfigValueStr(ObsaTraConfigEnum.DatenPfad);
+        EdtTempDirectory.Text = config.GetConfigValueStr(ObsaTraConfigEnum.TEMP_DIRECTORY);
+        EdtDatabaseDirectory.Text = config.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY);
 
         var userLevels = new Selector(typeof(TaltanorUserLevel)).GetSelectors().ToList();
         CmbxTaltanorUpdateClass.ItemsSource = userLevels;
@@ -333,38 +334,38 @@ public partial class FrmOptionen
         // An unknown stored level falls back to User, the same level that a rejected password
         // resets to.
         CmbxTaltanorUpdateClass.SelectedItem = userLevels.FirstOrDefault(x => x.Id == (int)config.GetTaltanorUserLevel())
-                                          ?? userLevels.First(x => x.Id == (int)TaltanorUserLevel.User);
+                                          ?? userLevels.First(x => x.Id == (int)TaltanorUserLevel.CUSTOMER);
 
         // Programmpasswort-Haken kann stufenabhängig deaktiviert sein
         ChkUseProgrammPassword.IsEnabled = MuxTaltanorUser.MayUseProgrammPassword(config.GetTaltanorUserLevel());
 
         var loglevels = new List<SelectorItem>
         {
-            new(Util.EnumTranslate(MessageType.Debug), (int)MessageType.Debug),
-            new(Util.EnumTranslate(MessageType.Info), (int)MessageType.Info),
-            new(Util.EnumTranslate(MessageType.Error), (int)MessageType.Error),
-            new(Util.EnumTranslate(MessageType.Critical), (int)MessageType.Critical)
+            new(Util.EnumTranslate(MessageType.DETAILS), (int)MessageType.DETAILS),
+            new(Util.EnumTranslate(MessageType.INFO), (int)MessageType.INFO),
+            new(Util.EnumTranslate(MessageType.ERROR), (int)MessageType.ERROR),
+            new(Util.EnumTranslate(MessageType.ERROR_SERIOUS), (int)MessageType.ERROR_SERIOUS)
         };
         CmbxTaltanorLogLevel.ItemsSource = loglevels;
         CmbxTaltanorLogLevel.DisplayMemberBinding = new Avalonia.Data.Binding("Text");
         // A stored log level outside the four listed values shows as Info.
-        CmbxTaltanorLogLevel.SelectedItem = loglevels.FirstOrDefault(x => x.Id == config.GetConfigValueInt(ObsaTraConfigEnum.LogLevel))
-                                       ?? loglevels.First(x => x.Id == (int)MessageType.Info);
+        CmbxTaltanorLogLevel.SelectedItem = loglevels.FirstOrDefault(x => x.Id == config.GetConfigValueInt(ObsaTraConfigEnum.TALTANOR_LOG_LEVEL))
+                                       ?? loglevels.First(x => x.Id == (int)MessageType.INFO);
 
-        ChkUseProgrammPassword.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.HasPassword);
-        ChkSupportSideUpCup.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.SupportSideUpCup);
-        ChkOpenLastConfig.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.OpenDefault);
-        NmApiTime.Value = config.GetConfigValueInt(ObsaTraConfigEnum.ApiHttpSleepTime);
-        NmApiTimeDownload.Value = config.GetConfigValueInt(ObsaTraConfigEnum.ApiDownloadHttpSleepTime);
-        suchnetze = config.GetConfigValueStr(ObsaTraConfigEnum.SearchTargets, "", false) ?? string.Empty;
-        ChkSearchNetworksActive.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.SearchTargetsActive, false);
+        ChkUseProgrammPassword.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.USE_PROGRAMM_PASSWORD);
+        ChkSupportSideUpCup.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.SUPPORT_SIDE_UP_CUP);
+        ChkOpenLastConfig.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.OPEN_LAST_CONFIG);
+        NmApiTime.Value = config.GetConfigValueInt(ObsaTraConfigEnum.HTTP_API_TIMEOUT);
+        NmApiTimeDownload.Value = config.GetConfigValueInt(ObsaTraConfigEnum.HTTP_API_DOWNLOAD_TIMEOUT);
+        suchnetze = config.GetConfigValueStr(ObsaTraConfigEnum.SEARCH_NETWORKS, "", false) ?? string.Empty;
+        ChkSearchNetworksActive.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.SEARCH_NETWORKS_ACTIVE, false);
         ChkSearchNetworksActive.Content = Ausgabetexte.Active + " " + suchnetze;
 
         CmbxLanguage.ItemsSource = new List<string> { "Deutsch", "English" };
         // Any value other than "de" selects English, and a missing value selects German.
-        CmbxLanguage.SelectedIndex = (config.GetConfigValueStr(ObsaTraConfigEnum.Language) ?? "de") == "de" ? 0 : 1;
+        CmbxLanguage.SelectedIndex = (config.GetConfigValueStr(ObsaTraConfigEnum.LANGUAGE) ?? "de") == "de" ? 0 : 1;
 
-        ChkDownloadIncJournals.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.DownloadIncJournals);
+        ChkDownloadIncJournals.IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.DOWNLOAD_INC_SYSTEM_JOURNAL);
         ChkOnlineBeimStart.IsChecked = V2Einstellungen.Instanz.OnlineBeimStart;
         CmbxSsaWebApp.ItemsSource = PwaUtils.GetPwaServerIDs().Select(PwaUtils.GetPwaName).ToList();
         CmbxSsaWebApp.SelectedItem = PwaUtils.GetPwaName(config.GetPwaApi());
@@ -381,9 +382,9 @@ public partial class FrmOptionen
             EdtApiPassword.Text = "";
         }
 
-        EdtUserLogo.Text = config.GetConfigValueStr(ObsaTraConfigEnum.UserLogo);
+        EdtUserLogo.Text = config.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_LOGIN_IMAGE);
         CmbxTreeViewBehave.ItemsSource = new List<string> { V2Texte.AP_BaumManuell, V2Texte.AP_BaumZuklappen };
-        int treeMode = config.GetConfigValueInt(ObsaTraConfigEnum.TreeExpand);
+        int treeMode = config.GetConfigValueInt(ObsaTraConfigEnum.TREE_VIEW_BEHAVE);
         // Only 0 and 1 are valid indices for the two tree modes; any other stored number selects
         // the manual mode.
         CmbxTreeViewBehave.SelectedIndex = treeMode is 0 or 1 ? treeMode : 0;
@@ -408,7 +409,7 @@ public partial class FrmOptionen
         {
             // Rücksetzung im Laden-Modus, damit kein weiterer Hinweis erscheint
             laden = true;
-            CmbxTaltanorUpdateClass.SelectedItem = ((List<SelectorItem>)CmbxTaltanorUpdateClass.ItemsSource!).First(x => x.Id == (int)TaltanorUserLevel.User);
+            CmbxTaltanorUpdateClass.SelectedItem = ((List<SelectorItem>)CmbxTaltanorUpdateClass.ItemsSource!).First(x => x.Id == (int)TaltanorUserLevel.CUSTOMER);
             laden = false;
 
             await Dialog.ZeigeAsync(Ausgabetexte.WrongPassword, "", DialogKnoepfe.Ok);
@@ -472,28 +473,28 @@ public partial class FrmOptionen
         // The restart-relevant state and the language are captured before any setter runs, so that
         // after saving RequiresRestart and the language comparison can see what changed.
         string optionen = config.GetRestartRelevantState();
-        string sprache = config.GetConfigValueStr(ObsaTraConfigEnum.Language) ?? "de";
+        string sprache = config.GetConfigValueStr(ObsaTraConfigEnum.LANGUAGE) ?? "de";
 
         // The log level is read once and used both for the stored value and for LogWriter, so the
         // running logger and the saved setting agree.
         MessageType loglevel = (MessageType)((SelectorItem)CmbxTaltanorLogLevel.SelectedItem!).Id;
-        config.SetConfigValue(ObsaTraConfigEnum.Beschreibung, EdtDescription.Text ?? "");
-        config.SetConfigValue(ObsaTraConfigEnum.TempPfad, EdtTempDirectory.Text ?? "");
-        config.SetConfigValue(ObsaTraConfigEnum.Language, CmbxLanguage.SelectedIndex == 0 ? "de" : "en");
-        config.SetConfigValue(ObsaTraConfigEnum.DatenPfad, EdtDatabaseDirectory.Text ?? "");
+        config.SetConfigValue(ObsaTraConfigEnum.DESCRIPTION, EdtDescription.Text ?? "");
+        config.SetConfigValue(ObsaTraConfigEnum.TEMP_DIRECTORY, EdtTempDirectory.Text ?? "");
+        config.SetConfigValue(ObsaTraConfigEnum.LANGUAGE, CmbxLanguage.SelectedIndex == 0 ? "de" : "en");
+        config.SetConfigValue(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY, EdtDatabaseDirectory.Text ?? "");
         config.SetTaltanorUserLevel((TaltanorUserLevel)((SelectorItem)CmbxTaltanorUpdateClass.SelectedItem!).Id);
-        config.SetConfigValue(ObsaTraConfigEnum.LogLevel, (int)loglevel);
-        config.SetConfigValue(ObsaTraConfigEnum.ApiHttpSleepTime, Convert.ToInt32(NmApiTime.Value ?? 0));
-        config.SetConfigValue(ObsaTraConfigEnum.ApiDownloadHttpSleepTime, Convert.ToInt32(NmApiTimeDownload.Value ?? 0));
-        config.SetConfigValue(ObsaTraConfigEnum.SearchTargets, suchnetze.Trim());
-        config.SetConfigValue(ObsaTraConfigEnum.SearchTargetsActive, ChkSearchNetworksActive.IsChecked == true);
-        config.SetConfigValue(ObsaTraConfigEnum.OpenDefault, ChkOpenLastConfig.IsChecked == true);
-        config.SetConfigValue(ObsaTraConfigEnum.SupportSideUpCup, ChkSupportSideUpCup.IsChecked == true);
-        config.SetConfigValue(ObsaTraConfigEnum.HasPassword, ChkUseProgrammPassword.IsChecked == true);
-        config.SetConfigValue(ObsaTraConfigEnum.DownloadIncJournals, ChkDownloadIncJournals.IsChecked == true);
+        config.SetConfigValue(ObsaTraConfigEnum.TALTANOR_LOG_LEVEL, (int)loglevel);
+        config.SetConfigValue(ObsaTraConfigEnum.HTTP_API_TIMEOUT, Convert.ToInt32(NmApiTime.Value ?? 0));
+        config.SetConfigValue(ObsaTraConfigEnum.HTTP_API_DOWNLOAD_TIMEOUT, Convert.ToInt32(NmApiTimeDownload.Value ?? 0));
+        config.SetConfigValue(ObsaTraConfigEnum.SEARCH_NETWORKS, suchnetze.Trim());
+        config.SetConfigValue(ObsaTraConfigEnum.SEARCH_NETWORKS_ACTIVE, ChkSearchNetworksActive.IsChecked == true);
+        config.SetConfigValue(ObsaTraConfigEnum.OPEN_LAST_CONFIG, ChkOpenLastConfig.IsChecked == true);
+        config.SetConfigValue(ObsaTraConfigEnum.SUPPORT_SIDE_UP_CUP, ChkSupportSideUpCup.IsChecked == true);
+        config.SetConfigValue(ObsaTraConfigEnum.USE_PROGRAMM_PASSWORD, ChkUseProgrammPassword.IsChecked == true);
+        config.SetConfigValue(ObsaTraConfigEnum.DOWNLOAD_INC_SYSTEM_JOURNAL, ChkDownloadIncJournals.IsChecked == true);
         config.SetPwaApi(PwaUtils.GetPwaId(CmbxSsaWebApp.SelectedItem?.ToString()));
-        config.SetConfigValue(ObsaTraConfigEnum.UserLogo, EdtUserLogo.Text ?? "");
-        config.SetConfigValue(ObsaTraConfigEnum.TreeExpand, CmbxTreeViewBehave.SelectedIndex);
+        config.SetConfigValue(ObsaTraConfigEnum.DEFAULT_LOGIN_IMAGE, EdtUserLogo.Text ?? "");
+        config.SetConfigValue(ObsaTraConfigEnum.TREE_VIEW_BEHAVE, CmbxTreeViewBehave.SelectedIndex);
         // PluMaxCheck: nur mit datenbankbasierter Konfiguration veränderbar (nicht session-only speichern)
         if (pluMaxCheckEditable && CmbxPluMaxCheck.SelectedItem is SelectorItem pm)
             config.SetPluMaxCheck(pm.Id == PluMaxCheckYes ? true : pm.Id == PluMaxCheckNo ? false : null);
@@ -521,7 +522,7 @@ public partial class FrmOptionen
 
         // A missing language value counts as "de" on both sides, matching how Laden selects the
         // combo index.
-        bool spracheGeaendert = !sprache.Equals(config.GetConfigValueStr(ObsaTraConfigEnum.Language) ?? "de");
+        bool spracheGeaendert = !sprache.Equals(config.GetConfigValueStr(ObsaTraConfigEnum.LANGUAGE) ?? "de");
         if (config.RequiresRestart(optionen) || spracheGeaendert)
         {
             await Dialog.ZeigeAsync(Ausgabetexte.RestartApplication, "", DialogKnoepfe.Ok);
@@ -562,12 +563,12 @@ public partial class FrmOptionen
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Critical, $"Verbindung öffnen: {ex.Message}");
-            ll = LoginState.UnknownError;
+            LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, $"Verbindung öffnen: {ex.Message}");
+            ll = LoginState.UNKNOWN;
         }
         Fenster.Cursor = Avalonia.Input.Cursor.Default;
 
-        if (ll == LoginState.Successfull)
+        if (ll == LoginState.SUCCESS)
         {
             // neue Verbindung setzen; alte ersetzen
             var verbindung = PwaVerbindung.Verbindung;

@@ -47,7 +47,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // 8.5, shows as 8,00.
             schrift.SelectedIndex = dh.Equals(9F) ? 1 : (dh.Equals(10F) ? 2 : (dh.Equals(11F) ? 3 : 0));
 
-            CheckBox nichtAktiv = new() { Content = Ausgabetexte.ShowInactiveImages, MinHeight = 0, IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.Dg101Inakt, true) };
+            CheckBox nichtAktiv = new() { Content = Ausgabetexte.ShowInactiveImages, MinHeight = 0, IsChecked = config.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_NOT_ACTIVE, true) };
 
             // --- Demo-Vorschau ---
             var demo = new Grid { Background = Brushes.Yellow, Width = (double)breite.Value!, Height = (double)hoehe.Value!, ClipToBounds = true };
@@ -72,14 +72,14 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             }
             // Icons in a row sit 34 px apart (32 px icon plus 2 px gap), e.g. left margins 3, 37,
             // 71, 105, 139 along the bottom.
-            ErstelleSchalter(ObsaTraConfigEnum.Dg101Ok, "Ok", Ausgabetexte.ShowStatusOk, HorizontalAlignment.Left, VerticalAlignment.Top, new Thickness(3, 3, 0, 0));
-            ErstelleSchalter(ObsaTraConfigEnum.Dg101Edit, "Edit", Ausgabetexte.ShowKeyType, HorizontalAlignment.Right, VerticalAlignment.Top, new Thickness(0, 3, 5, 0));
-            ErstelleSchalter(ObsaTraConfigEnum.Dg101Edit2, "FollowCredit", Ausgabetexte.FollowLoans, HorizontalAlignment.Right, VerticalAlignment.Top, new Thickness(0, 37, 5, 0));
-            ErstelleSchalter(ObsaTraConfigEnum.DsmServer, "Staff", Ausgabetexte.StaffAllowed, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(3, 0, 0, 5));
-            ErstelleSchalter(ObsaTraConfigEnum.StatusWarengGrp, "Breakfast", Ausgabetexte.BreakfastAllowed, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(37, 0, 0, 5));
-            ErstelleSchalter(ObsaTraConfigEnum.Dg101Automode, "Autostart", Ausgabetexte.CreditAutomode, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(71, 0, 0, 5));
-            ErstelleSchalter(ObsaTraConfigEnum.ContinuousPortion, "ContinuousPortion", Ausgabetexte.DebitPermanent, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(105, 0, 0, 5));
-            ErstelleSchalter(ObsaTraConfigEnum.StartStopBehaviour, "StartStopBehaviour", Ausgabetexte.StartStopBehaviour, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(139, 0, 0, 5));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_CONF_VALID, "Ok", Ausgabetexte.ShowStatusOk, HorizontalAlignment.Left, VerticalAlignment.Top, new Thickness(3, 3, 0, 0));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KEY_TYPE, "Edit", Ausgabetexte.ShowKeyType, HorizontalAlignment.Right, VerticalAlignment.Top, new Thickness(0, 3, 5, 0));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_FOLLOW_LOANS, "FollowCredit", Ausgabetexte.FollowLoans, HorizontalAlignment.Right, VerticalAlignment.Top, new Thickness(0, 37, 5, 0));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_PERSONAL, "Staff", Ausgabetexte.StaffAllowed, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(3, 0, 0, 5));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_BREAKFIRST, "Breakfast", Ausgabetexte.BreakfastAllowed, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(37, 0, 0, 5));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KREDITAUTOSTART, "Autostart", Ausgabetexte.CreditAutomode, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(71, 0, 0, 5));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_DAUERPORTION, "ContinuousPortion", Ausgabetexte.DebitPermanent, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(105, 0, 0, 5));
+            ErstelleSchalter(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_START_STOP_VERHALTEN, "StartStopBehaviour", Ausgabetexte.StartStopBehaviour, HorizontalAlignment.Left, VerticalAlignment.Bottom, new Thickness(139, 0, 0, 5));
 
             demo.Children.Add(new TextBlock { Text = V2Texte.AP_DemoTextOben, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 13, 0, 0) });
             demo.Children.Add(new TextBlock { Text = V2Texte.AP_DemoTextMitte, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 41, 0, 0) });
@@ -95,7 +95,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             {
                 config.SetProductKeyHeight(Convert.ToInt32(hoehe.Value ?? 10));
                 config.SetProductKeyWidth(Convert.ToInt32(breite.Value ?? 100));
-                config.SetConfigValue(ObsaTraConfigEnum.Dg101Inakt, nichtAktiv.IsChecked == true);
+                config.SetConfigValue(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_NOT_ACTIVE, nichtAktiv.IsChecked == true);
                 // Inverse of the index mapping used when the dialog opens; no selection or index 0
                 // stores 8.
                 config.SetDsp2800FontSize(schrift.SelectedIndex switch { 1 => 9F, 2 => 10F, 3 => 11F, _ => 8F });

@@ -16,6 +16,8 @@ namespace ObsaTra.Desktop.Masken.Auswahl
     private readonly PwaConnection _pwaConnection;
 
     public static Func<FrmPwaCrtTaskDeleteAndReset, Task>? Automatik { get; set; }
+    public Button BtnRestartObsatra, BtnSave, BtnCancel;
+    private readonly List<Button> _loesch = [];
 
     public Window Fenster { get; }
 
@@ -156,7 +158,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
       // The dialog closes with Ok only when the task dialog confirms; otherwise it stays open for
       // another choice.
-      if(await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, PwaTask, PwaTaskMode.View))
+      if(await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, PwaTask, PwaTaskMode.ASK_EXECUTE_TIME))
       {
         Ok = true;
         Fenster.Close();
@@ -171,7 +173,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         return;
       }
       PwaTask = _pwaConnection.CrtDeleteResetTask(detail);
-      if(await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, PwaTask, PwaTaskMode.View, info))
+      if(await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, PwaTask, PwaTaskMode.ASK_EXECUTE_TIME, info))
       {
         Ok = true;
         Fenster.Close();

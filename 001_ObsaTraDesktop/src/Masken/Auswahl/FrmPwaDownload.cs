@@ -18,6 +18,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 		private readonly PwaConnection _pwaConnection;
 
 		public static Func<FrmPwaDownload, Task> Automatik { get; set; }
+		public Button BtnSave, BtnCancel;
 
 		public Window Fenster { get; }
 		public DataGrid DbgrdSelectionAvailable { get; }

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ObsaTra.Desktop.Menue;
-using ObsaTra.Model.Daten;
 using ObsaTra.Model.PWA;
 
 namespace ObsaTra.Desktop.Masken.Auswahl;
@@ -20,6 +19,7 @@ public sealed partial class FrmPwaSelectObsatra
 {
     private const string WikiPage = "WebAPP Anlage Auswählen";
     public static Func<FrmPwaSelectObsatra, Task>? Automatik { get; set; }
+    public Button BtnSelect, BtnRefresh, BtnCancel;
 
     private static PwaFilter? PwaFilter { get; set; }
     public Window Fenster { get; }

@@ -30,6 +30,8 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         /// Wird nur von <see cref="ZeigeAsync"/> benutzt. Produktion: null.
         /// </summary>
         public static Func<FrmPwaWorkWithDevice, Task> Automatik { get; set; }
+        public Button BtnOpenBackup, BtnPwaUpload, BtnGetSsaConfig, BtnOpenCustomPort, BtnDownloadSsaLogFiles, BtnTaskList, BtnSsaFirmwareUpdate, BtnAppSpecialFunctions, BtnPwaCancelWaiting, BtnClose, BtnCloseConnection;
+        private Button? _wartenKnopf;
 
         /// <summary>
         /// Testlauf-Eingriff: Datei, die statt eines Downloads
@@ -292,7 +294,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                            || (d.SoftwareVersionMajor == 61 && d.SoftwareVersionMinor == 0 && d.SoftwareVersionVariant >= 3);
             // Only exactly `SOFTWARE_PROGRAMMER` unlocks remote control here, while
             // `CheckErrorBevoreUploadAsync` also accepts higher levels.
-            return altVersion || ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.SOFTWARE_PROGRAMMER;
+            return altVersion || ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.DEVELOPMENT;
         }
 
         // Interne Hilfsmethoden
@@ -425,7 +427,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 string fileName = _pwaConnection.PwaFileInfo.FileName;
                 IntiPleaseWaitPanel(true, BtnOpenBackup);
                 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
-                var zielinfo = new PwaFileInfo(FileType.UPLOAD_BACKUP_16H)
+                var zielinfo = new PwaFileInfo(FileType.CONFIGURATION_BACKUP)
                 {
                     FileName = fileName,
                     FileId   = _pwaConnection.PwaFileInfo.FileId,
@@ -472,13 +474,13 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             var task = _pwaConnection.CrtUploadSsaConfigTask(uploadFileName);
 
             // Aufgabe anzeigen; das Gerät sendet die Konfigurationsdatei an den Server.
-            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.UPLOAD))
+            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.EXECUTE_NOW))
             {
                 string result = await AufgabeStellenAsync(task);
                 if (Ausgabetexte.Ok.Equals(result))
                 {
                     IntiPleaseWaitPanel(true, BtnGetSsaConfig);
-                    var fileInfo = new PwaFileInfo(FileType.UPLOAD_CONFIGURATION)
+                    var fileInfo = new PwaFileInfo(FileType.TEMP_SSA_CONF)
                     {
                         FileName = uploadFileName
                     };
@@ -555,7 +557,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             if (loader.GetDataLoader() == null || !await CheckErrorBevoreUploadAsync()) return;
 
             this.Fenster.Cursor = new Cursor(StandardCursorType.Wait);
-            TaltanorMessage retmsg = new TaltanorMessage(MessageType.WARN, "");
+            TaltanorMessage retmsg = new TaltanorMessage(MessageType.WARNING, "");
             string dataLoadersMajorVersion = loader.GetDataLoader().GetMajorVersion() + "";
             // The configuration connections are closed before packing the database into the tar
             // file. The `finally` block always reopens them, even if packing or sending fails.
@@ -578,7 +580,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 PwaTask task = _pwaConnection.CrtDeployTask(-1);
 
                 // Task open dialog
-                gesendet = await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.SEND);
+                gesendet = await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.DEFAULT_EXECUTE_NOW);
                 if (gesendet)
                 {
                     // Konfiguration an das Gerät senden.
@@ -588,7 +590,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                         Console.WriteLine($"DeployConfig (Testlauf): {fileName2} ({new FileInfo(tmpConfigDataFile).Length} Bytes, Hash {md5}) nicht gesendet");
                         // A test run reports `FAILED`, so the user sees the warning and not a
                         // success message.
-                        retmsg = new TaltanorMessage(MessageType.FAILED, "Testlauf: Server gesperrt");
+                        retmsg = new TaltanorMessage(MessageType.ERROR, "Testlauf: Server gesperrt");
                     }
                     else retmsg = await _pwaConnection.DeployConfig(fileInfo, task);
                 }
@@ -609,7 +611,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             {
                 // Success needs both no error and a type other than `FAILED`. If the task dialog
                 // is declined, no message is shown.
-                if (!retmsg.HasError() && retmsg.MessageType != MessageType.FAILED)
+                if (!retmsg.HasError() && retmsg.MessageType != MessageType.ERROR)
                 {
                     await FormUtils.ShowInfoAsync(Ausgabetexte.ConfigDataSendToObsatra.Replace("{0}", _pwaConnection.PwaDevice.Name));
                 }
@@ -626,11 +628,11 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
             if (!errors.HasError()) return true;
 
-            string fehlertext = errors.GetMessageString(new MessageType[] { MessageType.ERROR, MessageType.WARN_FAILED }, false, int.MaxValue);
+            string fehlertext = errors.GetMessageString(new MessageType[] { MessageType.ERROR, MessageType.WARNING }, false, int.MaxValue);
 
             // Users at programmer level or above may upload anyway, as long as no error is
             // serious. Everyone else can only read the errors.
-            if (ObsaTraConfig.Instance.GetLoginLevel() >= TaltanorUserLevel.SOFTWARE_PROGRAMMER && !errors.HasErrorSerious())
+            if (ObsaTraConfig.Instance.GetLoginLevel() >= TaltanorUserLevel.DEVELOPMENT && !errors.HasErrorSerious())
             {
                 return await Dialog.ZeigeAsync(
                     Ausgabetexte.IgnoreUploadErrorInConfig + Environment.NewLine + Environment.NewLine + fehlertext,
@@ -665,7 +667,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // and expiry time. The real task is then built from those values.
             var auswahl = _pwaConnection.CrtTunnelTask(-1, -1, -1, -1);
             auswahl.TunnelPortExtern = port;
-            if (!await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, auswahl, PwaTaskMode.TUNNEL)) return;
+            if (!await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, auswahl, PwaTaskMode.ASK_PORT)) return;
 
             var task = _pwaConnection.CrtTunnelTask(auswahl.TunnelPortIntern, auswahl.TunnelPortExtern, auswahl.TunnelModuleNr, auswahl.TunnelExpireTime);
             string result = await AufgabeStellenAsync(task);
@@ -771,12 +773,12 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             if (destinationPath == null) return;
             var info = Path.GetFileName(destinationPath);
             var task = _pwaConnection.CrtUploadSsaLogsTask(info);
-            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.UPLOAD))
+            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.EXECUTE_NOW))
             {
                 IntiPleaseWaitPanel(true, BtnDownloadSsaLogFiles);
                 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
                 var result = await AufgabeStellenAsync(task);
-                var zielinfo = new PwaFileInfo(FileType.GENERATE_DIAGNOSE_MSG) { FileName = info };
+                var zielinfo = new PwaFileInfo(FileType.TEMP_SSA_LOGS) { FileName = info };
 
                 if (!Ausgabetexte.Ok.Equals(result))
                 {
@@ -873,7 +875,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // nothing is sent.
             if (device.InterconnectionType.Equals(3))
             {
-                LogWriter.Instance.Log(MessageType.WARN, " BtnSsaFirmwareUpdate_ClickAsync --> Abbruch wegen PwaConnection.PwaDevice.InterconnectionType == " + device.InterconnectionType);
+                LogWriter.Instance.Log(MessageType.WARNING, " BtnSsaFirmwareUpdate_ClickAsync --> Abbruch wegen PwaConnection.PwaDevice.InterconnectionType == " + device.InterconnectionType);
                 await Dialog.ZeigeAsync(V2Texte.AP_DatamasterKeinUpdate, Ausgabetexte.ErrorInput, DialogKnoepfe.Ok);
                 return;
             }
@@ -915,7 +917,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                     return;
             }
 
-            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.SEND))
+            if (await FrmPwaCrtTask.ZeigeAsync(_pwaConnection, task, PwaTaskMode.DEFAULT_EXECUTE_NOW))
                 await AufgabeStellenAsync(task);
         }
 

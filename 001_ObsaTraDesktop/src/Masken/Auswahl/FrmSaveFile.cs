@@ -17,6 +17,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 {
     public static partial class FrmSaveFile
     {
+        public static Func<Window, TextBox, List<CheckBox>, Button, Button, Task>? Automatik { get; set; }
         /// <summary>
         /// Shows the backup dialog and returns the entered name with the files to leave out, or
         /// null when the window is closed any way other than Save.

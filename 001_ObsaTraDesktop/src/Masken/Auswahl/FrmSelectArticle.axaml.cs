@@ -51,6 +51,32 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             laden = false;
         }
 
+        private FrmSelectArticle(string text, List<DrinkArticle>? drinkArticles, List<DrinkArticle>? excludeDrinkArticles,
+            SelectArtikelFormParm parm) : this()
+        {
+            laden = true;
+            Title = text;
+            DataContext = this;
+            this.drinkArticles = drinkArticles;
+            this.excludeDrinkArticles = excludeDrinkArticles;
+            this.parm = parm;
+            // The new-article tab holds the article mask only when the caller supports new articles.
+            if (parm.SupportNewArticle)
+            {
+                UcArtikel = new UcArticleViewModel();
+                this.FindControl<ContentControl>("pnlNeu")!.Content = new UcArticleView { DataContext = UcArtikel };
+            }
+            else
+                TabNeu!.IsVisible = false;
+            this.FindControl<CheckBox>("chkbxUnused")!.IsChecked = parm.ShowOnlyUnusedArticle;
+            this.FindControl<TextBox>("edtFilter")!.Text = parm.ActiveFilterText;
+            FillGrid();
+            laden = false;
+            KeyDown += Fenster_KeyDown;
+            Opened += (_, _) => Laden();
+            Closing += (_, _) => Schliessen();
+        }
+
         public static async Task<DrinkArticle?> AuswaehlenAsync(string text, List<DrinkArticle>? drinkArticles,
             List<DrinkArticle>? excludeDrinkArticles, SelectArtikelFormParm parm)
         {
@@ -130,7 +156,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // In unused mode, the operator precedence groups as (Sbm or Display) && Such, so only
             // those two types are matched.
             return parm.ShowOnlyUnusedArticle
-                ? liste.Where(x => x.Type is DrinkArticleTypeEnum.Sbm or DrinkArticleTypeEnum.Display && Such(x)).ToList()
+                ? liste.Where(x => x.Type is DrinkArticleTypeEnum.NOT_ASSIGNED or DrinkArticleTypeEnum.DEFAULT && Such(x)).ToList()
                 : liste.Where(x => x != null && Such(x)).ToList();
 
             bool Such(DrinkArticle x)
@@ -258,7 +284,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         private void Tabelle_KeyDown(object? sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Avalonia.Input.Key.Enter)
             {
                 e.Handled = true;
                 returnValue = AktuelleZeile;
@@ -352,7 +378,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             {
                 // Only the default button value counts as a yes. Any other answer keeps ask true,
                 // so a name that already exists blocks the save unless the user confirms.
-                ask = (DialogKnopf)await Dialog.ZeigeAsync(Ausgabetexte.AskUniqueArticle, Ausgabetexte.Warning, DialogKnoepfe.JaNein) != default(DialogKnopf);
+                ask = await Dialog.ZeigeAsync(Ausgabetexte.AskUniqueArticle, Ausgabetexte.Warning, DialogKnoepfe.JaNein) != default(DialogErgebnis);
             }
 
             return !ask;

@@ -29,7 +29,7 @@ public static class FrmSelectImages {
     static SmartImageCtl Lesen(string tmpFolder, out SQLiteTaltanorConnection verbindung) {
         var factory = new ImageFactory();
         var tmpCtl = new SmartImageCtl(factory, new SmartImageReservoir());
-        verbindung = new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DbId.Images, tmpFolder));
+        verbindung = new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DbId.CONFIG_IMAGES, tmpFolder));
         verbindung.Open();
         new DataLoader52().DatenEinlesen(factory, tmpCtl, verbindung);
         return tmpCtl;
@@ -39,7 +39,7 @@ public static class FrmSelectImages {
         // Only the id list and the images already loaded into tmpCtl are needed for choosing, so
         // the connection is closed before any dialog waits.
         verbindung.Close();
-        var ids = tmpCtl.GetReservoir().GetSmartProducts(ImageType.Default).Select(i => i.Id).ToList();
+        var ids = tmpCtl.GetReservoir().GetSmartProducts(ImageType.PRODUCT_IMAGE).Select(i => i.Id).ToList();
         List<int> uebernahme;
         var transf = FesteAuswahl;
         if (transf != null) {
@@ -60,7 +60,7 @@ public static class FrmSelectImages {
         var destCtl = DataLoaderFactory.Instance.GetDataLoader().GetSmartImageCtl();
         foreach (var i in uebernahme) {
             // int.MinValue is passed as the id for every copied picture.
-            destCtl.SaveImage(quelle.GetImageBase64(i), int.MinValue, ImageType.Default);
+            destCtl.SaveImage(quelle.GetImageBase64(i), int.MinValue, ImageType.PRODUCT_IMAGE);
         }
         quelleVerbind.Close();
     }

@@ -18,6 +18,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         /// <summary>Testbetrieb: eine Aktion, die nach dem Anzeigen des Dialogs einmal
         /// ausgeführt wird. Ohne Auftrag: null, dann bleibt die Auswahl interaktiv.</summary>
         public static Func<FrmSelectObsatra, Task>? Automatik { get; set; }
+        public Button BtnRefreshLan, BtnCancel;
 
         public Window Fenster { get; }
         public StackPanel MnstrpDownload { get; }

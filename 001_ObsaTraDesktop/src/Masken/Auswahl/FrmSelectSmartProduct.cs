@@ -17,12 +17,10 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.Desktop.Masken.Schema;
-using ObsaTra.Model.Data.Rezeptur;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using ObsaTra.Desktop.Masken.Dialoge;
 
 namespace ObsaTra.Desktop.Masken.Auswahl
 {

@@ -27,6 +27,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         public Window Fenster { get; }
         public TextBlock LblStatus { get; }
         public ProgressBar PrgDownload { get; }
+        public Button BtnCancel;
 
         /// <summary>Pfad der heruntergeladenen Datei; null beim Abbruch oder nach einem Fehler.</summary>
         public string? DownloadedFile { get; private set; }
@@ -123,11 +124,11 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             }
             catch (OperationCanceledException)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Info, "Update: Laden vom Anwender abgebrochen.");
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.INFO, "Update: Laden vom Anwender abgebrochen.");
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(ObsaTra.Model.MessageType.Error, "Update: Laden fehlgeschlagen: " + ex.Message);
+                LogWriter.Instance.Log(ObsaTra.Model.MessageType.ERROR, "Update: Laden fehlgeschlagen: " + ex.Message);
                 fehler = ex.Message;
             }
             // Cleared before Close, otherwise the Closing handler would refuse the close below.

@@ -103,7 +103,7 @@ internal static class ImportTabelle
         VerticalGridLinesBrush = new SolidColorBrush(Color.FromRgb(160, 160, 160)),
     };
 
-    internal static Button Knopf(string text, string bild, double breite, double hoehe, int bildGroesse = 32)
+    internal static Button Knopf(string text, string bild, double breite = 0, double hoehe = double.NaN, int bildGroesse = 32)
     {
         var inhalt = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*") };
         inhalt.Children.Add(new Avalonia.Controls.Image

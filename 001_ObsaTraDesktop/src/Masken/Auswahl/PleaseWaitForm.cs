@@ -25,6 +25,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         /// Start des Ablaufs aufgerufen und danach zurückgesetzt.
         /// </summary>
         public static Func<PleaseWaitForm, Task>? Automatik { get; set; }
+        public Button BtnDone;
 
         public Window Fenster { get; }
 
@@ -66,12 +67,12 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         private int autoUpdateModulNr;
         private bool autoUpdateDirect;
 
-        // IP-Adresse fuer den Daten-Upload (PleaseWaitJob.ObsaTraData).
+        // IP-Adresse fuer den Daten-Upload (PleaseWaitJob.UPLOAD_DATA).
         private string uploadToIp;
-        // IP-Adresse fuer den Daten-Download (PleaseWaitJob.DownloadData).
+        // IP-Adresse fuer den Daten-Download (PleaseWaitJob.DOWNLOAD_DATA).
         private string downloadFromIp;
 
-        // FTP-Log-Versand (PleaseWaitJob.UploadFtpLog).
+        // FTP-Log-Versand (PleaseWaitJob.UPLOAD_FTP_LOG).
         private string uploadFtpLog;
         private string uploadFileName;
 
@@ -87,7 +88,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
             Fenster = ImportTabelle.Fenster(
                 V2Texte.AP_BitteWarten, 704, 130,
-                Umrandung: false);
+                false);
             Fenster.Background = new SolidColorBrush(
                 Avalonia.Media.Color.FromRgb(0xe1, 0xe1, 0xe1));
             Fenster.CanMinimize = false;
@@ -237,7 +238,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         /// <summary>
         /// Hinterlegt die IP-Adresse für den Daten-Upload
-        /// (PleaseWaitJob.ObsaTraData), bevor das Fenster gezeigt wird.
+        /// (PleaseWaitJob.UPLOAD_DATA), bevor das Fenster gezeigt wird.
         /// </summary>
         internal void SetUploadObsatraParm(string actIP)
         {
@@ -251,7 +252,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         /// <summary>
         /// Hinterlegt Dateiname und Log für den FTP-Versand
-        /// (PleaseWaitJob.UploadFtpLog), bevor das Fenster gezeigt wird.
+        /// (PleaseWaitJob.UPLOAD_FTP_LOG), bevor das Fenster gezeigt wird.
         /// </summary>
         internal void SetUploadFtpLog(string? fileName, string ftpLog)
         {
@@ -264,7 +265,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         /// <summary>
         /// Hinterlegt die IP-Adresse für den Daten-Download
-        /// (PleaseWaitJob.DownloadData), bevor das Fenster gezeigt wird, und
+        /// (PleaseWaitJob.DOWNLOAD_DATA), bevor das Fenster gezeigt wird, und
         /// setzt Titel und Meldungstexte.
         /// </summary>
         internal void SetDownloadDataParm(string actIP)
@@ -305,13 +306,13 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         {
             switch (notice)
             {
-                case ObsatraThreadNotice.SelfServiceReset:
+                case ObsatraThreadNotice.SELFSERVICE_PASSWORDS_RESET:
                     AufUiWarten(() => Dialog.ZeigeAsync(
                         V2Texte.AP_SelfserviceZurueckgesetzt,
                         Ausgabetexte.MessageType_WARNING,
                         DialogKnoepfe.Ok));
                     break;
-                case ObsatraThreadNotice.UploadError:
+                case ObsatraThreadNotice.UPLOAD_EXCEPTION:
                     AufUiWarten(() => Dialog.ZeigeAsync(details, "",
                         DialogKnoepfe.Ok));
                     break;
@@ -449,7 +450,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         {
             if (ObsaTraClient.ApiClient == null)
             {
-                LogWriter.Instance.Log(MessageType.Error, "DownloadDataAsync():" + Ausgabetexte.Offline);
+                LogWriter.Instance.Log(MessageType.ERROR, "DownloadDataAsync():" + Ausgabetexte.Offline);
                 ShowStartError(Ausgabetexte.Offline);
                 return;
             }
@@ -494,7 +495,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // shown. A job value with no case here leaves the window open without an OK button.
             switch (pleaseWaitJob)
             {
-                case PleaseWaitJob.ObsaTraUpdate:
+                case PleaseWaitJob.UPLOAD_OBSATRA_UPDATE:
                     if (!await UploadObsatraUpdateAsync())
                     {
                         // The close is allowed explicitly here, because in this case no OK button
@@ -504,19 +505,19 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                     }
                     break;
 
-                case PleaseWaitJob.ObsaTraFirmwareUpdate:
+                case PleaseWaitJob.UPLOAD_OBSATRA_FIRMWARE_UPDATE:
                     UploadObsatraFirmwareUpdate();
                     break;
 
-                case PleaseWaitJob.ObsaTraData:
+                case PleaseWaitJob.UPLOAD_DATA:
                     await UploadObsatraAsync();
                     break;
 
-                case PleaseWaitJob.DownloadData:
+                case PleaseWaitJob.DOWNLOAD_DATA:
                     await DownloadDataAsync();
                     break;
 
-                case PleaseWaitJob.UploadFtpLog:
+                case PleaseWaitJob.UPLOAD_FTP_LOG:
                     UploadFtpLog();
                     break;
             }

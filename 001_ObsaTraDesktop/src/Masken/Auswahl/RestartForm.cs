@@ -16,6 +16,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 {
     public static partial class RestartForm
     {
+        public static Func<Window, ComboBox, ListBox, Button, Task>? Automatik { get; set; }
         /// <summary>
         /// Builds one entry per subfolder two levels below the temp root: first level is the
         /// configuration name, second level is one saved state. Files at either level are ignored.
@@ -41,7 +42,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(MessageType.Exception, "Fehler bei CreateNewConfigMenue..." + ex);
+                LogWriter.Instance.Log(MessageType.ERROR, "Fehler bei CreateNewConfigMenue..." + ex);
             }
             return staende;
         }
@@ -64,7 +65,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             };
            
             // Binding this before the window is shown lets its position be applied on open.
-            FensterPosition.Anbinden(fensterTyp, FormConnectorEnum.Bsp_L4_Artikelbearbeitung , true);
+            FensterPosition.Anbinden(fensterTyp, FormConnectorEnum.RESTART_FORM , true);
 
             var styles = fensterTyp.Styles;
             var listBoxItemPadding = new Style(x => x.OfType<ListBoxItem>());

@@ -49,7 +49,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             if (_productKey == null)
             {
                 _productKey = new SelectArtikelFormParm(
-                    ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.ConfigPruefeAufBestaendigkeit, true), true);
+                    ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.UC_KEY_SELECT_ARTIKEL_ONLY_UNUSED, true), true);
 
                 // With no unselected articles, filtering to unused ones would show an empty list,
                 // so the filter is switched off.

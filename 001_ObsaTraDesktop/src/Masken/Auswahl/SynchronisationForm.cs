@@ -25,6 +25,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         private readonly Border _rahmenConfig;
         private Func<Task>? _danach;
         public static Func<SynchronisationForm, Task>? Automatik { get; set; }
+        public Button BtnSendToSSA, BtnSendToPC, BtnExit;
 
         public Window Fenster { get; }
         public TextBlock LblObsatraChanged { get; }
@@ -58,7 +59,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         private SynchronisationForm()
         {
             Fenster = ImportTabelle.Fenster(Ausgabetexte.MN_mniSynchronice, Breite0, Hoehe0);
-            FensterPosition.Anbinden(Fenster, FormConnectorEnum.SynchronisationForm);
+            FensterPosition.Anbinden(Fenster, FormConnectorEnum.SYNCHRONATION_FORM);
 
             LblObsatraChanged = Hinweis();
             LblConfigurationChanged = Hinweis();
@@ -230,19 +231,19 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // A hardware string reported by the live device overrides the platform stored in the
             // configuration; any other answer, including the unknown text used when no API client
             // exists, keeps the stored value.
-            if (hw.Equals("SSA16U", StringComparison.OrdinalIgnoreCase)) plattform = HwPlattformEnum.Wall;
-            if (hw.Equals("SSA21U", StringComparison.OrdinalIgnoreCase)) plattform = HwPlattformEnum.Tower;
+            if (hw.Equals("SSA16U", StringComparison.OrdinalIgnoreCase)) plattform = HwPlattformEnum.SSA16;
+            if (hw.Equals("SSA21U", StringComparison.OrdinalIgnoreCase)) plattform = HwPlattformEnum.SSA21;
 
             // A wall unit shows the dispensing tower picture only when at least one CAN display is
             // configured for the module, otherwise the bare module.
-            if (plattform == HwPlattformEnum.Wall)
+            if (plattform == HwPlattformEnum.SSA16)
             {
                 bool disp = loader.GetCanDisplayCtl().GetCanDisplays(module.ModuleId).Count > 0;
                 SetzeGeraeteBild(disp ? "DispensingTower_SSA16" : "SA16_Module");
             }
-            else if (module.NetworkState == TaltanorCompositeNetworkState.Alone)
+            else if (module.NetworkState == TaltanorCompositeNetworkState.ALONE)
                 SetzeGeraeteBild("SA21_Module");
-            else if (module.NetworkState == TaltanorCompositeNetworkState.Master)
+            else if (module.NetworkState == TaltanorCompositeNetworkState.MASTER)
                 SetzeGeraeteBild("DispensingTower_SSA21");
         }
 
@@ -270,7 +271,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // sync mark is set only if the progress window ends with Ok.
             _danach = async () =>
             {
-                var pwf = new PleaseWaitForm(PleaseWaitJob.UploadData);
+                var pwf = new PleaseWaitForm(PleaseWaitJob.UPLOAD_DATA);
                 pwf.SetUploadObsatraParm(DataLoaderFactory.Instance.IpAddress);
                 if (await pwf.ZeigeAsync() == BitteWartenErgebnis.Ok)
                     DataLoaderFactory.Instance.TaltanorComposite.MarkSyncedAfterUpload();
@@ -286,10 +287,10 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             var meldungen = DataLoaderFactory.Instance.GetDataLoader().CheckErrorBevoreUpload();
             if (!meldungen.HasError()) return true;
             string nachricht = meldungen.GetMessageString(
-                new[] { MessageType.ErrorSeriousMessage, MessageType.ErrorMessage });
+                new[] { MessageType.ERROR_SERIOUS, MessageType.ERROR }, false, int.MaxValue);
             // From Level1 upward, ordinary errors may be overridden by confirming with Ok; serious
             // errors always block the upload.
-            if (ObsaTraConfig.Instance.GetLoginLevel() >= LoginLevel.Level1
+            if (ObsaTraConfig.Instance.GetLoginLevel() >= TaltanorUserLevel.TECHNICIAN
                 && !meldungen.HasErrorSerious())
             {
                 var ergebnis = await Dialog.ZeigeAsync(
@@ -312,7 +313,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // synced only on Ok.
             _danach = async () =>
             {
-                var pwf = new PleaseWaitForm(PleaseWaitJob.DowndloadData);
+                var pwf = new PleaseWaitForm(PleaseWaitJob.DOWNLOAD_DATA);
                 pwf.SetDownloadDataParm(DataLoaderFactory.Instance.IpAddress);
                 if (await pwf.ZeigeAsync() == BitteWartenErgebnis.Ok)
                     DataLoaderFactory.Instance.TaltanorComposite.MarkSyncedAfterDownload();

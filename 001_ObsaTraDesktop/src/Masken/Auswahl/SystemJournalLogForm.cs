@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ObsaTra.AvaloniaErweitert;
 using ObsaTra.Desktop.Masken.Schema;
 
 namespace ObsaTra.Desktop.Masken.Auswahl
@@ -26,7 +25,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         {
             var ctl = DataLoaderFactory.Instance.GetDataLoader().GetSystemJournalLogCtl(false);
             var fenster = ImportTabelle.Fenster(Ausgabetexte.MN_mniSystemJournal, 985, 631, true);
-            FensterPosition.Anbinden(fenster, FormConnectorEnum.SystemJournal, true);
+            FensterPosition.Anbinden(fenster, FormConnectorEnum.SYSTEM_JOURNAL_LOG_FORM, true);
             fenster.ShowInTaskbar = true;
 
             var von = new DatumZeit();
@@ -309,7 +308,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         internal static DataGrid Liste(string kopf1, double breite1, string kopf2)
         {
-            var liste = ImportTabelle.Neu(zeilenNummerierung: false);
+            var liste = ImportTabelle.Neu(false);
             liste.HeadersVisibility = DataGridHeadersVisibility.Column;
             liste.GridLinesVisibility = DataGridGridLinesVisibility.None;
             liste.Background = Brushes.White;

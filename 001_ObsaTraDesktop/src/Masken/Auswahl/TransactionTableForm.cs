@@ -29,8 +29,8 @@ public static class TransactionTableForm
     {
         var loader = DataLoaderFactory.Instance.GetDataLoader();
         TransactionTableCtl ctl = loader.GetTransactionTableCtl(false);
-        Window fenster = ImportTabelle.Fenster(Ausgabetexte.MN_mniTransaktionen);
-        FensterPosition.Anbinden(fenster, FormConnectorEnum.TransaktionAnzeige);
+        Window fenster = ImportTabelle.Fenster(Ausgabetexte.MN_mniTransaktionen, 985, 631, true);
+        FensterPosition.Anbinden(fenster, FormConnectorEnum.TRANSACTION_TABLE_FORM);
         fenster.ShowInTaskbar = true;
 
         // Filter bounds; their Geaendert events reload the table once LoadTableData has set
@@ -38,7 +38,7 @@ public static class TransactionTableForm
         DatumZeit von = new();
         DatumZeit bis = new();
         bool loadDataDone = false;
-        DataGrid grid = ImportTabelle.Neu();
+        DataGrid grid = ImportTabelle.Neu(false);
         string[] columns = [
             "Line", "CreditID", "CashPLU", "KeyUsed", "TimeCreated", "ProductID", "ArticleName", "WorkingMode",
         ];
@@ -52,7 +52,7 @@ public static class TransactionTableForm
         }
         grid.LoadingRow += (a, e) =>
             e.Row.Header = (e.Row.DataContext as TransaktionZeile)?.Line.ToString();
-        ExtrasSchrift.Setzen(grid, 11);
+        ExtrasSchrift.Setzen(grid, 11, 11);
 
         void LoadTable(DateTime start, DateTime ende)
         {
@@ -99,9 +99,9 @@ public static class TransactionTableForm
             var end = ctl.EndDateTime;
             von.Min = bis.Min = ctl.MinDateTime;
             von.Max = bis.Max = ctl.MaxDateTime;
-            von.Setzen(DateTime.Now);
+            von.Setzen(DateTime.Now, TimeSpan.Zero);
             // The end picker defaults to 23:59:59 today so the whole current day is included.
-            bis.Setzen(DateTime.Now, time: new(hours: 23, minutes: 59, seconds: 59));
+            bis.Setzen(DateTime.Now, new(hours: 23, minutes: 59, seconds: 59));
             loadDataDone = true;
             // Loads with the control's own start and end, not the picker values just set.
             LoadTable(start, end);
@@ -147,7 +147,7 @@ public static class TransactionTableForm
         // in use, then the data is reloaded.
         async Task RefreshTableData()
         {
-            loader.CloseConnection(DataLoaderFactory.Instance.GetConnection(DbId.TransactionJournal));
+            loader.CloseConnection(DataLoaderFactory.Instance.GetConnection(DbId.TRANSACTION_JOURNAL));
             await SystemJournalLogForm.VomGeraetLadenAsync("TransactionJournal.sqlite");
             LoadTableData();
         }
@@ -212,7 +212,7 @@ public static class TransactionTableForm
         fenster.Closed += (a, b) =>
         {
             // Releases the journal database connection when the window closes.
-            loader.CloseConnection(DataLoaderFactory.Instance.GetConnection(DbId.TransactionJournal));
+            loader.CloseConnection(DataLoaderFactory.Instance.GetConnection(DbId.TRANSACTION_JOURNAL));
         };
 
         // Takes the hook and clears the static property so it does not carry over to later

@@ -17,6 +17,7 @@ public sealed partial class UcDownload
 {
     // Automatisierung der UI-Paritaet: wird einmalig ausgefuehrt, sobald das Fenster geoeffnet ist.
     public static Func<UcDownload, Task>? Automatik { get; set; }
+    public Button BtnDownload, BtnCancel;
     public Window Fenster { get; }
     public TextBox EdtIpAddress { get; }
     // IP-Adresse nach erfolgreichem Download (sonst null).
@@ -65,7 +66,7 @@ public sealed partial class UcDownload
 
         Fenster.Content = new UserControl { Classes = { "maske" }, Content = span };
 
-        EdtIpAddress.Text = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.IPAddress);
+        EdtIpAddress.Text = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.LAST_UPLOAD_IP);
 
         BtnDownload.Click += async (_, _) => await DownloadAsync();
         BtnCancel.Click += (_, _) => Fenster.Close();
@@ -90,7 +91,7 @@ public sealed partial class UcDownload
         // fails or is cancelled.
         factory.PackActTempDataBase();
         factory.CreateDownloadFolder();   // Download-Ordner anlegen
-        var job = new PleaseWaitForm(PleaseWaitJob.DownloadData);
+        var job = new PleaseWaitForm(PleaseWaitJob.DOWNLOAD_DATA);
         job.SetDownloadDataParm(actIP);
         if (await job.ZeigeAsync() == BitteWartenErgebnis.Ok)
         {

@@ -49,6 +49,7 @@ public sealed partial class UcTaltanorSystemFiles
 	/// und danach ausgetragen.
 	/// </summary>
 	public static Func<UcTaltanorSystemFiles, Task> Automatik { get; set; }
+	public Button BtnVacuum, BtnReset, BtnExit;
 
 	/// <summary>Öffnet die SystemFiles-Maske.</summary>
 	public static void Zeige(Func<string, Task<string>> ordnerWaehlen)
@@ -305,7 +306,7 @@ public sealed partial class UcTaltanorSystemFiles
 		}
 
 		string? selectedFolder = (OrdnerWaehlen != null)
-			? await OrdnerWaehlen(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DefaultFolderPath)!)
+			? await OrdnerWaehlen(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY)!)
 			: null;
 		// If no folder dialog is set or no folder is chosen, nothing is saved or replaced.
 		if (selectedFolder == null)
@@ -351,14 +352,14 @@ public sealed partial class UcTaltanorSystemFiles
 		{
 			var actIp = DataLoaderFactory.Instance.IpAddress;
 			var actTokenDownload = await ObsaTraClientProzessor.GetToken(actIp, false);
-			LogWriter.Instance.Log(MessageType.Debug, "Token Download erhalten");
+			LogWriter.Instance.Log(MessageType.DETAILS, "Token Download erhalten");
 			// This fetches the default version of the file from the device's default/ path, using
 			// a download token.
 			bool ok = await ObsaTraClientProzessor.Download(actIp, actTokenDownload, DataLoaderFactory.Instance.GetTempFolder(), "default/", fi.Name);
 			if (ok)
 			{
 				var actTokenUpload = await ObsaTraClientProzessor.GetToken(actIp, true);
-				LogWriter.Instance.Log(MessageType.Debug, "Token actTokenUpload erhalten");
+				LogWriter.Instance.Log(MessageType.DETAILS, "Token actTokenUpload erhalten");
 				// This uploads the file from the temp folder, using an upload token (true) instead
 				// of a download token.
 				success = ObsaTraClientProzessor.UploadViaWebClient(actIp, actTokenUpload, fi.DirectoryName, fi.Name);
@@ -382,7 +383,7 @@ public sealed partial class UcTaltanorSystemFiles
 			DBUtilities.CloseFinalizers(conn);
 			var actIp = DataLoaderFactory.Instance.IpAddress;
 			var actUploadToken = await ObsaTraClientProzessor.GetToken(actIp, true);
-			LogWriter.Instance.Log(MessageType.Debug, "Token actTokenUpload erhalten");
+			LogWriter.Instance.Log(MessageType.DETAILS, "Token actTokenUpload erhalten");
 			ObsaTraClientProzessor.UploadViaWebClient(actIp, actUploadToken, fi.DirectoryName, fi.Name);
 			// This decrements only when the local file exists. ResetTaltanorFileAsync decrements on
 			// every path, including failures.

@@ -41,6 +41,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
     // Test hook: runs once the window has opened
     public static Func<UcTemplateDispencer, Task>? Automatik { get; set; }
+    public Button BtnNewTemplate, BtnEditTemplate, BtnDeleteTemplate, BtnAddTemplateEntry, BtnClose;
 
     public static async Task ZeigeAsync()
     { var dlg = new UcTemplateDispencer();
@@ -112,7 +113,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
       // The window is created before the controls because FensterPosition binds its position and
       // size under the TemplateDispencer key.
       Fenster           = ImportTabelle.Fenster("", 969, 552, true);
-      FensterPosition.Anbinden(Fenster, FormConnectorEnum.TemplateDispencer, true);
+      FensterPosition.Anbinden(Fenster, FormConnectorEnum.TEMPLATE_DISPENCER, true);
       Fenster.WindowStartupLocation = WindowStartupLocation.CenterScreen;
       Fenster.Background = new SolidColorBrush(Color.FromRgb(225, 225, 225));
 
@@ -400,7 +401,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
       if (await Dialog.ZeigeAsync(Ausgabetexte.AskApplyToDelete.Replace("{0}",
                                     Ausgabetexte.Typ + " " + Ausgabetexte.TemplateDispencer + " " + t.Description2),
                                   Ausgabetexte.Delete, DialogKnoepfe.JaNein)
-                              == DialogKnoepfe.Ja)
+                              == DialogErgebnis.Ja)
       { templateDispencerCtl.Delete(t, null);
        // LoadData starts over from the first type, because the deleted template may have been the
        // last one of its type.
@@ -433,7 +434,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
     {
       if (await Dialog.ZeigeAsync(Ausgabetexte.AskApplyToDelete.Replace("{0}", Ausgabetexte.TemplateDispencerData + " " + d.Description),
                                   Ausgabetexte.Delete, DialogKnoepfe.JaNein)
-                              == DialogKnoepfe.Ja)
+                              == DialogErgebnis.Ja)
       { templateDispencerDataCtl.Delete(d, null);
        // Reloads from the reservoir instead of removing only d from the collection, so the grid
        // matches the stored rows.

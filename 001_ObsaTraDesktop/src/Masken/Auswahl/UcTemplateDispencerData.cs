@@ -29,6 +29,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         /// Nur für die Automatik: wird einmalig aufgerufen, sobald der Dialog geöffnet ist.
         /// </summary>
         public static Func<UcTemplateDispencerData, Task>? Automatik { get; set; }
+        public Button BtnSave, BtnCancel;
 
         public Window Fenster { get; }
         public TextBox EdtDescription { get; }
@@ -59,6 +60,100 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // Stays false unless Speichern ran, so closing or cancelling the window reports that
             // nothing was saved.
             return dlg.gespeichert;
+        }
+
+        private UcTemplateDispencerData(TemplateDispencer vorlage, TemplateDispencerData d, bool neu)
+        {
+            this.neu = neu;
+            ctl = ObsaTraConfig.Instance.TemplateDispencerDataCtl;
+            // For a new row vergleich stays null, so the row always counts as changed; an existing
+            // row is reloaded from the reservoir and edited in a clone.
+            if (neu)
+            {
+                clone = TemplateDispencerData.Clone(d);
+            }
+            else
+            {
+                vergleich = ctl.GetReservoir().GetSmartProduct(d.DBKey, true);
+                clone = TemplateDispencerData.Clone(vergleich);
+            }
+
+            var k = new LayoutKontext
+            {
+                Dialog = this,
+                tlp = new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions("150,Auto"),
+                    RowDefinitions = new RowDefinitions("26,26,26,26,26,26,26,26,26,26,26"),
+                    Margin = new Thickness(3, 2, 0, 0)
+                },
+                lblValveTyp = NeuerText(Ausgabetexte.ValveType),
+                lblTapLayout = NeuerText(Ausgabetexte.Typ),
+                lblMixPartner = NeuerText(Ausgabetexte.MixPartner),
+                lblFcTyp = NeuerText(Ausgabetexte.Typ),
+                lblEiTyp = NeuerText(Ausgabetexte.Typ),
+                lblEiModus = NeuerText(Ausgabetexte.Mode),
+            };
+
+            EdtDescription = new TextBox { Width = 250, Text = clone.Description, Classes = { "taltanor" }, HorizontalAlignment = HorizontalAlignment.Left };
+            ChkUseValve = new CheckBox { Content = Ausgabetexte.Valve, IsChecked = clone.ValveId != int.MinValue };
+            ChkUseFlowCounter = new CheckBox { Content = Ausgabetexte.FlowCounter, IsChecked = clone.FlowCounterId != int.MinValue };
+            ChkUseEmptyIndicator = new CheckBox { Content = Ausgabetexte.EmptyIndicator, IsChecked = clone.EmptyIndicatorId != int.MinValue };
+            ChkUseTapPool = new CheckBox { Content = Ausgabetexte.TapPool, IsChecked = clone.TapPoolId != int.MinValue };
+
+            CmbxValveType = NeueComboBox();
+            CmbxValveType.ItemsSource = new Selector(typeof(ValveTypeEnum)).GetSelectors();
+            Waehle(CmbxValveType, (int)clone.ValveTypeEnum);
+            CmbxTapLayoutTypeEnum = NeueComboBox();
+            CmbxTapLayoutTypeEnum.ItemsSource = new Selector(typeof(TapLayoutTypeEnum)).GetSelectors();
+            Waehle(CmbxTapLayoutTypeEnum, (int)clone.TapLayoutTypeEnum);
+            // Mix partners are the other rows of the same template.
+            CmbxMixPartner = NeueComboBox("Description");
+            var partner = ctl.GetReservoir().GetSmartProducts().Where(x => x.TemplateDispencerId == vorlage.Id && x.Id != clone.Id).ToList();
+            CmbxMixPartner.ItemsSource = partner;
+            CmbxMixPartner.SelectedItem = partner.FirstOrDefault(x => x.Id == clone.ValveMixPartnerId);
+            CmbxFlowCounterTyp = NeueComboBox("Name");
+            var zaehler = ObsaTra.DataManager.DataLoaderFactory.Instance.GetDataLoader().GetFlowCounterTemplateCtl().GetReservoir().GetSmartProducts();
+            CmbxFlowCounterTyp.ItemsSource = zaehler;
+            CmbxFlowCounterTyp.SelectedItem = zaehler.FirstOrDefault(x => x.Id == clone.FlowCounterTemplateID);
+            CmbxEmptyIndicatorTyp = NeueComboBox();
+            CmbxEmptyIndicatorTyp.ItemsSource = new Selector(typeof(EmptyIndicatorType)).GetSelectors();
+            Waehle(CmbxEmptyIndicatorTyp, (int)clone.EmptyIndicatorType);
+            CmbxEmptyIndicatorModus = NeueComboBox();
+            CmbxEmptyIndicatorModus.ItemsSource = new Selector(typeof(EmptyIndicatorMode)).GetSelectors();
+            Waehle(CmbxEmptyIndicatorModus, (int)clone.EmptyIndicatorMode);
+
+            k.Platziere(NeuerText(Ausgabetexte.Description), 0, 0);
+            k.Platziere(EdtDescription, 1, 0);
+            k.Platziere(ChkUseValve, 0, 1, 2);
+            k.Platziere(k.lblValveTyp, 0, 2);
+            k.Platziere(CmbxValveType, 1, 2);
+            k.Platziere(k.lblTapLayout, 0, 3);
+            k.Platziere(CmbxTapLayoutTypeEnum, 1, 3);
+            k.Platziere(k.lblMixPartner, 0, 4);
+            k.Platziere(CmbxMixPartner, 1, 4);
+            k.Platziere(ChkUseFlowCounter, 0, 5, 2);
+            k.Platziere(k.lblFcTyp, 0, 6);
+            k.Platziere(CmbxFlowCounterTyp, 1, 6);
+            k.Platziere(ChkUseEmptyIndicator, 0, 7, 2);
+            k.Platziere(k.lblEiTyp, 0, 8);
+            k.Platziere(CmbxEmptyIndicatorTyp, 1, 8);
+            k.Platziere(k.lblEiModus, 0, 9);
+            k.Platziere(CmbxEmptyIndicatorModus, 1, 9);
+            k.Platziere(ChkUseTapPool, 0, 10, 2);
+
+            (Fenster, BtnSave, BtnCancel) = VorlagenPopup.Bauen(k.tlp, 420, 290);
+            k.SichtbarkeitAktualisieren();
+            Pruefen();
+
+            foreach (var c in new[] { ChkUseValve, ChkUseFlowCounter, ChkUseEmptyIndicator, ChkUseTapPool })
+                c.IsCheckedChanged += k.CheckGeaendert;
+            foreach (var c in new[] { CmbxValveType, CmbxTapLayoutTypeEnum, CmbxMixPartner, CmbxFlowCounterTyp, CmbxEmptyIndicatorTyp, CmbxEmptyIndicatorModus })
+                c.SelectionChanged += CmbxAuswahlGeaendert;
+            EdtDescription.TextChanged += EdtTextGeaendert;
+            BtnSave.Click += BtnSaveClick;
+            BtnCancel.Click += BtnCancelClick;
+            Fenster.Opened += FensterGeoeffnet;
         }
 
         /// <summary>

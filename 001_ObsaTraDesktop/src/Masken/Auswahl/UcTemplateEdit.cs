@@ -21,6 +21,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 	{
 		/// <summary>Wird die Vorlagen-Maske aus einem anderen Formular heraus aufgerufen, ist dort dieser Hook gesetzt – die Maske verbraucht ihn bei der Anzeige und ruft ihn auf.</summary>
 		public static Func<UcTemplateEdit, Task> Automatik { get; set; }
+		public Button BtnLoadImage, BtnSaveNew, BtnSaveAdd, BtnCancel;
 
 		public Window Fenster { get; }
 		public RadioButton RdbtnNewTemplate { get; }
@@ -195,7 +196,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 					ObsaTraConfig.Instance.TaltanorTemplateDataCtl.AppendStep(speicher, _neuerSchritt);
 				}
 			} catch (Exception ex) {
-				LogWriter.Instance.Log(MessageType.Error, "Template speichern: " + ex.Message);
+				LogWriter.Instance.Log(MessageType.ERROR, "Template speichern: " + ex.Message);
 				await Dialog.ZeigeAsync(ex.Message, Ausgabetexte.Error, DialogKnoepfe.Ok);
 				return;
 			}

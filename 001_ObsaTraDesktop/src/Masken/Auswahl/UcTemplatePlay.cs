@@ -28,6 +28,7 @@ public sealed partial class UcTemplatePlay
 		get;
 		set;
 	}
+	public Button BtnExecuteTemplate, BtnExit;
 
 	public static async Task<List<SmartProduct>> ZeigeAsync (FormConnectorEnum aufrufer)
 	{

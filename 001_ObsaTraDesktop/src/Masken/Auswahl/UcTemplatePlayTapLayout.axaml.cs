@@ -47,6 +47,7 @@ public sealed partial class UcTemplatePlayTapLayout
     /// Debug/Test: einmaliges Automatik-Skript fuer das erste Öffnen des Dialogs.
     /// </summary>
     public static Func<UcTemplatePlayTapLayout, Task>? Automatik { get; set; }
+    public Button BtnAddCanNode01, BtnExecuteTemplate, BtnCancel;
 
     /// <summary>
     /// Fenster.
@@ -97,7 +98,7 @@ public sealed partial class UcTemplatePlayTapLayout
         templateDispencerCtl = ObsaTraConfig.Instance.TemplateDispencerCtl;
         templateDispencerDataCtl = ObsaTraConfig.Instance.TemplateDispencerDataCtl;
         Fenster = ImportTabelle.Fenster("", 794, 567, true);
-        FensterPosition.Anbinden(Fenster, FormConnectorEnum.UcTemplatePlayTapLayout, true);
+        FensterPosition.Anbinden(Fenster, FormConnectorEnum.TEMPLATE_DISPENCER_PLAY, true);
         Fenster.Background = new SolidColorBrush(Color.FromRgb(225, 225, 225));
 
         var hilfslinien = new Border { Height = 40, Background = new SolidColorBrush(Color.FromRgb(197, 197, 197)), Padding = new Thickness(6, 0) };
@@ -315,7 +316,7 @@ public sealed partial class UcTemplatePlayTapLayout
         {
             // Pools have no bus address; they are unlocked here and their billable key is cleared
             // whenever their row is built.
-            tp.SetLockDisplayLock(ModulNr(), LockTypeEnum.Unverriegelt, 0);
+            tp.SetLockDisplayLock(ModulNr(), LockTypeEnum.LOCK_TYPE_UNKNOWN, 0);
             tp.SetBillableKey(null);
         }
         else
@@ -394,7 +395,7 @@ public sealed partial class UcTemplatePlayTapLayout
             // An extra "not assigned" entry with node int.MinValue lets an empty indicator stay
             // without a board; only empty indicators get this choice.
             var nz = new CanNode(ModulNr(), int.MinValue) { Description = Ausgabetexte.NotAssigned };
-            cbs.Add(new CircuitBoard(nz, CircuitBoardEnum.NotAssigned));
+            cbs.Add(new CircuitBoard(nz, CircuitBoardEnum.UNKNOWN));
             canNode = ind.CanNode;
         }
         else

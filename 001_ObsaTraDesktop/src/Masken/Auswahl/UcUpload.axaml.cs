@@ -46,6 +46,7 @@ public sealed partial class UcUpload
     }
     // Automatisierung der UI-Paritaet: wird einmalig ausgefuehrt, sobald das Fenster geoeffnet ist.
     public static Func<UcUpload, Task>? Automatik { get; set; }
+    public Button BtnReload, BtnUpload, BtnCancel;
     /// <summary>
     /// Starts at the minimum DateTime, so the first tick asks for every search result gathered so
     /// far.
@@ -88,7 +89,7 @@ public sealed partial class UcUpload
 
         Fenster.Content = new UserControl { Classes = { "maske" }, Content = spRoot };
 
-        EdtIpAddress.Text = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.IPAddress);
+        EdtIpAddress.Text = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.LAST_UPLOAD_IP);
 
         FillCmbxObsaTras();
 
@@ -180,7 +181,7 @@ public sealed partial class UcUpload
         // The version is fetched before the address is saved, so an address that fails the
         // transfer check is still stored in the config.
         var vers = await ObsaTraClientProzessor.GetMainVersion(actIP);
-        ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.IPAddress, actIP);
+        ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.LAST_UPLOAD_IP, actIP);
 
         // A non-null text means the transfer is refused; the dialog then stays open for another
         // try.
@@ -191,7 +192,7 @@ public sealed partial class UcUpload
         }
         else
         {
-            var job = new PleaseWaitForm(PleaseWaitJob.UploadObsatra);
+            var job = new PleaseWaitForm(PleaseWaitJob.UPLOAD_DATA);
             job.SetUploadObsatraParm(actIP);
             var erg = await job.ZeigeAsync();
             // The window closes after every finished job, even a failed one, in which case

@@ -25,7 +25,7 @@ internal static class Uebertragung
     /// Same as FrmHinweis.Lege but returns the control so it can be created and placed in one
     /// expression.
     /// </summary>
-    internal static T Setze<T>(Canvas canvas, T c, double x, double y) where T : Control
+    internal static T Setze<T>(this Canvas canvas, T c, double x, double y) where T : Control
     {
         Canvas.SetLeft(c, x);
         Canvas.SetTop(c, y);
@@ -45,7 +45,7 @@ internal static class Uebertragung
         }
         catch (Exception ex)
         {
-            LogWriter.Instance.Log(MessageType.Warning, "GetTransferableModules: " + ex.Message);
+            LogWriter.Instance.Log(MessageType.WARNING, "GetTransferableModules: " + ex.Message);
             return new List<TaltanorModule>();
         }
     }
@@ -57,11 +57,11 @@ internal static class Uebertragung
             return ("Error_On_16px", Ausgabetexte.Error);
         switch (MuxTaltanorModule.GetNetworkState(m))
         {
-            case TaltanorModuleNetworkState.Online:
+            case TaltanorModuleNetworkState.ONLINE:
                 return ("ModuleOnline_16px", Ausgabetexte.Online);
-            case TaltanorModuleNetworkState.NoResponce:
+            case TaltanorModuleNetworkState.NO_RESPONSE:
                 return ("ModuleNoResponse_16px", Ausgabetexte.NoResponce);
-            case TaltanorModuleNetworkState.Offline:
+            case TaltanorModuleNetworkState.OFFLINE:
                 return ("ModuleOffline_16px", Ausgabetexte.Offline);
             // Any state not listed above is shown as unknown with a warning icon.
             default:
@@ -69,7 +69,7 @@ internal static class Uebertragung
         }
     }
 
-    internal static Button Knopf(string text, string bild, double breite, double hoehe, int bildGroesse, bool textMitte = false)
+    internal static Button Knopf(string text, string bild, double breite = double.NaN, double hoehe = double.NaN, int bildGroesse = 32, bool textMitte = false)
     {
         // Column 0 sizes to the icon, the text takes the rest and wraps inside it.
         Grid inhalt = new Grid
@@ -105,5 +105,26 @@ internal static class Uebertragung
         knopf.HorizontalContentAlignment = HorizontalAlignment.Left;
         knopf.VerticalContentAlignment = VerticalAlignment.Top;
         return knopf;
+    }
+
+    /// <summary>Puts the control into the given grid column and returns it, for object initialisers.</summary>
+    internal static T Mitspalte<T>(this T c, int spalte) where T : Control
+    {
+        Grid.SetColumn(c, spalte);
+        return c;
+    }
+
+    /// <summary>Runs the action on the control and returns it, for object initialisers.</summary>
+    internal static T Mit<T>(this T c, Action<T> aktion)
+    {
+        aktion(c);
+        return c;
+    }
+
+    /// <summary>Runs the action on every element.</summary>
+    internal static void Each<T>(this IEnumerable<T> liste, Action<T> aktion)
+    {
+        foreach (var e in liste)
+            aktion(e);
     }
 }

@@ -71,6 +71,7 @@ internal static class VorlagenPopup
 public sealed partial class UcTemplateDispencerHeader
 {
     public static Func<UcTemplateDispencerHeader, Task>? Automatik { get; set; }
+    public Button BtnSave, BtnCancel;
 
     public Window Fenster { get; }
     public TextBox EdtType { get; }

@@ -123,7 +123,7 @@ namespace ObsaTra.Desktop.Masken.DateiMenue
                 accessCodeCtl.ValidateCodesForUser(new List<AccessCode>() { cloneAccessCode }, cloneAccessCode.User, msg);
                 if (msg.HasError())
                 {
-                    Dialog.ZeigeAsync(msg.GetMessageErrorWarning(textSeparator: 5), Ausgabetexte.BaseSettings, DialogKnoepfe.Ok);
+                    Dialog.ZeigeAsync(msg.GetMessageErrorWarning(maxMessages: 5), Ausgabetexte.BaseSettings, DialogKnoepfe.Ok);
                     return false;
                 }
             }

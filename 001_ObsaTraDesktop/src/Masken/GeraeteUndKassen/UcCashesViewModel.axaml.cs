@@ -12,8 +12,6 @@ using ObsaTra.Model.Mux;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.InitData;
-using ObsaTra.Common_Library;
-using ObsaTra.Desktop.Components;
 using ObsaTra.Desktop.Masken.Auswahl;
 using Range = ObsaTra.Model.Range;
 
@@ -110,9 +108,9 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         public List<string> DezimalzeichenItems { get; } = new() { ". " + Ausgabetexte.Dot, ", " + Ausgabetexte.Comma };
         public List<string> ArtikeldarstellungItems { get; } = new()
         {
-            Util.EnumTranslate(BonParserCashesArtikelLinesEnum._1_2_3z_PLU_Artikel_Preis),
-            Util.EnumTranslate(BonParserCashesArtikelLinesEnum._1_23_PLU_Artikel_Preis),
-            Util.EnumTranslate(BonParserCashesArtikelLinesEnum._123_PLU_Artikel_und_Preis_in_einer),
+            Util.EnumTranslate(BonParserCashesArtikelLinesEnum.TWO_LINES_ONE_TEXT),
+            Util.EnumTranslate(BonParserCashesArtikelLinesEnum.TWO_LINES),
+            Util.EnumTranslate(BonParserCashesArtikelLinesEnum.ONE_LINE),
         };
 
         public UcCashesViewModel()
@@ -245,7 +243,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 // The clone as JSON is the template body. What is recorded is what the screen
                 // currently holds, not the stored record.
                 UcTemplateEdit.Zeige(FormConnector!.FormConnectorEnum,
-                    JsonConvert.SerializeObject(cloneCashe), TemplateDataType.Cashes);
+                    JsonConvert.SerializeObject(cloneCashe), TemplateDataType.CASH);
             }
             else if (VorlageModus == VorlagenModus.Abspielen)
             {
@@ -420,7 +418,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 }
                 else
                 {
-                    cloneCashe!.SetSerialInterface(NewSerialInterface(InterfaceBaseTypeEnum.SERIAL,
+                    cloneCashe!.SetSerialInterface(NewSerialInterface(InterfaceBaseTypeEnum.SERIAL_ONBOARD,
                         (int)MuxInterface.GetFixedSerialPort(InterfaceBaseUserTypeEnum.CASH)));
                 }
             }
@@ -469,14 +467,14 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             // ISBE fields stay enabled when the ISBE group is hidden, and are otherwise enabled
             // only if the protocol allows editing.
             IsbeEnabled = !IsbeSichtbar || MuxCash.IsISBEEditable(p);
-            if (p == CashEntryProtocolEnum.GEM_JSON)
+            if (p == CashEntryProtocolEnum.VECTRON_STANDARD)
             {
-                // GEM-JSON: "Gutscheinticket drucken" nicht wählbar, Stornoprüfung sichtbar, Checksumme gesetzt.
+                // VECTRON_STANDARD: "Gutscheinticket drucken" nicht wählbar, Stornoprüfung sichtbar, Checksumme gesetzt.
                 ChkGutscheinticketDruckenEnabled = false;
                 StornoPruefungSichtbar = true;
                 ChkChecksumme = true;
             }
-            ParserSpezialSichtbar = MuxCash.UsesBonParser(p) && p == CashEntryProtocolEnum.OPTIONAL_PARSER;
+            ParserSpezialSichtbar = MuxCash.UsesBonParser(p) && p == CashEntryProtocolEnum.PARSER_OBSATRA;
             IpSichtbar = MuxCash.SupportsIpAddress(p);
             GutscheinSichtbar = MuxCash.SupportsGutscheinTicket(p);
             TimeoutSichtbar = MuxCash.SupportsAntwortTimeout(p);
@@ -502,7 +500,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             {
                 if (cloneCashe!.SerialInterface == null)
                 {
-                    cloneCashe.SetSerialInterface(NewSerialInterface(InterfaceBaseTypeEnum.SERIAL,
+                    cloneCashe.SetSerialInterface(NewSerialInterface(InterfaceBaseTypeEnum.SERIAL_ONBOARD,
                         (int)MuxInterface.GetFixedSerialPort(InterfaceBaseUserTypeEnum.CASH)));
                 }
                 SetSerialInterfaceFields(cloneCashe.SerialInterface);
@@ -788,11 +786,11 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         /// </summary>
         BonParserCashesArtikelLinesEnum ArtikelLines()
         {
-            if (Util.EnumTranslate(BonParserCashesArtikelLinesEnum._1_2_3z_PLU_Artikel_Preis).Equals(DrpArtikeldarstellung))
-                return BonParserCashesArtikelLinesEnum._1_2_3z_PLU_Artikel_Preis;
-            if (Util.EnumTranslate(BonParserCashesArtikelLinesEnum._123_PLU_Artikel_und_Preis_in_einer).Equals(DrpArtikeldarstellung))
-                return BonParserCashesArtikelLinesEnum._123_PLU_Artikel_und_Preis_in_einer;
-            return BonParserCashesArtikelLinesEnum._1_23_PLU_Artikel_Preis;
+            if (Util.EnumTranslate(BonParserCashesArtikelLinesEnum.TWO_LINES_ONE_TEXT).Equals(DrpArtikeldarstellung))
+                return BonParserCashesArtikelLinesEnum.TWO_LINES_ONE_TEXT;
+            if (Util.EnumTranslate(BonParserCashesArtikelLinesEnum.ONE_LINE).Equals(DrpArtikeldarstellung))
+                return BonParserCashesArtikelLinesEnum.ONE_LINE;
+            return BonParserCashesArtikelLinesEnum.TWO_LINES;
         }
 
         public override bool DataChanged()
@@ -851,7 +849,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         protected override async Task DeleteDataAsync()
         {
             // Nothing is deleted while the connector is inactive or no entry is loaded.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Inactive
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN
                 || cloneCashe == null)
             {
                 return;

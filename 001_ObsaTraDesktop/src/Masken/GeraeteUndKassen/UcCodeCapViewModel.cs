@@ -4,17 +4,12 @@ using Avalonia.Layout;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.Controls;
-using ObsaTra.Desktop.Masken.Main;
 using ObsaTra.Desktop.Masken.SystemComponents;
 using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
-using ObsaTra.Desktop.Masken.Systemverwaltung;
-using ObsaTra.Desktop.ViewInterfaces;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.InitData;
-using ObsaTra.Model.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -97,10 +92,10 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             // Each check compares the clone against the snapshot taken in LoadData, so the label
             // is marked only when the value differs from what was loaded. Nulls are folded to
             // empty strings on both sides.
-            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => !cloneCodeCapDevice!.LockDisplayLock.ToTechStringOrEmpty().Equals(startLock));
+            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => !Util.ToTechStringOrEmpty(cloneCodeCapDevice!.LockDisplayLock).Equals(startLock));
             FeldVerfolgen("lblDescription", "edtDescription", () => !(cloneCodeCapDevice!.Description ?? "").Equals(startDescription));
-            FeldVerfolgen("lblScanner", "drpScanner", () => !cloneCodeCapDevice!.Scanner.ToTechStringOrEmpty().Equals(startScanner));
-            FeldVerfolgen("lblValve", "drpValve", () => !cloneCodeCapDevice!.Valve.ToTechStringOrEmpty().Equals(startValve));
+            FeldVerfolgen("lblScanner", "drpScanner", () => !Util.ToTechStringOrEmpty(cloneCodeCapDevice!.Scanner).Equals(startScanner));
+            FeldVerfolgen("lblValve", "drpValve", () => !Util.ToTechStringOrEmpty(cloneCodeCapDevice!.Valve).Equals(startValve));
             FeldVerfolgen("lblOffIntervalMs", "nmOffIntervalMs", () => cloneCodeCapDevice!.OffIntervalMs != startOff);
             FeldVerfolgen("lblOnIntervalMs", "nmOnIntervalMs", () => cloneCodeCapDevice!.OnIntervalMs != startOn);
         }
@@ -152,10 +147,10 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             HighlightInvalidControls(TaltanorMessageContainer);
             // Snapshot of the loaded values for the field tracking set up in the constructor; it
             // must be taken after the clone is built and before any edits.
-            startLock = cloneCodeCapDevice.LockDisplayLock.ToTechStringOrEmpty();
+            startLock = Util.ToTechStringOrEmpty(cloneCodeCapDevice.LockDisplayLock);
             startDescription = cloneCodeCapDevice.Description ?? "";
-            startScanner = cloneCodeCapDevice.Scanner.ToTechStringOrEmpty();
-            startValve = cloneCodeCapDevice.Valve.ToTechStringOrEmpty();
+            startScanner = Util.ToTechStringOrEmpty(cloneCodeCapDevice.Scanner);
+            startValve = Util.ToTechStringOrEmpty(cloneCodeCapDevice.Valve);
             startOff = cloneCodeCapDevice.OffIntervalMs;
             startOn = cloneCodeCapDevice.OnIntervalMs;
             TlpGlobalVisible = true;
@@ -301,7 +296,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         protected override async Task DeleteDataAsync()
         {
             // Deleting is only possible for an existing device that is shown through a connector.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.None || cloneCodeCapDevice == null) return;
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneCodeCapDevice == null) return;
 
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Device, codeCapDeviceCtl, cloneCodeCapDevice))
             {
@@ -328,7 +323,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             // afterwards rebuilds the drop-downs from the clone, so edits not yet written there
             // would be lost.
             UpdateData();
-            var popup = UcScannerViewModel.NeuPopup(ScannerTypeEnum.None);
+            var popup = UcScannerViewModel.NeuPopup(null);
             if (await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.Scanner))
             {
                 if (popup.PopupErgebnis is Scanner t)
@@ -349,7 +344,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             UpdateData();
             // The new valve is created for the device's module and is given the current
             // description text as a default.
-            Valve v = InitDataManager.Instance.InitNextValve(cloneCodeCapDevice.ModuleNr, ValveTypeEnum.CodeCap, EdtDescription);
+            Valve v = InitDataManager.Instance.InitNextValve(cloneCodeCapDevice.ModuleNr, ValveTypeEnum.CODE_CAP, EdtDescription);
             var popup = new UcValvesViewModel(v, true);
             if (await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.DrinkArticleTypeEnum_CODECAP))
             {
@@ -367,9 +362,9 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         {
             if (cloneCodeCapDevice == null) return;
             UpdateData();
-            // Only CAN nodes on IO circuit boards are offered. If the popup is cancelled, the
+            // Only CAN nodes on display circuit boards are offered. If the popup is cancelled, the
             // drop-down is still rebuilt from the current assignment.
-            var popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum> { CircuitBoardEnum.IO });
+            var popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum> { CircuitBoardEnum.DISPLAY_MODULE });
             if (popup != null)
                 if (await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.Display))
                 {

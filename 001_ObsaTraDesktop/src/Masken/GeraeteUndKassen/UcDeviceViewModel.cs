@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
-using ObsaTra.Model.Comm;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.InitData;
@@ -11,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;
 
@@ -145,7 +145,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
         // Each tracked field compares the current clone against the snapshot taken in
         // TrackerStart; the same null fallbacks (-1, "", 0, false) must be used here and there, or
         // an untouched field reports a change.
-        FeldVerfolgen("lblSerialInterface", "drpSerialInterface", () => cloneDevice.SerialInterface.ToTechStringOrEmpty() != startInterface);
+        FeldVerfolgen("lblSerialInterface", "drpSerialInterface", () => Util.ToTechStringOrEmpty(cloneDevice.SerialInterface) != startInterface);
         FeldVerfolgen("lblDatabits", "drpDatabits", () => (cloneDevice.SerialInterface?.Bits ?? -1) != startBits);
         FeldVerfolgen("lblStopbits", "drpStopbits", () => (cloneDevice.SerialInterface?.Stop ?? -1) != startStop);
         FeldVerfolgen("lblParity", "drpParity", () => (cloneDevice.SerialInterface?.Parity ?? "") != startParity);
@@ -166,13 +166,13 @@ public partial class UcDeviceViewModel : MaskeViewModel
         FeldVerfolgen("lblReferenceAcknowledgement", "chkReferenceAcknowledgement", () => cloneDevice.GetReferenceAcknowledgement() != startRef);
         FeldVerfolgen("lblProtocol", "drpProtocol", () => (int)cloneDevice.Protocol != startProtocol);
         FeldVerfolgen("lblDescription", "edtDescription", () => (cloneDevice.Description ?? "") != startDescription);
-        FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => cloneDevice.LockDisplayLock.ToTechStringOrEmpty() != startLock);
+        FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => Util.ToTechStringOrEmpty(cloneDevice.LockDisplayLock) != startLock);
     }
     public override void SetNewEditMode(bool newEntryMode)
     {
         // Only runs when there is no connector or it is the parameter selection; other connector
         // kinds keep their current edit mode and footer.
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.ED_PARAM_WAHL)
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN)
         {
             base.SetNewEditMode(newEntryMode);
             SetButtonFooter(cloneDevice != null, newEntryMode);
@@ -190,7 +190,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
 
     private void TrackerStart()
     {
-        startInterface = cloneDevice.SerialInterface.ToTechStringOrEmpty();
+        startInterface = Util.ToTechStringOrEmpty(cloneDevice.SerialInterface);
         startBits = cloneDevice.SerialInterface?.Bits ?? -1;
         startStop = cloneDevice.SerialInterface?.Stop ?? -1;
         startParity = cloneDevice.SerialInterface?.Parity ?? "";
@@ -209,7 +209,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
         startRef = cloneDevice.GetReferenceAcknowledgement();
         startProtocol = (int)cloneDevice.Protocol;
         startDescription = cloneDevice.Description ?? "";
-        startLock = cloneDevice.LockDisplayLock.ToTechStringOrEmpty();
+        startLock = Util.ToTechStringOrEmpty(cloneDevice.LockDisplayLock);
     }
 
     /// <summary>
@@ -267,7 +267,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
             (ProtocolItems, DrpProtocol) = DropDownUtils.ProtocolAuswahl(cloneDevice, devicesCtl, FormConnector.FormConnectorEnum);
 
             (InterfaceItems, DrpSerialInterface) = DropDownUtils.SerialInterfaceAuswahl(cloneDevice);
-            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false);
+            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false, false);
             ChkReferenceAcknowledgement = cloneDevice.GetReferenceAcknowledgement();
             ChkCheckSum = cloneDevice.GetCheckSum();
             ChkSendCreditsWithNumber = cloneDevice.GetSendCreditsWithNumber();
@@ -388,7 +388,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
             {
                 // A display with a CAN node that has an assignment maps to its own display port;
                 // if that port is not offered, the current choice stays.
-                int port = (int)MuxInterface.ToPortEnum(InterfaceBaseTypeEnum.DISPLAY, value.GetDisplayIndex());
+                int port = (int)MuxInterface.ToPortEnum(InterfaceBaseTypeEnum.SERIAL_CAN_DEVICE, value.GetDisplayIndex());
                 siAlt = InterfaceItems.FirstOrDefault(x => x.Id == port);
                 if (siAlt == null) { return; }
             }
@@ -535,32 +535,32 @@ public partial class UcDeviceViewModel : MaskeViewModel
         {
             if (!Device.IsValidHexValue(EdtNegativ))
             {
-                sMC.Add(MessageType.Error, Ausgabetexte.IsNoHexvalue.Replace("{0}", EdtNegativ));
+                sMC.Add(MessageType.ERROR, Ausgabetexte.IsNoHexvalue.Replace("{0}", EdtNegativ));
             }
             if (!Device.IsValidHexValue(EdtPositiv))
             {
-                sMC.Add(MessageType.Error, Ausgabetexte.IsNoHexvalue.Replace("{0}", EdtPositiv));
+                sMC.Add(MessageType.ERROR, Ausgabetexte.IsNoHexvalue.Replace("{0}", EdtPositiv));
             }
         }
 
         if (MuxDevice.SupportsDspiAddress(cloneDevice.Protocol))
         {
-            DspiAddress.Validate(sMC, Ausgabetexte.DspiAddress, MessageType.Error);
+            DspiAddress.Validate(sMC, Ausgabetexte.DspiAddress, MessageType.ERROR);
         }
 
         if (MuxDevice.SupportsTimeout(cloneDevice.Protocol))
         {
-            TimeoutSeconds.Validate(sMC, Ausgabetexte.Timeout, MessageType.Error);
+            TimeoutSeconds.Validate(sMC, Ausgabetexte.Timeout, MessageType.ERROR);
         }
         if (MuxDevice.SupportsPolling(cloneDevice.Protocol))
         {
-            PollingIntervalMs.Validate(sMC, Ausgabetexte.PollingIntervalMs, MessageType.Error);
+            PollingIntervalMs.Validate(sMC, Ausgabetexte.PollingIntervalMs, MessageType.ERROR);
         }
 
         SetHeaderInfo(sMC, cloneDevice);
         if (sMC.HasError())
         {
-            fehlerMeldung = sMC.GetMessageErrorWarning(false, (int)MessageType.Error);
+            fehlerMeldung = sMC.GetMessageErrorWarning(false, (int)MessageType.ERROR);
             fehlerTitel = Ausgabetexte.InvalidThing.Replace("{0}", Ausgabetexte.Device);
             return false;
         }
@@ -618,7 +618,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
 
     protected override async Task DeleteDataAsync()
     {
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.NO_ID_VALID || cloneDevice == null)
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneDevice == null)
         {
             return;
         }
@@ -658,7 +658,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
 
         // Inhalt des Popups hinzufügen
         SystemComponents.CanTeilnehmer.UcCanNodeViewModel? popup =
-            await SystemComponents.CanTeilnehmer.UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.KELLNERSCHLOSS]);
+            await SystemComponents.CanTeilnehmer.UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.DISPLAY_MODULE]);
 
         bool onFinishPopup = popup != null;
 
@@ -675,7 +675,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
         // Refilling the dropdown under the guard keeps the selection change from rechoosing the
         // interface.
         anzeigen = true;
-        DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false);
+        DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false, false);
         anzeigen = false;
         DataChangedPruefen();
     }
@@ -688,7 +688,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
 
         // Inhalt des Popups hinzufügen
         SystemComponents.CanTeilnehmer.UcCanNodeViewModel? popup =
-            await SystemComponents.CanTeilnehmer.UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.KELLNERSCHLOSS, CircuitBoardEnum.DEVICE_AP]);
+            await SystemComponents.CanTeilnehmer.UcCanNodeViewModel.PopupAsync([CircuitBoardEnum.DISPLAY_MODULE, CircuitBoardEnum.DEVICE_AP]);
 
         bool onFinishPopup = popup != null;
 
@@ -702,7 +702,7 @@ public partial class UcDeviceViewModel : MaskeViewModel
             // The interface list is rebuilt because a new display or device node can add ports.
             anzeigen = true;
             (InterfaceItems, DrpSerialInterface) = DropDownUtils.SerialInterfaceAuswahl(cloneDevice);
-            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false);
+            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneDevice.ModuleNr, DisplaysAndMainLocks, cloneDevice.LockDisplayLock, lockCtl, canDisplayCtl, false, false);
             anzeigen = false;
             DataChangedPruefen();
         }

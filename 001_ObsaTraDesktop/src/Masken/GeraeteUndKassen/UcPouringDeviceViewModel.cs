@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Range = ObsaTra.Model.Range;
 
 #nullable enable
 
@@ -141,8 +142,8 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             FeldVerfolgen("lblPouringDefault40", "nmPouringDefault40", () => !(clonePouringDefault40.Milliseconds == start40));
             FeldVerfolgen("lblPouringDefault100", "nmPouringDefault100", () => !(clonePouringDefault100.Milliseconds == start100));
             FeldVerfolgen("lblProtocol", "drpProtocol", () => !((int)cloneDevice!.Protocol == startProtocol));
-            FeldVerfolgen("lblSerialInterface", "drpSerialInterface", () => (cloneDevice!.SerialInterface.ToTechStringOrEmpty()) != startInterface);
-            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => (cloneDevice!.LockDisplayLock.ToTechStringOrEmpty()) != startLock);
+            FeldVerfolgen("lblSerialInterface", "drpSerialInterface", () => (Util.ToTechStringOrEmpty(cloneDevice!.SerialInterface)) != startInterface);
+            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => (Util.ToTechStringOrEmpty(cloneDevice!.LockDisplayLock)) != startLock);
         }
 
         public override void SetNewEditMode(bool newEntryMode)
@@ -214,8 +215,8 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             start40 = clonePouringDefault40.Milliseconds;
             start100 = clonePouringDefault100.Milliseconds;
             startProtocol = (int)cloneDevice.Protocol;
-            startInterface = cloneDevice.SerialInterface.ToTechStringOrEmpty();
-            startLock = cloneDevice.LockDisplayLock.ToTechStringOrEmpty();
+            startInterface = Util.ToTechStringOrEmpty(cloneDevice.SerialInterface);
+            startLock = Util.ToTechStringOrEmpty(cloneDevice.LockDisplayLock);
             StartDelayMs.Value = clonePouringDevice.StartDelayMs;
             HeelCorrectionMs.Value = clonePouringDevice.HeelCorrectionMs;
             PauseMs.Value = clonePouringDevice.PauseMs;
@@ -505,12 +506,12 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 return false;
             }
             var taltanor = new TaltanorMessageContainer("Pouring");
-            PouringDefault20.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "20"), MessageType.Error);
-            PouringDefault40.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "40"), MessageType.Error);
-            PouringDefault100.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "100"), MessageType.Error);
-            StartDelayMs.Validate(taltanor, Ausgabetexte.StartDelay, MessageType.Error);
-            HeelCorrectionMs.Validate(taltanor, Ausgabetexte.HeelCorrection, MessageType.Error);
-            PauseMs.Validate(taltanor, Ausgabetexte.Pause, MessageType.Error);
+            PouringDefault20.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "20"), MessageType.ERROR);
+            PouringDefault40.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "40"), MessageType.ERROR);
+            PouringDefault100.Validate(taltanor, Ausgabetexte.PouringDefaultX.Replace("{0}", "100"), MessageType.ERROR);
+            StartDelayMs.Validate(taltanor, Ausgabetexte.StartDelay, MessageType.ERROR);
+            HeelCorrectionMs.Validate(taltanor, Ausgabetexte.HeelCorrection, MessageType.ERROR);
+            PauseMs.Validate(taltanor, Ausgabetexte.Pause, MessageType.ERROR);
             SetHeaderInfo(taltanor, cloneDevice);
             
             return !taltanor.HasError();
@@ -556,7 +557,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         protected override async Task DeleteDataAsync()
         {
             // A form with no connector type or no loaded device has nothing to delete.
-            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.None || clonePouringDevice == null)
+            if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || clonePouringDevice == null)
             {
                 return;
             }
@@ -585,7 +586,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             // The form's edits are moved to the clone before the popup opens; the drop-down is
             // then rebuilt from the clone.
             UpdateData();
-            var popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum> { CircuitBoardEnum.KP });
+            var popup = await UcCanNodeViewModel.PopupAsync(new List<CircuitBoardEnum> { CircuitBoardEnum.DISPLAY_MODULE });
             // The new lock is taken only when a popup was created and the user confirmed it.
             bool berechtigt = popup != null && await TaltanorPopupFenster.ZeigeAsync(popup!, Ausgabetexte.Display);
             if (berechtigt)

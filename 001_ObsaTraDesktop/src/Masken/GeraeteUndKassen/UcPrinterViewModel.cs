@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Exc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,7 +60,7 @@ public partial class UcPrinterViewModel : MaskeViewModel
     public List<SelectorItem> StopbitsItems { get; } = new SelectorStopBits().GetSelectors().ToList();
     public List<SelectorItem> ProtocolItems { get; } = new()
     {
-        new SelectorItem(NetworkProtocolEnum.Raw.ToString(), (int)NetworkProtocolEnum.Raw),
+        new SelectorItem(NetworkProtocolEnum.TCP.ToString(), (int)NetworkProtocolEnum.TCP),
     };
 
     [ObservableProperty] private bool _pnlGlobalVisible = true;
@@ -357,7 +356,7 @@ public partial class UcPrinterViewModel : MaskeViewModel
         // Deleting needs a connector with a real target and a loaded printer. Otherwise the call
         // does nothing.
         if (FormConnector == null ||
-            FormConnector.FormConnectorEnum == FormConnectorEnum.None ||
+            FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN ||
             clonePrinter == null)
         {
             return;

@@ -5,11 +5,9 @@ using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.DuplicateChecker;
 using ObsaTra.Model.InitData;
 using ObsaTra.Model.Mux;
 using ObsaTra.Model.Validater;
-using ObsaTra.Model.Validater.ValidatorWarnung;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 {
@@ -25,7 +23,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         public override string PopupKopfText => Ausgabetexte.Scanner;
 
-        public override (int width, int height) PopupGroesse => (474, 344);
+        public override (int Breite, int Hoehe) PopupGroesse => (474, 344);
 
         private bool anzeigen;
         [ObservableProperty]
@@ -157,7 +155,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
             // The popup is linked to the key of a newly built scanner for the current module, so
             // it starts with a record that is not yet stored.
-            ucScanner.PopupKnoten = new(FormConnectorEnum.Scanner, (new Scanner(ucScanner.GetActModuleNr())).DBKey);
+            ucScanner.PopupKnoten = new(FormConnectorEnum.SCANNER, (new Scanner(ucScanner.GetActModuleNr(), int.MinValue)).DBKey);
             ucScanner.SetNewEditMode(true);
 
             return ucScanner;
@@ -187,7 +185,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         {
             // Without a fixed type, 0 is passed as the initial scanner type.
             if (NeuAnlageModus)
-                cloneScanner = InitDataManager.Instance.InitScanner(GetActModuleNr(), Typ: festerTyp ?? 0);
+                cloneScanner = InitDataManager.Instance.InitScanner(GetActModuleNr(), festerTyp ?? 0);
             else
             {
                 // With no record selected outside new-entry mode, the form is hidden and the
@@ -513,7 +511,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 return true;
             }
 
-            if (scannerCtl.Save(cloneScanner))
+            if (scannerCtl.Save(cloneScanner, false))
                 result = true;
 
             FormConnector.Update(scannerCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey));
@@ -567,7 +565,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         protected override async Task DeleteDataAsync()
         {
-            if (FormConnector is null || FormConnector.FormConnectorEnum == FormConnectorEnum.Keine || cloneScanner == null)
+            if (FormConnector is null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneScanner == null)
                 return;
 
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Scanner, scannerCtl, cloneScanner) &&

@@ -226,7 +226,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             reportedUnknownParameters = names;
 
             if (names.Length > 0)
-                LogWriter.Instance.LogUserNotification(MessageType.Log,
+                LogWriter.Instance.LogUserNotification(MessageType.WARNING,
                     JsonUnknownParameters.GetMessage(Util.EnumTranslate(FormConnectorEnum.SELFSERVICE_POINT), names));
         }
 

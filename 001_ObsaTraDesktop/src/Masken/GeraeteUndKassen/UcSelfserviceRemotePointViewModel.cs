@@ -2,14 +2,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop;
-using ObsaTra.Desktop.Database;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
-using ObsaTra.Model.Constants;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Interfaces;
 using ObsaTra.Model.Mux;
 using System;
 using System.Collections.Generic;
@@ -28,7 +25,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         private string? meldungNachSpeichern;
 
         public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
-        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.SelfserviceRemotePoint);
+        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.SELFSERVICE_REMOTE_POINT);
 
         public string LblBillingModel => Ausgabetexte.BillingModel;
         public string LblType => Ausgabetexte.Typ;
@@ -207,7 +204,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 PopupMode = true,
                 requiredPointType = pointType,
             };
-            vm.PopupKnoten = new MenueKnoten(FormConnectorEnum.SelfserviceRemotePoint, new DBKey(vm.OwnerModuleNr(), int.MinValue));
+            vm.PopupKnoten = new MenueKnoten(FormConnectorEnum.SELFSERVICE_REMOTE_POINT, new DBKey(vm.OwnerModuleNr(), int.MinValue));
             vm.SetNewEditMode(true);
             return vm;
         }
@@ -466,11 +463,11 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         private void ApplyServiceTypeToView(SelfserviceRemotePointEnum type)
         {
             SetFieldsVisible(type);
-            // Show-password is offered only to the Verwaltung login level, and only for types that
+            // Show-password is offered only to the DEVELOPMENT login level, and only for types that
             // hold a password or an API key.
             ShowPwSichtbar = (MuxSelfServiceRemotePoint.SupportPassword(type)
                 || MuxSelfServiceRemotePoint.SupportApiKey(type))
-                && ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.Verwaltung;
+                && ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.DEVELOPMENT;
             SelfserviceRemotePointFormData form = new SelfserviceRemotePointFormData();
             clone!.SelfserviceRemotePointParameter.FillFormData(form);
             ApplyFormDataToControls(form);
@@ -573,8 +570,8 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             reportedUnknownParameters = names;
             if (names.Length > 0)
             {
-                LogWriter.Instance.LogUserNotification(MessageType.Warning,
-                    ObsaTra.Model.Tools.JsonUnknownParameters.GetMessage(Util.EnumTranslate(FormConnectorEnum.SelfserviceRemotePoint), names));
+                LogWriter.Instance.LogUserNotification(MessageType.WARNING,
+                    ObsaTra.Model.Tools.JsonUnknownParameters.GetMessage(Util.EnumTranslate(FormConnectorEnum.SELFSERVICE_REMOTE_POINT), names));
             }
         }
 
@@ -603,14 +600,14 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             {
                 if (DrpBillingModel == null || DrpType == null)
                 {
-                    this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.Error, Ausgabetexte.PleaseSelect + ": " + Ausgabetexte.BillingModel + " / " + Ausgabetexte.Typ));
+                    this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.ERROR, Ausgabetexte.PleaseSelect + ": " + Ausgabetexte.BillingModel + " / " + Ausgabetexte.Typ));
                 }
             }
             if (PluSichtbar)
             {
                 if (!SelfserviceRemotePointFormData.IsValidPluList(EdtPlu ?? "", out string pluFehler))
                 {
-                    this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.Error, pluFehler));
+                    this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.ERROR, pluFehler));
                     // The PLU error is kept in meldungNachSpeichern, so that NachSpeichernAsync
                     // can show it again in a dialog.
                     meldungNachSpeichern = pluFehler;
@@ -618,7 +615,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             }
             if ((EdtBearerPassword ?? "") != (EdtBearerPassword2 ?? ""))
             {
-                this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.Error, Ausgabetexte.Password + " " + Ausgabetexte.ErrorInput));
+                this.TaltanorMessageContainer.Add(new TaltanorMessage(MessageType.ERROR, Ausgabetexte.Password + " " + Ausgabetexte.ErrorInput));
             }
             // The special-character check runs on the normalised form data, where null editors
             // have already become empty strings.
@@ -715,7 +712,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         protected override async Task DeleteDataAsync()
         {
             // Nothing is deleted from the overview connector ALL, or when no record is loaded.
-            if (this.FormConnector == null || (FormConnector.FormConnectorEnum == FormConnectorEnum.ALL) || clone == null) { return; }
+            if (this.FormConnector == null || (FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN) || clone == null) { return; }
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Device, this.ctl, this.clone))
             {
                 if (this.ctl.Delete(clone, null))

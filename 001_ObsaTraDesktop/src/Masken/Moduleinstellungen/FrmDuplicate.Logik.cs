@@ -245,7 +245,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                     break;
                 // The layout editor ticks the parent and all four parts. Setting the parent also
                 // makes the part options visible through the changed handler.
-                case FormConnectorEnum.ULTRALIGHT_EDITOR:
+                case FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR:
                     ChkbxUltraLightLayout = true;
                     ChkbxUltraLightLayoutKeyPage = true;
                     ChkbxUltraLightLayoutPoolPage = true;
@@ -520,7 +520,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Log(MessageType.Error,
+                LogWriter.Instance.Log(MessageType.ERROR,
                     "MainViewLayout von Modul " + module.ModuleNr + " nicht lesbar: " + ex.Message);
                 return null;
             }

@@ -358,7 +358,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
       TaltanorUserLevel rang = ObsaTraConfig.Instance.GetLoginLevel();
       // The update area is only offered to service and administrator levels on major version 49 or
       // later.
-      UpdateSichtbar = (rang == TaltanorUserLevel.Servicetechniker || rang == TaltanorUserLevel.ServiceInternational || rang == TaltanorUserLevel.Administrator) && DataLoaderFactory.Instance.GetMajorVersion() >= 49;
+      UpdateSichtbar = (rang == TaltanorUserLevel.TECHNICIAN || rang == TaltanorUserLevel.EXPERT_PLUS || rang == TaltanorUserLevel.DEVELOPMENT) && DataLoaderFactory.Instance.GetMajorVersion() >= 49;
     }
 
     private void FillDrpUser()
@@ -794,7 +794,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
     private void ShowSelectUpdate(UpdateSsaData daten, string datei)
     {
-      TpUpdateDirectVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.Servicetechniker;
+      TpUpdateDirectVisible = ObsaTraConfig.Instance.GetLoginLevel() == TaltanorUserLevel.TECHNICIAN;
       updateHX2 = daten.IsUpdateHX2();
 
       LblUpdateFileName = Path.GetFileName(datei);
@@ -920,7 +920,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
       TaltanorDeviceVersion version = await ObsaTraClientProzessor.GetMainVersion(ip);
       if (!version.IsReachable)
       {
-        LogWriter.Instance.Log(MessageType.Error, "Invalid Version " + version.Reachability);
+        LogWriter.Instance.Log(MessageType.ERROR, "Invalid Version " + version.Reachability);
         return PleaseWaitJob.UpdateNormal;
       }
 

@@ -82,7 +82,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             if (DataLoaderFactory.Instance.GetModuls().Count > 1)
             {
                 DialogErgebnis? ergebnis = await Dialog.ZeigeAsync(Ausgabetexte.AskApplyToOtherModuls, Ausgabetexte.Question, DialogKnoepfe.JaNein);
-                if (ergebnis == DialogErgebnis.JA)
+                if (ergebnis == DialogErgebnis.Ja)
                     await BtnApplyToModulsAsync();
             }
         }

@@ -29,8 +29,8 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
 
         public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
-        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.CanDomainName);
-        public override (int x, int y) PopupGroesse => (471, 130);
+        public override string PopupKopfText => Util.EnumTranslate(FormConnectorEnum.CAN_DOMAIN_NAME);
+        public override (int Breite, int Hoehe) PopupGroesse => (471, 130);
 
 
         public string LblId => Ausgabetexte.Identifier;
@@ -54,7 +54,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             UcCanDomainNameViewModel ucCanDomainName = new()
             {
                 PopupMode = true,
-                PopupKnoten = new(FormConnectorEnum.CanDomainName, null)
+                PopupKnoten = new(FormConnectorEnum.CAN_DOMAIN_NAME, null)
             };
             ucCanDomainName.SetNewEditMode(true);
             return ucCanDomainName;

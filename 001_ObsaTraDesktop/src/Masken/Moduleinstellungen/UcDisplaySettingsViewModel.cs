@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.DataReader;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -266,15 +265,15 @@ public partial class UcDisplaySettingsViewModel : MaskeViewModel
     protected override bool DataValid()
     {
         TaltanorMessageContainer messages = new TaltanorMessageContainer("UcDisplaySettings");
-        ConfirmationWindowTimeoutSeconds.Validate(messages, Ausgabetexte.ConfirmationWindowTimeoutSeconds, MessageType.Warning);
-        ScreenSaverTimeoutMinutes.Validate(messages, Ausgabetexte.ScreenSaverTimeoutMinutes, MessageType.Warning);
-        ScreenOffTimeoutMinutes.Validate(messages, Ausgabetexte.ScreenOffTimeoutMinutes, MessageType.Warning);
-        SelfServiceTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceTimeoutSeconds, MessageType.Warning);
-        EmptyMessageTimeoutSeconds.Validate(messages, Ausgabetexte.EmptyMessageTimeoutSeconds, MessageType.Warning);
-        EmptyMessageRepeatIntervalSeconds.Validate(messages, Ausgabetexte.Repeat, MessageType.Warning);
-        SelfServiceConfirmationTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceConfirmationTimeoutSeconds, MessageType.Warning);
-        SelfServiceLoginTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceLoginTimeoutSeconds, MessageType.Warning);
-        SelfServiceLogoutTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceLogoutTimeoutSeconds, MessageType.Warning);
+        ConfirmationWindowTimeoutSeconds.Validate(messages, Ausgabetexte.ConfirmationWindowTimeoutSeconds, MessageType.WARNING);
+        ScreenSaverTimeoutMinutes.Validate(messages, Ausgabetexte.ScreenSaverTimeoutMinutes, MessageType.WARNING);
+        ScreenOffTimeoutMinutes.Validate(messages, Ausgabetexte.ScreenOffTimeoutMinutes, MessageType.WARNING);
+        SelfServiceTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceTimeoutSeconds, MessageType.WARNING);
+        EmptyMessageTimeoutSeconds.Validate(messages, Ausgabetexte.EmptyMessageTimeoutSeconds, MessageType.WARNING);
+        EmptyMessageRepeatIntervalSeconds.Validate(messages, Ausgabetexte.Repeat, MessageType.WARNING);
+        SelfServiceConfirmationTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceConfirmationTimeoutSeconds, MessageType.WARNING);
+        SelfServiceLoginTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceLoginTimeoutSeconds, MessageType.WARNING);
+        SelfServiceLogoutTimeoutSeconds.Validate(messages, Ausgabetexte.SelfServiceLogoutTimeoutSeconds, MessageType.WARNING);
         SetHeaderInfo(messages, cloneModule);
         HighlightInvalidControls(messages);
         return !messages.HasError();

@@ -5,6 +5,7 @@ using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using System.Linq;
 using System.Threading.Tasks;
+using Range = ObsaTra.Model.Range;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 {
@@ -120,9 +121,9 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 		{
 			TaltanorMessageContainer smc = new TaltanorMessageContainer("Illuminatio");
 
-			high.Validate(smc, Ausgabetexte.IlluminationHighPercent, MessageType.Error);
-			low.Validate(smc, Ausgabetexte.IlluminationLowPercent, MessageType.Error);
-			powersave.Validate(smc, Ausgabetexte.IlluminationPowersavePercent, MessageType.Error);
+			high.Validate(smc, Ausgabetexte.IlluminationHighPercent, MessageType.ERROR);
+			low.Validate(smc, Ausgabetexte.IlluminationLowPercent, MessageType.ERROR);
+			powersave.Validate(smc, Ausgabetexte.IlluminationPowersavePercent, MessageType.ERROR);
 
 			SetHeaderInfo(smc, cloneModule);
 

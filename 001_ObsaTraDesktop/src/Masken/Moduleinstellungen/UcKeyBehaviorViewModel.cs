@@ -3,7 +3,6 @@ using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
-using ObsaTra.Model.Event;
 using ObsaTra.Model.Mux;
 using System.Collections.Generic;
 using System.Linq;

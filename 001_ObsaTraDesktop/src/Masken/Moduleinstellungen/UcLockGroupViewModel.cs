@@ -29,7 +29,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
 
         public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
- 		public override string PopupKopfText => FormConnectorEnum.LockGroup.EnumTranslate();
+ 		public override string PopupKopfText => FormConnectorEnum.LOCK_GROUP.EnumTranslate();
         public override (int Breite, int Hoehe) PopupGroesse => (467, 130);
  
         public string LblId => Ausgabetexte.Identifier;
@@ -57,7 +57,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
  			var ucLockGroupViewModel = new UcLockGroupViewModel() 
  			{
  				PopupMode = true,
- 				PopupKnoten = new MenueKnoten(FormConnectorEnum.LockGroup)
+ 				PopupKnoten = new MenueKnoten(FormConnectorEnum.LOCK_GROUP, null)
  			};
  			// A popup always opens in new entry mode.
  			ucLockGroupViewModel.SetNewEditMode(true);
@@ -76,8 +76,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             SetNewEditMode(true);
             TlpGlobalVisible = true;
 
-            // The return value of SetEditable is discarded on purpose.
-            _ = SetEditable(LoadData());
+            SetEditable(LoadData());
             DisplayData();
             return Task.CompletedTask;
         }
@@ -267,7 +266,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         protected override async Task DeleteDataAsync()
  		{
             if (FormConnector == null ||
-               FormConnector.FormConnectorEnum == FormConnectorEnum.NONE ||
+               FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN ||
                cloneLockGroup == null || !LoeschenSichtbar)
             {
                 return;

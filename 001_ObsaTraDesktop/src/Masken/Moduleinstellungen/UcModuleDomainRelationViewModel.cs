@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.Input;
 using ObsaTra.DataManager;
-using ObsaTra.Desktop.Masken.Startseite.Domaenenverwaltung;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;

@@ -5,7 +5,6 @@ using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.UltraLight;
 using ObsaTra.Model.Validater;
-using ObsaTra.Resources.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -100,7 +100,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
         public override FussArt Fuss => FussArt.SpeichernAbbrechenLoeschen;
 
-        public override string PopupKopfText => FormConnectorEnum.WaiterLockButton.EnumTranslate();
+        public override string PopupKopfText => FormConnectorEnum.WAITER_LOCKS.EnumTranslate();
 
         public override (int, int) PopupGroesse => (724, 199);
 
@@ -156,7 +156,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             FeldVerfolgen("lblDefaultUser", "drpDefaultUser",
                 () => (DrpDefaultUser?.DisplayMember ?? "") != startUser);
             FeldVerfolgen("lblPartnerschloss", "drpPartnerschloss",
-                () => clonePartner.ToTechStringOrEmpty() != startPartner);
+                () => Util.ToTechStringOrEmpty(clonePartner) != startPartner);
             FeldVerfolgen("lblAnnounceToIp", "edtAnnounceToIp",
                 () => (cloneLock.AnnounceToIp ?? "") != startIp);
             FeldVerfolgen("lblShowInverted", "chkShowInverted",
@@ -177,7 +177,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                 popupAdresse = defaultAddress
             };
             // int.MinValue in the key marks the popup node as having no stored lock yet.
-            vm.PopupKnoten = new MenueKnoten(FormConnectorEnum.WaiterLockButton,
+            vm.PopupKnoten = new MenueKnoten(FormConnectorEnum.WAITER_LOCKS,
                 new DBKey(vm.GetActModuleNr(), int.MinValue));
             vm.SetNewEditMode(true);
             return vm;
@@ -281,7 +281,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             // The start values are captured after cloning and compared by FeldVerfolgen; they must
             // be set before any field is shown, or every field reports a change.
             startUser = lockCtl.GetDefaultUser(cloneLock)?.DisplayMember ?? "";
-            startPartner = clonePartner.ToTechStringOrEmpty();
+            startPartner = Util.ToTechStringOrEmpty(clonePartner);
             startIp = cloneLock.AnnounceToIp ?? "";
             startInverted = cloneLock.ShowInverted;
             return cloneLock;
@@ -491,7 +491,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         {
             // Deletion is refused when the button is hidden, which FussSetzen enforces for main
             // locks and for new entries.
-            if (!LoeschenSichtbar || FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.Null || cloneLock == null)
+            if (!LoeschenSichtbar || FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN || cloneLock == null)
             {
                 return;
             }
@@ -537,7 +537,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             {
                 return;
             }
-            UcCanNodeViewModel? popup = await UcCanNodeViewModel.PopupAsync(CircuitBoardEnum.HmsWaiterlockDisplays, cloneLock.LockIndex);
+            UcCanNodeViewModel? popup = await UcCanNodeViewModel.PopupAsync(CircuitBoardEnum.DISPLAY_MODULE, cloneLock.LockIndex);
             if (popup != null && await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.Display))
             {
                 // A new display changes what the lock offers, so the whole form is reloaded.

@@ -67,7 +67,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
             // Accounts are compared by their tech string, so two different instances that
             // represent the same account do not count as a change.
-            FeldVerfolgen("lblEmailAccount", "drpEmailAccount", () => cloneEmailRecipient!.EmailAccount.ToTechStringOrEmpty() != trackerStart!.EmailAccount.ToTechStringOrEmpty());
+            FeldVerfolgen("lblEmailAccount", "drpEmailAccount", () => Util.ToTechStringOrEmpty(cloneEmailRecipient!.EmailAccount) != Util.ToTechStringOrEmpty(trackerStart!.EmailAccount));
         }
 
         public override void SetNewEditMode(bool newEntryMode)

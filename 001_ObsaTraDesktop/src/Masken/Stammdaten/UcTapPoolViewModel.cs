@@ -347,14 +347,14 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             FeldVerfolgen("lblOverToleranceMaxMl", "nmOverToleranceMaxMl", () => cloneTapPool.OverToleranceMaxMl != oldTapPool.OverToleranceMaxMl);
             FeldVerfolgen("lblOverToleranceRangePercent", "nmOverToleranceRangePercent", () => cloneTapPool.OverToleranceRangePercent != oldTapPool.OverToleranceRangePercent);
             FeldVerfolgen("lblMode", "drpMode", () => cloneTapPool.Mode != oldTapPool.Mode);
-            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => cloneTapPool.LockDisplayLock.ToTechStringOrEmpty() != oldTapPool.LockDisplayLock.ToTechStringOrEmpty());
+            FeldVerfolgen("lblDisplaysAndMainLocks", "drpDisplaysAndMainLocks", () => Util.ToTechStringOrEmpty(cloneTapPool.LockDisplayLock) != Util.ToTechStringOrEmpty(oldTapPool.LockDisplayLock));
             // Both sides fall back to different values, -2 for the edited pool and -1 for the
             // original, so a pool that has no drink article on either side still counts as changed
             // and its group field is marked.
             FeldVerfolgen("lblZapfpoolGruppe", "drpZapfpoolGruppe", () => (cloneTapPool.DrinkArticle?.GroupId_obsolete ?? -2) != (oldTapPool.DrinkArticle?.GroupId_obsolete ?? -1));
             FeldVerfolgen("lblSinglePortionDelayMs", "nmSinglePortionDelayMs", () => cloneTapPool.SinglePortionDelayMs != oldTapPool.SinglePortionDelayMs);
-            FeldVerfolgen("lblBillableKey", "drpBillableKey", () => cloneTapPool.BillableKey.ToTechStringOrEmpty() != oldTapPool.BillableKey.ToTechStringOrEmpty());
-            FeldVerfolgen("lblDescription", "edtDescription", () => cloneTapPool.DrinkArticle.ToTechStringOrEmpty() != oldTapPool.DrinkArticle.ToTechStringOrEmpty());
+            FeldVerfolgen("lblBillableKey", "drpBillableKey", () => Util.ToTechStringOrEmpty(cloneTapPool.BillableKey) != Util.ToTechStringOrEmpty(oldTapPool.BillableKey));
+            FeldVerfolgen("lblDescription", "edtDescription", () => Util.ToTechStringOrEmpty(cloneTapPool.DrinkArticle) != Util.ToTechStringOrEmpty(oldTapPool.DrinkArticle));
             FeldVerfolgen("lblSecurityStop", "chkbxSecurityStop", () => cloneTapPool.SecurityStop != oldTapPool.SecurityStop);
             FeldVerfolgen("lblEnableImmediately", "chkbxEnableImmediately", () => cloneTapPool.EnableImmediately != oldTapPool.EnableImmediately);
             FeldVerfolgen("lblBreakfastAllowed", "chkbxBreakfastAllowed", () => cloneTapPool.BreakfastAllowed != oldTapPool.BreakfastAllowed);

@@ -60,7 +60,7 @@ public partial class UcUserSettingsViewModel : MaskeViewModel
         FeldVerfolgen("lblDayChangeTime", "edtDayChangeTime", () => cloneGlobalSettings.DayChangeTime != SmartProductCompare.DayChangeTime);
         // Users are compared by their technical string; a null user compares as empty, so null on
         // both sides counts as unchanged.
-        FeldVerfolgen("lblUnusedCreditsUser_Obsolet", "drpUnusedCreditsUser_Obsolet", () => cloneGlobalSettings.UnusedCreditsUser_Obsolete.ToTechStringOrEmpty() != SmartProductCompare.UnusedCreditsUser_Obsolete.ToTechStringOrEmpty());
+        FeldVerfolgen("lblUnusedCreditsUser_Obsolet", "drpUnusedCreditsUser_Obsolet", () => Util.ToTechStringOrEmpty(cloneGlobalSettings.UnusedCreditsUser_Obsolete) != Util.ToTechStringOrEmpty(SmartProductCompare.UnusedCreditsUser_Obsolete));
         FeldVerfolgen("lblFreeDrawingsToCash", "chkFreeDrawingsToCash", () => cloneGlobalSettings.FreeDrawingsToCash != SmartProductCompare.FreeDrawingsToCash);
         FeldVerfolgen("lblAllDebitToCash", "chkAllDebitToCash", () => cloneGlobalSettings.AllDebitToCash != SmartProductCompare.AllDebitToCash);
         FeldVerfolgen("lblCashShowWarnings", "chkCashShowWarnings", () => cloneGlobalSettings.CashShowWarnings != SmartProductCompare.CashShowWarnings);

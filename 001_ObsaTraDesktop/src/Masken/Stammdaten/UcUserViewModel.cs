@@ -85,7 +85,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             accessCodeCtl = GetDataLoader().GetAccessCodeCtl();
             // Groups are compared by their technical string, so a missing group and an empty one
             // count as equal.
-            FeldVerfolgen("lblUserGroup", "drpUserGroup", () => (cloneUser!.UserGroup.ToTechStringOrEmpty()) != (trackerStart!.UserGroup.ToTechStringOrEmpty()));
+            FeldVerfolgen("lblUserGroup", "drpUserGroup", () => (Util.ToTechStringOrEmpty(cloneUser!.UserGroup)) != (Util.ToTechStringOrEmpty(trackerStart!.UserGroup)));
             FeldVerfolgen("lblId", "nmId", () => !cloneUser!.Id.Equals(trackerStart!.Id));
             FeldVerfolgen("lblTeam", "nmTeam", () => !cloneUser!.Team.Equals(trackerStart!.Team));
             FeldVerfolgen("lblBillingGroup", "nmBillingGroup", () => !cloneUser!.BillingGroup.Equals(trackerStart!.BillingGroup));

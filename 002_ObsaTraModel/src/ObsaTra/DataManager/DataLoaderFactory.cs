@@ -538,7 +538,9 @@ namespace ObsaTra.DataManager
         private void InitConnections(string configFilePath)
         {
             // Global connections are keyed by the numeric DbId value. GetConnection(DbId) finds
-            // them by casting the id to short, so these keys must match the enum.
+            // them by casting the id to short, so these keys must match the enum. Like the module
+            // connections, they are those of the loaded folder only.
+            GlobalConnections = new List<KeyValuePair<short, SQLiteTaltanorConnection>>();
             GlobalConnections.Add(new KeyValuePair<short, SQLiteTaltanorConnection>(2, new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DbId.CONFIG_GLOBAL, configFilePath, null), 0)));
             GlobalConnections.Add(new KeyValuePair<short, SQLiteTaltanorConnection>(4, new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DbId.SYSTEM_JOURNAL, configFilePath, null), 0)));
             GlobalConnections.Add(new KeyValuePair<short, SQLiteTaltanorConnection>(5, new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DbId.TRANSACTION_JOURNAL, configFilePath, null), 0)));

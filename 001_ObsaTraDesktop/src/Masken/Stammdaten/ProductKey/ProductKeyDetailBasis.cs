@@ -144,7 +144,7 @@ public abstract partial class ProductKeyDetailBasis : ProductKeyEditorBasis
         // not the text in the controls.
         Verfolge("lblPrice", () => Key.GetPrice().ToString());
         Verfolge("lblStartStopBehaviour", () => ((int)Kca.GetStartStopBehaviour()).ToString());
-        Verfolge("lblStartKey", () => (Kca.GetStartKey()).ToTechStringOrEmpty());
+        Verfolge("lblStartKey", () => Util.ToTechStringOrEmpty((Kca.GetStartKey())));
         Verfolge("lblCreditAutomode", () => ((int)Key.CreditAutomode).ToString());
         Verfolge("lblRestrictions", () => ((int)Key.Restrictions).ToString());
         Verfolge("lblStaffAllowed", () => Key.StaffAllowed.ToString());

@@ -187,7 +187,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             Verfolge("lblSequenceNumber", () => Key.SequenceNumber.ToString());
 
             // Schlüsselnummer
-            Verfolge("lblDrinkArticle", () => Key.DrinkArticle.ToTechStringOrEmpty());
+            Verfolge("lblDrinkArticle", () => Util.ToTechStringOrEmpty(Key.DrinkArticle));
             Verfolge("lblAdditionalText", () => Key.Description);
             Verfolge("lblColorScheme", () => Key.ColorScheme.ToString());
 

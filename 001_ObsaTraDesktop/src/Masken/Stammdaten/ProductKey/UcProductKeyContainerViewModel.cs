@@ -70,7 +70,7 @@ public partial class UcProductKeyContainerViewModel : ProductKeyDetailBasis
 	{
 		DetailsVerfolgen();
 		Verfolge("lblAmount", () => Key.Amount.ToString());
-		Verfolge("lblContainer", () => Kca.GetScaleContainerArticle().ToTechStringOrEmpty());
+		Verfolge("lblContainer", () => Util.ToTechStringOrEmpty(Kca.GetScaleContainerArticle()));
 	}
 
 	[RelayCommand]

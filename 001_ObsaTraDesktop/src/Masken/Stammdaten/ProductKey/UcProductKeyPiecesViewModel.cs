@@ -67,12 +67,12 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         protected override void TypFelderVerfolgen()
         {
             Verfolge("lblPrice", () => Key.GetPrice().ToString());
-            Verfolge("lblStartKey", () => Kca.GetStartKey().ToTechStringOrEmpty());
+            Verfolge("lblStartKey", () => Util.ToTechStringOrEmpty(Kca.GetStartKey()));
             Verfolge("lblCreditAutomode", () => ((int)Key.CreditAutomode).ToString());
             Verfolge("lblRestrictions", () => ((int)Key.Restrictions).ToString());
             Verfolge("lblStaffAllowed", () => Key.StaffAllowed.ToString());
             Verfolge("lblBreakfastAllowed", () => Key.BreakfastAllowed.ToString());
-            Verfolge("lblScale", () => Key.Scale.ToTechStringOrEmpty());
+            Verfolge("lblScale", () => Util.ToTechStringOrEmpty(Key.Scale));
             Verfolge("lblAdditionalSettings", () => Helper.GetAdditionalSettingsValue().ToString());
         }
     }

@@ -41,7 +41,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         FeldVerfolgen("lblPrice", "edtPrice", () => AbV65 ? cloneKey.PriceGroup != oldKey.PriceGroup : cloneKey.GetPrice() != oldKey.GetPrice());
         // Compared through the technical string so that a missing article on both sides counts as
         // unchanged and no null reference is dereferenced.
-        FeldVerfolgen("lblSelectDrinkArticle", "cmdSelectDrinkArticle", () => cloneKey.DrinkArticle.ToTechStringOrEmpty() != oldKey.DrinkArticle.ToTechStringOrEmpty());
+        FeldVerfolgen("lblSelectDrinkArticle", "cmdSelectDrinkArticle", () => Util.ToTechStringOrEmpty(cloneKey.DrinkArticle) != Util.ToTechStringOrEmpty(oldKey.DrinkArticle));
 
         // Restriction entries are built once here from the enum; DisplayData later matches the
         // key's restriction against these items by Id.
@@ -104,7 +104,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         if (cloneKey != null && value >= 0)
         {
             cloneKey.PriceGroup = value + 1;
-            LblPriceValue = cloneKey.GetPrice().CentToCurrencyString(true);
+            LblPriceValue = Util.CentToCurrencyString(cloneKey.GetPrice(), true);
         }
     }
 
@@ -204,11 +204,11 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         if (AbV65)
         {
             DrpPriceGroupIndex = cloneKey.PriceGroup - 1;
-            LblPriceValue = cloneKey.GetPrice().CentToCurrencyString(true);
+            LblPriceValue = Util.CentToCurrencyString(cloneKey.GetPrice(), true);
         }
         else
         {
-            EdtPrice = cloneKey.GetPrice().CentToCurrencyString(true);
+            EdtPrice = Util.CentToCurrencyString(cloneKey.GetPrice(), true);
         }
 
         EdtDescription = cloneKey.Description;
@@ -230,7 +230,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         ArtikelGesetzt = cloneKey.DrinkArticle != null;
         if (AbV65)
         {
-            LblPriceValue = cloneKey.GetPrice().CentToCurrencyString(true);
+            LblPriceValue = Util.CentToCurrencyString(cloneKey.GetPrice(), true);
         }
     }
 
@@ -327,7 +327,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         else
         {
             // If the text cannot be parsed, the current price is kept as the fallback value.
-            cloneKey.Price_Obsolte = EdtPrice.CurrencyStringToCent(cloneKey.GetPrice());
+            cloneKey.Price_Obsolte = Util.CurrencyStringToCent(EdtPrice, cloneKey.GetPrice());
         }
 
         // Null is stored as an empty string so comparison with the old key is not tripped by null

@@ -195,7 +195,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
             FeldVerfolgen("lblOverToleranceMl", "nmOverToleranceMl", delegate { return cloneContainerScalePool.OverToleranceMl != trackerStart.OverToleranceMl; });
             FeldVerfolgen("lblOverToleranceMaxMl", "nmOverToleranceMaxMl", delegate { return cloneContainerScalePool.OverToleranceMaxMl != trackerStart.OverToleranceMaxMl; });
             FeldVerfolgen("lblOverToleranceRangePercent", "nmOverToleranceRangePercent", delegate { return cloneContainerScalePool.OverToleranceRangePercent != trackerStart.OverToleranceRangePercent; });
-            FeldVerfolgen("lblBillableKey", "drpBillableKey", delegate { return cloneContainerScalePool.BillableKey.ToTechStringOrEmpty() != trackerStart.BillableKey.ToTechStringOrEmpty(); });
+            FeldVerfolgen("lblBillableKey", "drpBillableKey", delegate { return Util.ToTechStringOrEmpty(cloneContainerScalePool.BillableKey) != Util.ToTechStringOrEmpty(trackerStart.BillableKey); });
             FeldVerfolgen("lblDescription", "edtDescription", delegate { return cloneContainerScalePool.Description != trackerStart.Description; });
             FeldVerfolgen("lblPreDrawAllowed", "chkPreDrawAllowed", delegate { return cloneContainerScalePool.PreDrawAllowed != trackerStart.PreDrawAllowed; });
             FeldVerfolgen("lblStaffAllowed", "chkbxStaffAllowed", delegate { return cloneContainerScalePool.StaffAllowed != trackerStart.StaffAllowed; });

@@ -65,7 +65,7 @@ CREATE TABLE CanSensorTemplates (
     calPoint4Raw INTEGER DEFAULT 2000,
     calPoint4Phys REAL DEFAULT 100.0,
     hysteresis REAL DEFAULT 1.0,
-    selectable BOOL DEFAULT 0
+    selectable INTEGER DEFAULT 0
 );
 CREATE TABLE ChangeLog (
     version INTEGER,

@@ -297,7 +297,7 @@ CREATE TABLE Keys (
     pieces INTEGER,
     price REAL,
     amount INTEGER,
-    automode BOOL,
+    automode INTEGER,
     subCredit BOOL,
     extendedSettings INTEGER,
     timeEnabled INTEGER,
