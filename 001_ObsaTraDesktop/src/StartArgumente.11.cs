@@ -112,7 +112,7 @@ internal static partial class StartArgumente
             }
             if (knoten != null && !vm.SelectBaumpfad(knoten))
                 Console.Error.WriteLine("Knoten nicht gefunden: " + knoten + " – ähnlich: " + vm.AehnlicheBaumpfade(knoten));
-            if (eintrag != null && !await vm.SelectKachelAsync(eintrag))
+            if (eintrag != null && !await vm.MenueAuswahlAsync(eintrag))
                 Console.Error.WriteLine("Kachel nicht gefunden: " + eintrag);
             foreach (var sf in schritte)
             {

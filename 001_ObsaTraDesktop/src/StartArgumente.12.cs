@@ -1626,7 +1626,7 @@ internal static partial class StartArgumente
                 break;
 
             case "gehe": // parameter: Baumpfad
-                await vm.SelectBaumpfadAsyncOrSync( wert );
+                vm.SelectBaumpfad( wert );
                 break;
 
             case "spezial":
@@ -1655,7 +1655,7 @@ internal static partial class StartArgumente
                     var haupt = ( Avalonia.Application.Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime ).MainWindow;
                     // Three runs cover the combinations of the two flags. The third, with both
                     // false, is the fixed case. Each run waits for its window to close.
-                    Task<string> Zeige( bool a, bool b ) => new Positionstest().ZeigeAsync( haupt, a, b );
+                    Task<string> Zeige( bool a, bool b ) => FensterPositionPruefen( haupt, a, b );
                     var d1 = await Zeige( true, true );
                     Console.WriteLine( $"positionstest 1: {d1}" );
                     var d2 = await Zeige( false, true );

@@ -18,7 +18,7 @@ namespace ObsaTra.Desktop
         #region Weges
 
         /// <summary>Arbeitet die Befehle für das Journal-Fenster ab.</summary>
-        static async Task Test(Avalonia.Controls.Window fenster, DataGrid? gruppen, DataGrid? ereignisse, DataGrid? log)
+        static async Task Test(string[] js, Avalonia.Controls.Window fenster, DataGrid? gruppen, DataGrid? ereignisse, DataGrid? log)
         {
             foreach (string zeile in js)
             {
@@ -61,7 +61,7 @@ namespace ObsaTra.Desktop
         }
 
         /// <summary>Wie 'Test', aber nur mit der Zeilenliste.</summary>
-        static Task TestZeilen(Avalonia.Controls.Window fenster, DataGrid log) => Test(fenster, null, null, log);
+        static Task TestZeilen(string[] js, Avalonia.Controls.Window fenster, DataGrid log) => Test(js, fenster, null, null, log);
 
         /// <summary>Arbeitet die Befehle für ein Feld-Verwaltungsfenster und die vorderste Maske ab.</summary>
         static async Task MaskenAblauf(string[] befehle, Avalonia.Controls.Window fenster, DataGrid grid, ComboBox stufe)

@@ -25,6 +25,28 @@ namespace ObsaTra.Desktop;
 internal static partial class StartArgumente
 {
 static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf = new();
+
+    /// <summary>
+    /// Hängt die Schritte eines Fensters an den Nebenlauf: der Schritt, der das Fenster öffnet,
+    /// wartet, bis die Schritte fertig sind.
+    /// </summary>
+    static Func<A, B, C, Task> Nebenlauf<A, B, C>(Func<A, B, C, Task> lauf)
+    {
+        var fertig = new TaskCompletionSource();
+        _nebenlauf.Add(fertig);
+        return async (a, b, c) =>
+        {
+            try { await lauf(a, b, c); }
+            finally { fertig.TrySetResult(); }
+        };
+    }
+
+    /// <summary>Ein Wert für die Ausgabe; null wird leer.</summary>
+    static string Anzeige(object? wert) => wert?.ToString() ?? "";
+
+    /// <summary>Ein Element für die Ausgabe: Typ und Name.</summary>
+    static string Beschreibe(Interactive? element) =>
+        element == null ? "-" : element.GetType().Name + (element is Control { Name.Length: > 0 } c ? " '" + c.Name + "'" : "");
     /// <summary>
     /// Zählt in einer Maske alle sichtbaren Texte, die nicht in ihren Platz passen,
     /// weil die Breite oder die Höhe nicht ausreicht.
@@ -82,7 +104,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
         System.Console.WriteLine("Titel: " + fenster.Title);
     }
     /// <summary>Text eines Menüeintrags aus seinem Kopf: ein Text selbst, bei einem Panel die Texte aller enthaltenen TextBlöcke.</summary>
-    internal static string bnf(MenuItem mi)
+    internal static string MenueKnopfText(MenuItem mi)
     {
         var kopf = mi.Header;
         // A Panel header contributes only its direct TextBlock children, joined by single spaces;
@@ -102,7 +124,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
         return Color.Parse(x);
     }
 
-    internal static PwaDevice bnh(int id, string name, bool online, long sn, string hw)
+    internal static PwaDevice GeraeteTest(int id, string name, bool online, long sn, string hw)
     {
         // LastOnlineTimestamp is set only for online devices, so offline sample devices carry no
         // last-online time. The software version fields are fixed for every sample device.
@@ -131,7 +153,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
         {
             string result7;
             // Disabled entries are marked with " (grau)" so the printed menu shows their state.
-            result7 = StartArgumente.bnf(u) + (u.IsEffectivelyEnabled ? "" : " (grau)");
+            result7 = StartArgumente.MenueKnopfText(u) + (u.IsEffectivelyEnabled ? "" : " (grau)");
             return result7;
         }
         internal bool bpd(MenuItem x)

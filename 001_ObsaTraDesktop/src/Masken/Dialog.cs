@@ -135,7 +135,7 @@ public static class Dialog
         return ergebnis;
     }
 
-    public static async Task<string?> EingabeAsync(string titel, string text, string? vorgabe, bool passwort = false)
+    public static async Task<string?> EingabeAsync(string titel, string text, string? vorgabe = null, bool passwort = false)
     {
         LetzterText = text;
         var festeEingabe = FesteEingabe;

@@ -112,7 +112,7 @@ public partial class BegruessungViewModel : ObservableObject
 
     partial void OnNetzwerkSichtbarChanged(bool value) => OnPropertyChanged(nameof(SuchhinweisSichtbar));
 
-    private static (string bild, string? tip) Zustand(TaltanorModule m) => Auswahl.Uebertragung.Zustand(m);
+    private static (string bild, string? tip) Zustand(TaltanorModule m) => Masken.Auswahl.Uebertragung.Zustand(m);
 
     /// <summary>
     /// Für die Übertragung wählbare LAN-Geräte laden (GetModulesForSalutation).

@@ -406,7 +406,7 @@ public partial class HauptfensterViewModel : ViewModelBase
             var ip = ssModule != null ? ssModule.GetIpAddress() + " | "
                                         + modul.Description + " | " + ssModule.GetConnectionMode() : modul.Description;
             Module.Add(new ModulEintrag(modul.Number, ip, WechsleModulCommand));
-            ModulMenue.Add(new MenueEintrag(ip, ModulBild(modul), WechsleModulCommand, modul.Number));
+            ModulMenue.Add(new MenueEintrag(ip, BuildeModulImagePath(modul), WechsleModulCommand, modul.Number));
         }
 
         // Add, Copy, Delete and Import always come after the module list. Copy and Delete get one
@@ -415,10 +415,10 @@ public partial class HauptfensterViewModel : ViewModelBase
         ModulMenue.Add(new MenueEintrag(Ausgabetexte.MN_mniModuleAdd, "AddModule_16px", ModulHinzufuegenCommand));
         ModulMenue.Add(new MenueEintrag(Ausgabetexte.MN_mniModuleCopy, "CopyModule_16px", null, null,
             liste.Select(m =>
-                (object)new MenueEintrag(m.Number.ToString("D2") + " " + m.Description, ModulBild(m), ModulKopierenCommand, m.Number)).ToList()));
+                (object)new MenueEintrag(m.Number.ToString("D2") + " " + m.Description, BuildeModulImagePath(m), ModulKopierenCommand, m.Number)).ToList()));
         ModulMenue.Add(new MenueEintrag(Ausgabetexte.MN_mniModuleDelete, "DeleteModule_16px", null, null,
             liste.Select(m =>
-                (object)new MenueEintrag(m.Number.ToString("D2") + " " + m.Description, ModulBild(m), ModulLoeschenCommand, m.Number)).ToList()));
+                (object)new MenueEintrag(m.Number.ToString("D2") + " " + m.Description, BuildeModulImagePath(m), ModulLoeschenCommand, m.Number)).ToList()));
         ModulMenue.Add(new MenueEintrag(Ausgabetexte.MN_mniModuleImport, "ImportModule_16px", ModulImportierenCommand));
     }
 
@@ -428,7 +428,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         {
             // Connections are closed before the module is loaded in their place.
             factory.CloseKonfigConnections();
-            return factory.LoadModule(nr);
+            return factory.LoadModule(nr, string.Empty);
         }, Ausgabetexte.Error);
     }
 
@@ -468,8 +468,8 @@ public partial class HauptfensterViewModel : ViewModelBase
         if (Maske != null && await Maske.AbbruchWegenUngespeicherterDatenAsync())
             return;
 
-        var neu = await ModulMitNeuerNummerKopierenAsync(quelle.FilePath, quelle.FileName, quelle.Description,
-            quelle.Number, quelle.FilePath, factory.GetDataLoader().GetCanDomainCtl().GetDomain(factory.GetActiveModuleNr()));
+        var neu = await CopyModuleAsync(quelle.Description, quelle.FileName,
+            quelle.Number, quelle.FilePath, quelle.FilePath, factory.GetDataLoader().GetCanDomainCtl().GetDomain(factory.GetActiveModuleNr()));
         // short.MinValue means no copy was made. In that case neither images nor the reload are
         // touched.
         if (neu != short.MinValue)
@@ -535,7 +535,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         try
         {
             quellNr = ctl.GetModuleNrFromFileName(txt);
-            neu = await ModulMitNeuerNummerKopierenAsync(quelle, txt, dat, quellNr, ziel, int.MinValue);
+            neu = await CopyModuleAsync(dat, txt, quellNr, quelle, ziel, int.MinValue);
         }
         catch (Exception)
         {
@@ -649,7 +649,7 @@ public partial class HauptfensterViewModel : ViewModelBase
     /// </summary>
     public string TestDatenMenue()
     {
-        return string.Join(" | ", DatenMenue.Select(MenueText))
+        return string.Join(" | ", DatenMenue.Select(BeschreibeMenueEintrag))
                + " ; oben: Upload " + (UploadOnline ? "aktiv" : "grau");
     }
 

@@ -320,7 +320,7 @@ namespace ObsaTra.Desktop.ViewModels
                     {
                         factory.TaltanorComposite.Version = version;
                         factory.SerialNumber = serialNumber;
-                        await VersionAbgleichenAsync(ip, version);
+                        await SpuleZurueckAsync(version, ip);
                     }
                 }
             }

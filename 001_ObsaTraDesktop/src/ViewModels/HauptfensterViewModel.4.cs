@@ -387,7 +387,7 @@ namespace ObsaTra.Desktop.ViewModels
             if (verbindung == null)
                 return;
             await Masken.Auswahl.FrmPwaWorkWithDevice.ZeigeAsync(
-                verbindung, PwaWorkDeviceEventAsync);
+                verbindung, OpenDbConnectionAsync);
         }
     }
 }

@@ -55,6 +55,7 @@ namespace ObsaTra.Desktop.ViewModels
         /// Deletes the module with the given number after confirmation and reloads the active module.
         /// </summary>
         /// <param name="nr">The <see cref="ObsaTraModule"/> nr to be deleted</param>
+        [RelayCommand]
         public async Task ModulLoeschenAsync(short nr)
         {
             var factory = DataLoaderFactory.Instance;

@@ -60,7 +60,7 @@ public partial class HauptfensterViewModel : ViewModelBase
 	}
 }
 
-public record MenueEintrag(string Text, string Bild, ICommand Befehl, object Parameter, List<object> Kinder)
+public record MenueEintrag(string Text, string Bild = null, ICommand Befehl = null, object Parameter = null, List<object> Kinder = null)
 {
 	/// <summary>
 	/// An entry is only active if it has a command or children.

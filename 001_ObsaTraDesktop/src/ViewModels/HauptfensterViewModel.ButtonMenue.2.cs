@@ -12,7 +12,7 @@ namespace ObsaTra.Desktop.ViewModels;
 public partial class HauptfensterViewModel : ViewModelBase
 {
 	#region MenueAuswahl
-	async private Task<bool> MenueAuswahlAsync(string text)
+	internal async Task<bool> MenueAuswahlAsync(string text)
 	{
 		// "#3" selects the third visible tile, counting from 1; an index out of range yields null
 		// and false.
@@ -26,6 +26,10 @@ public partial class HauptfensterViewModel : ViewModelBase
 		var sichtbar = ButtonMenue?.Sichtbare.FirstOrDefault(x => x.Text == text || OhneZiffernAmEnde(x.Text) == OhneZiffernAmEnde(text)); // Menü nach Text; genau oder ohne Ziffern am Ende "#1 Start" passt auch nur "Start"
 		return sichtbar != null && (sichtbar == ButtonMenue.AktiveKachel || await ButtonMenue.AuswaehlenAsync(sichtbar));
 	}
+
+	/// <summary>Der Text ohne Ziffern und Leerzeichen am Ende: aus "Start 1" wird "Start".</summary>
+	private static string OhneZiffernAmEnde(string text) =>
+		(text ?? "").TrimEnd().TrimEnd("0123456789".ToCharArray()).TrimEnd();
 
 	async private Task SpuleZurueckAsync(string version, string ip)
 	{

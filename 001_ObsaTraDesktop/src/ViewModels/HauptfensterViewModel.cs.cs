@@ -486,7 +486,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         Baum.Clear();
         foreach (var node in _menueBaum!.SichtbarenBaumAufbauen(_showTreeNodeState))
             Baum.Add(node);
-        MenueKnoten.LageSetzen(Baum);
+        MenueKnoten.LageSetzen(Baum, true);
         // V1 MenuNode.SetExpandProperty nach dem Aufbau.
         _menueBaum.Aufklappen(ObsaTraConfig.Instance.TreeNodesNotExpand);
     }

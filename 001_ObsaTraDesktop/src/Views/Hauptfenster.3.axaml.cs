@@ -27,8 +27,8 @@ namespace ObsaTra.Desktop.Views
       // selection is pending cannot reuse the same Ctrl/Shift state.
       var modifier = _kachelModifier;
       _kachelModifier = KeyModifiers.None;
-      await Menue.AuswaehlenAsync(kachel, ctrl: modifier.HasFlag(KeyModifiers.Control),
-                                  shift: modifier.HasFlag(KeyModifiers.Shift));
+      await Menue.AuswaehlenAsync(kachel, strg: modifier.HasFlag(KeyModifiers.Control),
+                                  umschalt: modifier.HasFlag(KeyModifiers.Shift));
     }
     #endregion
 
@@ -117,7 +117,7 @@ namespace ObsaTra.Desktop.Views
           // If selection is refused, focus returns to the still-active tile so focus and selection
           // agree.
           if (kachel != Menue.AktiveKachel
-              && !await Menue.AuswaehlenAsync(kachel, shift: e.KeyModifiers.HasFlag(KeyModifiers.Shift)))
+              && !await Menue.AuswaehlenAsync(kachel, umschalt: e.KeyModifiers.HasFlag(KeyModifiers.Shift)))
             KachelKnopf(Menue.AktiveKachel)?.Focus();
           return;
 

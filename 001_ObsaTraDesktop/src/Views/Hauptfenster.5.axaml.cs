@@ -96,10 +96,12 @@ public partial class Hauptfenster : Window
         // expected to be opposites, or both layers would show or neither would.
         farbFeld.Bind(Visual.IsVisibleProperty, new Binding("ZeigeGefaerbt"));
         farbFeld.Bind(Shape.FillProperty, new Binding("Kategorie") { Converter = KategorieBrushConverter.Instanz });
-        var maske = new ImageBrush();
-        // The binding is anchored to farbFeld because a brush has no data context of its own.
-        maske.Bind(ImageBrush.SourceProperty, new Binding("BildSchluessel") { Converter = TaltanorBildConverter.Instanz }, farbFeld);
-        farbFeld.OpacityMask = maske;
+        // A brush has no data context of its own, so the picture name bound on farbFeld is turned
+        // into the mask brush.
+        farbFeld.Bind(Visual.OpacityMaskProperty, new Binding("BildSchluessel")
+        {
+            Converter = new Avalonia.Data.Converters.FuncValueConverter<string?, IBrush?>(n => new ImageBrush(TaltanorBilder.Hole(n)))
+        });
 
         var text = new TextBlock();
         zeile.Children.Add(text);

@@ -323,7 +323,7 @@ ribbonMarke.Height = Math.Max(0, ((Control)ribbonMarke.Parent!).Bounds.Height - 
 
 ///<summary>Die nicht übergelaufenen Ribbon-Elemente mit ihrem Rahmen in der
 ///Leiste (ohne Außenrand des Inhalts) und dem linken Einzug.</summary>
-private List<(RibbonElement, Rect, double)> SichtbareRibbonElemente() {
+private List<(RibbonElement E, Rect B, double Breite)> SichtbareRibbonElemente() {
 var liste = new List<(RibbonElement, Rect, double)>();
 var elemente = Vm?.Ribbon?.Elemente;
 if (elemente == null) return liste;

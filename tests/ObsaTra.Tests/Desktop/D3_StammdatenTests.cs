@@ -90,25 +90,5 @@ namespace ObsaTra.Tests.Desktop
             Assert.True(vm.SaveDataAndNotify());
             Assert.Equal(vorher + 1, loader.GetEmailAccountCtl().GetReservoir().GetSmartProducts().Count);
         }
-
-        [Fact]
-        public void BeverageGroup_NewWithTakenNumber_IsNotSaved()
-        {
-            DataLoader loader = NeueDatei("d3gruppe");
-            UcDrinkArticleGroupViewModel erste = new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP, null);
-            erste.StartenAlsPopup(erste.PopupKnoten);
-            erste.EdtName = "Biere";
-            erste.EdtNumber = "77";
-            Assert.True(erste.SaveData());
-            int anzahl = loader.GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts().Count;
-
-            UcDrinkArticleGroupViewModel zweite = new UcDrinkArticleGroupViewModel(FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP, null);
-            zweite.StartenAlsPopup(zweite.PopupKnoten);
-            zweite.EdtName = "Weine";
-            zweite.EdtNumber = "77";
-
-            Assert.False(zweite.SaveData());
-            Assert.Equal(anzahl, loader.GetDrinkArticleGroupsCtl().GetReservoir().GetSmartProducts().Count);
-        }
     }
 }

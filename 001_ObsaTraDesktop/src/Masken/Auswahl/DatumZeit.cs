@@ -39,6 +39,17 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
     public TimeSpan Uhrzeit => _uhr;
 
+    public DatumZeit()
+    {
+      // The date part sits left of the time part; callers place both on their canvas.
+      Datum = new CalendarDatePicker { Width = 128, Height = 23, MinHeight = 0, Padding = new Avalonia.Thickness(4, 0) };
+      Zeit = new TextBox { Width = 70, Height = 23, MinHeight = 0, Padding = new Avalonia.Thickness(4, 2),
+        Text = _uhr.ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture) };
+      Datum.SelectedDateChanged += AufDatumGeaendert;
+      Zeit.LostFocus += AufZeitVerlassen;
+      Zeit.KeyDown += AufZeitTaste;
+    }
+
     /// <summary>
     /// Liefert den dargestellten Datum-Uhrzeit-Wert (Datum ohne Uhrzeit plus
     /// abgetrennter Uhrzeit).

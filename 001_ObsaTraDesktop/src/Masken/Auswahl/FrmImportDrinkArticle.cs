@@ -413,7 +413,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                     ziel.Name = d;
                 }
 
-                // Any type other than these three is forced to AusgabeOnly.
+                // Any type other than these three is forced to KNOWN.
                 if (ziel.Type != DrinkArticleTypeEnum.UNKNOWN &&
                     ziel.Type != DrinkArticleTypeEnum.IGNORED &&
                     ziel.Type != DrinkArticleTypeEnum.KNOWN)

@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using ObsaTra.Model.DB;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;
 

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Controller;
 using ObsaTra.Model;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Input;
-using ObsaTra.Desktop.i18n;
-using ObsaTra.Desktop.Managers;
 using ObsaTra.Model;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;

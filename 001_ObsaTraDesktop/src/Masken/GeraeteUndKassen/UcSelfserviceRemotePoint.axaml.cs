@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Desktop.Services.Factory;
 
 namespace ObsaTra.Desktop.Masken.GeraeteUndKassen;
 

@@ -701,7 +701,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
             /* Quelle einmal laden. */
             Module aktModule = moduleCtl.GetModule(ActModuleNr);
-            Lock aktMainLock = lockCtl.GetReservoir().GetSmartProduct(aktModule.ModuleNr, LockTypeEnum.MAIN_LOCK, 0, true);
+            Lock aktMainLock = lockCtl.GetReservoir().GetSmartProduct(aktModule.ModuleNr, LockTypeEnum.LOCK_TYPE_ONBOARD, 0, true);
             List<AllowedTableRange> aktTableRanges = Dl.GetAllowedTableRangeCtl().GetReservoir().GetSmartProducts(aktModule.ModuleNr);
             User aktDefaultUser = lockCtl.GetDefaultUser(aktMainLock);
             DefaultUserCtl defaultUserCtl = Dl.GetDefaultUserCtl();
@@ -730,7 +730,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                     targetModule.Timezone = aktModule.Timezone;
                     moduleCtl.Update(targetModule, targetModule.DBKey);
                     /* Haupt-Sperre des Ziels und deren Default User. */
-                    Lock targetMainLock = lockCtl.GetReservoir().GetSmartProduct(ziel.Number, LockTypeEnum.MAIN_LOCK, 0, true);
+                    Lock targetMainLock = lockCtl.GetReservoir().GetSmartProduct(ziel.Number, LockTypeEnum.LOCK_TYPE_ONBOARD, 0, true);
                     // The target's default user follows the source main lock's default user as
                     // part of the working-mode block, matching what DiffersMainLockDefaultUser
                     // compares.

@@ -921,17 +921,17 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
       if (!version.IsReachable)
       {
         LogWriter.Instance.Log(MessageType.ERROR, "Invalid Version " + version.Reachability);
-        return PleaseWaitJob.UpdateNormal;
+        return PleaseWaitJob.UPLOAD_OBSATRA_UPDATE;
       }
 
       // Controllers from major version 62 upward use the HX2 update job. If the controller is
       // unreachable, the normal job is used and the error is logged.
       if (version.MajorVersion >= 62)
       {
-        return PleaseWaitJob.UpdateHX2;
+        return PleaseWaitJob.UPLOAD_OBSATRA_FIRMWARE_UPDATE;
       }
 
-      return PleaseWaitJob.UpdateNormal;
+      return PleaseWaitJob.UPLOAD_OBSATRA_UPDATE;
     }
 
     // für die Navigationstests

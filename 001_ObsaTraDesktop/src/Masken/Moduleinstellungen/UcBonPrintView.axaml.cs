@@ -3,9 +3,6 @@ using Avalonia.Markup.Xaml;
 using System;
 using ObsaTra.Desktop;
 using ObsaTra.Desktop.Masken.Moduleinstellungen;
-using ObsaTra.Desktop.Dialoge;
-using ObsaTra.Desktop.Masken.Preisliste.PreislisteEintrag;
-using ObsaTra.Desktop.Masken.Master;
 using Avalonia.Controls;
 
 

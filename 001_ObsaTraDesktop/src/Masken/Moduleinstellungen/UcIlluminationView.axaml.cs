@@ -2,7 +2,6 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using ObsaTra.Desktop.Core;
 using ObsaTra.Desktop.ViewModels;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen;

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Model.Moduleinstellungen;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen;
 

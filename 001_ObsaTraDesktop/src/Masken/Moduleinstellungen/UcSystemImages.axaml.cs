@@ -26,10 +26,10 @@ public partial class UcSystemImagesViewModel : MaskeViewModel
 
     public List<BildSlot> Slots { get; } = new()
     {
-        new BildSlot(ImageType.Background),
-        new BildSlot(ImageType.SelfService),
-        new BildSlot(ImageType.ScreenSaver),
-        new BildSlot(ImageType.Header)
+        new BildSlot(ImageType.BACKGROUND_IMAGE),
+        new BildSlot(ImageType.SELF_SERVICE_LOGIN),
+        new BildSlot(ImageType.SCREENSAVER_LOGO),
+        new BildSlot(ImageType.HEADER_LOGO)
     };
 
     /// <summary>
@@ -490,17 +490,17 @@ public partial class BildSlot : ObservableObject
     {
         if (SharedDraft != null)
         {
-            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.Shared, SharedDraft);
+            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.SET_SHARED, SharedDraft);
         }
         // Draft and removal exclude each other in the output: a module draft yields an upload and
         // no delete, even if RemoveModuleImage were still set.
         if (ModuleDraft != null)
         {
-            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.Module, ModuleDraft);
+            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.SET_MODULE, ModuleDraft);
         }
         else if (RemoveModuleImage)
         {
-            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.ModuleDelete, null);
+            yield return new SmartImageCtl.SystemImageChange(Type, SmartImageCtl.SystemImageChangeKind.USE_DEFAULT, null);
         }
     }
 }

@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using ObsaTra.Desktop.Masken.Sonstiges;
 using ObsaTra.Desktop.Masken.Stammdaten.Tasten;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen;

@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using ObsaTra.Desktop.Masken.Misc;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 {

@@ -1,0 +1,85 @@
+using ObsaTra.DataManager;
+using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.Moduleinstellungen;
+using ObsaTra.Desktop.Menue;
+using ObsaTra.Model;
+using ObsaTra.Model.Data;
+
+namespace ObsaTra.Tests.Desktop
+{
+    /// <summary>
+    /// Module-settings masks through their view models on a module file the test creates: a new
+    /// or changed entry reaches the file, and the checks a mask makes before it saves refuse bad
+    /// input.
+    /// </summary>
+    public class D5_ModuleinstellungenTests
+    {
+        /// <summary>
+        /// Starts a mask on a tree node the way the menu tree builds it.
+        /// </summary>
+        private static T Maske<T>(T vm, MenueKnoten knoten) where T : MaskeViewModel
+        {
+            vm.Starten(knoten);
+            return vm;
+        }
+
+        private static DataLoader NeueDatei(string name, int module = 1)
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create(name, module));
+            Assert.NotNull(loader);
+            return loader;
+        }
+
+        [Fact]
+        public async Task LockGroup_New_IsSavedIntoTheModuleFile_AndItsNumberCannotBeTakenTwice()
+        {
+            string file = TestModuleFile.Create("d5gruppe");
+            DataLoader loader = TestModuleFile.Open(file);
+            MenueKnoten knoten = new MenueKnoten(FormConnectorEnum.LOCK_GROUP, null, loader.GetLockGroupCtl());
+            UcLockGroupViewModel vm = Maske(new UcLockGroupViewModel(), knoten);
+            await vm.NeuCommand.ExecuteAsync(null);
+            Assert.True(vm.NeuAnlageModus);
+            int nummer = (int)vm.NmLockGroupId!.Value;
+            vm.EdtName = "Terrasse";
+            vm.SaveDataAndNotify();
+
+            // A second new group under the same number is refused before anything is written.
+            await vm.NeuCommand.ExecuteAsync(null);
+            vm.NmLockGroupId = nummer;
+            vm.EdtName = "Keller";
+            Assert.False(vm.SaveData());
+
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
+            loader = TestModuleFile.Open(file);
+            List<LockGroup> gruppen = loader.GetLockGroupCtl().GetReservoir().GetSmartProducts();
+            LockGroup gespeichert = Assert.Single(gruppen, g => g.LockGroupId == nummer);
+            Assert.Equal("Terrasse", gespeichert.Name);
+            Assert.DoesNotContain(gruppen, g => g.Name == "Keller");
+        }
+
+        [Fact]
+        public async Task CanDomain_NewName_CanBeAssignedToASecondModule()
+        {
+            DataLoader loader = NeueDatei("d5domaene", 2);
+            UcCanDomainNameViewModel name = Maske(new UcCanDomainNameViewModel(),
+                new MenueKnoten(FormConnectorEnum.CAN_DOMAIN_NAME, null, loader.GetCanDomainNameCtl()));
+            await name.NeuCommand.ExecuteAsync(null);
+            int domaene = (int)name.NmCanDomainNameId!.Value;
+            name.EdtName = "Keller";
+            name.SaveDataAndNotify();
+            Assert.Contains(loader.GetCanDomainNameCtl().GetReservoir().GetSmartProducts(),
+                d => d.BusDomain == domaene && d.Name == "Keller");
+
+            UcModuleDomainRelationViewModel zuordnung = Maske(new UcModuleDomainRelationViewModel(),
+                new MenueKnoten(FormConnectorEnum.MODULE_DOMAIN_RELATION, null, loader.GetCanDomainCtl()));
+            Assert.Equal(2, zuordnung.Zeilen.Count);
+            zuordnung.TestSetze(1, domaene);
+            Assert.True(zuordnung.DataChanged());
+
+            Assert.True(zuordnung.SaveDataAndNotify());
+            Assert.Equal(domaene, loader.GetCanDomainCtl().GetDomain(zuordnung.Zeilen[1].Modul));
+            Assert.False(zuordnung.DataChanged());
+        }
+    }
+}
