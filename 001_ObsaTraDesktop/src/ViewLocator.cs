@@ -20,7 +20,7 @@ public class ViewLocator : IDataTemplate
             return null;
         string name = param.GetType().FullName!.Replace("ViewModel", "View", StringComparison.Ordinal);
         Type? typ = typeof(ViewLocator).Assembly.GetType(name);
-        return typ != null
+        return typ != null && typeof(Control).IsAssignableFrom(typ)
             ? (Control)Activator.CreateInstance(typ)!
             : new TextBlock { Text = "Keine Ansicht: " + name };
     }

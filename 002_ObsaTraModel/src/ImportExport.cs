@@ -12,7 +12,7 @@ namespace ObsaTra.Model
     /// <summary>
     /// Table files of the imports and exports: reads a CSV (separated by ';', ',' or tab) or an
     /// Excel file into a DataTable, and writes export lines (fields separated by ';', quoted as
-    /// ExportClasses.CsvFeld quotes them) as an Excel workbook with one sheet.
+    /// ExportClasses.CsvFeld quotes them) as a CSV file or an Excel workbook with one sheet.
     /// </summary>
     internal static class ImportExport
     {
@@ -112,6 +112,14 @@ namespace ObsaTra.Model
                 LogWriter.Instance.Log(MessageType.ERROR, "ExportXlsx " + fileName + ": " + e.Message);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Writes the lines as they are (already separated by ';') into a CSV file.
+        /// </summary>
+        internal static bool ExportCsv(List<string> lines, string fileName)
+        {
+            return FileUtilities.SaveTextFile(fileName, lines);
         }
 
         private static void Write(ZipArchive zip, string name, string content)

@@ -232,6 +232,10 @@ namespace ObsaTra.Model
 
             SetIfNotExist(ObsaTraConfigEnum.PLU_MAX_CHECK_PER_CONFIG, "", -1);
 
+            SetIfNotExist(ObsaTraConfigEnum.TarIndex, "", 0);
+            SetIfNotExist(ObsaTraConfigEnum.BackupCloneIndex, "", 0);
+            SetIfNotExist(ObsaTraConfigEnum.JumperLeverToKeyNumEnabled, true);
+
         }
 
         /// <summary>

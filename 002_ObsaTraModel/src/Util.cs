@@ -390,12 +390,12 @@ namespace ObsaTra.Model
         /// </summary>
         /// <param name="milliValue">In Milli-Einheit</param>
         /// <returns>In Basis-Einheit</returns>
-        public static double MilliToBaseUnit(int milliValue)
+        public static double MilliToBaseUnit(this int milliValue)
         {
             return (milliValue / 1000.0);
         }
 
-        public static int BaseUnitToMilli(double baseUnit)
+        public static int BaseUnitToMilli(this double baseUnit)
         {
             return Convert.ToInt32(baseUnit * 1000);
         }
@@ -651,7 +651,7 @@ namespace ObsaTra.Model
             return argString.Replace("\\n", "\n");
         }
 
-        public static string ToTechStringOrEmpty(SmartProduct Value)
+        public static string ToTechStringOrEmpty(this SmartProduct Value)
         {
             if (Value is not null)
             {

@@ -100,7 +100,6 @@ namespace ObsaTra.Model.Data
 
         internal void Update(CanSensorTemplate other)
         {
-            Id = other.Id;
             Type = other.Type;
             Name = other.Name;
             Description = other.Description;

@@ -190,7 +190,6 @@ namespace ObsaTra.Model.Data
 
         internal void Update(DrinkArticle other)
         {
-            Id = other.Id;
             Name = other.Name;
             Description = other.Description;
             ShortName1 = other.ShortName1;

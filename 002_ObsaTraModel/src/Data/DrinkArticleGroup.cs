@@ -72,7 +72,6 @@ namespace ObsaTra.Model.Data
 
         internal void Update(DrinkArticleGroup other)
         {
-            Id = other.Id;
             Type = other.Type;
             Name = other.Name;
             Number = other.Number;

@@ -103,7 +103,6 @@ namespace ObsaTra.Model.Data
 
         internal void Update(EmailAccount other)
         {
-            Id = other.Id;
             Host = other.Host;
             Sender = other.Sender;
             Auth = other.Auth;

@@ -85,7 +85,6 @@ namespace ObsaTra.Model.Data
         /// </summary>
         internal void Update(EmailRecipient other)
         {
-            Id = other.Id;
             Email = other.Email;
             EmailAction = other.EmailAction;
         }

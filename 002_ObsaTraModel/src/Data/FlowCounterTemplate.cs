@@ -75,7 +75,6 @@ namespace ObsaTra.Model.Data
 
         internal void Update(FlowCounterTemplate other)
         {
-            Id = other.Id;
             Name = other.Name;
             ImpulsesPerLiter = other.ImpulsesPerLiter;
             StopCorrectionImpulses = other.StopCorrectionImpulses;

@@ -24,17 +24,17 @@ namespace ObsaTra.Model.Tools
             return (int)Math.Round(seconds * 10.0, MidpointRounding.AwayFromZero);
         }
 
-        public static double MlPerSecToLitersPerMinute(int mlPerSec)
+        public static double MlPerSecToLitersPerMinute(this int mlPerSec)
         {
             return (mlPerSec * 60.0) / 1000.0;
         }
 
-        public static double MlToLiters(int milliliters)
+        public static double MlToLiters(this int milliliters)
         {
             return milliliters / 1000.0;
         }
 
-        public static double L10ToLiters(int valueL10)
+        public static double L10ToLiters(this int valueL10)
         {
             return valueL10 / 10.0;
         }
@@ -44,17 +44,17 @@ namespace ObsaTra.Model.Tools
             return (int)Math.Round(ToInputValue(text) * 60.0, MidpointRounding.AwayFromZero);
         }
 
-        public static int ParseLitersPerMinuteToMlPerSec(string text)
+        public static int ParseLitersPerMinuteToMlPerSec(this string text)
         {
             return (int)Math.Round(ToInputValue(text) * 1000.0 / 60.0, MidpointRounding.AwayFromZero);
         }
 
-        public static int ParseLitersToMl(string text)
+        public static int ParseLitersToMl(this string text)
         {
             return (int)Math.Round(ToInputValue(text) * 1000.0, MidpointRounding.AwayFromZero);
         }
 
-        public static int ParseLitersToL10(string text)
+        public static int ParseLitersToL10(this string text)
         {
             return (int)Math.Round(ToInputValue(text) * 10.0, MidpointRounding.AwayFromZero);
         }

@@ -4,6 +4,7 @@ using ObsaTra.Desktop.Masken.Moduleinstellungen;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
+using ObsaTra.Model.DataCtl;
 
 namespace ObsaTra.Tests.Desktop
 {
@@ -80,6 +81,43 @@ namespace ObsaTra.Tests.Desktop
             Assert.True(zuordnung.SaveDataAndNotify());
             Assert.Equal(domaene, loader.GetCanDomainCtl().GetDomain(zuordnung.Zeilen[1].Modul));
             Assert.False(zuordnung.DataChanged());
+        }
+        [Fact]
+        public async Task Duplicate_FindsTheDifferingIllumination_AndCopiesItToTheOtherModule()
+        {
+            DataLoader loader = NeueDatei("d5duplikat", 2);
+            ModuleCtl moduleCtl = loader.GetModuleCtl();
+            short aktiv = DataLoaderFactory.Instance.GetActiveModuleNr();
+            Module quelle = Module.Clone(moduleCtl.GetModule(aktiv));
+            quelle.IlluminationHighPercent = quelle.IlluminationHighPercent == 42 ? 43 : 42;
+            Assert.True(moduleCtl.Update(quelle, quelle.DBKey));
+
+            FrmDuplicateViewModel vm = new FrmDuplicateViewModel(null);
+            short ziel = Assert.Single(vm.Module).Modul.Number;
+            vm.UnterschiedeSuchen();
+            Assert.True(vm.ChkbxIllumination);
+            Assert.False(vm.ChkbxBonPrint);
+
+            // Nothing is copied while no block is ticked.
+            vm.ChkbxWorkingMode = vm.ChkbxKeyBehavior = vm.ChkbxTableObligatory = vm.ChkbxDisplaySettings = false;
+            vm.ChkbxIllumination = vm.ChkbxCanNodeEnablesCleaner = vm.ChkBeepEnabled = vm.ChkUserTimeSetting = false;
+            vm.ChkbxUltraLightLayout = false;
+            Dialog.FesteAntwort = DialogErgebnis.Ok;
+            try
+            {
+                Assert.False(await vm.UebertragenAsync());
+                Assert.NotEqual(quelle.IlluminationHighPercent, moduleCtl.GetModule(ziel).IlluminationHighPercent);
+
+                vm.ChkbxIllumination = true;
+                Assert.True(await vm.UebertragenAsync());
+            }
+            finally
+            {
+                Dialog.FesteAntwort = null;
+            }
+            Assert.Equal(quelle.IlluminationHighPercent, moduleCtl.GetModule(ziel).IlluminationHighPercent);
+            vm.UnterschiedeSuchen();
+            Assert.False(vm.ChkbxIllumination);
         }
     }
 }

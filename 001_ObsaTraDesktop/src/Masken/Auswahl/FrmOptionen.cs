@@ -341,7 +341,7 @@ public partial class FrmOptionen
 
         var loglevels = new List<SelectorItem>
         {
-            new(Util.EnumTranslate(MessageType.DETAILS), (int)MessageType.DETAILS),
+            new(Util.EnumTranslate(MessageType.BASIC), (int)MessageType.BASIC),
             new(Util.EnumTranslate(MessageType.INFO), (int)MessageType.INFO),
             new(Util.EnumTranslate(MessageType.ERROR), (int)MessageType.ERROR),
             new(Util.EnumTranslate(MessageType.ERROR_SERIOUS), (int)MessageType.ERROR_SERIOUS)

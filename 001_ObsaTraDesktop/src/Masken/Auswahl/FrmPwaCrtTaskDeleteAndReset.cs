@@ -188,5 +188,13 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                             + (b.IsEnabled ? "" : " (grau)");
       return "Restart: " + T(BtnRestartObsatra) + " | " + string.Join(" | ", _loesch.Select(T));
     }
+
+    /// <summary>Saves a picture of the window as it is shown (the start options' "foto" step).</summary>
+    public void SpeichereFotoPublik(string pfad)
+    {
+      using var bild = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize((int)Fenster.Bounds.Width, (int)Fenster.Bounds.Height));
+      bild.Render(Fenster);
+      bild.Save(pfad);
+    }
   }
 }

@@ -352,14 +352,14 @@ public sealed partial class UcTaltanorSystemFiles
 		{
 			var actIp = DataLoaderFactory.Instance.IpAddress;
 			var actTokenDownload = await ObsaTraClientProzessor.GetToken(actIp, false);
-			LogWriter.Instance.Log(MessageType.DETAILS, "Token Download erhalten");
+			LogWriter.Instance.Log(MessageType.BASIC, "Token Download erhalten");
 			// This fetches the default version of the file from the device's default/ path, using
 			// a download token.
 			bool ok = await ObsaTraClientProzessor.Download(actIp, actTokenDownload, DataLoaderFactory.Instance.GetTempFolder(), "default/", fi.Name);
 			if (ok)
 			{
 				var actTokenUpload = await ObsaTraClientProzessor.GetToken(actIp, true);
-				LogWriter.Instance.Log(MessageType.DETAILS, "Token actTokenUpload erhalten");
+				LogWriter.Instance.Log(MessageType.BASIC, "Token actTokenUpload erhalten");
 				// This uploads the file from the temp folder, using an upload token (true) instead
 				// of a download token.
 				success = ObsaTraClientProzessor.UploadViaWebClient(actIp, actTokenUpload, fi.DirectoryName, fi.Name);
@@ -383,7 +383,7 @@ public sealed partial class UcTaltanorSystemFiles
 			DBUtilities.CloseFinalizers(conn);
 			var actIp = DataLoaderFactory.Instance.IpAddress;
 			var actUploadToken = await ObsaTraClientProzessor.GetToken(actIp, true);
-			LogWriter.Instance.Log(MessageType.DETAILS, "Token actTokenUpload erhalten");
+			LogWriter.Instance.Log(MessageType.BASIC, "Token actTokenUpload erhalten");
 			ObsaTraClientProzessor.UploadViaWebClient(actIp, actUploadToken, fi.DirectoryName, fi.Name);
 			// This decrements only when the local file exists. ResetTaltanorFileAsync decrements on
 			// every path, including failures.

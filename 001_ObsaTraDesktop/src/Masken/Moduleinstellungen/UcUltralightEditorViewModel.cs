@@ -271,8 +271,8 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             // deletion is not offered.
             LoeschenSichtbar = seite.DeleteAble && !NeuAnlageModus;
             NeuSichtbar = !LoeschenSichtbar
-                       && (seite.UltraLightPageType == UltraLightPageEnum.KeysPageSmall
-                        || seite.UltraLightPageType == UltraLightPageEnum.PoolPageSmall);
+                       && (seite.UltraLightPageType == UltraLightPageEnum.KEY
+                        || seite.UltraLightPageType == UltraLightPageEnum.POOL);
 
             var tempMessages = new TaltanorMessageContainer("");
             validator.Validate(GetActModuleNr(), page, tempMessages);
@@ -677,12 +677,12 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         {
             if (page == null) return Task.CompletedTask;
 
-            if (page.UltraLightPageType == UltraLightPageEnum.KeysPageSmall)
+            if (page.UltraLightPageType == UltraLightPageEnum.KEY)
             {
                 page = ultraLightCtl.AddKeyPagesExplicit(layout!, 2);
                 dataChanged = true;
             }
-            else if (page.UltraLightPageType == UltraLightPageEnum.PoolPageSmall)
+            else if (page.UltraLightPageType == UltraLightPageEnum.POOL)
             {
                 page = ultraLightCtl.AddPoolPagesExplicit(layout!, 2);
                 dataChanged = true;
@@ -703,9 +703,9 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         protected override async Task DeleteDataAsync()
         {
             // Deletion is refused for pages that cannot be deleted and when the form is opened
-            // through Verhalten. Only Yes deletes.
+            // through KEY_BEHAVIOR. Only Yes deletes.
             if (!LoeschenSichtbar || page is null || FormConnector is null ||
-                FormConnector.FormConnectorEnum == FormConnectorEnum.Verhalten)
+                FormConnector.FormConnectorEnum == FormConnectorEnum.KEY_BEHAVIOR)
             {
                 return;
             }
