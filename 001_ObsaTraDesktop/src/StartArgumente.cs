@@ -119,7 +119,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
         return text;
     }
 
-    internal static Avalonia.Media.Color bng(string x)
+    internal static Avalonia.Media.Color FarbeAusHex(string x)
     {
         return Color.Parse(x);
     }

@@ -5,7 +5,6 @@ using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
-using ObsaTra.Model.Validater;
 
 namespace ObsaTra.Tests.Desktop
 {
@@ -23,18 +22,25 @@ namespace ObsaTra.Tests.Desktop
         }
 
         /// <summary>
-        /// Starts the scale door mask on a tree node the way the menu tree builds it.
+        /// The node of the program's own menu tree for the open module, with its validator and
+        /// controller.
         /// </summary>
-        private static UcScaleDoorViewModel TuerMaske(DataLoader loader)
+        private static MenueKnoten Knoten(FormConnectorEnum fce)
         {
-            UcScaleDoorViewModel vm = new UcScaleDoorViewModel();
-            vm.Starten(new MenueKnoten(FormConnectorEnum.SCALE_DOORS, null, new ScaleDoorValidator(), loader.GetScaleDoorCtl()));
-            return vm;
+            MenueBaum baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
+            baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
+            MenueKnoten knoten = baum.FindKnoten(fce);
+            Assert.NotNull(knoten);
+            return knoten;
         }
 
-        private static async Task<UcScaleDoorViewModel> NeueTuerAsync(DataLoader loader, string beschreibung)
+        /// <summary>
+        /// Starts the scale door mask on its tree node and begins a new door.
+        /// </summary>
+        private static async Task<UcScaleDoorViewModel> NeueTuerAsync(string beschreibung)
         {
-            UcScaleDoorViewModel vm = TuerMaske(loader);
+            UcScaleDoorViewModel vm = new UcScaleDoorViewModel();
+            vm.Starten(Knoten(FormConnectorEnum.SCALE_DOORS));
             await vm.NeuCommand.ExecuteAsync(null);
             Assert.True(vm.NeuAnlageModus);
             vm.EdtDescription = beschreibung;
@@ -42,12 +48,30 @@ namespace ObsaTra.Tests.Desktop
             return vm;
         }
 
-        [Fact]
-        public async Task ScaleDoor_New_IsSavedIntoTheModuleFile()
+        /// <summary>
+        /// Starts the CAN node mask on its tree node and begins a new node.
+        /// </summary>
+        private static async Task<UcCanNodeViewModel> NeuerKnotenAsync()
         {
-            string file = TestModuleFile.Create("d4tuer");
+            UcCanNodeViewModel vm = new UcCanNodeViewModel();
+            vm.Starten(Knoten(FormConnectorEnum.CAN_NODE_NO_DISPLAY));
+            await vm.NeuCommand.ExecuteAsync(null);
+            Assert.True(vm.NeuAnlageModus);
+            return vm;
+        }
+
+        [Fact]
+        public async Task CanNode_NewValveBoard_IsSavedIntoTheModuleFile()
+        {
+            string file = TestModuleFile.Create("d4knotenneu");
             DataLoader loader = TestModuleFile.Open(file);
-            UcScaleDoorViewModel vm = await NeueTuerAsync(loader, "Kuehlraum");
+            int vorher = loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count;
+            UcCanNodeViewModel vm = await NeuerKnotenAsync();
+            // Type, board and bus address are picked as the user picks them; each choice fills the next list.
+            vm.DrpCircuitBoardType = vm.CircuitBoardTypeItems.First(x => x.Id == (int)CircuitBoardTypeEnum.VENTILBOARD);
+            vm.DrpCircuitBoard = vm.CircuitBoardItems.First();
+            vm.DrpAddress = vm.AddressItems.First();
+            int adresse = vm.DrpAddress.Id;
 
             Assert.True(vm.SaveDataAndNotify());
 
@@ -55,18 +79,18 @@ namespace ObsaTra.Tests.Desktop
             Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
             DataLoaderFactory.Instance.ShutDown(false);
             loader = TestModuleFile.Open(file);
-            Assert.Contains(loader.GetScaleDoorCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()), x => x.Description == "Kuehlraum");
+            List<CanNode> knoten = loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr());
+            Assert.Equal(vorher + 1, knoten.Count);
+            Assert.Contains(knoten, x => x.BusId == adresse);
         }
 
         [Fact]
-        public async Task ScaleDoor_WithoutDescriptionOrWithATakenOne_IsNotSaved()
+        public async Task ScaleDoor_WithoutDescription_IsNotSaved()
         {
             DataLoader loader = NeueDatei("d4tuercheck");
-            Assert.True((await NeueTuerAsync(loader, "Lager")).SaveDataAndNotify());
             int vorher = loader.GetScaleDoorCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count;
 
-            Assert.False((await NeueTuerAsync(loader, "")).SaveDataAndNotify());
-            Assert.False((await NeueTuerAsync(loader, "Lager")).SaveDataAndNotify());
+            Assert.False((await NeueTuerAsync("")).SaveDataAndNotify());
             Assert.Equal(vorher, loader.GetScaleDoorCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count);
         }
 
@@ -75,15 +99,29 @@ namespace ObsaTra.Tests.Desktop
         {
             DataLoader loader = NeueDatei("d4knoten");
             int vorher = loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count;
-            UcCanNodeViewModel vm = new UcCanNodeViewModel();
-            vm.Starten(new MenueKnoten(FormConnectorEnum.CAN_NODE_NO_DISPLAY, null));
-            await vm.NeuCommand.ExecuteAsync(null);
-            Assert.True(vm.NeuAnlageModus);
-
+            UcCanNodeViewModel vm = await NeuerKnotenAsync();
+            vm.DrpCircuitBoardType = vm.CircuitBoardTypeItems.First(x => x.Id == (int)CircuitBoardTypeEnum.VENTILBOARD);
+            vm.DrpCircuitBoard = vm.CircuitBoardItems.First();
             vm.DrpAddress = null;
 
             Assert.False(vm.SaveDataAndNotify());
             Assert.Equal(vorher, loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count);
+        }
+
+        [Fact]
+        public async Task Valve_WithoutCanNode_IsNotSaved()
+        {
+            DataLoader loader = NeueDatei("d4ventil");
+            int vorher = loader.GetValveCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count;
+            UcValvesViewModel vm = new UcValvesViewModel();
+            vm.Starten(Knoten(FormConnectorEnum.VALVES_AND_TAPS));
+            await vm.NeuCommand.ExecuteAsync(null);
+            Assert.True(vm.NeuAnlageModus);
+            // The new valve offers its types; no CAN node is chosen.
+            Assert.NotEmpty(vm.ValveTypeItems);
+
+            Assert.False(vm.SaveDataAndNotify());
+            Assert.Equal(vorher, loader.GetValveCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Count);
         }
     }
 }

@@ -5,6 +5,7 @@ using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
+using ObsaTra.Model.Validater;
 
 namespace ObsaTra.Tests.Desktop
 {
@@ -118,6 +119,29 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal(quelle.IlluminationHighPercent, moduleCtl.GetModule(ziel).IlluminationHighPercent);
             vm.UnterschiedeSuchen();
             Assert.False(vm.ChkbxIllumination);
+        }
+        [Fact]
+        public void GlobalLocks_AGroupTwiceInOneModule_IsKeptOnlyInTheFirstSlot()
+        {
+            DataLoader loader = NeueDatei("d5sperren");
+            UcLockGroupViewModel gruppe = UcLockGroupViewModel.NeuPopup();
+            gruppe.StartenAlsPopup(gruppe.PopupKnoten);
+            gruppe.EdtName = "Terrasse";
+            gruppe.SaveData();
+            int id = (int)gruppe.NmLockGroupId!.Value;
+
+            MenueKnoten knoten = new MenueKnoten(FormConnectorEnum.GLOBAL_LOCKS, null, new GlobalLockValidator(), loader.GetGlobalLockCtl());
+            UcGlobalLocksViewModel vm = Maske(new UcGlobalLocksViewModel(), knoten);
+            vm.TestSetze(0, 1, id);
+            vm.TestSetze(0, 2, id);
+            Assert.True(vm.DataChanged());
+            Assert.Equal(id, vm.Zeilen[0].Gruppe1.Id);
+            Assert.Equal(int.MinValue, vm.Zeilen[0].Gruppe2.Id);
+
+            Assert.True(vm.SaveDataAndNotify());
+            UcGlobalLocksViewModel neu = Maske(new UcGlobalLocksViewModel(), knoten);
+            Assert.Equal(id, neu.Zeilen[0].Gruppe1.Id);
+            Assert.Equal(int.MinValue, neu.Zeilen[0].Gruppe2.Id);
         }
     }
 }

@@ -848,7 +848,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         protected override async Task DeleteDataAsync()
         {
-            // Nothing is deleted while the connector is inactive or no entry is loaded.
+            // Nothing is deleted while the connector is UNKNOWN or no entry is loaded.
             if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN
                 || cloneCashe == null)
             {

@@ -170,9 +170,9 @@ public partial class UcDeviceViewModel : MaskeViewModel
     }
     public override void SetNewEditMode(bool newEntryMode)
     {
-        // Only runs when there is no connector or it is the parameter selection; other connector
+        // Only runs when there is no connector or it is the device form; other connector
         // kinds keep their current edit mode and footer.
-        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN)
+        if (FormConnector == null || FormConnector.FormConnectorEnum == FormConnectorEnum.DEVICES)
         {
             base.SetNewEditMode(newEntryMode);
             SetButtonFooter(cloneDevice != null, newEntryMode);

@@ -711,7 +711,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         protected override async Task DeleteDataAsync()
         {
-            // Nothing is deleted from the overview connector ALL, or when no record is loaded.
+            // Nothing is deleted from an UNKNOWN connector, or when no record is loaded.
             if (this.FormConnector == null || (FormConnector.FormConnectorEnum == FormConnectorEnum.UNKNOWN) || clone == null) { return; }
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Device, this.ctl, this.clone))
             {

@@ -94,16 +94,16 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         /// </summary>
         private Boolean mixRatioPropagationConfirmed;
 
-        private readonly RangeValue RefreshIntervalSeconds;
-        private readonly RangeValue PumpMinPowerPercent;
-        private readonly RangeValue DefaultPowerPercent;
-        private readonly RangeValue OpenTimeMs;
-        private readonly RangeValue TimeoutSeconds;
-        private readonly RangeValue LeverToKeyNum;
-        private readonly RangeValue AutomaticReverse;
+        private readonly RangeValue RefreshIntervalSeconds = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(RefreshIntervalSeconds)));
+        private readonly RangeValue PumpMinPowerPercent = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(PumpMinPowerPercent)));
+        private readonly RangeValue DefaultPowerPercent = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(DefaultPowerPercent)));
+        private readonly RangeValue OpenTimeMs = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(OpenTimeMs)));
+        private readonly RangeValue TimeoutSeconds = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(TimeoutSeconds)));
+        private readonly RangeValue LeverToKeyNum = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(LeverToKeyNum)));
+        private readonly RangeValue AutomaticReverse = new RangeValue(SysParams.GetRange<ObsaTra.Model.Range>(nameof(AutomaticReverse)));
 
         private CanNodeValidator canNodeValidator;
-        private readonly ValveValidator valveValidator;
+        private readonly ValveValidator valveValidator = new ValveValidator();
         #endregion Felder
 
         #region Eigenschaften
@@ -166,17 +166,17 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         public bool NmAutomaticReverseVisible => AutomaticReverseVisible && ChkAutomaticReverse;
 
-        public ObservableCollection<SelectorItem> ValveTypeItems { get; }
-        public ObservableCollection<CircuitBoard> CanNodes { get; }
-        public ObservableCollection<SelectorItem> CanNodeNumbers { get; }
-        public ObservableCollection<SelectorItem> DrinkArticleTypeItems { get; }
-        public ObservableCollection<SelectorItem> MixPartnerItems { get; }
-        public ObservableCollection<SelectorItem> FlowCounterItems { get; }
-        public ObservableCollection<SelectorItem> TapPoolItems { get; }
-        public ObservableCollection<SelectorItem> EmptyIndicatorItems { get; }
-        public ObservableCollection<HakenEintrag> Switchings { get; }
-        public ObservableCollection<HakenEintrag> AuxValves { get; }
-        public ObservableCollection<GridKey> ProductKeys { get; }
+        public ObservableCollection<SelectorItem> ValveTypeItems { get; } = new();
+        public ObservableCollection<CircuitBoard> CanNodes { get; } = new();
+        public ObservableCollection<SelectorItem> CanNodeNumbers { get; } = new();
+        public ObservableCollection<SelectorItem> DrinkArticleTypeItems { get; } = new();
+        public ObservableCollection<SelectorItem> MixPartnerItems { get; } = new();
+        public ObservableCollection<SelectorItem> FlowCounterItems { get; } = new();
+        public ObservableCollection<SelectorItem> TapPoolItems { get; } = new();
+        public ObservableCollection<SelectorItem> EmptyIndicatorItems { get; } = new();
+        public ObservableCollection<HakenEintrag> Switchings { get; } = new();
+        public ObservableCollection<HakenEintrag> AuxValves { get; } = new();
+        public ObservableCollection<GridKey> ProductKeys { get; } = new();
 
         public int EdtNameMaxLength => DataLoaderFactory.Instance.TaltanorBasicSettings.MaxDescriptionTxtLengthShort;
         public decimal EdtValveGroupMinimum { get; private set; }
