@@ -348,6 +348,9 @@ internal static partial class StartArgumente
                                 // In the new-module dialog, cancel is done by closing the window
                                 // directly. No button is clicked.
                                 case "abbrechen": fenster.Close(); break;
+                                // The other steps (zustand, nummer, vorlage, master, slave, name,
+                                // erstellen) are played by the new-module script.
+                                default: await SpieleStartArgumenteEinAsync( fenster, teile, new[] { c } ); break;
                             }
                         }
                     };
@@ -621,15 +624,13 @@ internal static partial class StartArgumente
                             // As above, these steps have no value and are compared whole.
                             switch ( t )
                             {
-                                case "freigabe-ja": f.RdbtnFreigabeJa.IsChecked = true; break;
-                                case "ok": f.BtnOK_Click(); break;
-                                case "abbrechen": f.BtnCancel_Click(); break;
-                                case "neu-pw": f.BtnNewPasswort_Click(); break;
+                                case "ok": f.BtnSpeichern.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
+                                case "abbrechen": f.BtnBeenden.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
                                 case "wert":
                                     // Passwords are printed only as empty or "***", never their
                                     // text.
-                                    Console.WriteLine( $"  [optionen] Name {f.TxtName.Text}, Passwort '{( string.IsNullOrEmpty( f.TxtPasswort1.Text ) ? "" : "***" )}' nach Neu '{( string.IsNullOrEmpty( f.TxtPasswort2.Text ) ? "" : "***" )}', " +
-                                        $"RueckgangsGeld {f.ChkbxRueckgangsGeld.IsChecked}/{f.ChkbxRueckgangsGeld.IsEnabled}, Speichern erlaubt {f.BtnOK.IsEnabled} Meldung '{Dialog.LetzterText?.Replace( "\n", " | " )}'" );
+                                    Console.WriteLine( $"  [optionen] Name {f.EdtApiUser.Text}, Passwort '{( string.IsNullOrEmpty( f.EdtApiPassword.Text ) ? "" : "***" )}', " +
+                                        $"Programmpasswort {f.ChkUseProgrammPassword.IsChecked}/{f.ChkUseProgrammPassword.IsEnabled}, Speichern erlaubt {f.BtnSpeichern.IsEnabled} Meldung '{Dialog.LetzterText?.Replace( "\n", " | " )}'" );
                                     break;
                             }
                         }

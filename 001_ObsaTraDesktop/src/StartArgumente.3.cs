@@ -95,7 +95,7 @@ namespace ObsaTra.Desktop
           case "typ":
             // The first type whose name starts with the argument is chosen, ignoring case. First
             // throws if no type matches.
-            f.Vm.Typen.First(t => t.Name.StartsWith(arg, StringComparison.OrdinalIgnoreCase)).Gewaehlt = true;
+            f.Vm.Typen.First(t => t.Typ.ToString().StartsWith(arg, StringComparison.OrdinalIgnoreCase)).Gewaehlt = true;
             await Task.Delay(100);
             Console.WriteLine($"  [tasteneditor] typ {arg}: {f.Vm.TestZustand()}");
             break;

@@ -60,11 +60,13 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             this.drinkArticles = drinkArticles;
             this.excludeDrinkArticles = excludeDrinkArticles;
             this.parm = parm;
-            // The new-article tab holds the article mask only when the caller supports new articles.
+            // The new-article tab holds the article mask, started as a new-entry popup, only when the
+            // caller supports new articles; the view locator shows its view.
             if (parm.SupportNewArticle)
             {
-                UcArtikel = new UcArticleViewModel();
-                this.FindControl<ContentControl>("pnlNeu")!.Content = new UcArticleView { DataContext = UcArtikel };
+                UcArtikel = UcArticleViewModel.NeuPopup();
+                UcArtikel.StartenAlsPopup(UcArtikel.PopupKnoten);
+                this.FindControl<ContentControl>("pnlNeu")!.Content = UcArtikel;
             }
             else
                 TabNeu!.IsVisible = false;

@@ -560,7 +560,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             FillDrpBeverageGroup();
             FillDrpTapPoolArticles();
             FillBillableKey();
-            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneTapPool.ModuleNr, DisplaysAndMainLocks, cloneTapPool.LockDisplayLock, lockCtl, canDisplayCtl);
+            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneTapPool.ModuleNr, DisplaysAndMainLocks, cloneTapPool.LockDisplayLock, lockCtl, canDisplayCtl, false, false);
             FillDrpTapPoolMode();
             FillGridFlowCounter();
             FillGridValve();
@@ -967,7 +967,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             }
             // The drop-down is rebuilt even if the popup was cancelled, so its list always matches
             // the lock now set on the pool.
-            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneTapPool.ModuleNr, DisplaysAndMainLocks, cloneTapPool.LockDisplayLock, lockCtl, canDisplayCtl);
+            DrpDisplaysAndMainLocks = DropDownUtils.FillDrpDisplaysAndMainLocks(cloneTapPool.ModuleNr, DisplaysAndMainLocks, cloneTapPool.LockDisplayLock, lockCtl, canDisplayCtl, false, false);
         }
 
         public async Task CmdEdtBeverageGroupAsync()
