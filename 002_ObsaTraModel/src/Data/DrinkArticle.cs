@@ -62,6 +62,16 @@ namespace ObsaTra.Model.Data
         public bool HasPluRange => PluRange > 0;
 
         /// <summary>
+        /// Assigned to a beverage (pool) group; the placeholder group has Id -1.
+        /// </summary>
+        public bool HasBeverageGroup() => DrinkArticleGroup != null && DrinkArticleGroup.Id != -1;
+
+        /// <summary>
+        /// Assigned to a product group of the old layouts; -1, 0 and int.MinValue mean none.
+        /// </summary>
+        public bool HasProductGroup_obsolete() => ProductGroupId__obsolete > 0;
+
+        /// <summary>
         /// The PLU, or the PLU range as "first-last", e.g. "100-103" for Plu 100 and PluRange 3.
         /// </summary>
         public string PluDescriptionShort => HasPluRange ? Plu.ToString() + "-" + (Plu + PluRange).ToString() : Plu.ToString();

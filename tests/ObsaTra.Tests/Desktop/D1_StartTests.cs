@@ -119,6 +119,22 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task ListExport_ToAFileEndingInCsv_WritesTheLinesAsTheyAre()
+        {
+            Directory.CreateDirectory(TestModuleFile.Folder);
+            string csv = Path.Combine(TestModuleFile.Folder, "d1liste.csv");
+            List<string> zeilen = new List<string> { "Nr;Name", "1;\"Pils;hell\"" };
+            ExportDialoge.FesteDatei = csv;
+            Dialog.FesteAntwort = DialogErgebnis.Ok;
+
+            await ExportDialoge.ExportCsvOrXlsxAsync(zeilen);
+            Dialog.FesteAntwort = null;
+
+            Assert.Equal(zeilen, File.ReadAllLines(csv));
+            Assert.Equal(Ausgabetexte.ExportDone.Replace("{0}", csv), Dialog.LetzterText);
+        }
+
+        [Fact]
         public void Start_WithoutAStoredLogin_AsksForTheLoginFirst_AlsoInATestRun()
         {
             ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.TALTANOR_USER_LOGIN, "");

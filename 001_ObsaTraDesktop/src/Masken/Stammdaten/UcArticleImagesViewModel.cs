@@ -378,7 +378,7 @@ public partial class UcArticleImagesViewModel : MaskeViewModel
 	}
 	public async Task BtnLoadImagesFromTaltanorAsync()
 	{
-		var quelle = await ArtikelBilder.TaltanorDateiWaehlenAsync(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.LASTSSCPATH));
+		var quelle = await ArtikelBilder.TaltanorDateiWaehlenAsync(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY));
 		if(quelle != null)
 		{
 			await FrmSelectImages.ZeigeAsync(smartImageCtl.ExtractImageSource(quelle!));

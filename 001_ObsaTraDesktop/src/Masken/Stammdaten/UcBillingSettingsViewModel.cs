@@ -193,9 +193,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             var selector = new Selector(typeof(SummarizedUserViewEnum));
             if (Major >= 50)
             {
-                // From major version 50 the PlusFlowControleSensoren option is no longer offered.
+                // From major version 50 the IN_GROUP option is no longer offered.
                 // A stored value of that kind then finds no item and is kept unchanged on save.
-                selector.Remove(selector.GetSelectorItem((int)SummarizedUserViewEnum.PlusFlowControleSensoren));
+                selector.Remove(selector.GetSelectorItem((int)SummarizedUserViewEnum.IN_GROUP));
             }
             Fuelle(SummarizedUserViewItems, selector);
             DrpSummarizedUserView = SummarizedUserViewItems.FirstOrDefault(x => x.Id == (int)cloneBillingSetting.SummarizedUserView)!;

@@ -172,13 +172,13 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         /// иначе сумма главного продукта; без Sequence1 — StepAmountMl Sequence2.</summary>
         private int GetStepAmount()
         {
-            // Pause returns -1 and Foam returns its own StepAmountMl; any other type shows the
+            // Pause returns -1 and WITH_MAIN_PRODUCT returns its own StepAmountMl; any other type shows the
             // step's main-product sum. A line without Sequence1 uses Sequence2's own amount.
             if (auswahl.Sequence1 != null)
                 return auswahl.Sequence1.Type switch
                 {
                     MixSequenceTypeEnum.PAUSE => -1,
-                    MixSequenceTypeEnum.Foam => auswahl.Sequence1.StepAmountMl,
+                    MixSequenceTypeEnum.WITH_MAIN_PRODUCT => auswahl.Sequence1.StepAmountMl,
                     _ => auswahl.Step.GetMainProductSumAmount()
                 };
             return auswahl.Sequence2.StepAmountMl;
@@ -188,10 +188,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         {
             if (auswahl.Sequence1 != null)
             {
-                // Pause and Foam keep their amount on the sequence itself and produce no message;
+                // Pause and WITH_MAIN_PRODUCT keep their amount on the sequence itself and produce no message;
                 // other types go through the step, which may return a message shown under the
                 // field.
-                if (auswahl.Sequence1.Type is MixSequenceTypeEnum.PAUSE or MixSequenceTypeEnum.Foam)
+                if (auswahl.Sequence1.Type is MixSequenceTypeEnum.PAUSE or MixSequenceTypeEnum.WITH_MAIN_PRODUCT)
                 {
                     // Пауза/Вспенивание — собственный StepAmount дозировки.
                     auswahl.Sequence1.StepAmountMl = amount;
@@ -263,8 +263,8 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             var step = auswahl.Step;
             var admixture = Admixture;
             // An additional tap layout counts only when the admixture has a valve and its tap
-            // layout is a water slot.
-            var hasAdditionalTapLayout = admixture?.TapLayout?.Valve != null && admixture.TapLayout.Type == TapLayoutTypeEnum.WaterSlot;
+            // layout is a manual addition.
+            var hasAdditionalTapLayout = admixture?.TapLayout?.Valve != null && admixture.TapLayout.Type == TapLayoutTypeEnum.MIX_ADDITION_MANUAL;
             Sichtbar(MuxMixSequence.GetDetailFields(
                 ButtonSequence.Type, auswahl.Sequence1 != null, ButtonSequence.GetValve()?.Type,
                 step.HasAdditionalSequence(), admixture?.GetValve()?.Type, hasAdditionalTapLayout));
@@ -310,7 +310,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                 DrpTapAddonRatio = BeimischungItems.FirstOrDefault(s => s.Id == (admixture.TapLayout?.Id ?? int.MinValue));
             }
 
-            ZeigePumpe2 = admixture?.GetValve()?.Type == ValveTypeEnum.UNIV;
+            ZeigePumpe2 = admixture?.GetValve()?.Type == ValveTypeEnum.PUMP;
             if (ZeigePumpe2)
             {
                 // A PumpPowerPercent other than int.MinValue means the admixture has its own
@@ -587,11 +587,11 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         partial void OnNmAdditionRatioChanged(string value)
         {
             if (!StepEditable) return;
-            // Both sequences get the ratio except Mix sequences; when the step accepts a ratio,
+            // Both sequences get the ratio except main-product sequences; when the step accepts a ratio,
             // the main-product sum is recomputed.
             foreach (var seq in new[] { auswahl.Sequence1, auswahl.Sequence2 })
             {
-                if (seq == null || seq.Type == MixSequenceTypeEnum.Mix) continue;
+                if (seq == null || seq.Type == MixSequenceTypeEnum.MAIN_PRODUCT) continue;
                 additionRatio.SetValue(value);
                 if (auswahl.Step.SetAdditionRatio(seq, additionRatio.Value))
                 {

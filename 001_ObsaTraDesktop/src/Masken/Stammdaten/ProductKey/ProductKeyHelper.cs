@@ -250,9 +250,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             if (gefunden == null)
             {
                 // If the requested behaviour is not offered, fall back to the other of the two:
-                // ReverseByCurrentProduct falls back to NoAction, any other value to
-                // ReverseByCurrentProduct. Returns null if neither is in the list.
-                StartStopBehaviourEnum ersatz = wert == StartStopBehaviourEnum.ReverseByCurrentProduct ? StartStopBehaviourEnum.NoAction : StartStopBehaviourEnum.ReverseByCurrentProduct;
+                // EXTERNAL falls back to INTERNAL, any other value to
+                // EXTERNAL. Returns null if neither is in the list.
+                StartStopBehaviourEnum ersatz = wert == StartStopBehaviourEnum.EXTERNAL ? StartStopBehaviourEnum.INTERNAL : StartStopBehaviourEnum.EXTERNAL;
                 gefunden = liste.FirstOrDefault(s => s.Id == (int)ersatz);
             }
             return gefunden;

@@ -62,7 +62,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
             this.Links2 = null;
 
             // Filler?
-            if (this.Sequence1?.Type == MixSequenceTypeEnum.FILLER)
+            if (this.Sequence1?.Type == MixSequenceTypeEnum.WITH_MAIN_PRODUCT)
             {
                 this.Text1 = Ventil(this.Sequence1);
                 this.Text2 = hue(this.Sequence1.StepAmountMl);

@@ -347,9 +347,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
             bool mitPartner = MuxTaplayout.IsMixAddtionWithPartner(t);
             string bild = t.Type switch
             {
-                TapLayoutTypeEnum.BeverageLine or TapLayoutTypeEnum.BasicWaterLine => MuxBeverageLine.GetResourcesImageName(t.Type, false),
-                TapLayoutTypeEnum.MixWaterLine or TapLayoutTypeEnum.MixSyrup => MuxBeverageLine.GetResourcesImageName(t.Type, mitPartner),
-                TapLayoutTypeEnum.Pause => MuxBeverageLine.GetResourcesImageName(t.Type, false),
+                TapLayoutTypeEnum.MIX_MAIN_INGEDIENT or TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT => MuxBeverageLine.GetResourcesImageName(t.Type, false),
+                TapLayoutTypeEnum.MIX_ADDITION_DOSED or TapLayoutTypeEnum.MIX_ADDITION_MANUAL => MuxBeverageLine.GetResourcesImageName(t.Type, mitPartner),
+                TapLayoutTypeEnum.INVALD => MuxBeverageLine.GetResourcesImageName(t.Type, false),
                 _ => "Error_On_16px"
             };
             return new LayoutKachel { TapLayout = t, Adresse = adresse, Name = name, Info = info, Bild = bild, Nummer = nummer };
@@ -420,7 +420,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
         [RelayCommand]
         private async Task ZapfventilNeuAsync()
         {
-            UcValvesViewModel popup = new UcValvesViewModel(ValveTypeEnum.Tap, kca.Key.ParentId);
+            UcValvesViewModel popup = new UcValvesViewModel(ValveTypeEnum.MIX, kca.Key.ParentId);
             if (await TaltanorPopupFenster.ZeigeAsync(popup, Ausgabetexte.Valve))
             {
                 // Only a valve that already has a tap layout can be added as a step.

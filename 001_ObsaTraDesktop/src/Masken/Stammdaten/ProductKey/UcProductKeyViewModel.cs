@@ -586,7 +586,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                 // When another key occupies the target position, the helper is reloaded from
                 // kca.Key before saving. From then on the reloaded state is what gets saved and
                 // compared.
-                if (seqResult.Outcome == SequenceChangeOutcome.LoadPositionOccupant)
+                if (seqResult.Outcome == SequenceChangeOutcome.SWAPPED)
                 {
                     LoadData(kca.Key);
                 }

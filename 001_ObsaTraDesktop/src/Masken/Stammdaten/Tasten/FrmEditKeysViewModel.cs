@@ -72,18 +72,18 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
 
             int major = DataLoaderFactory.Instance.GetMajorVersion();
 
-            StartStopBehaviour              = new EditZeile("StartStopBehaviour", Ausgabetexte.StartStopBehaviour, Util.EnumTranslate(KeyTypeEnum.KeyFull), 2, new SelectorStartStopBehaviour().GetSelectors().ToList());
+            StartStopBehaviour              = new EditZeile("StartStopBehaviour", Ausgabetexte.StartStopBehaviour, Util.EnumTranslate(KeyTypeEnum.TAP), 2, new SelectorStartStopBehaviour().GetSelectors().ToList());
             Restrictions                    = new EditZeile("Restrictions", Ausgabetexte.Restrictions, alleTasten, 3, new Selector(typeof(TastenfreigabeEnum)).GetSelectors().ToList());
             KreditPermanent                 = new EditZeile("KreditPermanent", Ausgabetexte.CreditAutomode,
-                Util.EnumTranslate(KeyTypeEnum.KeyStaff) + ", " + Util.EnumTranslate(KeyTypeEnum.KeyAdmin) +
-                Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.KeyFull) + ", " + Util.EnumTranslate(KeyTypeEnum.KeyWarden) +
-                Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.KeyLight), 4,
+                Util.EnumTranslate(KeyTypeEnum.MODULE) + ", " + Util.EnumTranslate(KeyTypeEnum.TAPPOOL) +
+                Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.TAP) + ", " + Util.EnumTranslate(KeyTypeEnum.POURER) +
+                Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.DEVICE), 4,
                 MuxKey.GetAvailableCreditAutomodeValues(major).Select(v => new SelectorItem(Util.EnumTranslate(v), (int)v)).ToList());
             StaffAllowed                    = JaNein("StaffAllowed", Ausgabetexte.StaffAllowed, alleTasten, 5);
             BreakfastAllowed                = JaNein("BreakfastAllowed", Ausgabetexte.BreakfastAllowed, alleTasten, 6);
             BreakfastMode                   = JaNein("BreakfastMode", Ausgabetexte.BreakfastMode, alleTasten, 7);
             DebitPermanent                  = new EditZeile("DebitPermanent", Ausgabetexte.DebitPermanent,
-                Util.EnumTranslate(KeyTypeEnum.KeyAdmin) + Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.KeyFull), 8,
+                Util.EnumTranslate(KeyTypeEnum.TAPPOOL) + Environment.NewLine + Util.EnumTranslate(KeyTypeEnum.TAP), 8,
                 MuxKey.GetAvailableDebitPermanentValues(major).Select(v => new SelectorItem(Util.EnumTranslate(v), (int)v)).ToList());
             UserDisallowed                  = JaNein("UserDisallowed", Ausgabetexte.UserDisallowed, zentraleZeit, 11);
             ManagerDisallowed               = JaNein("ManagerDisallowed", Ausgabetexte.ManagerDisallowed, zentraleZeit, 12);
@@ -264,9 +264,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
 
                 if (Restrictions.Checked)
                 {
-                    // For light keys, restrictions are applied only when the device mode supports
+                    // For device keys, restrictions are applied only when the device mode supports
                     // them, or when no device is found. All other types always take the value.
-                    if (k.Type == KeyTypeEnum.KeyLight)
+                    if (k.Type == KeyTypeEnum.DEVICE)
                     {
                         var device = GetDataLoader().GetDeviceCtl().GetDevice(k);
                         if (device != null && MuxDevice.SupportsKeyRestrictions(device.Mode))
@@ -279,10 +279,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 {
                     k.CreditAutomode = (CreditAutomodeEnum)KreditPermanent.Wert((int)k.CreditAutomode);
                 }
-                // This block does not check KreditPermanent.Checked. For light keys on a keyless
+                // This block does not check KreditPermanent.Checked. For device keys on a keyless
                 // device, the credit automode is therefore set from the current selection on every
                 // save.
-                if (k.Type == KeyTypeEnum.KeyLight)
+                if (k.Type == KeyTypeEnum.DEVICE)
                 {
                     var device = GetDataLoader().GetDeviceCtl().GetDevice(k);
                     if (device != null && MuxDevice.IsKeylessMode(device.Mode))

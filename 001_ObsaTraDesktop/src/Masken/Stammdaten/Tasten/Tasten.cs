@@ -44,9 +44,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
             DataLoader Ctl = DataLoaderFactory.Instance.GetDataLoader();
             ObsaTraConfig cfg = ObsaTraConfig.Instance!;
 
-            // The rendering code is taken from the cell only for valid key types or Enumerate. Any
+            // The rendering code is taken from the cell only for valid key types or START. Any
             // other type, or a missing cell, gives "".
-            string rendering = (MuxKey.GetValidKeyTypeEnums().Contains(key.Type) || key.Type == KeyTypeEnum.Enumerate ? zelle?.R ?? "" : "");
+            string rendering = (MuxKey.GetValidKeyTypeEnums().Contains(key.Type) || key.Type == KeyTypeEnum.START ? zelle?.R ?? "" : "");
 
             int busId = key.GetBusId();
             // Bus id 0 marks the key as one of this kind. Only such keys can get the ultralight
@@ -115,7 +115,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 if (cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KEY_TYPE, true))
                 {
                     string? resName = MuxKeyTypeIcon.GetIconName(key.Type, key.Restrictions, KeyTypeIconSize.Px32);
-                    string texte = Util.EnumTranslate(key.Type) + (key.Type == KeyTypeEnum.Pump ? $" {Util.EnumTranslate(key.Restrictions)}" : "");
+                    string texte = Util.EnumTranslate(key.Type) + (key.Type == KeyTypeEnum.TAP ? $" {Util.EnumTranslate(key.Restrictions)}" : "");
 
                     // If a type/restriction combination has no icon, the error icon is shown in
                     // the type icon's place instead.
@@ -144,15 +144,15 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
                 bool ccia = key.CreditAutomode == CreditAutomodeEnum.ACTIVE || key.CreditAutomode == CreditAutomodeEnum.IMMEDIATELY;
                 Unten(symbole, 2, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_KREDITAUTOSTART, ccia, unterIconZeigen, "Autostart", Ausgabetexte.CreditAutomode + " " + Ausgabetexte.CreditAutomodeEnum_ACTIVE, Ausgabetexte.CreditAutomode + " " + Ausgabetexte.Inactiv);
 
-                // The continuous-portion icon applies only to gravity-flow and pump keys. It
+                // The continuous-portion icon applies only to tap pool and tap keys. It
                 // counts as active when permanent debit is either active or allowed.
-                if (key.Type == KeyTypeEnum.GravityFlow || key.Type == KeyTypeEnum.Pump)
+                if (key.Type == KeyTypeEnum.TAPPOOL || key.Type == KeyTypeEnum.TAP)
                     Unten(symbole, 3, ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_DAUERPORTION, key.PermanentDebitActive || key.PermanentDebitAllowed, unterIconZeigen, "ContinuousPortion", Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Active, Ausgabetexte.DebitPermanent + " " + Ausgabetexte.Inactiv);
 
 
-                if (key.Type == KeyTypeEnum.Pump && cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_START_STOP_VERHALTEN, true))
+                if (key.Type == KeyTypeEnum.TAP && cfg.GetConfigValueBool(ObsaTraConfigEnum.KEY_LISTSHOW_PICTURE_START_STOP_VERHALTEN, true))
                 {
-                    // Relies on DBKey being set for pump keys that reach this point.
+                    // Relies on DBKey being set for tap keys that reach this point.
                     TapKey? tk = Ctl.GetTapKeyCtl().GetReservoir().GetSmartProduct(key.DBKey!, true);
 
                     string? resName;
