@@ -1,6 +1,7 @@
 using System.Data.SQLite;
 using ObsaTra.DataManager;
 using ObsaTra.Model;
+using ObsaTra.Model.Data;
 using ObsaTra.Tests;
 
 namespace ObsaTra.Tests.Model
@@ -99,6 +100,32 @@ namespace ObsaTra.Tests.Model
             DataLoader olderLoader = TestModuleFile.Open(older);
             Assert.True(olderLoader.DataHasToBeConverted);
             Assert.True(olderLoader.TaltanorMessageContainer.HasError());
+        }
+
+        [Fact]
+        public void NewModuleFile_HoldsTheVersion66ColumnsAndAFlowCounterTemplate()
+        {
+            string file = TestModuleFile.Create("spalten");
+            DataLoader loader = TestModuleFile.Open(file, 1);
+            Assert.NotNull(loader.GetFlowCounterTemplateCtl().GetDefaultTemplate());
+            var canNode = new CanNode(1) { BusId = 5, Description = "M1 Knoten", Type = CanNodeTypeEnum.DISPLAY_MODULE };
+            Assert.True(loader.GetCanNodeCtl().Insert(canNode));
+            var valve = new Valve(canNode, 1) { Name = "M1 Ventil", MixRatio = 0.5, LeverToKeyNum = 3 };
+            Assert.True(loader.GetValveCtl().Insert(valve));
+            var scaleDoor = new ScaleDoor(1) { Description = "M1 Tür" };
+            scaleDoor.SetLockDisplayLock(new LockDisplayLock(1, LockTypeEnum.LOCK_TYPE_ONBOARD, 0));
+            scaleDoor.SetValve(valve);
+            scaleDoor.SetActive(true);
+            Assert.True(loader.GetScaleDoorCtl().Insert(scaleDoor));
+
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
+            DataLoader reopened = TestModuleFile.Open(file, 1);
+
+            Valve readValve = reopened.GetValveCtl().GetReservoir().GetSmartProduct(valve.DBKey, false);
+            Assert.Equal(3, readValve.LeverToKeyNum);
+            Assert.Equal(0.5, readValve.MixRatio);
+            Assert.True(reopened.GetScaleDoorCtl().GetReservoir().GetSmartProduct(scaleDoor.DBKey, false).IsActive);
         }
     }
 }

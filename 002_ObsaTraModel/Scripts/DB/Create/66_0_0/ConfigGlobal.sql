@@ -216,6 +216,8 @@ CREATE TABLE Users (
     priceGroup INTEGER DEFAULT 0
 );
 INSERT INTO KeyValueStore (key, value) VALUES ('obsaTraVersion', '66.0.0');
+INSERT INTO FlowCounterTemplates (name, impulsesPerLiter, stopCorrectionImpulses, thresholdLowImpPerSec, adjustTolerancePercent) VALUES
+    ('Sonstiger', 250, 0, 0, 5);
 -- User groups (UserGroupEnum), valid the whole day, and the two administrators (SpecialUserEnum).
 INSERT INTO UserGroups (id, timeEnabled, timeDisabled, lockGroup1, lockGroup2, lockGroup3) VALUES
     (1, 0, 86399, 1, 0, 0), (2, 0, 86399, 1, 0, 0), (3, 0, 86399, 1, 0, 0), (4, 0, 86399, 1, 0, 0),

@@ -286,6 +286,16 @@ CREATE TABLE KegSwitchers (
     waterRinseWaitTimeSeconds INTEGER,
     additionalValvesFunction INTEGER,
     name TEXT,
+    kegLineLengthMm INTEGER,
+    kegLineDiameterMm10 INTEGER,
+    kegLineVentOpenTimeSeconds10 INTEGER,
+    tubeLengthMm INTEGER,
+    tubeDiameterMm10 INTEGER,
+    ventLineLengthMm INTEGER,
+    ventLineDiameterMm10 INTEGER,
+    tubeVentMode INTEGER,
+    tubeVentOpenTimeSeconds10 INTEGER,
+    waterFlushVentPresent INTEGER,
     PRIMARY KEY (id)
 );
 CREATE TABLE Keys (
@@ -448,7 +458,8 @@ CREATE TABLE ScaleDoors (
     lockType INTEGER,
     lockIndex INTEGER,
     valveId INTEGER,
-    doorSensorId INTEGER
+    doorSensorId INTEGER,
+    isActive BOOL DEFAULT 0
 );
 CREATE TABLE Scales (
     id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL,
@@ -541,7 +552,10 @@ CREATE TABLE TapLayouts (
     flowCounterId INTEGER,
     valveId INTEGER,
     emptyIndicatorId INTEGER,
-    tapPoolId INTEGER
+    tapPoolId INTEGER,
+    mixArticleId INTEGER,
+    lineLengthMm INTEGER,
+    lineDiameterMm10 INTEGER
 );
 CREATE TABLE TapPools (
     id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL,
@@ -615,7 +629,10 @@ CREATE TABLE Valves (
     mode INTEGER,
     timeoutSeconds INTEGER,
     pumpMinPowerPercent INTEGER,
-    canNodeId INTEGER
+    canNodeId INTEGER,
+    mixPartner INTEGER,
+    mixRatio REAL,
+    leverToKeyNum INTEGER
 );
 INSERT INTO Module (name, language, timezone, confirmationWindowTimeoutSeconds, screenSaverTimeoutMinutes, workingMode,
     creditMode, preDraw, canTermination, postingExternalKeysDisabled, mdbAdvancePayment, selfServiceTimeoutSeconds,
