@@ -22,8 +22,8 @@ namespace ObsaTra.Tests
         internal static string Folder { get; } = Path.Combine(Path.GetTempPath(), "obsatra-tests-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>
-        /// Points the program's settings folder (XDG_CONFIG_HOME, HOME) at the temp folder before
-        /// any test touches ObsaTraConfig, so no test writes into the user's own settings.
+        /// Points the program's settings folder (XDG_CONFIG_HOME, HOME) and its temp folder (TMPDIR) at the temp
+        /// folder before any test touches ObsaTraConfig, so no test writes into the user's own settings.
         /// </summary>
         [ModuleInitializer]
         internal static void UseTempSettingsFolder()
@@ -32,6 +32,9 @@ namespace ObsaTra.Tests
             Directory.CreateDirectory(Path.Combine(Folder, "config"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Folder, "home"));
+            // The module files unpack below the temp folder: one of its own for each test run.
+            Directory.CreateDirectory(Path.Combine(Folder, "tmp"));
+            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Folder, "tmp"));
         }
 
         /// <summary>

@@ -172,7 +172,6 @@ namespace ObsaTra.Desktop.Menue
                 case FormConnectorEnum.MAIL_RECIPIENT:
                 case FormConnectorEnum.USER:
                 case FormConnectorEnum.USER_GROUPS:
-                case FormConnectorEnum.KEY_CODES:
                 case FormConnectorEnum.DRINK_ARTICLE:
                 case FormConnectorEnum.ARTICLE_KNOWN:
                 case FormConnectorEnum.ARTICLE_UNKNOWN:

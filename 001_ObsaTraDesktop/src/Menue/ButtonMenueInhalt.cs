@@ -167,11 +167,11 @@ namespace ObsaTra.Desktop.Menue
 
 		/// <summary>
 		/// Adds the tiles of the connector's global data: the items the reservoir keeps under
-		/// module 0. A connector without global data or without a product control adds none.
+		/// module 0. A connector without global data or without a product control or reservoir adds none.
 		/// </summary>
 		internal static void FillGlobalData(ButtonMenue taltanorButtonMenue, MenueKnoten myConnector, ShowTreeNodeState showTreeNodeState)
 		{
-			if (!myConnector.GlobalData || myConnector.MySmartProductCtl == null)
+			if (!myConnector.GlobalData || myConnector.MySmartProductCtl?.GetSmartReservoir() == null)
 				return;
 			foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0))
 			{

@@ -337,7 +337,7 @@ namespace ObsaTra.Desktop.Menue
             MenueKnoten benutzer = new MenueKnoten(FormConnectorEnum.USER, null, loader.GetUserCtl());
             MenueKnoten benutzergruppe = new MenueKnoten(FormConnectorEnum.USER_GROUPS, null, new UserGroupValidator(), loader.GetUserGroupCtl());
             MenueKnoten benutzerrechte = new MenueKnoten(FormConnectorEnum.KEY_CODES, null);
-            MenueKnoten artikel = new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE, null);
+            MenueKnoten artikel = new MenueKnoten(FormConnectorEnum.DRINK_ARTICLE, null, loader.GetDrinkArticleCtl());
             MenueKnoten getraenkeArten = new MenueKnoten(FormConnectorEnum.ARTICLE_TABLE, null);
 
             MenueKnoten preisgruppen = new MenueKnoten(FormConnectorEnum.RCS_PRODUCT, null, loader.GetRcdArticleCtl());

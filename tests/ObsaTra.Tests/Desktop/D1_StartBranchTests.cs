@@ -1,7 +1,9 @@
 using Avalonia;
 using Avalonia.Headless;
 using ObsaTra.Desktop;
+using Avalonia.VisualTree;
 using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Menue;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Desktop.Views;
 using ObsaTra.Model;
@@ -77,6 +79,42 @@ namespace ObsaTra.Tests.Desktop
                 Assert.Contains(datei, vm.Meldung ?? Dialog.LetzterText);
             }
         }
+
+        [Fact]
+        public async Task Tree_EachNodeWithAMask_OpensItsView()
+        {
+            string datei = TestModuleFile.Create("d1baummasken");
+            HeadlessUnitTestSession sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D1_StartBranchTests).Assembly);
+
+            List<string> ohneAnsicht = await sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ok;
+                HauptfensterViewModel vm = new HauptfensterViewModel();
+                Hauptfenster fenster = new Hauptfenster { DataContext = vm };
+                StartArgumente.Anwenden(new[] { "--testlauf", "--datei", datei }, fenster, vm, null);
+                fenster.Show();
+                for (int i = 0; i < 200 && (vm.Laedt || !vm.DatenGeladen); i++)
+                    await Task.Delay(50);
+                List<string> fehlt = new List<string>();
+                foreach (MenueKnoten knoten in vm.Baum.SelectMany(Alle).Where(k => MaskenFabrik.IstUebertragen(k.FormConnectorEnum)).ToList())
+                {
+                    vm.AusgewaehlterKnoten = knoten;
+                    for (int i = 0; i < 40 && vm.Maske == null; i++)
+                        await Task.Delay(10);
+                    string ansicht = vm.Maske?.GetType().Name.Replace("ViewModel", "View");
+                    if (!fenster.GetVisualDescendants().Any(v => v.GetType().Name == ansicht))
+                        fehlt.Add(knoten.FormConnectorEnum.ToString());
+                }
+                fenster.Close();
+                Dialog.FesteAntwort = null;
+                return fehlt;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Empty(ohneAnsicht);
+        }
+
+        private static IEnumerable<MenueKnoten> Alle(MenueKnoten knoten) =>
+            new[] { knoten }.Concat(knoten.TreeChilds.SelectMany(Alle));
 
         [Fact]
         public async Task Start_AnUnknownOption_IsPassedOver()
