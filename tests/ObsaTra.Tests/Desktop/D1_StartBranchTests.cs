@@ -117,6 +117,29 @@ namespace ObsaTra.Tests.Desktop
             new[] { knoten }.Concat(knoten.TreeChilds.SelectMany(Alle));
 
         [Fact]
+        public async Task Login_InATestRun_TheServerIsBarred_AndTheOfflineRuleOfTheFirstDaysDecides()
+        {
+            ObsaTraConfig.Instance.SetConfigValue(ObsaTraConfigEnum.TALTANOR_USER_LOGIN, "");
+            HeadlessUnitTestSession sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D1_StartBranchTests).Assembly);
+
+            // As the start does: the start options set the login steps, then the login window runs
+            // them; the sign-in fails (barred), the alternative chosen is Offline, the rule decides.
+            ObsaTra.Model.PWA.PwaConnection verbindung = await sitzung.Dispatch(async () =>
+            {
+                Assert.True(StartArgumente.VorDemStart(new[] { "--testlauf", "--anmeldung", "benutzer ci@example.org;passwort geheim;wahl 0;antwort Ok;anmelden" }));
+                ObsaTra.Model.PWA.PwaConnection ergebnis = await ObsaTra.Desktop.Masken.Auswahl.FrmLogin.CheckUserLoginAsync(_ => { });
+                Dialog.FesteAntwort = null;
+                return ergebnis;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(ObsaTra.Desktop.Masken.Auswahl.FrmLogin.ServerGesperrt);
+            Assert.Null(Dialog.FesteAuswahl);
+            Assert.NotNull(verbindung);
+            // An offline login stores nothing: the next start asks again.
+            Assert.True(StartArgumente.VorDemStart(new[] { "--testlauf" }));
+        }
+
+        [Fact]
         public async Task Start_AnUnknownOption_IsPassedOver()
         {
             string datei = TestModuleFile.Create("d1unbekannt");
