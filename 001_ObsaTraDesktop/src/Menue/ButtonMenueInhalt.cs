@@ -90,24 +90,6 @@ namespace ObsaTra.Desktop.Menue
 						AddButtonToMenue(taltanorButtonMenue, myConnector, ultraLightPageSmartProduct, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.SELFSERVICE_POINT:
-					// From major version 63 on these items are read with module number 0 instead
-					// of the current module.
-					if (DataLoaderFactory.Instance.GetMajorVersion() >= 63)
-					{
-						foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0))
-						{
-							AddButtonToMenue(taltanorButtonMenue, myConnector, smartProduct, showTreeNodeState, showAllOfDomain);
-						}
-					}
-					else
-					{
-						foreach (SmartProduct smartProduct2 in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(moduleNr))
-						{
-							AddButtonToMenue(taltanorButtonMenue, myConnector, smartProduct2, showTreeNodeState, showAllOfDomain);
-						}
-					}
-					break;
 				case FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP:
 					// Null entries are dropped before the loop because a null item would reach the
 					// validator and the domain check.
@@ -167,11 +149,13 @@ namespace ObsaTra.Desktop.Menue
 
 		/// <summary>
 		/// Adds the tiles of the connector's global data: the items the reservoir keeps under
-		/// module 0. A connector without global data or without a product control or reservoir adds none.
+		/// module 0. A connector without global data or without a product control or reservoir adds none,
+		/// nor do the forms whose own list in FillModuleData already holds their global items.
 		/// </summary>
 		internal static void FillGlobalData(ButtonMenue taltanorButtonMenue, MenueKnoten myConnector, ShowTreeNodeState showTreeNodeState)
 		{
-			if (!myConnector.GlobalData || myConnector.MySmartProductCtl?.GetSmartReservoir() == null)
+			if (!myConnector.GlobalData || myConnector.MySmartProductCtl?.GetSmartReservoir() == null
+				|| myConnector.FormConnectorEnum is FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP or FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT or FormConnectorEnum.DEVICES_KEY)
 				return;
 			foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0))
 			{

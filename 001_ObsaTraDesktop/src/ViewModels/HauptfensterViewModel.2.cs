@@ -578,7 +578,8 @@ public partial class HauptfensterViewModel : ViewModelBase
                 ProdukttastenLayoutCommand),
             new MenueEintrag(Ausgabetexte.MN_mniUploadReport, "SendLogAndData_On_16px", UploadReportCommand),
             new MenueEintrag(Ausgabetexte.MN_mniDalretiaQSupport, "RemoteSupport_16px",
-                QSupportCommand)
+                QSupportCommand),
+            new MenueEintrag(Ausgabetexte.MN_mniSelectDeviceApi, Befehl: AnlageAuswaehlenCommand)
         ];
 
         // Entries that need loaded data are only added when a data loader exists. The CAN node
@@ -639,6 +640,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         result.Add(new MenueEintrag(Ausgabetexte.Refresh, "Refresh_16px",
             Netzbetrieb.Freigegeben ? DownloadAktualisierenCommand : null));
         result.Add(new Separator());
+        result.Add(new MenueEintrag(Ausgabetexte.MN_mniDownload, "Download_16px", DownloadAuswahlCommand));
         result.Add(new MenueEintrag(Ausgabetexte.Download + " " + Ausgabetexte.IpManual, "Download_16px",
             DownloadIpCommand));
         return result;

@@ -27,6 +27,7 @@ namespace ObsaTra.Desktop.ViewModels
                 UploadCommand),
             new MenueEintrag(Ausgabetexte.MN_mniDownloadMenue, "Download_16px",
                 Kinder: DownloadUntermenue()),
+            new MenueEintrag(Ausgabetexte.MN_mniSynchronice, Befehl: SynchronisierenAktiv ? SynchronisierenCommand : null),
             new MenueEintrag(Ausgabetexte.MN_mniBackupMenue,
                 Befehl: BackupSpeichernCommand),
             new MenueEintrag(Ausgabetexte.MN_mniCheck, "CheckConfig_16px",

@@ -238,9 +238,11 @@ namespace ObsaTra.Model.Data
         public void Set_Description(string description) => Description = description;
 
         /// <summary>
-        /// Price in cents.
+        /// Price in cents: the stored price of the layouts before version 65, else the article's
+        /// price of the key's price group (1 to 4).
         /// </summary>
-        public int GetPrice() => Price_Obsolte;
+        public int GetPrice() => Price_Obsolte != int.MinValue || DrinkArticle == null ? Price_Obsolte
+            : PriceGroup switch { 1 => DrinkArticle.Price1InCent, 2 => DrinkArticle.Price2InCent, 3 => DrinkArticle.Price3InCent, 4 => DrinkArticle.Price4InCent, _ => 0 };
 
         public void SetParentId(int parentId)
         {

@@ -72,7 +72,7 @@ namespace ObsaTra.Model.Validater
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(), Ausgabetexte.Error_Data + " " + Ausgabetexte.NoCanNodeDefinedForFlowCounter);
             }
             // Only validate Number at insert, since update need validation on interface container for verification of tap layout relation, see ICC_FlowCounter.CheckRelatedTapLayout()
-            else if (flowCounter.Id == int.MinValue && !GetDataLoader().GetCircuitBoardCtl().GetCircuitBoard(flowCounter.CanNode, true).GetFlowCounterCanNodeNumbersAvailable(flowCounter).Contains(flowCounter.Number))
+            else if (flowCounter.Id == int.MinValue && GetDataLoader().GetCircuitBoardCtl().GetCircuitBoard(flowCounter.CanNode, true)?.GetFlowCounterCanNodeNumbersAvailable(flowCounter).Contains(flowCounter.Number) == false)
             {
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(), flowCounter.Number.ToString() + " " + Ausgabetexte.AlreadyUsed);
             }

@@ -98,11 +98,16 @@ namespace ObsaTra.Tests.Desktop
                 List<string> fehlt = new List<string>();
                 foreach (MenueKnoten knoten in vm.Baum.SelectMany(Alle).Where(k => MaskenFabrik.IstUebertragen(k.FormConnectorEnum)).ToList())
                 {
+                    MaskeViewModel vorher = vm.Maske;
                     vm.AusgewaehlterKnoten = knoten;
-                    for (int i = 0; i < 40 && vm.Maske == null; i++)
-                        await Task.Delay(10);
-                    string ansicht = vm.Maske?.GetType().Name.Replace("ViewModel", "View");
-                    if (!fenster.GetVisualDescendants().Any(v => v.GetType().Name == ansicht))
+                    bool offen = false;
+                    for (int i = 0; i < 100 && !offen; i++)
+                    {
+                        await Task.Delay(20);
+                        string ansicht = vm.Maske?.GetType().Name.Replace("ViewModel", "View");
+                        offen = vm.Maske != vorher && fenster.GetVisualDescendants().Any(v => v.GetType().Name == ansicht);
+                    }
+                    if (!offen)
                         fehlt.Add(knoten.FormConnectorEnum.ToString());
                 }
                 fenster.Close();

@@ -24,6 +24,15 @@ namespace ObsaTra.Tests.Desktop
         private static void Klick(Button knopf) => knopf.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         /// <summary>
+        /// Lets a window that was just opened settle as it does before a user can click: the jobs
+        /// it posted on opening (FensterPosition loads the saved geometry at Background priority)
+        /// run first. A window closed before them leaves them to run while the headless session
+        /// tears the application down, which breaks the next test's windows.
+        /// </summary>
+        internal static Task Geoeffnet() =>
+            Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => { }, Avalonia.Threading.DispatcherPriority.Background).GetTask();
+
+        /// <summary>
         /// Writes the rows (fields separated by ';') as an .xlsx through the program's own writer.
         /// </summary>
         private static string Xlsx(string name, params string[] zeilen)
@@ -272,16 +281,18 @@ namespace ObsaTra.Tests.Desktop
             loader.GetDrinkArticleCtl().Insert(radler);
             string datei = Path.Combine(TestModuleFile.Folder, "d2export.csv");
 
-            Task Export(string ziel) => Sitzung.Dispatch(async () =>
+            // The lambda gives a value: a lambda that gives none is taken by the session as a
+            // Func<Task> result, and the dispatch would end before the dialog has closed.
+            Task<bool> Export(string ziel) => Sitzung.Dispatch(async () =>
             {
                 Dialog.FesteAntwort = DialogErgebnis.Ok;
                 ExportDialoge.FesteDatei = ziel;
-                FrmDatenExport.Automatik = f =>
+                FrmDatenExport.Automatik = async f =>
                 {
+                    await Geoeffnet();
                     f.ChkAlle.IsChecked = false;
                     f.Haken[Ausgabetexte.Article].IsChecked = true;
                     Klick(f.BtnExport);
-                    return Task.CompletedTask;
                 };
                 try
                 {
@@ -291,6 +302,7 @@ namespace ObsaTra.Tests.Desktop
                 {
                     Dialog.FesteAntwort = null;
                 }
+                return true;
             }, System.Threading.CancellationToken.None);
 
             await Export("");
@@ -298,6 +310,138 @@ namespace ObsaTra.Tests.Desktop
 
             await Export(datei);
             Assert.Contains("Radler", File.ReadAllText(datei));
+        }
+            /// <summary>
+        /// Runs the backup dialog on the folder; the hook names the backup, ticks the file given
+        /// and saves.
+        /// </summary>
+        private static Task<(string dateiName, List<string> ausschliessen)?> SicherungAsync(string ordner, string ankreuzen, List<string> angeboten)
+        {
+            return Sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ok;
+                FrmSaveFile.Automatik = async (fenster, name, haken, speichern, abbrechen) =>
+                {
+                    await Geoeffnet();
+                    angeboten.AddRange(haken.Select(h => (string)h.Tag));
+                    name.Text = "d2sicherung";
+                    haken.Where(h => (string)h.Tag == ankreuzen).ToList().ForEach(h => h.IsChecked = true);
+                    Klick(speichern);
+                };
+                try
+                {
+                    return await FrmSaveFile.ZeigeAsync("vorschlag", ordner);
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                }
+            }, System.Threading.CancellationToken.None);
+        }
+
+        [Fact]
+        public async Task Backup_OffersTheExtraFiles_LeavesOutTheUnticked_AndAMissingFolderIsReported()
+        {
+            string ordner = Path.Combine(TestModuleFile.Folder, "d2sicherung");
+            Directory.CreateDirectory(ordner);
+            foreach (string datei in new[] { "ConfigGlobal.sqlite", "ConfigModule.1.sqlite", "ConfigImages.sqlite", "SystemJournal.sqlite", "Transactions.sqlite" })
+                File.WriteAllText(Path.Combine(ordner, datei), "");
+            List<string> angeboten = new List<string>();
+
+            var wahl = await SicherungAsync(ordner, "Transactions.sqlite", angeboten);
+
+            // The global and module files always go along and are not offered; images start ticked.
+            Assert.Equal(new[] { "ConfigImages.sqlite", "SystemJournal.sqlite", "Transactions.sqlite" }, angeboten);
+            Assert.Equal("d2sicherung", wahl?.dateiName);
+            Assert.Equal(new[] { "SystemJournal.sqlite" }, wahl?.ausschliessen);
+
+            angeboten.Clear();
+            wahl = await SicherungAsync(Path.Combine(TestModuleFile.Folder, "d2gibtsnicht"), "", angeboten);
+            Assert.Equal(ObsaTra.Desktop.V2Texte.DL_VerzeichnisFehlt, Dialog.LetzterText);
+            Assert.Empty(angeboten);
+            Assert.Empty(wahl?.ausschliessen);
+        }
+            [Fact]
+        public async Task NewModule_OffersTheNextFreeNumber_AndTheChosenModuleIsCreated()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2modul"));
+            string vorschlag = null;
+
+            NeuesModul neu = await Sitzung.Dispatch(() =>
+            {
+                FrmNewModule.Automatik = async (fenster, teile) =>
+                {
+                    await Geoeffnet();
+                    teile.Master.IsChecked = true;
+                    vorschlag = teile.Name.Text;
+                    teile.Name.Text = "M02 Keller";
+                    Klick(teile.Erstellen);
+                };
+                return FrmNewModule.ZeigeAsync();
+            }, System.Threading.CancellationToken.None);
+
+            // Module 1 is taken: number 2 comes first, module 1 is its template.
+            Assert.Equal("M02 ", vorschlag);
+            Assert.Equal(2, neu.Neu.Number);
+            Assert.Equal(1, neu.Vorlage.Number);
+            Assert.False(neu.AlsSlave);
+            // As the main window's "add module" goes on: create it from the template, then load it.
+            Assert.True(new DataLoaderCopyModul().ExecuteNewModule(neu.Neu, neu.Vorlage, neu.AlsSlave, neu.SchloesserKopieren));
+            DataLoaderFactory.Instance.CloseKonfigConnections();
+            Assert.NotNull(DataLoaderFactory.Instance.LoadModule(2, string.Empty));
+            Assert.Equal("M02 Keller", DataLoaderFactory.Instance.GetActModule()?.Name);
+        }
+            [Fact]
+        public async Task Info_SavesTheEditedReportAsText_AndACancelledFileChoiceKeepsItOpen()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2info"));
+            string datei = Path.Combine(TestModuleFile.Folder, "d2info.txt");
+            bool offenNachAbbruch = false;
+
+            await Sitzung.Dispatch(async () =>
+            {
+                FrmInfo.Automatik = async (fenster, text, speichern, ende) =>
+                {
+                    await Geoeffnet();
+                    ExportDialoge.FesteDatei = "";
+                    Klick(speichern);
+                    offenNachAbbruch = fenster.IsVisible;
+                    text.Text = "Zeile 1" + Environment.NewLine + "Zeile 2";
+                    ExportDialoge.FesteDatei = datei;
+                    Klick(speichern);
+                };
+                await FrmInfo.ZeigeAsync(new[] { "Bericht" }, Ausgabetexte.Info, Ausgabetexte.Save);
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(offenNachAbbruch);
+            Assert.Equal(new[] { "Zeile 1", "Zeile 2" }, File.ReadAllLines(datei));
+        }
+            [Fact]
+        public async Task InterimSave_ListsTheStatesOfTheChosenConfiguration_AndGivesTheChosenOne()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2stand"));
+            // An interim state lies in the temp folder as <time stamp>/<configuration>.
+            string stand = Path.Combine(Util.GetTaltanorTmpFolder(), "2026121312000", "d2zwischen");
+            Directory.CreateDirectory(stand);
+            int eintraege = -1;
+
+            var wahl = await Sitzung.Dispatch(() =>
+            {
+                RestartForm.Automatik = async (fenster, konfigurationen, zeiten, laden) =>
+                {
+                    await Geoeffnet();
+                    konfigurationen.SelectedItem = "d2zwischen";
+                    eintraege = zeiten.ItemCount;
+                    zeiten.SelectedIndex = 0;
+                    Klick(laden);
+                };
+                return RestartForm.ZeigeAsync();
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(1, eintraege);
+            Assert.Equal(stand, wahl?.Pfad);
+            Assert.Equal("2026121312000", wahl?.Zeitordner);
         }
     }
 }

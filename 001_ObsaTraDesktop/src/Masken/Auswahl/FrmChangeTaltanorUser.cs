@@ -107,12 +107,7 @@ public static partial class FrmChangeTaltanorUser
             win.Opened += async (_, _) =>
                 await automatik(win, cmbx, btnSave, btnCancel);
         }
-        // Without an owner window the dialog opens non-modally and this method returns before the
-        // user can press Save, so the result is then false.
-        if (fenster != null)
-            await win.ShowDialog(fenster);
-        else
-            win.Show();
+        await ImportTabelle.ZeigenAsync(win);
         return ok;
     }
 

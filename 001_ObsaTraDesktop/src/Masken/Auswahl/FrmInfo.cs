@@ -113,12 +113,7 @@ public static partial class FrmInfo
             fenster.Opened += async (_, _) => await automatik(fenster, text, btnSave, btnExit);
         }
 
-        // Without an owner window the dialog is shown modelessly, so this method returns right
-        // away instead of waiting for it to close.
-        if (besitzer != null)
-            await fenster.ShowDialog(besitzer);
-        else
-            fenster.Show();
+        await ImportTabelle.ZeigenAsync(fenster);
     }
 
     private static Button Knopf(string text, string bild, double breite)

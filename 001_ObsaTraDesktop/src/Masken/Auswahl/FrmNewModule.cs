@@ -198,12 +198,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         dialog.Opened += async (a, b) => await automatik(dialog, t);
       }
 
-      // Without an owner window the dialog is shown non-modally and this method returns at once,
-      // so the result is always null there.
-      if (fenster != null)
-        await dialog.ShowDialog(fenster); 
-      else
-        dialog.Show(); 
+      await ImportTabelle.ZeigenAsync(dialog);
 
       // Null when the dialog was closed by Cancel, the cancel shortcut or the window frame, since
       // only Create assigns the result.

@@ -166,11 +166,8 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 fw.Opened += actorRunden;
             }
 
-            // Dialog anzeigen
-            if (fenster != null)
-                await fw.ShowDialog(fenster);
-            else
-                fw.Show();
+            // Dialog anzeigen; ohne Besitzerfenster erst nach dem Schliessen weiter.
+            await ImportTabelle.ZeigenAsync(fw);
 
             // Ergebnis auswerten.
             return ergebnis;

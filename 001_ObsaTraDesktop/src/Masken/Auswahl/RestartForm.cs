@@ -156,12 +156,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 fensterTyp.Opened += Default_Eingaben;
             }
 
-            // Without an owner the window is shown modelessly and the method returns at once, so
-            // the result is still null.
-            if (fenster != null)
-                await fensterTyp.ShowDialog(fenster);
-            else
-                fensterTyp.Show();
+            await ImportTabelle.ZeigenAsync(fensterTyp);
 
             return ergebnis;
         }

@@ -425,7 +425,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
             SetComponentVisible(p);
             InterfaceItems = MuxCash.GetValidInterfaceBaseTypes(p)
-                .Select(t => new SelectorItem(Util.EnumTranslate(t), (int)t, null)).ToList();
+                .Select(t => new SelectorItem(Util.EnumTranslate(t), (int)t)).ToList();
             // If the cash's current interface type is not valid for the protocol, the entry with
             // id 0 is selected instead, if there is one.
             DrpInterface = InterfaceItems.FirstOrDefault(x =>
@@ -434,7 +434,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             FillPort(p);
 
             NetworkItems = MuxCash.GetValidNetworkProtocols(p)
-                .Select(t => new SelectorItem(Util.EnumTranslate(t), (int)t, null)).ToList();
+                .Select(t => new SelectorItem(Util.EnumTranslate(t), (int)t)).ToList();
             // The existing transport protocol is kept when it is valid for the protocol. Otherwise
             // the first valid one is taken.
             DrpTransportProtocol = (cloneCashe!.NetworkInterface != null

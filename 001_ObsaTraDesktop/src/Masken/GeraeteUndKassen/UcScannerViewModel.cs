@@ -257,7 +257,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 // away from it.
                 TypItems = festerTyp is null
                     ? new Selector(typeof(ScannerTypeEnum)).GetSelectors().ToList()
-                    : new List<SelectorItem>() { new SelectorItem(festerTyp.Value.EnumTranslate(), (int)festerTyp, null) };
+                    : new List<SelectorItem>() { new SelectorItem(festerTyp.Value.EnumTranslate(), (int)festerTyp) };
                 DrpScannerTyp = TypItems.FirstOrDefault(x => x.Id == (int)cloneScanner.Type);
 
                 SchnittstellenFuellen();

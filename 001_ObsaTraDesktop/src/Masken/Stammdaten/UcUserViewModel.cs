@@ -315,11 +315,11 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             {
                 if (MuxUser.IsReservedId(cloneUser.Id))
                 {
-                    errCtr.Add(MessageType.INFO, Ausgabetexte.InvalidThing.Replace("{0}", cloneUser.Id.ToString()) + " " + V2Texte.MK_IdReserviert);
+                    errCtr.Add(MessageType.ERROR, Ausgabetexte.InvalidThing.Replace("{0}", cloneUser.Id.ToString()) + " " + V2Texte.MK_IdReserviert);
                 }
                 else if (userCtl.GetReservoir().GetSmartProduct(cloneUser.DBKey, true) != null)
                 {
-                    errCtr.Add(MessageType.INFO, Ausgabetexte.User + " " + cloneUser.Id + " " + Ausgabetexte.IsAlreadyUsed);
+                    errCtr.Add(MessageType.ERROR, Ausgabetexte.User + " " + cloneUser.Id + " " + Ausgabetexte.IsAlreadyUsed);
                 }
                 // New Ids are limited to 9999, the same upper bound as team and billing group.
                 if (cloneUser.Id > 9999)

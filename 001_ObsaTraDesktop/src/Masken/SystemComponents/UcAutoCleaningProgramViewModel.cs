@@ -392,14 +392,14 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
         Selector selector = new Selector();
         foreach (CleaningMediumEnum all in allowed)
         {
-            selector.Add(new SelectorItem(typeof(CleaningMediumEnum).Name + "_" + all.ToString(), (int)all, null));
+            selector.Add(new SelectorItem(typeof(CleaningMediumEnum).Name + "_" + all.ToString(), (int)all));
         }
         // A stored medium that is no longer allowed stays selectable for existing programs so
         // their value is shown instead of being silently replaced; new programs get only allowed
         // values.
         if (!NeuAnlageModus && Enum.IsDefined(typeof(CleaningMediumEnum), value) && !allowed.Contains(value))
         {
-            selector.Add(new SelectorItem(typeof(CleaningMediumEnum).Name + "_" + value, (int)value, null));
+            selector.Add(new SelectorItem(typeof(CleaningMediumEnum).Name + "_" + value, (int)value));
         }
         foreach (SelectorItem selector2 in selector.GetSelectors())
         {

@@ -904,10 +904,10 @@ public partial class UcCanSensorViewModel : MaskeViewModel
     {
         FormatItems.Clear();
         // The item id is the number of decimal places, from 0 to 3.
-        FormatItems.Add(new SelectorItem(V2Texte.MK_KeineNachkommastelle, 0, null));
-        FormatItems.Add(new SelectorItem("999.9", 1, null));
-        FormatItems.Add(new SelectorItem("99.99", 2, null));
-        FormatItems.Add(new SelectorItem("99.999", 3, null));
+        FormatItems.Add(new SelectorItem(V2Texte.MK_KeineNachkommastelle, 0));
+        FormatItems.Add(new SelectorItem("999.9", 1));
+        FormatItems.Add(new SelectorItem("99.99", 2));
+        FormatItems.Add(new SelectorItem("99.999", 3));
     }
 
     private void FillCircuitBoard()
@@ -977,7 +977,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
         foreach (var item in availableSensorTypes)
         {
             SensorTypeItems.Add(new SelectorItem(
-                GetDataLoader().GetCanSensorTemplateCtl().GetSensorTypeName(item), (int)item, null));
+                GetDataLoader().GetCanSensorTemplateCtl().GetSensorTypeName(item), (int)item));
         }
     }
 
@@ -1324,7 +1324,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
         ShareItems.Clear();
         foreach (ShareMode mode in (ShareMode[])Enum.GetValues(typeof(ShareMode)))
         {
-            ShareItems.Add(new SelectorItem(MuxShare.GetDisplayText(mode), (int)mode, null));
+            ShareItems.Add(new SelectorItem(MuxShare.GetDisplayText(mode), (int)mode));
         }
     }
 

@@ -203,7 +203,9 @@ public partial class UcDomainCanNodeEntitysViewModel : MaskeViewModel
                 tmpItems.AddRange(domainManager.GetDomainEmptyIndicators(GetActModuleNr(), loadIncActModule, false));
                 break;
             case FormConnectorEnum.CAN_NODE_TEMP_SENSOR:
-                tmpItems.AddRange(domainManager.GetDomainTempSensors(GetActModuleNr(), loadIncActModule));
+                // From data version 63 on there is no temperature sensor controller (CanSensor replaces it).
+                if (GetDataLoader().GetCanTempSensorCtl() != null)
+                    tmpItems.AddRange(domainManager.GetDomainTempSensors(GetActModuleNr(), loadIncActModule));
                 break;
             case FormConnectorEnum.CAN_NODE_SENSOR:
                 tmpItems.AddRange(domainManager.GetDomainCanSensors(GetActModuleNr(), loadIncActModule));

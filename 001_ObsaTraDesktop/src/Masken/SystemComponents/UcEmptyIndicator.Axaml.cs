@@ -237,7 +237,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             ShareItems.Clear();
             foreach (ShareMode enumItem in Enum.GetValues(typeof(ShareMode)))
             {
-                ShareItems.Add(new SelectorItem(MuxShare.GetDisplayText(enumItem), (int)enumItem, null));
+                ShareItems.Add(new SelectorItem(MuxShare.GetDisplayText(enumItem), (int)enumItem));
             }
         }
 
@@ -592,17 +592,17 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private void FillType()
         {
             TypeItems.Clear();
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.STANDARD), (int)EmptyIndicatorType.STANDARD, null));
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.FWLINE), (int)EmptyIndicatorType.FWLINE, null));
-            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.INPUT), (int)EmptyIndicatorType.INPUT, null));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.STANDARD), (int)EmptyIndicatorType.STANDARD));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.FWLINE), (int)EmptyIndicatorType.FWLINE));
+            TypeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorType.INPUT), (int)EmptyIndicatorType.INPUT));
         }
 
         private void FillMode()
         {
             ModeItems.Clear();
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.STANDARD), (int)EmptyIndicatorMode.STANDARD, null));
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.BLOCK), (int)EmptyIndicatorMode.BLOCK, null));
-            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.INFO), (int)EmptyIndicatorMode.INFO, null));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.STANDARD), (int)EmptyIndicatorMode.STANDARD));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.BLOCK), (int)EmptyIndicatorMode.BLOCK));
+            ModeItems.Add(new SelectorItem(Util.EnumTranslate(EmptyIndicatorMode.INFO), (int)EmptyIndicatorMode.INFO));
         }
 
         private void FillEmptyIndicatorCanNodeNumber(CircuitBoard circuitBoard)

@@ -1026,7 +1026,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // stop valve therefore cannot run without a flow counter here.
             if (cloneValve.Type != ValveTypeEnum.STOP)
             {
-                FlowCounterItems.Add(new SelectorItem(Ausgabetexte.ZeitsteuerungAktiv, int.MinValue, null));
+                FlowCounterItems.Add(new SelectorItem(Ausgabetexte.ZeitsteuerungAktiv, int.MinValue));
             }
             IEnumerable<FlowCounter> flowCounter = beverageLinesCtl.GetAvailableFlowCounters(cloneTapLayout);
             foreach (FlowCounter fc in flowCounter)
@@ -1054,10 +1054,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             EmptyIndicatorItems.Clear();
             // The "not assigned" entry uses int.MinValue, which UpdateData resolves to no node.
-            EmptyIndicatorItems.Add(new SelectorItem(Ausgabetexte.NotAssigned, int.MinValue, null));
+            EmptyIndicatorItems.Add(new SelectorItem(Ausgabetexte.NotAssigned, int.MinValue));
             foreach (EmptyIndicator indicator in GetDataLoader().GetEmptyIndicatorCtl().GetReservoir().GetSmartProducts(GetActModuleNr(), false))
             {
-                EmptyIndicatorItems.Add(new SelectorItem(indicator.DisplayMember, indicator.Id, null));
+                EmptyIndicatorItems.Add(new SelectorItem(indicator.DisplayMember, indicator.Id));
             }
             int id = emptyIndicator?.Id ?? int.MinValue;
             DrpEmptyIndicatorCanNode = EmptyIndicatorItems.FirstOrDefault(x => x.Id == id);
@@ -1085,7 +1085,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             ValveTypeItems.Clear();
             foreach (ValveTypeEnum itemValveTypeEnum in valveTypes)
             {
-                ValveTypeItems.Add(new SelectorItem(Util.EnumTranslate(itemValveTypeEnum), (int)itemValveTypeEnum, null));
+                ValveTypeItems.Add(new SelectorItem(Util.EnumTranslate(itemValveTypeEnum), (int)itemValveTypeEnum));
             }
             // A type that is not offered leaves the selection empty.
             DrpVentiltyp = ValveTypeItems.FirstOrDefault(x => x.Id == (int)cloneValve.Type);
@@ -1098,7 +1098,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 return;
             }
             MixPartnerItems.Clear();
-            MixPartnerItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue, null));
+            MixPartnerItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue));
             // Partners are looked up for the current group, with an empty group treated as group
             // 1. This is why a group change refills this list.
             List<Valve> mixpartners = valveCtl.GetMixpartnerAvaliable(cloneValve, (int)(EdtValveGroup ?? 1));
@@ -1120,7 +1120,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             List<TapLayoutTypeEnum> validTapLayouts = valveCtl.GetValidTapLayouts(cloneValve, cloneTapLayout);
             foreach (TapLayoutTypeEnum tapLayout in validTapLayouts)
             {
-                DrinkArticleTypeItems.Add(new SelectorItem(Util.EnumTranslate(tapLayout), (int)tapLayout, null));
+                DrinkArticleTypeItems.Add(new SelectorItem(Util.EnumTranslate(tapLayout), (int)tapLayout));
             }
         }
 
@@ -1161,7 +1161,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private void FillDrpTapPool()
         {
             TapPoolItems.Clear();
-            TapPoolItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue, null));
+            TapPoolItems.Add(new SelectorItem(Util.EnumTranslate(FlowCounterModeEnum.NOT_ASSIGNED), int.MinValue));
             foreach (TapPool tapPool in tapPoolCtl.GetReservoir().GetSmartProducts(cloneValve.ModuleNr))
             {
                 // A tap pool without a drink article is still listed, under an error text.

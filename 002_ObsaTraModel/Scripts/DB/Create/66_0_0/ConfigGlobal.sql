@@ -218,6 +218,16 @@ CREATE TABLE Users (
 INSERT INTO KeyValueStore (key, value) VALUES ('obsaTraVersion', '66.0.0');
 INSERT INTO FlowCounterTemplates (name, impulsesPerLiter, stopCorrectionImpulses, thresholdLowImpPerSec, adjustTolerancePercent) VALUES
     ('Sonstiger', 250, 0, 0, 5);
+-- The sensor templates every file has from version 63 on (as DataLoader63 adds them).
+INSERT INTO CanSensorTemplates (type, name, description, unit, format, calPoint1Raw, calPoint1Phys, calPoint2Raw, calPoint2Phys, calPoint3Raw, calPoint3Phys, calPoint4Raw, calPoint4Phys, hysteresis, selectable) VALUES
+    (10, 'Unbekannt',                     ' ',                      '°C',  0,  0,   -100,    1000,      0,   1500,     50,   2000,    100,  1,   0),
+    (11, 'KTY-81',                        ' ',                      '°C',  0,  0,   -100,    1000,      0,   1500,     50,   2000,    100,  1,   1),
+    (12, 'NTC-1k',                        ' ',                      '°C',  0,  0,   -100,    1000,      0,   1500,     50,   2000,    100,  1,   1),
+    (13, 'NTC-1k8',                       ' ',                      '°C',  0,  0,   -100,    1000,      0,   1500,     50,   2000,    100,  5,   1),
+    (20, 'Unbekannt',                     ' ',                     'bar',  3,  0,      0,    1000,    2.5,   1500,   3.75,   2000,      5,  0.01, 0),
+    (21, 'Hygiene-Sensor 0…5 bar',        'absolut',               'bar',  3,  0,      0,    1000,      2,   1500,      3,   2000,      5,  0.01, 1),
+    (22, 'HUBA 505 0…4 bar',              'relativ',               'bar',  3,  0,      0,    1000,    2.5,   1500,   3.75,   2000,      5,  0.01, 1),
+    (23, 'HUBA 505 0…12 bar',             'absolut',               'bar',  3,  0,      0,    1000,      6,   1500,      9,   2000,     12,  0.01, 1);
 -- User groups (UserGroupEnum), valid the whole day, and the two administrators (SpecialUserEnum).
 INSERT INTO UserGroups (id, timeEnabled, timeDisabled, lockGroup1, lockGroup2, lockGroup3) VALUES
     (1, 0, 86399, 1, 0, 0), (2, 0, 86399, 1, 0, 0), (3, 0, 86399, 1, 0, 0), (4, 0, 86399, 1, 0, 0),
