@@ -122,9 +122,9 @@ namespace ObsaTra.Desktop.Menue
 						AddButtonToMenue(taltanorButtonMenue, myConnector, tapStartVenting, showTreeNodeState, showAllOfDomain);
 					}
 					break;
-				case FormConnectorEnum.SCALES:
-					// Only scales in acquisition mode get a tile.
-					foreach (Scale scale in dataLoader.GetScaleCtl().GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Mode == ScaleModeEnum.OPEN_CARGO))
+				case FormConnectorEnum.GENERAL_CARGO:
+					// Only scales in general-cargo mode get a tile.
+					foreach (Scale scale in dataLoader.GetScaleCtl().GetReservoir().GetSmartProducts(moduleNr).Where(x => x.Mode == ScaleModeEnum.GENERAL_CARGO))
 					{
 						AddButtonToMenue(taltanorButtonMenue, myConnector, scale, showTreeNodeState, showAllOfDomain);
 					}

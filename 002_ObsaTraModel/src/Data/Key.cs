@@ -115,12 +115,14 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// Start of the time window as "HH:mm" (see Util.SecondsToTimeStamp).
+        /// Start of the time window as "HH:mm" (see Util.SecondsToTimeStamp). A text that names the
+        /// stored minute keeps the stored seconds, so a mask that writes back what it shows changes
+        /// nothing (23:59 keeps the end of the day, 23:59:59).
         /// </summary>
         public string TimeEnabled
         {
             get => Util.SecondsToTimeStamp(_timeEnabled);
-            set => _timeEnabled = Util.TimeStampToSeconds(value);
+            set { int seconds = Util.TimeStampToSeconds(value); if (seconds != _timeEnabled / 60 * 60) _timeEnabled = seconds; }
         }
 
         /// <summary>
@@ -129,7 +131,7 @@ namespace ObsaTra.Model.Data
         public string TimeDisabled
         {
             get => Util.SecondsToTimeStamp(_timeDisabled);
-            set => _timeDisabled = Util.TimeStampToSeconds(value);
+            set { int seconds = Util.TimeStampToSeconds(value); if (seconds != _timeDisabled / 60 * 60) _timeDisabled = seconds; }
         }
 
         /// <summary>

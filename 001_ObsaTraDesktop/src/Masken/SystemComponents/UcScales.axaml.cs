@@ -245,7 +245,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             popupScale = scale;
             NeuAnlageModus = false;
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, scale.DBKey);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, scale.DBKey, new ScaleValidator());
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             popupNeu = neu;
             NeuAnlageModus = true;
-            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, null);
+            PopupKnoten = new MenueKnoten(FormConnectorEnum.SCALES, null, new ScaleValidator());
         }
 
         #endregion
