@@ -458,6 +458,11 @@ namespace ObsaTra.Model
                 DBUpdate dbUpdate = new DBUpdate();
                 dbUpdate.UpdateSqlScript(strSQLUpdate, GetConnection().SQLiteConnection);
             }
+            if (!DBUtilities.FieldExist(table, TALTANOR_TEMPLATES, "type", DbId.CONFIGURATOR, Util.GetTaltanorAppDateFolder()))
+            {
+                // TaltanorTemplateFactory keeps a template's type and owner beside its description.
+                new DBUpdate().UpdateSqlScript("ALTER TABLE Templates ADD COLUMN type int; ALTER TABLE Templates ADD COLUMN owner int; ", GetConnection().SQLiteConnection);
+            }
             if (!DBUtilities.TableExists(table, TALTANOR_TEMPLATES_DATA, DbId.CONFIGURATOR, Util.GetTaltanorAppDateFolder()))
             {
                 // A template's data rows are identified by template id plus step.

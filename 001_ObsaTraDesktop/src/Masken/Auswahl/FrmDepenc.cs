@@ -66,7 +66,9 @@ public static class FrmDepenc
         // remaining space.
         DockPanel.SetDock(btnExit, Dock.Bottom);
 
-        await fenster.ShowDialog(ConfirmationForm.AktivesFenster());
+        // ShowDialog throws without an owner window: ZeigenAsync shows it modal over a visible
+        // owner and on its own otherwise, as the other dialogs here do.
+        await ImportTabelle.ZeigenAsync(fenster);
     }
 
     private static TreeViewItem Knoten(SmartProduct p)

@@ -1,0 +1,500 @@
+using System.Data.SQLite;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using ObsaTra.DataManager;
+using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.Auswahl;
+using ObsaTra.Model;
+using ObsaTra.Model.Client;
+using ObsaTra.Model.Components;
+using ObsaTra.Model.Data;
+using ObsaTra.Desktop.Masken.Schema;
+using ObsaTra.Desktop.Menue;
+
+namespace ObsaTra.Tests.Desktop
+{
+    /// <summary>
+    /// More dialogs of Masken/Auswahl driven through their own classes in the headless platform, on
+    /// module files and input the tests make: hints with their fixes, log viewer, change of user
+    /// level, colour schemes, options, admin tree, article selection, templates, dependencies, and
+    /// the device dialogs offline (synchronisation, download), which then reach no device.
+    /// </summary>
+    public class D2_DialogeTests
+    {
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D2_DialogeTests).Assembly);
+
+        private static void Klick(Button knopf) => knopf.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        [Fact]
+        public async Task Hints_AFixRunsItsSqlAndMovesOn_AndAnEntryWithoutConnectionStaysUnfixed()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2hinweis"));
+            string db = Path.Combine(TestModuleFile.Folder, "d2hinweis.sqlite");
+            var meldungen = new List<TaltanorErrorAndSolution>
+            {
+                new TaltanorErrorAndSolution(MessageType.ERROR, "Tabelle fehlt", "CREATE TABLE D2 (X INTEGER)", "Data Source=" + db),
+                new TaltanorErrorAndSolution(MessageType.ERROR, "Ohne Verbindung", "CREATE TABLE D3 (X INTEGER)", ""),
+            };
+            string nachErstem = null, nachZweitem = null;
+
+            await Sitzung.Dispatch(async () =>
+            {
+                FrmHinweis.Automatik = async (fenster, loesen, ende, leiste) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    Klick(loesen);
+                    nachErstem = (string)loesen.Content;
+                    Klick(loesen);
+                    nachZweitem = (string)loesen.Content;
+                    Klick(ende);
+                };
+                await FrmHinweis.ZeigeAsync(meldungen);
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(meldungen[0].Isfixed);
+            Assert.False(meldungen[1].Isfixed);
+            string zweites = Ausgabetexte.FixError.Replace("{0}", string.Format(ObsaTra.Desktop.V2Texte.AP_XVonY, 2, 2));
+            Assert.Equal(zweites, nachErstem);
+            // The failed fix keeps the same entry shown.
+            Assert.Equal(zweites, nachZweitem);
+            using var verbindung = new SQLiteConnection("Data Source=" + db);
+            verbindung.Open();
+            using var abfrage = new SQLiteCommand("SELECT count(*) FROM sqlite_master WHERE name = 'D2'", verbindung);
+            Assert.Equal(1L, (long)abfrage.ExecuteScalar());
+        }
+
+        [Fact]
+        public async Task Log_ShowsTheLogFile_AndTheLevelFilterHidesTheLowerEntries()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2log"));
+            LogWriter.Instance.Log(MessageType.WARNING, "d2 Warnung");
+            LogWriter.Instance.Log(MessageType.ERROR, "d2 Fehler");
+            (List<LogZeile> alle, List<LogZeile> fehler) = await Sitzung.Dispatch(async () =>
+            {
+                var fertig = new TaskCompletionSource<(List<LogZeile>, List<LogZeile>)>();
+                FrmLog.Automatik = async (fenster, grid, stufe) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    var vorher = grid.ItemsSource.Cast<LogZeile>().ToList();
+                    stufe.SelectedIndex = 3;
+                    var nachher = grid.ItemsSource.Cast<LogZeile>().ToList();
+                    fenster.Close();
+                    fertig.SetResult((vorher, nachher));
+                };
+                FrmLog.Zeige();
+                return await fertig.Task;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Contains(alle, z => z.Text.EndsWith("d2 Warnung") && z.Typ == "WARNING");
+            Assert.Contains(fehler, z => z.Text.EndsWith("d2 Fehler"));
+            Assert.DoesNotContain(fehler, z => z.Text.EndsWith("d2 Warnung"));
+            Assert.All(fehler, z => Assert.True(z.TypId >= (int)MessageType.ERROR));
+        }
+
+        [Fact]
+        public async Task Synchronisation_OffersTheChangedSide_AndOfflineTheUploadIsRefusedWithoutReachingADevice()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2sync"));
+            ObsaTraClient.SetOffline();
+            DataLoaderFactory.Instance.TaltanorComposite.SetConfigChanged(true, DateTime.Now);
+            bool senden = false, laden = true, offen = false;
+
+            SynchronisationErgebnis ergebnis = await Sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ok;
+                SynchronisationForm.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    senden = f.BtnSendToSSA.IsEnabled;
+                    laden = f.BtnSendToPC.IsEnabled;
+                    Klick(f.BtnSendToSSA);
+                    await D2_AuswahlTests.Geoeffnet();
+                    offen = f.Fenster.IsVisible;
+                    Klick(f.BtnExit);
+                };
+                try
+                {
+                    return await SynchronisationForm.ZeigeAsync();
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                }
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(senden);
+            Assert.False(laden);
+            Assert.True(offen);
+            Assert.Equal(Ausgabetexte.ConfiguratorIsOffline, Dialog.LetzterText);
+            Assert.Equal(SynchronisationErgebnis.Abbruch, ergebnis);
+        }
+            [Fact]
+        public async Task ChangeUser_AWrongPasswordFallsBackToCustomer_AndTheRightOneIsSaved()
+        {
+            TaltanorUserLevel vorher = ObsaTraConfig.Instance.GetLoginLevel();
+            ObsaTraConfig.Instance.SetLoginLevel(TaltanorUserLevel.CUSTOMER);
+            try
+            {
+                Task<(bool, int)> Wechsel(string passwort) => Sitzung.Dispatch(async () =>
+                {
+                    int gewaehlt = -1;
+                    Dialog.FesteAntwort = DialogErgebnis.Ok;
+                    Dialog.FesteEingabe = passwort;
+                    FrmChangeTaltanorUser.Automatik = async (fenster, stufe, speichern, abbrechen) =>
+                    {
+                        await D2_AuswahlTests.Geoeffnet();
+                        stufe.SelectedItem = stufe.ItemsSource.Cast<SelectorItem>().Single(x => x.Id == (int)TaltanorUserLevel.TECHNICIAN);
+                        await D2_AuswahlTests.Geoeffnet();
+                        gewaehlt = ((SelectorItem)stufe.SelectedItem).Id;
+                        Klick(speichern);
+                    };
+                    try
+                    {
+                        return (await FrmChangeTaltanorUser.ZeigeAsync(), gewaehlt);
+                    }
+                    finally
+                    {
+                        Dialog.FesteAntwort = null;
+                        Dialog.FesteEingabe = null;
+                    }
+                }, System.Threading.CancellationToken.None);
+
+                (bool gespeichert, int stufe) = await Wechsel("falsch");
+                Assert.True(gespeichert);
+                Assert.Equal((int)TaltanorUserLevel.CUSTOMER, stufe);
+                Assert.Equal(Ausgabetexte.WrongPassword, Dialog.LetzterText);
+                Assert.Equal(TaltanorUserLevel.CUSTOMER, ObsaTraConfig.Instance.GetLoginLevel());
+
+                await Wechsel(ObsaTra.Model.Mux.MuxTaltanorUser.GetRequiredPassword(TaltanorUserLevel.TECHNICIAN));
+                Assert.Equal(TaltanorUserLevel.TECHNICIAN, ObsaTraConfig.Instance.GetLoginLevel());
+            }
+            finally
+            {
+                ObsaTraConfig.Instance.SetLoginLevel(vorher);
+            }
+        }
+
+        [Fact]
+        public async Task ColourScheme_ANewSchemeWithItsColourIsSavedAndApplied_AndATakenNameIsRefused()
+        {
+            Farbschema vorher = Farbschemata.Aktiv;
+            SchemaBereich bereich = default;
+            string doppelt = null;
+            try
+            {
+                await Sitzung.Dispatch(async () =>
+                {
+                    Dialog.FesteAntwort = DialogErgebnis.Ok;
+                    Dialog.FesteEingabe = "D2 Schema";
+                    FrmFarbschema.Automatik = async f =>
+                    {
+                        await D2_AuswahlTests.Geoeffnet();
+                        await f.NeuAsync(null);
+                        bereich = f.Bereich;
+                        f.FarbeHintergrund.Color = Avalonia.Media.Color.Parse("#123456");
+                        f.Speichern();
+                        await D2_AuswahlTests.Geoeffnet();
+                        await f.NeuAsync(null);
+                        doppelt = Dialog.LetzterText;
+                        f.Fenster.Close();
+                    };
+                    try
+                    {
+                        await FrmFarbschema.ZeigeAsync();
+                    }
+                    finally
+                    {
+                        Dialog.FesteAntwort = null;
+                        Dialog.FesteEingabe = null;
+                    }
+                    return true;
+                }, System.Threading.CancellationToken.None);
+
+                Assert.Equal(string.Format(ObsaTra.Desktop.V2Texte.FS_GibtEsSchon, "D2 Schema"), doppelt);
+                Assert.Equal("D2 Schema", Farbschemata.Aktiv.Name);
+                Assert.Equal("#123456", Farbschemata.Laden().Single(s => s.Name == "D2 Schema")[bereich].Hintergrund);
+            }
+            finally
+            {
+                // Applying posts a re-layout: it runs here, on the UI thread, before the session ends.
+                await Sitzung.Dispatch(async () =>
+                {
+                    Farbschemata.Anwenden(vorher);
+                    await D2_AuswahlTests.Geoeffnet();
+                    return true;
+                }, System.Threading.CancellationToken.None);
+            }
+        }
+            [Fact]
+        public async Task Options_SaveTheEditedDescription_AndInvalidSearchNetworksAreRefused()
+        {
+            ObsaTraConfig config = ObsaTraConfig.Instance;
+            string netze = config.GetConfigValueStr(ObsaTraConfigEnum.SEARCH_NETWORKS, "", false) ?? "";
+            bool testLauf = ObsaTra.Desktop.StartArgumente.TestLauf;
+            // A test run never restarts the program, should a setting ask for it.
+            ObsaTra.Desktop.StartArgumente.TestLauf = true;
+            try
+            {
+                Task<bool> Speichern(string suchnetze) => Sitzung.Dispatch(async () =>
+                {
+                    bool offen = false;
+                    config.SetConfigValue(ObsaTraConfigEnum.SEARCH_NETWORKS, suchnetze);
+                    Dialog.FesteAntwort = DialogErgebnis.Ok;
+                    FrmOptionen.Automatik = async f =>
+                    {
+                        await D2_AuswahlTests.Geoeffnet();
+                        f.EdtDescription.Text = "D2 Anlage " + suchnetze;
+                        Klick(f.BtnSpeichern);
+                        await D2_AuswahlTests.Geoeffnet();
+                        offen = f.Fenster.IsVisible;
+                        if (offen)
+                            Klick(f.BtnBeenden);
+                    };
+                    try
+                    {
+                        await FrmOptionen.ZeigeAsync(_ => Task.FromResult<string?>(null), () => Task.FromResult<string?>(null));
+                    }
+                    finally
+                    {
+                        Dialog.FesteAntwort = null;
+                    }
+                    return offen;
+                }, System.Threading.CancellationToken.None);
+
+                Assert.True(await Speichern("kein Netz"));
+                Assert.StartsWith(Ausgabetexte.SearchNetworks, Dialog.LetzterText);
+                Assert.NotEqual("D2 Anlage kein Netz", config.GetConfigValueStr(ObsaTraConfigEnum.DESCRIPTION));
+
+                Assert.False(await Speichern(""));
+                Assert.Equal("D2 Anlage ", config.GetConfigValueStr(ObsaTraConfigEnum.DESCRIPTION));
+            }
+            finally
+            {
+                config.SetConfigValue(ObsaTraConfigEnum.SEARCH_NETWORKS, netze);
+                ObsaTra.Desktop.StartArgumente.TestLauf = testLauf;
+            }
+        }
+            [Fact]
+        public async Task AdminTree_SavesTheChosenLevelOfAMenuEntry_AndCancelKeepsTheStoredOne()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2baum"));
+            ObsaTraConfig cfg = ObsaTraConfig.Instance;
+            TaltanorUserLevel login = cfg.GetLoginLevel();
+            var vorher = new Dictionary<int, TaltanorMenueTreeEntryState>(cfg.FormLevelVisibleMenueEntrys);
+            cfg.SetLoginLevel(TaltanorUserLevel.DEVELOPMENT);
+            try
+            {
+                Task<int> Aendern(int stufe, bool speichern) => Sitzung.Dispatch(async () =>
+                {
+                    int angezeigt = -1;
+                    FrmAdminTree.Automatik = async (fenster, grid, sichern, abbrechen) =>
+                    {
+                        await D2_AuswahlTests.Geoeffnet();
+                        BaumBerechtigung zeile = grid.ItemsSource.Cast<BaumBerechtigung>().Single(z => z.FormConnectorEnum == FormConnectorEnum.MAIN_PROGRAMM);
+                        angezeigt = zeile.Stufe.Key;
+                        zeile.Stufe = new KeyValuePair<int, string>(stufe, stufe.ToString());
+                        zeile.ShowAnyway = false;
+                        Klick(speichern ? sichern : abbrechen);
+                    };
+                    await FrmAdminTree.ZeigeAsync();
+                    return angezeigt;
+                }, System.Threading.CancellationToken.None);
+
+                await Aendern(2, true);
+                Assert.Equal(2, cfg.GetLevelVisible(FormConnectorEnum.MAIN_PROGRAMM));
+                Assert.False(cfg.ShowAnyway(FormConnectorEnum.MAIN_PROGRAMM));
+
+                Assert.Equal(2, await Aendern(3, false));
+                Assert.Equal(2, cfg.GetLevelVisible(FormConnectorEnum.MAIN_PROGRAMM));
+            }
+            finally
+            {
+                cfg.SaveFormLevelVisible(vorher);
+                cfg.SetLoginLevel(login);
+            }
+        }
+            [Fact]
+        public async Task SelectArticle_TheFilteredRowIsReturned_ANewArticleIsStored_AndATakenPluIsRefused()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2wahl"));
+            foreach ((int plu, string name) in new[] { (4900, "Radler"), (4901, "Pils") })
+            {
+                DrinkArticle artikel = new DrinkArticle { Plu = plu, Name = name, ShortName1 = name };
+                artikel.SetType(DrinkArticleTypeEnum.KNOWN);
+                loader.GetDrinkArticleCtl().Insert(artikel);
+            }
+            loader.GetDrinkArticleGroupsCtl().Insert(new DrinkArticleGroup { Name = "D2 Gruppe", Number = 1, Type = DrinkArticleGroupTypeEnum.PRODUCT });
+            int zeilen = -1;
+
+            Task<DrinkArticle> Auswahl(Func<FrmSelectArticle, Task> automatik) => Sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ok;
+                FrmSelectArticle.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    await automatik(f);
+                };
+                try
+                {
+                    return await FrmSelectArticle.AuswaehlenAsync("d2", null, null, new SelectArtikelFormParm(false, true));
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                }
+            }, System.Threading.CancellationToken.None);
+
+            // The new-article tab: name, short name, PLU and the product group the user picks.
+            Func<FrmSelectArticle, Task> Neu(int plu) => async f =>
+            {
+                f.TestReiter(1);
+                f.UcArtikel.EdtName = "Kellerbier";
+                f.UcArtikel.EdtShortName1 = "Keller";
+                f.UcArtikel.NmPlu = plu;
+                f.UcArtikel.DrpProductGroup = f.UcArtikel.ProductGroups.Single(g => g.Name == "D2 Gruppe");
+                await f.SpeichernAsync();
+            };
+
+            DrinkArticle gewaehlt = await Auswahl(async f =>
+            {
+                f.TestFilter("radl");
+                zeilen = f.AnzahlZeilen;
+                f.TestZeile(0);
+                await f.SpeichernAsync();
+            });
+            Assert.Equal(1, zeilen);
+            Assert.Equal("Radler", gewaehlt?.Name);
+
+            Assert.Null(await Auswahl(Neu(4901)));
+            Assert.Equal(Ausgabetexte.Error_Plu_AlreadyExist, Dialog.LetzterText);
+            Assert.Equal("Pils", loader.GetDrinkArticleCtl().GetArticleByPlu(4901)?.Name);
+
+            Assert.Equal("Kellerbier", (await Auswahl(Neu(4902)))?.Name);
+            Assert.Equal("Kellerbier", loader.GetDrinkArticleCtl().GetArticleByPlu(4902)?.Name);
+        }
+
+        [Fact]
+        public async Task Templates_ARecordedCashRegisterIsPlayedBackAsANewOne_AndAFormWithoutTemplatesOffersNoStart()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2vorlage"));
+            Cash kasse = new Cash(DataLoaderFactory.Instance.GetActiveModuleNr()) { Description = "D2 Kasse" };
+            bool ohneVorlageStart = true;
+            string fehler = null;
+
+            await Sitzung.Dispatch(async () =>
+            {
+                var zu = new TaskCompletionSource();
+                UcTemplateEdit.Automatik = async f =>
+                {
+                    f.Fenster.Closed += (_, _) => zu.TrySetResult();
+                    await D2_AuswahlTests.Geoeffnet();
+                    f.EdtDescription.Text = "D2 Kassenvorlage";
+                    Dialog.FesteAntwort = DialogErgebnis.Ok;
+                    Klick(f.BtnSaveNew);
+                    await D2_AuswahlTests.Geoeffnet();
+                    Dialog.FesteAntwort = null;
+                    if (f.Fenster.IsVisible)
+                    {
+                        fehler = Dialog.LetzterText;
+                        f.Fenster.Close();
+                    }
+                };
+                UcTemplateEdit.Zeige(FormConnectorEnum.CASHES, Newtonsoft.Json.JsonConvert.SerializeObject(kasse), ObsaTra.Model.Data.TemplateDataType.CASH);
+                await zu.Task;
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(fehler == null, fehler);
+            List<SmartProduct> neu = await Sitzung.Dispatch(() =>
+            {
+                UcTemplatePlay.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    f.CmbxTemplates.SelectedItem = f.CmbxTemplates.Items.Cast<TaltanorTemplate>().Single(t => t.Description == "D2 Kassenvorlage");
+                    Klick(f.BtnExecuteTemplate);
+                };
+                return UcTemplatePlay.ZeigeAsync(FormConnectorEnum.CASHES);
+            }, System.Threading.CancellationToken.None);
+
+            Cash gespielt = Assert.IsType<Cash>(Assert.Single(neu));
+            Assert.Equal("D2 Kasse", gespielt.Description);
+            Assert.Contains(loader.GetCasheCtl().GetReservoir().GetSmartProducts<Cash>(), c => c.Id == gespielt.Id);
+
+            await Sitzung.Dispatch(() =>
+            {
+                UcTemplatePlay.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    ohneVorlageStart = f.BtnExecuteTemplate.IsVisible;
+                    Klick(f.BtnExit);
+                };
+                return UcTemplatePlay.ZeigeAsync(FormConnectorEnum.SCALE_DOORS);
+            }, System.Threading.CancellationToken.None);
+            Assert.False(ohneVorlageStart);
+        }
+            [Fact]
+        public async Task Dependencies_ShowTheProductOnTopWithItsChildAndSiblingBelow_AndNoneGiveAnEmptyTree()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2abh"));
+            var abhaengig = new ConstructionDependencies(new DrinkArticle { Plu = 4950, Name = "Oben", ShortName1 = "Oben" });
+            abhaengig.Root.AddChild(new DrinkArticle { Plu = 4951, Name = "Kind", ShortName1 = "Kind" });
+            abhaengig.Root.AddSibling(new DrinkArticle { Plu = 4952, Name = "Geschwister", ShortName1 = "Geschwister" });
+
+            // The dialog has no hook: the test finds its tree when the window opens and closes it.
+            Task<List<(string Kopf, int Kinder, bool Offen)>> Baum(ConstructionDependencies d) => Sitzung.Dispatch(async () =>
+            {
+                List<(string, int, bool)> oben = null;
+                using IDisposable handler = Window.WindowOpenedEvent.AddClassHandler<Window>(async (fenster, _) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    oben = fenster.GetLogicalDescendants().OfType<TreeView>().Single().Items.Cast<TreeViewItem>()
+                        .Select(t => ((string)t.Header, t.Items.Count, t.IsExpanded)).ToList();
+                    fenster.Close();
+                });
+                await FrmDepenc.ZeigeAsync(d);
+                return oben;
+            }, System.Threading.CancellationToken.None);
+
+            var wurzel = Assert.Single(await Baum(abhaengig));
+            Assert.StartsWith("DrinkArticle: ", wurzel.Kopf);
+            Assert.Equal(2, wurzel.Kinder);
+            Assert.True(wurzel.Offen);
+            Assert.Empty(await Baum(null));
+        }
+            [Fact]
+        public async Task DownloadFromADevice_OfflineIsRefusedWithTheOfflineText_AndGivesNoAddress()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2laden"));
+            ObsaTraClient.SetOffline();
+            string meldung = null;
+
+            var (ergebnis, ip) = await Sitzung.Dispatch(() =>
+            {
+                PleaseWaitForm.Automatik = f =>
+                {
+                    // Runs after the job has started, when its answer is shown.
+                    Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+                    {
+                        meldung = f.LblInfo.Text;
+                        Klick(f.BtnDone);
+                    }, Avalonia.Threading.DispatcherPriority.Background);
+                    return Task.CompletedTask;
+                };
+                UcDownload.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    f.EdtIpAddress.Text = "obsatra.invalid";
+                    Klick(f.BtnDownload);
+                };
+                return UcDownload.ZeigeAsync();
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(Ausgabetexte.Offline, meldung);
+            Assert.False(ergebnis);
+            Assert.Null(ip);
+        }
+    }
+}
