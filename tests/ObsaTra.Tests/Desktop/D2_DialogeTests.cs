@@ -19,7 +19,9 @@ namespace ObsaTra.Tests.Desktop
     /// More dialogs of Masken/Auswahl driven through their own classes in the headless platform, on
     /// module files and input the tests make: hints with their fixes, log viewer, change of user
     /// level, colour schemes, options, admin tree, article selection, templates, dependencies, and
-    /// the device dialogs offline (synchronisation, download), which then reach no device.
+    /// the device dialogs offline (synchronisation, download), which then reach no device; system
+    /// journal and transaction tables, CAN node objects and their parameters, and the batch choice
+    /// of a smart product.
     /// </summary>
     public class D2_DialogeTests
     {
@@ -495,6 +497,203 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal(Ausgabetexte.Offline, meldung);
             Assert.False(ergebnis);
             Assert.Null(ip);
+        }
+            [Fact]
+        public async Task SystemJournal_GroupsTheEntriesOfTheLastWeekByKindAndEvent_AndOlderEntriesStayOut()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2journal"));
+            using (var verbindung = new SQLiteConnection(DataLoaderFactory.Instance.GetConnection(DbId.SYSTEM_JOURNAL).ConnectionString))
+            {
+                verbindung.Open();
+                foreach ((int ereignis, double stunden, int aktiv) in new[] { (9001, -1.0, 1), (9001, -2.0, 0), (9002, -3.0, 2), (9001, -24.0 * 30, 1) })
+                {
+                    using var einfuegen = new SQLiteCommand("INSERT INTO Log (MODULEID, EVENTID, EVENTGROUPID, EVENTTIME, EVENTVALUE1, EVENTVALUE2, EVENTVALUE3, EVENTACTIVE) VALUES (1, @e, @g, @t, '', '', '', @a)", verbindung);
+                    einfuegen.Parameters.AddWithValue("@e", ereignis);
+                    einfuegen.Parameters.AddWithValue("@g", (int)SystemJournalEventGroup.WARNING);
+                    einfuegen.Parameters.AddWithValue("@t", SystemJournalLogForm.ToUnixTimeUTC(DateTime.Now.AddHours(stunden)));
+                    einfuegen.Parameters.AddWithValue("@a", aktiv);
+                    einfuegen.ExecuteNonQuery();
+                }
+            }
+
+            (List<JournalGruppe> arten, List<JournalGruppe> ereignisse, List<JournalZeile> zeilen) = await Sitzung.Dispatch(async () =>
+            {
+                var fertig = new TaskCompletionSource<(List<JournalGruppe>, List<JournalGruppe>, List<JournalZeile>)>();
+                SystemJournalLogForm.Automatik = async (fenster, gruppen, liste, log) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    liste.SelectedIndex = 0;
+                    await D2_AuswahlTests.Geoeffnet();
+                    var ergebnis = (gruppen.ItemsSource.Cast<JournalGruppe>().ToList(), liste.ItemsSource.Cast<JournalGruppe>().ToList(), log.ItemsSource.Cast<JournalZeile>().ToList());
+                    fenster.Close();
+                    fertig.SetResult(ergebnis);
+                };
+                SystemJournalLogForm.Zeige();
+                return await fertig.Task;
+            }, System.Threading.CancellationToken.None);
+
+            JournalGruppe art = Assert.Single(arten);
+            // The kind counts the entries still active; the month-old one is outside the week.
+            Assert.Equal(2, art.Anzahl);
+            Assert.Equal(new[] { 2, 1 }, ereignisse.Select(e => e.Anzahl));
+            Assert.Equal(new[] { 1, 2 }, zeilen.Select(z => z.Nummer));
+            Assert.Equal(new[] { Ausgabetexte.No, Ausgabetexte.Yes }, zeilen.Select(z => z.Behoben));
+        }
+
+        [Fact]
+        public async Task TransactionTable_ShowsTheLastDayOfTransactions_AndEarlierDaysStayOut()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2transaktion"));
+            using (var verbindung = new SQLiteConnection(DataLoaderFactory.Instance.GetConnection(DbId.TRANSACTION_JOURNAL).ConnectionString))
+            {
+                verbindung.Open();
+                foreach ((int kredit, int tage, string artikel) in new[] { (11, 0, "Pils"), (12, -3, "Alt") })
+                {
+                    using var einfuegen = new SQLiteCommand("INSERT INTO TransactionTable (CREDITID, CASHPLU, KEYUSED, TIMECREATED, PRODUCTID, ARTICLENAME, WORKINGMODE) VALUES (@k, 7, 1, @t, 3, @n, 0)", verbindung);
+                    einfuegen.Parameters.AddWithValue("@k", kredit);
+                    einfuegen.Parameters.AddWithValue("@t", SystemJournalLogForm.ToUnixTimeUTC(DateTime.Today.AddDays(tage).AddHours(12)));
+                    einfuegen.Parameters.AddWithValue("@n", artikel);
+                    einfuegen.ExecuteNonQuery();
+                }
+            }
+
+            List<TransaktionZeile> zeilen = await Sitzung.Dispatch(async () =>
+            {
+                var fertig = new TaskCompletionSource<List<TransaktionZeile>>();
+                TransactionTableForm.Automatik = async (fenster, grid) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    var ergebnis = grid.ItemsSource.Cast<TransaktionZeile>().ToList();
+                    fenster.Close();
+                    fertig.SetResult(ergebnis);
+                };
+                TransactionTableForm.Zeige();
+                return await fertig.Task;
+            }, System.Threading.CancellationToken.None);
+
+            TransaktionZeile zeile = Assert.Single(zeilen);
+            Assert.Equal((1, 11, "Pils"), (zeile.Line, zeile.CreditID, zeile.ArticleName));
+        }
+            [Fact]
+        public async Task CanNodeObjects_AnEditedRowIsSavedOnExit_AndAWrongLengthKeepsTheWindowOpen()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2canobjekte"));
+            short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+            CanNode knoten = new CanNode(modul) { Description = "D2 Knoten" };
+            Assert.True(loader.GetCanNodeCtl().Insert(knoten));
+            Assert.True(loader.GetCanNodeObjectCtl().Insert(new CanNodeObject(modul, knoten.Id, ObjectIndexEnum.AUTOMATIC_REVERSE, 1, 5, 1, "d2")));
+            string fehler = null;
+            bool offen = false;
+
+            await Sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ja;
+                FrmCanNodeObjects.Automatik = async (fenster, module, grid, beenden) =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    CanNodeObject zeile = grid.ItemsSource.Cast<CanNodeObject>().Single();
+                    // An edit as the user ends it in a cell.
+                    void Bearbeiten(int laenge)
+                    {
+                        zeile.Length = laenge;
+                        zeile.Value = 7;
+                        grid.SelectedItem = zeile;
+                        grid.CurrentColumn = grid.Columns[5];
+                        grid.BeginEdit();
+                        grid.CommitEdit();
+                    }
+                    Bearbeiten(3);
+                    Klick(beenden);
+                    await D2_AuswahlTests.Geoeffnet();
+                    fehler = Dialog.LetzterText;
+                    offen = fenster.IsVisible;
+                    Bearbeiten(2);
+                    Klick(beenden);
+                };
+                try
+                {
+                    await FrmCanNodeObjects.ZeigeAsync();
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                }
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(offen);
+            Assert.Contains(Ausgabetexte.NotValid.Replace("{0}", " --> Length:3"), fehler);
+            CanNodeObject gespeichert = Assert.Single(loader.GetCanNodeObjectCtl().GetReservoir().GetSmartProducts(modul));
+            Assert.Equal((7, 2), (gespeichert.Value, gespeichert.Length));
+        }
+
+        [Fact]
+        public async Task SelectSmartProduct_TheFixedChoiceOfABatchRunAnswersWithoutADialog_AndOutOfRangeIsACancel()
+        {
+            var produkte = new List<SmartProduct>
+            {
+                new DrinkArticle { Plu = 4960, Name = "Eins" },
+                new DrinkArticle { Plu = 4961, Name = "Zwei" },
+                new DrinkArticle { Plu = 4962, Name = "Drei" },
+            };
+            try
+            {
+                FrmSelectSmartProduct.FesteAuswahl = 1;
+                Assert.Same(produkte[1], await FrmSelectSmartProduct.AuswaehlenAsync(produkte, "d2"));
+                FrmSelectSmartProduct.FesteAuswahl = -2;
+                Assert.Equal((AuswahlErgebnis.Neu, (SmartProduct)null), await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(produkte, "d2", true));
+                FrmSelectSmartProduct.FesteAuswahl = 3;
+                Assert.Equal(AuswahlErgebnis.Abbrechen, (await FrmSelectSmartProduct.AuswaehlenMitNeuAsync(produkte, "d2", true)).Item1);
+                FrmSelectSmartProduct.FesteAuswahlListe = new[] { 2, 9, 0 };
+                Assert.Equal(new[] { produkte[2], produkte[0] }, await FrmSelectSmartProduct.AuswaehlenMehrereAsync(produkte, "d2"));
+            }
+            finally
+            {
+                FrmSelectSmartProduct.FesteAuswahl = null;
+                FrmSelectSmartProduct.FesteAuswahlListe = null;
+            }
+        }
+            [Fact]
+        public async Task CanNodeObjectParams_AnUncheckedRowIsDeletedAndAnAddedObjectStored_AndCancelKeepsTheStoredOnes()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2canparam"));
+            short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+            CanNode knoten = new CanNode(modul) { Description = "D2 Knoten" };
+            Assert.True(loader.GetCanNodeCtl().Insert(knoten));
+            Assert.True(loader.GetCanNodeObjectCtl().Insert(new CanNodeObject(modul, knoten.Id, ObjectIndexEnum.AUTOMATIC_REVERSE, 1, 5, 1, "d2")));
+            CircuitBoard platine = new CircuitBoard(knoten, CircuitBoardEnum.BUTTON_MODULE);
+
+            Task<bool> Parameter(bool speichern) => Sitzung.Dispatch(async () =>
+            {
+                Dialog.FesteAntwort = DialogErgebnis.Ok;
+                Dialog.FesteEingabe = "1";
+                FrmCanNodeObjectsParams.Automatik = async f =>
+                {
+                    await D2_AuswahlTests.Geoeffnet();
+                    string[] zeilen = f.TestZustand().Split(": ", 2)[1].Split(" | ");
+                    f.TestHaken(Array.FindIndex(zeilen, z => z.Contains(":d2 [x] 5")), false);
+                    // Hex index, subindex, bytes, comment and value are each answered "1".
+                    await f.TestHinzufuegenAsync();
+                    if (speichern)
+                        f.Speichern();
+                };
+                try
+                {
+                    return await FrmCanNodeObjectsParams.ZeigeAsync(platine);
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                    Dialog.FesteEingabe = null;
+                }
+            }, System.Threading.CancellationToken.None);
+
+            Assert.False(await Parameter(false));
+            Assert.Equal(new[] { 5 }, loader.GetCanNodeObjectCtl().GetReservoir().GetSmartProducts(modul).Select(o => o.Value));
+
+            Assert.True(await Parameter(true));
+            CanNodeObject neu = Assert.Single(loader.GetCanNodeObjectCtl().GetReservoir().GetSmartProducts(modul));
+            Assert.Equal((1, 1, 1, 1, "1"), (neu.ObjectIndex, neu.SubIndex, neu.Length, neu.Value, neu.Comment));
         }
     }
 }

@@ -178,6 +178,8 @@ public sealed class FrmCanNodeObjectsParams
     }
 
     private void AddCanNodeObjectParam(CanNodeObject canNodeObject) {
+        // A clone of the stored object is edited, so a cancelled dialog leaves the stored value.
+        canNodeObject = CanNodeObject.Clone(canNodeObject);
         // countObjects is incremented before the controls are built so their names get a unique
         // suffix starting at 1; Zeile's labels reuse the same number.
         countObjects++;
