@@ -13,6 +13,29 @@ using System.Threading.Tasks;
 namespace ObsaTra.Desktop.Masken.Auswahl
 {
     /// <summary>
+    /// Runs a transfer in the background thread and reports its result through the callback; an
+    /// exception is logged (and handed to the optional handler) and counts as a failure.
+    /// </summary>
+    internal static class ThreadLauf
+    {
+        internal static void Ausfuehren(Func<Task<bool>> ablauf, ObsatraThreadCallback resultCallback, string logText, Action<Exception> beiFehler = null)
+        {
+            bool success;
+            try
+            {
+                success = ablauf().GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Instance.Log(MessageType.ERROR, logText + ex);
+                beiFehler?.Invoke(ex);
+                success = false;
+            }
+            resultCallback(success);
+        }
+    }
+
+    /// <summary>
     /// Firmware-Update fuer Geraete vor Version 62: Update-Datei (und MD5-Datei) an das Geraet
     /// senden; bei direktem Update das Einspielen sofort ausloesen.
     /// </summary>
@@ -39,20 +62,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
         }
 
         // Laeuft im Hintergrund-Thread und meldet das Ergebnis ueber den Callback.
-        public void RunObsatraUpdateAsync()
-        {
-            bool success;
-            try
-            {
-                success = UpdateAsync().GetAwaiter().GetResult();
-            }
-            catch (Exception ex)
-            {
-                LogWriter.Instance.Log(MessageType.ERROR, "RunObsatraUpdateAsync: " + ex);
-                success = false;
-            }
-            resultCallback(success);
-        }
+        public void RunObsatraUpdateAsync() => ThreadLauf.Ausfuehren(UpdateAsync, resultCallback, "RunObsatraUpdateAsync: ");
 
         private async Task<bool> UpdateAsync()
         {
@@ -102,20 +112,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             this.directUpdate = directUpdate;
         }
 
-        public void RunObsatraUpdateAsync()
-        {
-            bool success;
-            try
-            {
-                success = UpdateAsync().GetAwaiter().GetResult();
-            }
-            catch (Exception ex)
-            {
-                LogWriter.Instance.Log(MessageType.ERROR, "RunObsatraUpdateAsync: " + ex);
-                success = false;
-            }
-            resultCallback(success);
-        }
+        public void RunObsatraUpdateAsync() => ThreadLauf.Ausfuehren(UpdateAsync, resultCallback, "RunObsatraUpdateAsync: ");
 
         private async Task<bool> UpdateAsync()
         {
@@ -149,21 +146,8 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             this.notification = notification;
         }
 
-        public void RunUploadObsaTra()
-        {
-            bool success;
-            try
-            {
-                success = UploadAsync().GetAwaiter().GetResult();
-            }
-            catch (Exception ex)
-            {
-                LogWriter.Instance.Log(MessageType.ERROR, "RunUploadObsaTra: " + ex);
-                notification(ObsatraThreadNotice.UPLOAD_EXCEPTION, ex.Message);
-                success = false;
-            }
-            resultCallback(success);
-        }
+        public void RunUploadObsaTra() => ThreadLauf.Ausfuehren(UploadAsync, resultCallback, "RunUploadObsaTra: ",
+            ex => notification(ObsatraThreadNotice.UPLOAD_EXCEPTION, ex.Message));
 
         private async Task<bool> UploadAsync()
         {
@@ -242,20 +226,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             this.resultCallback = resultCallback;
         }
 
-        public void InstanceMethodAsync()
-        {
-            bool success;
-            try
-            {
-                success = DownloadAsync().GetAwaiter().GetResult();
-            }
-            catch (Exception ex)
-            {
-                LogWriter.Instance.Log(MessageType.ERROR, "Download von " + ip + ": " + ex);
-                success = false;
-            }
-            resultCallback(success);
-        }
+        public void InstanceMethodAsync() => ThreadLauf.Ausfuehren(DownloadAsync, resultCallback, "Download von " + ip + ": ");
 
         private async Task<bool> DownloadAsync()
         {
