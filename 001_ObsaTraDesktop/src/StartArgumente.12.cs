@@ -244,6 +244,7 @@ internal static partial class StartArgumente
                 }
 
             case "menue": // parameter aufstiegspfad, öffnet die Menüleiste und klappt den Ast auseinander
+            case "menuepunkt": // wie menue, klickt danach den letzten Eintrag und wartet auf seinen Befehl
                 {
                     // The menu is walked through the logical tree of the main window. Menu items
                     // inside a popup only exist as logical children once their parent is open.
@@ -276,6 +277,12 @@ internal static partial class StartArgumente
                     // menu is closed for it.
                     if ( item == null )
                         break;
+                    if ( art == "menuepunkt" )
+                    {
+                        item.RaiseEvent( new RoutedEventArgs( MenuItem.ClickEvent ) );
+                        while ( item.Command is CommunityToolkit.Mvvm.Input.IAsyncRelayCommand laeuft && laeuft.IsRunning )
+                            await Task.Delay( 100 );
+                    }
 
                     // The output lists the entries below the last segment, and each disabled one
                     // is marked "(grau)".
@@ -891,6 +898,17 @@ internal static partial class StartArgumente
                             await Task.Delay( 300 );
                             await Dispatcher.UIThread.InvokeAsync( () => SpeichereFoto( f.Fenster, wartefoto ), DispatcherPriority.Background );
                         }
+                        // 'warten-ok': wie der Benutzer das Ende abwarten und OK drücken
+                        if ( uSchritte.Contains( "warten-ok" ) )
+                            _ = Task.Run( async () =>
+                            {
+                                while ( !await Dispatcher.UIThread.InvokeAsync( () => f.PnlInfo.IsVisible ) ) await Task.Delay( 200 );
+                                await Dispatcher.UIThread.InvokeAsync( () =>
+                                {
+                                    Console.WriteLine( $"  [bitte-warten] Ende: {f.TestZustand()}" );
+                                    f.BtnDone.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) );
+                                } );
+                            } );
                     };
 
                     // Shared runner for the transfer windows. The name only labels the output.
@@ -909,6 +927,22 @@ internal static partial class StartArgumente
                                     await Task.Delay( 400 );
                                     await Dispatcher.UIThread.InvokeAsync( () => SpeichereFoto( fenster(), t[ 1 ] ), DispatcherPriority.Background );
                                     break;
+                                // Eingabe und Knöpfe wie der Benutzer: IP-Feld, Knopf nach Text oder Tooltip,
+                                // Gerät n der Liste, Haken nach Text
+                                case "ip": fenster().GetLogicalDescendants().OfType<TextBox>().First().Text = t[ 1 ]; break;
+                                case "warte": await Task.Delay( int.Parse( t[ 1 ] ) ); break;
+                                case "knopf":
+                                case "geraet":
+                                    var knopf = fenster().GetLogicalDescendants().OfType<Button>().Where( b => t[ 0 ] == "geraet"
+                                        ? b.Tag is ObsaTra.Model.Components.TaltanorModule
+                                        : b.GetLogicalDescendants().OfType<TextBlock>().Any( x => x.Text == t[ 1 ] ) || ToolTip.GetTip( b ) as string == t[ 1 ] )
+                                        .ElementAtOrDefault( t[ 0 ] == "geraet" ? int.Parse( t[ 1 ] ) : 0 );
+                                    Console.WriteLine( $"  [{name}] {t[ 0 ]} {t[ 1 ]}: {( knopf == null ? "nicht gefunden" : knopf.IsEffectivelyEnabled ? "gedrückt" : "grau" )}" );
+                                    if ( knopf?.IsEffectivelyEnabled == true ) knopf.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) );
+                                    await Task.Delay( 300 );
+                                    break;
+                                case "haken": fenster().GetLogicalDescendants().OfType<CheckBox>().First( x => x.Content as string == t[ 1 ] ).IsChecked = true; break;
+                                case "antwort": Dialog.FesteAntwort = Enum.Parse<DialogErgebnis>( t[ 1 ] ); break;
                             }
                         }
                     }
@@ -922,7 +956,13 @@ internal static partial class StartArgumente
                             UcDownload.Automatik = f => Ablauf( "download", f.TestZustand, () => f.Fenster );
                             break;
                         case "systemdateien":
-                            UcTaltanorSystemFiles.Automatik = f => Ablauf( "systemdateien", f.TestZustand, () => f.Fenster );
+                            // 'ordner pfad': der Ordner der Sicherung vor dem Ersetzen, statt des Ordnerdialogs
+                            var sicherung = uSchritte.FirstOrDefault( x => x.StartsWith( "ordner " ) )?[ 7.. ];
+                            UcTaltanorSystemFiles.Automatik = f =>
+                            {
+                                if ( sicherung != null ) f.OrdnerWaehlen = _ => Task.FromResult( sicherung );
+                                return Ablauf( "systemdateien", f.TestZustand, () => f.Fenster );
+                            };
                             break;
                         case "sync":
                             // 'pc-geaendert' and 'geraet-geaendert' are flags, not steps. They are

@@ -46,6 +46,13 @@ namespace ObsaTra.Desktop.ViewModels
             OnPropertyChanged(nameof(HatMeldung));
         }
 
+        // Der Menüpunkt Synchronisieren folgt dem Stand der Synchronisationsprüfung.
+        partial void OnSynchronisierenAktivChanged(bool value)
+        {
+            DatenMenue = DatenMenueBauen();
+            OnPropertyChanged(nameof(DatenMenue));
+        }
+
         // MENÜ
 
         partial void OnAusgewaehlterKnotenChanged(MenueKnoten oldValue, MenueKnoten newValue)

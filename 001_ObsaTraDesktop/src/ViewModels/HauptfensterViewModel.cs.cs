@@ -404,6 +404,8 @@ public partial class HauptfensterViewModel : ViewModelBase
         dl.GetSmartImageCtl()?.SetSystemImages(factory.GetActModule().HwPlattform);
         factory.OpenKonfigConnections();
         ObsaTraConfig.Instance.SetModuleData(factory.GetActiveModule());
+        // Nach dem Öffnen einer Datei (ShutDown leert die Adresse) gilt die Adresse ihres aktiven Moduls.
+        if (string.IsNullOrEmpty(factory.IpAddress)) factory.IpAddress = factory.GetActiveModule()?.GetIpAddress() ?? "";
         var dbCheck = new Model.DBCheck(dl);
         dbCheck.CheckEvent += (_, e) =>
         {
