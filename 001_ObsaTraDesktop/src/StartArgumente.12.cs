@@ -2135,6 +2135,21 @@ internal static partial class StartArgumente
                     break;
                 }
 
+            case "knopf": // parameter: Name eines Knopfs im aktiven Fenster; klickt ihn wie die Maus, nur sichtbar und aktiv
+                {
+                    var kl = Avalonia.Application.Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
+                    var kf = kl.Windows.LastOrDefault( w => w.IsActive ) ?? kl.MainWindow;
+                    var knopf = kf.GetVisualDescendants().OfType<Button>().FirstOrDefault( b => b.Name == wert );
+                    var klickbar = knopf != null && knopf.IsEffectivelyVisible && knopf.IsEffectivelyEnabled;
+                    if ( klickbar ) Avalonia.Automation.Peers.ControlAutomationPeer.CreatePeerForElement( knopf ).GetProvider<Avalonia.Automation.Provider.IInvokeProvider>().Invoke();
+                    // The step waits for the button's command, so a window it opens is met by the hooks set before.
+                    if ( klickbar && knopf.Command is CommunityToolkit.Mvvm.Input.IAsyncRelayCommand ak && ak.ExecutionTask != null ) await ak.ExecutionTask;
+                    await Task.Delay( 200 );
+                    Console.WriteLine( $"knopf {wert}: {( knopf == null ? "nicht gefunden" : klickbar ? "geklickt" : "nicht klickbar" )} '{knopf?.GetVisualDescendants().OfType<TextBlock>().FirstOrDefault()?.Text}'; " +
+                        $"Maske {vm.Maske?.GetType().Name} NeuAnlageModus={vm.Maske?.NeuAnlageModus} DatenGeaendert={vm.Maske?.DatenGeaendert} Dialog='{Dialog.LetzterText?.Replace( "\n", " | " )}'" );
+                    break;
+                }
+
             case "tippe": // parameter: Text im aktiv geöffneten Dialog- oder Kachelmenü
                 {
                     await Task.Delay( 200 );
