@@ -174,6 +174,7 @@ namespace ObsaTra.Model
             SetIfNotExist(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "obsatra", "LiveTest"), -1);
             SetIfNotExist(ObsaTraConfigEnum.AUTO_UPDATER_ROOT_SOURCE, "http://dalretia-development.example/taltanor/update.xml", -1);
             SetIfNotExist(ObsaTraConfigEnum.DALRETIA_FTP, "dalretia-dev.example", -1);
+            SetIfNotExist(ObsaTraConfigEnum.TALTANOR_API_BASEURL, "", -1);
 
             SetIfNotExist(ObsaTraConfigEnum.UDP_TIMEOUT, "", 750);
             SetIfNotExist(ObsaTraConfigEnum.SSA_NETWORK_UPDATE_TIME, "", 3000);

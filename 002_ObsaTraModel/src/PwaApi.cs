@@ -19,6 +19,8 @@ namespace ObsaTra.Model
         private DateTime _accessTokenExpiration = DateTime.MinValue;
         private string apiKey;
         public event EventHandler DataLoaded;
+        /// <summary>Schlüssel der gespeicherten Anmeldung: Login-Fenster, Optionen und die Anfragen hier</summary>
+        public const string LoginSchluessel = "<ENCRYPTION_KEY>";
 
         public PwaApi(bool argProductive)
         {
@@ -34,6 +36,12 @@ namespace ObsaTra.Model
             else
             {
                 apiUrl = "https://devapp.service.example/ords/tenant/";
+            }
+            // Die Einstellung TALTANOR_API_BASEURL geht vor, wenn sie einen Wert hat
+            string basisUrl = ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.TALTANOR_API_BASEURL, logError: false);
+            if (!string.IsNullOrEmpty(basisUrl))
+            {
+                apiUrl = basisUrl;
             }
             _accessToken = null;
         }
@@ -75,8 +83,8 @@ namespace ObsaTra.Model
             var content = new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>("grant_type", "password"),
-                new KeyValuePair<string, string>("username", Util.DecryptString("", user)),
-                new KeyValuePair<string, string>("password", Util.DecryptString("", password))
+                new KeyValuePair<string, string>("username", Util.DecryptString(LoginSchluessel, user)),
+                new KeyValuePair<string, string>("password", Util.DecryptString(LoginSchluessel, password))
             };
 
             try
@@ -126,8 +134,8 @@ namespace ObsaTra.Model
             var content = new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>("grant_type", "password"),
-                new KeyValuePair<string, string>("username", Util.DecryptString("", user)),
-                new KeyValuePair<string, string>("password", Util.DecryptString("", password))
+                new KeyValuePair<string, string>("username", Util.DecryptString(LoginSchluessel, user)),
+                new KeyValuePair<string, string>("password", Util.DecryptString(LoginSchluessel, password))
             };
 
             try

@@ -48,7 +48,7 @@ public sealed partial class FrmLogin {
 
     private const double Schrift975 = 13d;
 
-    private const string verschlüsselSchlüssel = "<ENCRYPTION_KEY>";
+    private const string verschlüsselSchlüssel = PwaApi.LoginSchluessel;
 
     private static readonly FontFamily TaltanorSchrift = FontFamily.Default;
 

@@ -23,7 +23,7 @@ public partial class FrmOptionen
     private const int PluMaxCheckYes = 1;
     private const int PluMaxCheckNo = 2;
 
-    private const string CRYPT_KEY = "<CRYPT_KEY>";
+    private const string CRYPT_KEY = PwaApi.LoginSchluessel;
 
     private readonly ObsaTraConfig config = ObsaTraConfig.Instance;
     private string suchnetze = string.Empty;
@@ -502,8 +502,8 @@ public partial class FrmOptionen
         // Speichern aller Einstellung in die Datenbank
         LogWriter.Instance.SetLogLevel(loglevel);
 
-        // Credentials are stored encrypted with CRYPT_KEY; Laden decrypts them with the same key,
-        // so both sides must use the identical key.
+        // Credentials are stored encrypted with CRYPT_KEY, the login window's key; Laden, the login
+        // window and PwaApi decrypt them with it.
         UserLogin.Instance.RegisterUser(Util.EncryptString(CRYPT_KEY, EdtApiUser.Text ?? ""), Util.EncryptString(CRYPT_KEY, EdtApiPassword.Text ?? ""));
         config.SaveConfig();
 
