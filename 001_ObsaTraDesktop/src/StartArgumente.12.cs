@@ -621,11 +621,14 @@ internal static partial class StartArgumente
                     {
                         foreach ( var t in op )
                         {
-                            // As above, these steps have no value and are compared whole.
+                            // As above, steps without a value are compared whole; name and passwort take the rest.
                             switch ( t )
                             {
                                 case "ok": f.BtnSpeichern.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
                                 case "abbrechen": f.BtnBeenden.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
+                                case var n when n.StartsWith( "name " ): f.EdtApiUser.Text = n[ 5.. ]; break;
+                                case var p when p.StartsWith( "passwort " ): f.EdtApiPassword.Text = p[ 9.. ]; break;
+                                case "verbindung": await f.BtnCheckConnection_ClickAsync(); break;
                                 case "wert":
                                     // Passwords are printed only as empty or "***", never their
                                     // text.
