@@ -51,11 +51,11 @@ namespace ObsaTra.Model.Client
                 case TaltanorDeviceReachability.CONFIGURATOR_OFFLINE:
                     return Ausgabetexte.ConfiguratorIsOffline;
                 case TaltanorDeviceReachability.NOT_REACHABLE:
-                    return Ausgabetexte.NoConnectionTo + " " + ip;
+                    return Ausgabetexte.NoConnectionTo.Replace("{0}", ip);
             }
             if (fileMajorVersion != int.MinValue && MajorVersion != fileMajorVersion)
             {
-                return Ausgabetexte.SourceVersionNotEqTargetVersion + " (" + fileMajorVersion + " / " + MajorVersion + ")";
+                return Ausgabetexte.SourceVersionNotEqTargetVersion.Replace("{0}", fileMajorVersion.ToString()).Replace("{1}", MajorVersion.ToString());
             }
             return null;
         }

@@ -121,7 +121,7 @@ namespace ObsaTra.Model.Domain
                         TapStartVenting tapStartVentingCopy = CreateDuplicate(tapStarVenting, targetModuleNr, taltanorMessageContainer, ioValves);
                         if(tapStartVentingCopy != null)
                         {
-                            taltanorMessageContainer.Add(MessageType.INFO, Ausgabetexte.FormConnectorEnum_TAP_START_VENTING + " " + tapStartVentingCopy.Description + " " + Ausgabetexte.Created);
+                            taltanorMessageContainer.Add(MessageType.INFO, Ausgabetexte.Created.Replace("{0}", Ausgabetexte.FormConnectorEnum_TAP_START_VENTING + " " + tapStartVentingCopy.Description));
                         }
                     }
                 }

@@ -45,7 +45,7 @@ namespace ObsaTra.Model.Validater
 
             if (String.IsNullOrEmpty(tapStartVenting.Description))
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(),
-                    $": {Ausgabetexte.MissingThing_i}");
+                    $": {Ausgabetexte.MissingThing_i.Replace("{0}", "Description")}");
             // The valve must be set and also exist in the reservoir under this module's number and
             // its id.
             if (tapStartVenting.VentingValve == null || valveCtl.GetReservoir().GetSmartProduct(

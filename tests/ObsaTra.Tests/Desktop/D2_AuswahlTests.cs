@@ -105,7 +105,7 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal(Ausgabetexte.NoNumber.Replace("{0}", "abc"), zeilen[0].Fehler[0]);
             Assert.Null(zeilen[0].Fehler[1]);
             Assert.Null(zeilen[1].Fehler[0]);
-            Assert.Equal(Ausgabetexte.MissingInput, zeilen[1].Fehler[1]);
+            Assert.Equal(Ausgabetexte.MissingInput.Replace("{0}", Ausgabetexte.Name), zeilen[1].Fehler[1]);
             Assert.Null(vorschauOhneDatei);
             Assert.StartsWith(Ausgabetexte.Error, meldungOhneDatei);
         }

@@ -230,7 +230,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             int max = DataManager.DataLoaderFactory.Instance.TaltanorBasicSettings.MaxDescriptionTxtLength;
             // Column 1 is always the name. Empty means missing input, and anything over the
             // configured maximum is reported with the maximum and the actual length.
-            z.Fehler[1] = string.IsNullOrEmpty(name) ? Ausgabetexte.MissingInput :
+            z.Fehler[1] = string.IsNullOrEmpty(name) ? Ausgabetexte.MissingInput.Replace("{0}", Ausgabetexte.Name) :
                           name!.Length > max ? Ausgabetexte.ImportArtikel_TextToLong.Replace("{0}", max + Ausgabetexte.Size + "=" + name.Length) :
                           null;
 

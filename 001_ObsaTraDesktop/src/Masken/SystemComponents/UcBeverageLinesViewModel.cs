@@ -1676,7 +1676,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             if (beverageLine == null)
             {
-                await Dialog.ZeigeAsync(Ausgabetexte.MissingThing, Ausgabetexte.Error);
+                await Dialog.ZeigeAsync(Ausgabetexte.MissingThing.Replace("{0}", Ausgabetexte.BeverageLine), Ausgabetexte.Error);
                 ResetData();
                 return;
             }
