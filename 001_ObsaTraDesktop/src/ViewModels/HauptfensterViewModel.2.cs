@@ -535,7 +535,7 @@ public partial class HauptfensterViewModel : ViewModelBase
         try
         {
             quellNr = ctl.GetModuleNrFromFileName(txt);
-            neu = await CopyModuleAsync(dat, txt, quellNr, quelle, ziel, int.MinValue);
+            neu = await CopyModuleAsync(factory.ReadModuleName(new ObsaTraModule { FileName = txt }, quelle), txt, quellNr, quelle, ziel, int.MinValue);
         }
         catch (Exception)
         {

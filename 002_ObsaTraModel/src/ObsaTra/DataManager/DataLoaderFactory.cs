@@ -846,7 +846,7 @@ namespace ObsaTra.DataManager
             }
         }
 
-        private string ReadModuleName(ObsaTraModule obsaTraModule, string tempFolder)
+        internal string ReadModuleName(ObsaTraModule obsaTraModule, string tempFolder)
         {
             string title = "";
             SQLiteConnection localSqliteConnection = null;
