@@ -1527,6 +1527,10 @@ internal static partial class StartArgumente
                                     await Dispatcher.UIThread.InvokeAsync( () => SpeichereFoto( f, t[ 1 ] ), DispatcherPriority.Background );
                                     break;
                                 case "abbrechen": f.Close(); break;
+                                // Presses the editor's Speichern button (Enter on it) and prints the dialog it leaves, e.g. the check's messages.
+                                case "speichern": var knopf = f.GetVisualDescendants().OfType<Button>().First( b => b.Command == f.Vm.SpeichernCommand ); knopf.Focus();
+                                    knopf.RaiseEvent( new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter, Source = knopf } );
+                                    await Task.Delay( 500 ); Console.WriteLine( $"  [tasteneditor] speichern: Dialog='{Dialog.LetzterText?.Replace( "\n", " | " )}'" ); break;
                             }
                         }
                     };
