@@ -628,11 +628,14 @@ internal static partial class StartArgumente
                     {
                         foreach ( var t in op )
                         {
-                            // As above, these steps have no value and are compared whole.
+                            // As above, steps without a value are compared whole; name and passwort take the rest.
                             switch ( t )
                             {
                                 case "ok": f.BtnSpeichern.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
                                 case "abbrechen": f.BtnBeenden.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
+                                case var n when n.StartsWith( "name " ): f.EdtApiUser.Text = n[ 5.. ]; break;
+                                case var p when p.StartsWith( "passwort " ): f.EdtApiPassword.Text = p[ 9.. ]; break;
+                                case "verbindung": await f.BtnCheckConnection_ClickAsync(); break;
                                 case "wert":
                                     // Passwords are printed only as empty or "***", never their
                                     // text.
@@ -1567,6 +1570,10 @@ internal static partial class StartArgumente
                                     await Dispatcher.UIThread.InvokeAsync( () => SpeichereFoto( f, t[ 1 ] ), DispatcherPriority.Background );
                                     break;
                                 case "abbrechen": f.Close(); break;
+                                // Presses the editor's Speichern button (Enter on it) and prints the dialog it leaves, e.g. the check's messages.
+                                case "speichern": var knopf = f.GetVisualDescendants().OfType<Button>().First( b => b.Command == f.Vm.SpeichernCommand ); knopf.Focus();
+                                    knopf.RaiseEvent( new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter, Source = knopf } );
+                                    await Task.Delay( 500 ); Console.WriteLine( $"  [tasteneditor] speichern: Dialog='{Dialog.LetzterText?.Replace( "\n", " | " )}'" ); break;
                             }
                         }
                     };
