@@ -14,6 +14,7 @@ public static class Texte
 
     public static string Save => Ausgabetexte.Save;
     public static string Cancel => Ausgabetexte.Cancel;
+    public static string New => Ausgabetexte.New;
     public static string PinSystemAdmin => V2Texte.MK_AdminPin;
     public static string MkModule => Ausgabetexte.Modul;
     public static string MkTyp => Ausgabetexte.Typ;

@@ -2,9 +2,13 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.VisualTree;
+using ObsaTra.DataManager;
 using ObsaTra.Desktop;
 using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.GeraeteUndKassen;
+using ObsaTra.Desktop.Masken.Schema;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Desktop.Views;
 using ObsaTra.Model;
@@ -37,6 +41,7 @@ namespace ObsaTra.Tests.Desktop
         /// <summary>A left click of the mouse in the middle of the button.</summary>
         private static async Task Klicken(Window fenster, Button knopf)
         {
+            fenster.UpdateLayout();
             Point mitte = knopf.TranslatePoint(new Point(knopf.Bounds.Width / 2, knopf.Bounds.Height / 2), fenster)!.Value;
             fenster.MouseDown(mitte, MouseButton.Left);
             fenster.MouseUp(mitte, MouseButton.Left);
@@ -65,6 +70,66 @@ namespace ObsaTra.Tests.Desktop
             }, System.Threading.CancellationToken.None);
 
             Assert.Equal(Ausgabetexte.RestartObsatra.Replace("{0}", ObsaTra.DataManager.DataLoaderFactory.Instance.IpAddress), frage);
+        }
+
+        [Fact]
+        public async Task MaskFooter_OnDevices_NewSaveCancelAndDelete_AreClickedWithTheMouse()
+        {
+            string datei = TestModuleFile.Create("r2fuss");
+
+            List<string> geraete = await Sitzung.Dispatch(async () =>
+            {
+                (HauptfensterViewModel vm, Hauptfenster fenster) = await Oeffnen(datei);
+                vm.SelectBaumpfad("FormConnectorEnum_DEVICES_AND_CASHES\\FormConnectorEnum_DEVICES");
+                for (int i = 0; i < 100 && vm.Maske is not UcDeviceViewModel; i++)
+                    await Task.Delay(20);
+                UcDeviceViewModel maske = Assert.IsType<UcDeviceViewModel>(vm.Maske);
+                Dialog.FesteAntwort = DialogErgebnis.Ja;
+                foreach (string name in new[] { "Theke", "Keller" })
+                {
+                    await Klicken(fenster, Knopf(fenster, "btnNew"));
+                    maske.EdtDescription = name;
+                    await Klicken(fenster, Knopf(fenster, "btnSave"));
+                }
+                // Keller is shown: a change is cancelled, then Keller is deleted.
+                maske.EdtDescription = "verworfen";
+                await Klicken(fenster, Knopf(fenster, "btnCancel"));
+                Assert.Equal("Keller", maske.EdtDescription);
+                await Klicken(fenster, Knopf(fenster, "btnDelete"));
+                Dialog.FesteAntwort = null;
+                fenster.Close();
+                return DataLoaderFactory.Instance.GetDataLoader().GetDeviceCtl().GetReservoir()
+                    .GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()).Select(p => p.Description).ToList();
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(new[] { "Theke" }, geraete);
+        }
+
+        [Fact]
+        public async Task ColourScheme_TheTreeAndTheRibbon_TakeTheColoursOfTheirAreas()
+        {
+            string datei = TestModuleFile.Create("r2schema");
+
+            List<Color?> farben = await Sitzung.Dispatch(async () =>
+            {
+                (HauptfensterViewModel vm, Hauptfenster fenster) = await Oeffnen(datei);
+                Farbschema probe = Farbschemata.Vorlage(Farbschemata.StandardName).Kopie("Probe");
+                (probe[SchemaBereich.Baum].Hintergrund, probe[SchemaBereich.Baum].Text) = ("#1F3A5F", "#FFD700");
+                (probe[SchemaBereich.Ribbon].Hintergrund, probe[SchemaBereich.Ribbon].Text) = ("#7A1F1F", "#FFFFFF");
+                Farbschemata.Anwenden(probe);
+                await Task.Delay(100);
+                TreeView baumAnsicht = fenster.GetVisualDescendants().OfType<TreeView>().Single(t => t.Name == "trvConfig");
+                TextBlock zeile = baumAnsicht.GetVisualDescendants().OfType<TextBlock>().First(t => t.Text == vm.Baum[0].Text);
+                Button reboot = Knopf(fenster, "btnReboot");
+                Grid leiste = reboot.GetVisualAncestors().OfType<Grid>().First(g => g.Classes.Contains("ribbon"));
+                List<Color?> gesehen = new[] { baumAnsicht.Background, zeile.Foreground, leiste.Background, reboot.GetVisualDescendants().OfType<TextBlock>().First().Foreground }
+                    .Select(b => (b as ISolidColorBrush)?.Color).ToList();
+                Farbschemata.Anwenden(Farbschemata.Vorlage(Farbschemata.StandardName));
+                fenster.Close();
+                return gesehen;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(new Color?[] { Color.Parse("#1F3A5F"), Color.Parse("#FFD700"), Color.Parse("#7A1F1F"), Colors.White }, farben);
         }
     }
 }
