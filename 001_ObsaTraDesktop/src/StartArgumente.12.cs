@@ -2135,11 +2135,11 @@ internal static partial class StartArgumente
                     break;
                 }
 
-            case "knopf": // parameter: Name eines Knopfs im aktiven Fenster; klickt ihn wie die Maus, nur sichtbar und aktiv
+            case "knopf": // parameter: Name oder Tooltip eines Knopfs im aktiven Fenster; klickt ihn wie die Maus, nur sichtbar und aktiv
                 {
                     var kl = Avalonia.Application.Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
                     var kf = kl.Windows.LastOrDefault( w => w.IsActive ) ?? kl.MainWindow;
-                    var knopf = kf.GetVisualDescendants().OfType<Button>().FirstOrDefault( b => b.Name == wert );
+                    var knopf = kf.GetVisualDescendants().OfType<Button>().FirstOrDefault( b => b.Name == wert || ToolTip.GetTip( b ) as string == wert );
                     var klickbar = knopf != null && knopf.IsEffectivelyVisible && knopf.IsEffectivelyEnabled;
                     if ( klickbar ) Avalonia.Automation.Peers.ControlAutomationPeer.CreatePeerForElement( knopf ).GetProvider<Avalonia.Automation.Provider.IInvokeProvider>().Invoke();
                     // The step waits for the button's command, so a window it opens is met by the hooks set before.

@@ -549,14 +549,14 @@ namespace ObsaTra.Desktop.Menue
             {
                 case ShowTreeNodeState.WARING:
                     // Under the quality filters the user level is not checked here, only whether
-                    // the node reports a finding.
-                    return formConnector.HasWarning();
+                    // the node or a node below it reports a finding.
+                    return formConnector.HasWarning(true);
 
                 case ShowTreeNodeState.ERROR:
-                    return formConnector.HasError();
+                    return formConnector.HasError(true);
 
                 case ShowTreeNodeState.INFO:
-                    return formConnector.HasInfo();
+                    return formConnector.HasInfo(true);
 
                 default:
                     // ALL and any other state fall back to the user-level check alone, without

@@ -83,13 +83,13 @@ public partial class HauptfensterViewModel : ViewModelBase
         var rootknoten = _menueBaum?.RootFormConnector;
         if (rootknoten == null)
             return;
-        var hasInfo = rootknoten.HasInfo();
-        var hasWarn = rootknoten.HasWarning();
-        var hasErr = rootknoten.HasError();
+        var hasInfo = rootknoten.HasInfo(true);
+        var hasWarn = rootknoten.HasWarning(true);
+        var hasErr = rootknoten.HasError(true);
         foreach (ShowTreeNodeState st in Enum.GetValues(typeof(ShowTreeNodeState)))
         {
-            // Information, Warning and Error are only offered when the root has at least one such
-            // message. Any other state, for example an unfiltered view, is always listed.
+            // Information, Warning and Error are only offered when a node of the tree has at least
+            // one such message. Any other state, for example an unfiltered view, is always listed.
             var istBesetzt = st switch
             {
                 ShowTreeNodeState.INFO => hasInfo,

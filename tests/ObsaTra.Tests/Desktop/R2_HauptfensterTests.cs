@@ -9,6 +9,7 @@ using ObsaTra.Desktop;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.GeraeteUndKassen;
 using ObsaTra.Desktop.Masken.Schema;
+using ObsaTra.Desktop.Menue;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Desktop.Views;
 using ObsaTra.Model;
@@ -36,7 +37,7 @@ namespace ObsaTra.Tests.Desktop
         }
 
         private static Button Knopf(Window fenster, string name) =>
-            fenster.GetVisualDescendants().OfType<Button>().Single(b => b.Name == name);
+            fenster.GetVisualDescendants().OfType<Button>().Single(b => b.Name == name || ToolTip.GetTip(b) as string == name);
 
         /// <summary>A left click of the mouse in the middle of the button.</summary>
         private static async Task Klicken(Window fenster, Button knopf)
@@ -130,6 +131,41 @@ namespace ObsaTra.Tests.Desktop
             }, System.Threading.CancellationToken.None);
 
             Assert.Equal(new Color?[] { Color.Parse("#1F3A5F"), Color.Parse("#FFD700"), Color.Parse("#7A1F1F"), Colors.White }, farben);
+        }
+
+        [Fact]
+        public async Task QualityFilter_AKeyWithoutArticle_OffersTheErrorFilter_ThatShowsTheFlaggedNodesUnderTheirFolders()
+        {
+            string datei = TestModuleFile.Create("r2qualitaet");
+            DataLoader loader = TestModuleFile.Open(datei);
+            short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+            ObsaTra.Model.Data.Key taste = loader.GetKeyCtl().CreateNewKey(1, loader.GetCanNodeCtl().GetMainModule(modul), KeyTypeEnum.MODULE);
+            taste.Description = "ohne Artikel";
+            // The key points at an article that the file does not hold.
+            taste.SetDrinkArticle(new ObsaTra.Model.Data.DrinkArticle { Id = 999999 });
+            Assert.True(loader.GetKeyCtl().Insert(taste));
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
+
+            (List<ShowTreeNodeState> angeboten, List<string> gefiltert, bool tasteFehler) = await Sitzung.Dispatch(async () =>
+            {
+                (HauptfensterViewModel vm, Hauptfenster fenster) = await Oeffnen(datei);
+                List<ShowTreeNodeState> zustaende = vm.QualitaetsEintraege.Select(q => q.Zustand).ToList();
+                await Klicken(fenster, Knopf(fenster, ShowTreeNodeState.ERROR.EnumTranslate()));
+                IEnumerable<string> Pfade(MenueKnoten k, string vorne) =>
+                    new[] { vorne + k.FormConnectorEnum }.Concat(k.SichtbareKinder.SelectMany(c => Pfade(c, vorne + k.FormConnectorEnum + "/")));
+                List<string> pfade = vm.Baum.SelectMany(k => Pfade(k, "")).ToList();
+                bool fehler = vm.Baum.Single(k => k.FormConnectorEnum == FormConnectorEnum.BASIC_DATA).SichtbareKinder
+                    .Single(k => k.FormConnectorEnum == FormConnectorEnum.PRODUCT_KEY_LIST).HasError();
+                fenster.Close();
+                return (zustaende, pfade, fehler);
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Contains(ShowTreeNodeState.ERROR, angeboten);
+            Assert.True(tasteFehler);
+            // The finding of a new file (its system images are missing) shows below its folders.
+            Assert.Contains("MODULE_SETTINGS/DISPLAY_SETTINGS/SYSTEM_IMAGES", gefiltert);
+            Assert.DoesNotContain(gefiltert, p => p.EndsWith("DEVICES"));
         }
     }
 }
