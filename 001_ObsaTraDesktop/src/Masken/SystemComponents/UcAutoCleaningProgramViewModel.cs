@@ -294,11 +294,12 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 		}
 		else if (!autoCleaningProgramCtl.IsProgramNumberFree(result2, NeuAnlageModus ? null : SmartProductCompare?.DBKey))
 		{
-			TaltanorMessageContainer.Add(MessageType.WARNING, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.ProgramNumber + " " + result2 + " " + Ausgabetexte.IsAlreadyUsed, "edtId");
+			// A number in use is an error: the table's key takes each number once.
+			TaltanorMessageContainer.Add(MessageType.ERROR, cloneProgramm.GetTechnicalDescription(), Ausgabetexte.ProgramNumber + " " + result2 + " " + Ausgabetexte.IsAlreadyUsed, "edtId");
 		}
 		HighlightInvalidControls(TaltanorMessageContainer);
-		// Only errors block saving; warnings added here are highlighted but the base result still
-		// decides.
+		// Only errors block saving; the warning of an invalid number is highlighted but the base
+		// result still decides.
 		if (TaltanorMessageContainer.HasError())
 		{
 			SetHeaderInfo(TaltanorMessageContainer, cloneProgramm);

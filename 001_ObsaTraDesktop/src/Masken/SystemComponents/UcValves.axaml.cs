@@ -734,6 +734,20 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // A hidden group field stores int.MinValue. An empty visible field stores group 1.
             tapLayout.MixValveGroupId = !ValveGroupVisible ? int.MinValue : (int)(EdtValveGroup ?? 1);
             tapLayout.SetValve(cloneValve);
+            // The counter, tap pool and empty indicator chosen in their drop-downs; the entries for
+            // time control, "none" and "not assigned" carry no object and leave the layout without one.
+            if (FlowCounterVisible)
+            {
+                tapLayout.SetFlowCounter(DrpFlowCounter?.Tag as FlowCounter);
+            }
+            if (TapPoolVisible)
+            {
+                tapLayout.SetTapPool(DrpTapPool?.Tag as TapPool);
+            }
+            if (EmptyIndicatorVisible)
+            {
+                tapLayout.SetEmptyIndicator(DrpEmptyIndicatorCanNode?.Tag as EmptyIndicator);
+            }
             // Types without a drink article choice get their type's default layout type. With an
             // empty selection the current layout type is kept.
             tapLayout.Type = MuxValve.SupportsDrinkArticleType(cloneValve)
@@ -1057,7 +1071,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             EmptyIndicatorItems.Add(new SelectorItem(Ausgabetexte.NotAssigned, int.MinValue));
             foreach (EmptyIndicator indicator in GetDataLoader().GetEmptyIndicatorCtl().GetReservoir().GetSmartProducts(GetActModuleNr(), false))
             {
-                EmptyIndicatorItems.Add(new SelectorItem(indicator.DisplayMember, indicator.Id));
+                EmptyIndicatorItems.Add(new SelectorItem(indicator.DisplayMember, indicator.Id, indicator));
             }
             int id = emptyIndicator?.Id ?? int.MinValue;
             DrpEmptyIndicatorCanNode = EmptyIndicatorItems.FirstOrDefault(x => x.Id == id);
