@@ -626,6 +626,7 @@ internal static partial class StartArgumente
                             {
                                 case "ok": f.BtnSpeichern.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
                                 case "abbrechen": f.BtnBeenden.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) ); break;
+                                case "seitenbecher": f.ChkSupportSideUpCup.IsChecked = true; break; // Haken: Side-up-Stationen zeigen
                                 case "wert":
                                     // Passwords are printed only as empty or "***", never their
                                     // text.
