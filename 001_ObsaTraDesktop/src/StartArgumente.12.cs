@@ -636,6 +636,7 @@ internal static partial class StartArgumente
                                 case var n when n.StartsWith( "name " ): f.EdtApiUser.Text = n[ 5.. ]; break;
                                 case var p when p.StartsWith( "passwort " ): f.EdtApiPassword.Text = p[ 9.. ]; break;
                                 case "verbindung": await f.BtnCheckConnection_ClickAsync(); break;
+                                case "seitenbecher": f.ChkSupportSideUpCup.IsChecked = true; break; // Haken: Side-up-Stationen zeigen
                                 case "wert":
                                     // Passwords are printed only as empty or "***", never their
                                     // text.
