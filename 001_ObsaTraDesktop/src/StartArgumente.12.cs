@@ -1498,38 +1498,45 @@ internal static partial class StartArgumente
 
             case "artikelwahl":
                 {
-                    var awSchritte = wert.Split( ';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries );
-                    FrmSelectArticle.Automatik = async f =>
+                    // One list of steps for each chooser that opens next, separated by '|'.
+                    var laeufe = new Queue<string>( wert.Split( '|' ) );
+                    Func<FrmSelectArticle, Task> naechste = null;
+                    naechste = async f =>
                     {
+                        var awSchritte = laeufe.Dequeue().Split( ';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries );
+                        if ( laeufe.Count > 0 )
+                            FrmSelectArticle.Automatik = naechste;
                         foreach ( var c in awSchritte )
                         {
                             var t = c.Split( ' ', 2 );
-                            // The steps run as ordinary start arguments once the article dialog
-                            // opens, using the main form, not a popup's.
-                            await StarteEinzelneAsync( vm, null, t[ 0 ], t.Length > 1 ? t[ 1 ] : "" );
+                            // The steps work on the chooser: zeile n, filter text, reiter n,
+                            // unbenutzt an/aus, waehlen (its Select/Save button), abbrechen; any
+                            // other step runs on the article mask of its new-article tab.
+                            switch ( t[ 0 ] )
+                            {
+                                case "zustand": Console.WriteLine( "  [artikelwahl] " + f.TestZustand() ); break;
+                                case "zeile": f.TestZeile( int.Parse( t[ 1 ] ) ); break;
+                                case "filter": f.TestFilter( t.Length > 1 ? t[ 1 ] : "" ); break;
+                                case "reiter": f.TestReiter( int.Parse( t[ 1 ] ) ); break;
+                                case "unbenutzt": f.TestUnbenutzt( t[ 1 ] == "an" ); break;
+                                case "waehlen":
+                                    f.FindControl<Button>( "btnSave" )!.RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) );
+                                    Console.WriteLine( $"  [artikelwahl] waehlen: {f.TestErgebnis}" );
+                                    await Task.Delay( 300 );
+                                    break;
+                                case "abbrechen": f.Close(); break;
+                                default: await StarteEinzelneAsync( vm, f.UcArtikel, t[ 0 ], t.Length > 1 ? t[ 1 ] : "" ); break;
+                            }
                         }
                     };
+                    FrmSelectArticle.Automatik = naechste;
                     break;
                 }
 
             case "tasteneditor":
                 {
                     var tkSchritte = wert.Split( ';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries );
-                    FrmProductKey.Automatik = async f =>
-                    {
-                        foreach ( var c in tkSchritte )
-                        {
-                            var t = c.Split( ' ', 2 );
-                            switch ( t[ 0 ] )
-                            {
-                                case "foto":
-                                    await Task.Delay( 400 );
-                                    await Dispatcher.UIThread.InvokeAsync( () => SpeichereFoto( f, t[ 1 ] ), DispatcherPriority.Background );
-                                    break;
-                                case "abbrechen": f.Close(); break;
-                            }
-                        }
-                    };
+                    FrmProductKey.Automatik = f => TkAusfuehren( f, tkSchritte );
                     break;
                 }
 

@@ -31,9 +31,13 @@ namespace ObsaTra.Desktop
         {
           case "foto":
             await Task.Delay(500);
-            // Awaiting an empty action at Background priority lets the dispatcher first run all
-            // queued work of higher priority, such as layout and rendering.
-            await Dispatcher.UIThread.InvokeAsync(() => { }, DispatcherPriority.Background);
+            // At Background priority the dispatcher first runs all queued work of higher
+            // priority, such as layout and rendering, before the picture is taken.
+            await Dispatcher.UIThread.InvokeAsync(() => SpeichereFoto(f, arg), DispatcherPriority.Background);
+            break;
+
+          case "abbrechen":
+            f.Close();
             break;
 
           case "zustand":
@@ -180,6 +184,21 @@ namespace ObsaTra.Desktop
             }
             f.Vm.Takt();
             Console.WriteLine($"  [tasteneditor] pool {arg}: {pl.TestListe()} geändert={f.Vm.DataChanged()}");
+            break;
+
+          case "knopf":
+            // Presses the shown button bound to the editor's command of that name (e.g.
+            // FolgekreditNeuCommand) and waits until its command is done.
+            var knopf = f.GetVisualDescendants().OfType<Button>().First(b => b.IsEffectivelyVisible && b.Command != null
+              && b.Command == b.DataContext?.GetType().GetProperty(arg)?.GetValue(b.DataContext));
+            // The automation peer presses it as a click does, command included.
+            ((Avalonia.Automation.Provider.IInvokeProvider)Avalonia.Automation.Peers.ControlAutomationPeer.CreatePeerForElement(knopf)).Invoke();
+            while (knopf.Command is CommunityToolkit.Mvvm.Input.IAsyncRelayCommand { IsRunning: true })
+            {
+              await Task.Delay(100);
+            }
+            f.Vm.Takt();
+            Console.WriteLine($"  [tasteneditor] knopf {arg}: {f.Vm.TestZustand()}");
             break;
 
           case "vor":

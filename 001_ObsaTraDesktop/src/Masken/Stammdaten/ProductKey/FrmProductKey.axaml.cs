@@ -69,13 +69,34 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
           fenster.Close();
         });
       }
-      await ((Window) fenster).ShowDialog(ConfirmationForm.AktivesFenster());
+      Window besitzer = ConfirmationForm.AktivesFenster();
+      if (besitzer != null)
+      {
+        await ((Window) fenster).ShowDialog(besitzer);
+      }
+      else
+      {
+        // Without an owner the window is shown and awaited until it closes, as the dialogs do.
+        TaskCompletionSource zu = new TaskCompletionSource();
+        fenster.Closed += (_, _) => zu.TrySetResult();
+        fenster.Show();
+        await zu.Task;
+      }
       return vm.Ergebnis;
     }
 
     public FrmProductKey()
     {
       this.InitializeComponent();
+      // The clock passes the editor's input on to the key, as the main window's data-changed timer does.
+      this.takt = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(MaskeViewModel.DataChangedIntervallMs) };
+      this.takt.Tick += this.Takt;
+      this.Opened += this.Geoeffnet;
+      this.Closed += this.Geschlossen;
+      this.Closing += this.Schliesst;
+      this.KeyDown += this.TasteGedrueckt;
+      // Left and right page through the keys before the tree takes them.
+      this.AddHandler(KeyDownEvent, this.BlaetternTaste, RoutingStrategies.Tunnel);
     }
 
     private void Typbereich_DoubleTapped(object sender, TappedEventArgs e)
