@@ -157,7 +157,10 @@ namespace ObsaTra.Desktop.Menue
 			if (!myConnector.GlobalData || myConnector.MySmartProductCtl?.GetSmartReservoir() == null
 				|| myConnector.FormConnectorEnum is FormConnectorEnum.DRINK_ARTICLE_BEVERAGE_GROUP or FormConnectorEnum.DRINK_ARTICLE_GROUP_PRODUCT or FormConnectorEnum.DEVICES_KEY)
 				return;
-			foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0))
+			// An article list shows only the articles of its own types.
+			DrinkArticleTypeEnum[] typen = Masken.Stammdaten.UcArticleViewModel.GueltigeTypen(myConnector.FormConnectorEnum);
+			foreach (SmartProduct smartProduct in myConnector.MySmartProductCtl.GetSmartReservoir().GetSmartProducts<SmartProduct>(0)
+				.Where(x => x is not DrinkArticle artikel || typen.Contains(artikel.Type)))
 			{
 				AddButtonToMenue(taltanorButtonMenue, myConnector, smartProduct, showTreeNodeState, false);
 			}

@@ -374,22 +374,20 @@ public partial class UcArticleViewModel : MaskeViewModel
     private void GueltigeTypenSetzen()
     {
         validDrinkArticleTypeEnum.Clear();
-        switch (FormConnector?.FormConnectorEnum)
-        {
-            case FormConnectorEnum.ARTICLE_KNOWN:
-                validDrinkArticleTypeEnum.Add(DrinkArticleTypeEnum.KNOWN);
-                break;
-            case FormConnectorEnum.ARTICLE_UNKNOWN:
-                validDrinkArticleTypeEnum.AddRange([DrinkArticleTypeEnum.UNKNOWN, DrinkArticleTypeEnum.NOT_ASSIGNED]);
-                break;
-            case FormConnectorEnum.ARTICLE_IGNORED:
-                validDrinkArticleTypeEnum.Add(DrinkArticleTypeEnum.IGNORED);
-                break;
-            default:
-                validDrinkArticleTypeEnum.AddRange(Enum.GetValues<DrinkArticleTypeEnum>());
-                break;
-        }
+        validDrinkArticleTypeEnum.AddRange(GueltigeTypen(FormConnector?.FormConnectorEnum));
     }
+
+    /// <summary>
+    /// Artikeltypen einer Artikelliste, dieselben, die ihr Validator im Menuebaum prueft; ohne
+    /// Artikelliste jeder Typ. Die Kacheln der Liste zeigen nur Artikel dieser Typen.
+    /// </summary>
+    internal static DrinkArticleTypeEnum[] GueltigeTypen(FormConnectorEnum? liste) => liste switch
+    {
+        FormConnectorEnum.ARTICLE_KNOWN => [DrinkArticleTypeEnum.KNOWN],
+        FormConnectorEnum.ARTICLE_UNKNOWN => [DrinkArticleTypeEnum.UNKNOWN, DrinkArticleTypeEnum.NOT_ASSIGNED],
+        FormConnectorEnum.ARTICLE_IGNORED => [DrinkArticleTypeEnum.IGNORED],
+        _ => Enum.GetValues<DrinkArticleTypeEnum>()
+    };
 
     private void FillDrpState()
     {
@@ -630,8 +628,9 @@ public partial class UcArticleViewModel : MaskeViewModel
         {
             cloneDrinkArticle.CashArticleName = EdtCashArticleName ?? "";
         }
-        cloneDrinkArticle.Plu = PluWert(NmPlu);
-        cloneDrinkArticle.PluRange = PluWert(NmPluRange);
+        // A stored value that the field shows as 0 (no PLU) stays as stored while the field is unchanged.
+        cloneDrinkArticle.Plu = NmPlu == NmWert(cloneDrinkArticle.Plu) ? cloneDrinkArticle.Plu : PluWert(NmPlu);
+        cloneDrinkArticle.PluRange = NmPluRange == NmWert(cloneDrinkArticle.PluRange) ? cloneDrinkArticle.PluRange : PluWert(NmPluRange);
         cloneDrinkArticle.SetType(DrpType != null
             ? (DrinkArticleTypeEnum)DrpType.Id
             : cloneDrinkArticle.Type);
@@ -641,7 +640,11 @@ public partial class UcArticleViewModel : MaskeViewModel
         // to 64) sets DrinkArticleGroup.
         if (DataLoaderFactory.Instance.GetMajorVersion() >=65)
         {
-            cloneDrinkArticle.DrinkArticleGroup = DrpProductGroup;
+            // The product list holds no beverage group (a tap pool's, a code cap's, the forecast of a
+            // new article) and shows "not assigned" for it: that group stays until a product group is chosen.
+            if (cloneDrinkArticle.DrinkArticleGroup?.Type != DrinkArticleGroupTypeEnum.POOL
+                || !Equals(DrpProductGroup, GetDataLoader().GetDrinkArticleGroupsCtl()?.NotAssigned(DrinkArticleGroupTypeEnum.PRODUCT)))
+                cloneDrinkArticle.DrinkArticleGroup = DrpProductGroup;
         }
         else
         {
@@ -954,7 +957,11 @@ public partial class UcArticleViewModel : MaskeViewModel
         // refilled list.
         if (popup.PopupErgebnis is DrinkArticleGroup group && cloneDrinkArticle != null)
         {
-            cloneDrinkArticle.ProductGroupId__obsolete = group.Id;
+            // From version 65 the product group is the article's group, as FillDrpProductGroup and UpdateData take it.
+            if (DataLoaderFactory.Instance.GetMajorVersion() >= 65)
+                cloneDrinkArticle.DrinkArticleGroup = group;
+            else
+                cloneDrinkArticle.ProductGroupId__obsolete = group.Id;
         }
         FillDrpProductGroup();
     }
