@@ -442,7 +442,10 @@ public partial class UcCodeCapKeyViewModel : MaskeViewModel
         cloneCodeKeyCap.Key.SetAutomodeOn(ChkAutomode);
         // An unparsable price keeps the current price here; DataValid reports it separately by
         // parsing with -1 as the fallback.
-        cloneCodeKeyCap.Key.Price_Obsolte = Util.CurrencyStringToCent(EdtPrice, cloneCodeKeyCap.Key.GetPrice());
+        // The field shows GetPrice (from version 65 the article's price, the stored one unset); it is
+        // written only once it differs, so a reopened key is not taken as changed.
+        if (EdtPrice != Util.CentToCurrencyString(cloneCodeKeyCap.Key.GetPrice(), true))
+            cloneCodeKeyCap.Key.Price_Obsolte = Util.CurrencyStringToCent(EdtPrice, cloneCodeKeyCap.Key.GetPrice());
         cloneCodeKeyCap.Key.Description = Text(EdtKeyDescription, cloneCodeKeyCap.Key.Description);
         cloneCodeKeyCap.DrinkArticleDedicated!.Name = Text(EdtDedicatedDescription, cloneCodeKeyCap.DrinkArticleDedicated!.Name);
         cloneCodeKeyCap.Key.TimeEnabled = Text(EdtTimeEnabled, cloneCodeKeyCap.Key.TimeEnabled);
