@@ -736,11 +736,10 @@ internal static partial class StartArgumente
                                 case "alle":
                                 case "abbrechen":
                                 {
-                                    // The "select all" button is found by its control name, and
-                                    // the cancel button by its localised caption, because it has
-                                    // no name. First throws when neither is present.
-                                    var name = t[ 0 ] == "alle" ? "btnSetAll" : Ausgabetexte.Cancel;
-                                    fenster.GetLogicalDescendants().OfType<Button>().First( b => b.Name == name || ( b.Content as string ) == name )
+                                    // Both buttons are found by their control names. First throws
+                                    // when the button is not present.
+                                    var name = t[ 0 ] == "alle" ? "btnAlleZuweisen" : "btnAbbrechen";
+                                    fenster.GetLogicalDescendants().OfType<Button>().First( b => b.Name == name )
                                         .RaiseEvent( new RoutedEventArgs( Button.ClickEvent ) );
                                     // The pause gives the button's handler time before the next
                                     // step runs.
