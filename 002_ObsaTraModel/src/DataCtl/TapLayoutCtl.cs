@@ -397,8 +397,8 @@ namespace ObsaTra.Model.DataCtl
         }
         
         /// <summary>
-        /// Works like Update, except that an existing mix article keeps its name; only a newly
-        /// created one is named after DisplayMember.
+        /// Works like Update, except that a stored mix article keeps its name; a new one, also the
+        /// one a new beverage line brings before it has its valve, is named after DisplayMember.
         /// </summary>
         internal override bool Insert(SmartProduct smartProduct)
         {
@@ -410,9 +410,10 @@ namespace ObsaTra.Model.DataCtl
                 {
                     drinkArticle = new DrinkArticle();
                     drinkArticle.SetType(DrinkArticleTypeEnum.MIXDRINK);
-                    drinkArticle.Name = tapLayout.DisplayMember;
                     drinkArticle.DrinkArticleGroup = GetDataLoader().GetDrinkArticleGroupsCtl().GetDrinkArticleGroup(DrinkArticleGroupTypeEnum.POOL, 100001);
                 }
+                if (drinkArticle.Id == int.MinValue)
+                    drinkArticle.Name = tapLayout.DisplayMember;
                 GetDataLoader().GetDrinkArticleCtl().Alter(drinkArticle);
                 tapLayout.SetMixArticle(drinkArticle);
             }

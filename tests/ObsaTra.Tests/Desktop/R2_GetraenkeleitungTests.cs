@@ -1,0 +1,83 @@
+using Avalonia.Headless;
+using ObsaTra.DataManager;
+using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.SystemComponents;
+using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
+using ObsaTra.Desktop.Menue;
+using ObsaTra.Model;
+using ObsaTra.Model.Data;
+
+namespace ObsaTra.Tests.Desktop
+{
+    /// <summary>
+    /// A mix line built in the beverage-lines mask as a user builds it: its mix article is named
+    /// after the line, not after the layout as it stood before it had its valve.
+    /// </summary>
+    public class R2_GetraenkeleitungTests
+    {
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(R2_GetraenkeleitungTests).Assembly);
+
+        private static T Maske<T>(FormConnectorEnum fce) where T : MaskeViewModel
+        {
+            MenueBaum baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
+            baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
+            ButtonMenue menue = new ButtonMenue(baum.FindKnoten(fce), ShowTreeNodeState.ALL);
+            menue.AuswaehlenAsync(menue.Sichtbare.FirstOrDefault() ?? menue.AlleKacheln.First(), true).Wait();
+            T maske = (T)MaskenFabrik.Erzeuge(fce);
+            maske.Starten(menue.AktiveKachel.Knoten);
+            menue.AuswahlGeaendert += kachel => maske.Starten(kachel.Knoten);
+            return maske;
+        }
+
+        private static async Task<bool> NeuAsync<T>(FormConnectorEnum fce, Action<T> fuellen) where T : MaskeViewModel
+        {
+            T maske = Maske<T>(fce);
+            await maske.NeuCommand.ExecuteAsync(null);
+            fuellen(maske);
+            return await maske.SpeichernAsync();
+        }
+
+        [Fact]
+        public Task MixMainTapLine_WithItsCounterAndValve_SavesAMixArticleNamedAfterTheLine() => Sitzung.Dispatch(async () =>
+        {
+            TestModuleFile.Open(TestModuleFile.Create("r2mixleitung"));
+            foreach (CircuitBoardTypeEnum typ in new[] { CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN })
+            {
+                Assert.True(await NeuAsync<UcCanNodeViewModel>(FormConnectorEnum.CAN_NODE_NO_DISPLAY, m =>
+                {
+                    m.DrpCircuitBoardType = m.CircuitBoardTypeItems.First(x => x.Id == (int)typ);
+                    m.DrpCircuitBoard = m.CircuitBoardItems.First();
+                    m.DrpAddress = m.AddressItems.First();
+                }));
+            }
+            Assert.True(await NeuAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, m => m.EdtName = "Zaehler"));
+
+            // The counter is chosen before the valve: the valve popup saves the line's valve only
+            // once the line has the counter its type needs.
+            UcBeverageLinesViewModel maske = Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES);
+            await maske.NeuCommand.ExecuteAsync(null);
+            // The radio group of the view unchecks the type the new line was preset to.
+            maske.RdbtnTap = true;
+            maske.RdbtnMainIndegient = false;
+            maske.CmbxFlowCounter = maske.FlowCounterItems.OfType<FlowCounter>().Single();
+            TaltanorPopupFenster.Automatik = async (_, popup) =>
+            {
+                ((UcValvesViewModel)popup).EdtName = "Cola Sirup";
+                Assert.True(await popup.SpeichernAsync());
+            };
+            try
+            {
+                await maske.BtnAddValveAsync();
+            }
+            finally
+            {
+                TaltanorPopupFenster.Automatik = null;
+            }
+            Assert.True(await maske.SpeichernAsync());
+
+            TapLayout layout = Assert.Single(DataLoaderFactory.Instance.GetDataLoader().GetTapLayoutCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()));
+            Assert.Equal((TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT, "Zaehler", "Cola Sirup"), (layout.Type, layout.FlowCounter?.Name, layout.MixArticle?.Name));
+            return true;
+        }, System.Threading.CancellationToken.None);
+    }
+}
