@@ -80,6 +80,8 @@ namespace ObsaTra.Model.DataCtl
             {
                 SequenceNumber = sequenceNumber,
                 Type = keyTypeEnum,
+                // The first price group, as FirstInit sets it; NextInit keeps the new key's own group.
+                PriceGroup = 1,
             };
             key.SetCanNode(canNode);
             key.Description = "";
