@@ -36,8 +36,12 @@ namespace ObsaTra.Tests.Desktop
             return (vm, fenster);
         }
 
-        private static Button Knopf(Window fenster, string name) =>
-            fenster.GetVisualDescendants().OfType<Button>().Single(b => b.Name == name || ToolTip.GetTip(b) as string == name);
+        private static Button Knopf(Window fenster, string name)
+        {
+            // A layout pass first, so buttons of items that were just added have their containers.
+            fenster.UpdateLayout();
+            return fenster.GetVisualDescendants().OfType<Button>().Single(b => b.Name == name || ToolTip.GetTip(b) as string == name);
+        }
 
         /// <summary>A left click of the mouse in the middle of the button.</summary>
         private static async Task Klicken(Window fenster, Button knopf)
