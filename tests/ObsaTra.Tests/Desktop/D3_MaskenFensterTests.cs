@@ -36,7 +36,7 @@ namespace ObsaTra.Tests.Desktop
                 return true;
             }, System.Threading.CancellationToken.None);
 
-        private static DrinkArticle Artikel(DataLoader loader, int plu, string name, DrinkArticleTypeEnum typ)
+        internal static DrinkArticle Artikel(DataLoader loader, int plu, string name, DrinkArticleTypeEnum typ)
         {
             DrinkArticle artikel = new DrinkArticle { Plu = plu, Name = name, ShortName1 = name };
             artikel.SetType(typ);

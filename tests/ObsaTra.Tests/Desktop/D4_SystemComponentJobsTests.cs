@@ -36,7 +36,7 @@ namespace ObsaTra.Tests.Desktop
         /// The mask of the node, started on the active tile of its menu; a tile chosen later (such as
         /// the tile of a new entry) restarts it, as in the main window.
         /// </summary>
-        private static T Maske<T>(FormConnectorEnum fce, out ButtonMenue menue) where T : MaskeViewModel
+        internal static T Maske<T>(FormConnectorEnum fce, out ButtonMenue menue) where T : MaskeViewModel
         {
             menue = Menue(fce);
             T maske = (T)MaskenFabrik.Erzeuge(fce);
@@ -49,7 +49,7 @@ namespace ObsaTra.Tests.Desktop
         /// Starts a new entry in the mask of the node, lets the caller fill it and saves it; gives the
         /// key of the new tile, or null where the mask refused to save.
         /// </summary>
-        private static async Task<DBKey> NeuAsync<T>(FormConnectorEnum fce, Action<T> fuellen = null) where T : MaskeViewModel
+        internal static async Task<DBKey> NeuAsync<T>(FormConnectorEnum fce, Action<T> fuellen = null) where T : MaskeViewModel
         {
             T maske = Maske<T>(fce, out ButtonMenue menue);
             int kacheln = menue.AlleKacheln.Count(k => k.DbKey != null);
@@ -68,7 +68,7 @@ namespace ObsaTra.Tests.Desktop
         /// <summary>
         /// A CAN node of each board type, through the CAN node mask (first board, first address).
         /// </summary>
-        private static async Task KnotenAsync(params CircuitBoardTypeEnum[] typen)
+        internal static async Task KnotenAsync(params CircuitBoardTypeEnum[] typen)
         {
             foreach (CircuitBoardTypeEnum typ in typen)
             {

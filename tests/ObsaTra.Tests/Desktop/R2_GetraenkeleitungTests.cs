@@ -17,44 +17,17 @@ namespace ObsaTra.Tests.Desktop
     {
         private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(R2_GetraenkeleitungTests).Assembly);
 
-        private static T Maske<T>(FormConnectorEnum fce) where T : MaskeViewModel
-        {
-            MenueBaum baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
-            baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
-            ButtonMenue menue = new ButtonMenue(baum.FindKnoten(fce), ShowTreeNodeState.ALL);
-            menue.AuswaehlenAsync(menue.Sichtbare.FirstOrDefault() ?? menue.AlleKacheln.First(), true).Wait();
-            T maske = (T)MaskenFabrik.Erzeuge(fce);
-            maske.Starten(menue.AktiveKachel.Knoten);
-            menue.AuswahlGeaendert += kachel => maske.Starten(kachel.Knoten);
-            return maske;
-        }
-
-        private static async Task<bool> NeuAsync<T>(FormConnectorEnum fce, Action<T> fuellen) where T : MaskeViewModel
-        {
-            T maske = Maske<T>(fce);
-            await maske.NeuCommand.ExecuteAsync(null);
-            fuellen(maske);
-            return await maske.SpeichernAsync();
-        }
 
         [Fact]
         public Task MixMainTapLine_WithItsCounterAndValve_SavesAMixArticleNamedAfterTheLine() => Sitzung.Dispatch(async () =>
         {
             TestModuleFile.Open(TestModuleFile.Create("r2mixleitung"));
-            foreach (CircuitBoardTypeEnum typ in new[] { CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN })
-            {
-                Assert.True(await NeuAsync<UcCanNodeViewModel>(FormConnectorEnum.CAN_NODE_NO_DISPLAY, m =>
-                {
-                    m.DrpCircuitBoardType = m.CircuitBoardTypeItems.First(x => x.Id == (int)typ);
-                    m.DrpCircuitBoard = m.CircuitBoardItems.First();
-                    m.DrpAddress = m.AddressItems.First();
-                }));
-            }
-            Assert.True(await NeuAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, m => m.EdtName = "Zaehler"));
+            await D4_SystemComponentJobsTests.KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, m => m.EdtName = "Zaehler"));
 
             // The counter is chosen before the valve: the valve popup saves the line's valve only
             // once the line has the counter its type needs.
-            UcBeverageLinesViewModel maske = Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES);
+            UcBeverageLinesViewModel maske = D4_SystemComponentJobsTests.Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES, out _);
             await maske.NeuCommand.ExecuteAsync(null);
             // The radio group of the view unchecks the type the new line was preset to.
             maske.RdbtnTap = true;

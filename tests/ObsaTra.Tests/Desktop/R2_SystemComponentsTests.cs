@@ -21,30 +21,6 @@ namespace ObsaTra.Tests.Desktop
     {
         private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(R2_SystemComponentsTests).Assembly);
 
-        /// <summary>
-        /// The mask of the node, started on the first tile of its menu as the main window starts it;
-        /// a tile chosen later (such as that of a new entry) restarts it.
-        /// </summary>
-        private static T Maske<T>(FormConnectorEnum fce) where T : MaskeViewModel
-        {
-            MenueBaum baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
-            baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
-            ButtonMenue menue = new ButtonMenue(baum.FindKnoten(fce), ShowTreeNodeState.ALL);
-            menue.AuswaehlenAsync(menue.Sichtbare.FirstOrDefault() ?? menue.AlleKacheln.First(), true).Wait();
-            T maske = (T)MaskenFabrik.Erzeuge(fce);
-            maske.Starten(menue.AktiveKachel.Knoten);
-            menue.AuswahlGeaendert += kachel => maske.Starten(kachel.Knoten);
-            return maske;
-        }
-
-        /// <summary>A new entry in the mask of the node, filled by the caller; true where it was saved.</summary>
-        private static async Task<bool> NeuAsync<T>(FormConnectorEnum fce, Action<T> fuellen) where T : MaskeViewModel
-        {
-            T maske = Maske<T>(fce);
-            await maske.NeuCommand.ExecuteAsync(null);
-            fuellen(maske);
-            return await maske.SpeichernAsync();
-        }
 
         /// <summary>
         /// A valve board and a counter board (CAN node mask), a counter (counter mask), a tap pool
@@ -52,18 +28,10 @@ namespace ObsaTra.Tests.Desktop
         /// </summary>
         private static async Task TeileAsync()
         {
-            foreach (CircuitBoardTypeEnum typ in new[] { CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN })
-            {
-                Assert.True(await NeuAsync<UcCanNodeViewModel>(FormConnectorEnum.CAN_NODE_NO_DISPLAY, m =>
-                {
-                    m.DrpCircuitBoardType = m.CircuitBoardTypeItems.First(x => x.Id == (int)typ);
-                    m.DrpCircuitBoard = m.CircuitBoardItems.First();
-                    m.DrpAddress = m.AddressItems.First();
-                }));
-            }
-            Assert.True(await NeuAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, m => m.EdtName = "Zaehler"));
-            Assert.True(await NeuAsync<UcTapPoolViewModel>(FormConnectorEnum.TAPPOOL, m => m.EdtDescription = "Fass"));
-            Assert.True(await NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, m => m.EdtName = "Leer"));
+            await D4_SystemComponentJobsTests.KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, m => m.EdtName = "Zaehler"));
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcTapPoolViewModel>(FormConnectorEnum.TAPPOOL, m => m.EdtDescription = "Fass"));
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, m => m.EdtName = "Leer"));
         }
 
         [Fact]
@@ -74,7 +42,7 @@ namespace ObsaTra.Tests.Desktop
             await TeileAsync();
 
             // The counter, tap pool and empty indicator are chosen in the valve mask's drop-downs.
-            Assert.True(await NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m =>
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m =>
             {
                 m.DrpVentiltyp = m.ValveTypeItems.First(x => x.Id == (int)ValveTypeEnum.STOP);
                 m.DrpValveCanNode = m.CanNodes.First();
@@ -97,11 +65,11 @@ namespace ObsaTra.Tests.Desktop
         {
             TestModuleFile.Open(TestModuleFile.Create("r2auswahl"));
             await TeileAsync();
-            UcValvesViewModel ventil = Maske<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS);
+            UcValvesViewModel ventil = D4_SystemComponentJobsTests.Maske<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, out _);
             await ventil.NeuCommand.ExecuteAsync(null);
             ventil.DrpValveCanNode = ventil.CanNodes.First();
             // The line mask's counter list holds texts beside the counters.
-            UcBeverageLinesViewModel leitung = Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES);
+            UcBeverageLinesViewModel leitung = D4_SystemComponentJobsTests.Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES, out _);
             await leitung.NeuCommand.ExecuteAsync(null);
             leitung.RdbtnTap = true;
             leitung.CmbxFlowCounter = leitung.FlowCounterItems.OfType<FlowCounter>().Single();
@@ -129,9 +97,9 @@ namespace ObsaTra.Tests.Desktop
         {
             string datei = TestModuleFile.Create("r2reinigung");
             TestModuleFile.Open(datei);
-            Assert.True(await NeuAsync<UcAutoCleaningProgramViewModel>(FormConnectorEnum.AUTOCLEANING_PROGRAM, m => m.EdtName = "Eins"));
+            Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcAutoCleaningProgramViewModel>(FormConnectorEnum.AUTOCLEANING_PROGRAM, m => m.EdtName = "Eins"));
 
-            UcAutoCleaningProgramViewModel maske = Maske<UcAutoCleaningProgramViewModel>(FormConnectorEnum.AUTOCLEANING_PROGRAM);
+            UcAutoCleaningProgramViewModel maske = D4_SystemComponentJobsTests.Maske<UcAutoCleaningProgramViewModel>(FormConnectorEnum.AUTOCLEANING_PROGRAM, out _);
             string kopf = null;
             maske.KopfInfo += (meldungen, _) => kopf = meldungen?.GetMessageStringAllType();
             await maske.NeuCommand.ExecuteAsync(null);

@@ -39,21 +39,13 @@ namespace ObsaTra.Tests.Desktop
                 return true;
             }, System.Threading.CancellationToken.None);
 
-        private static DrinkArticle Artikel(DataLoader loader, int plu, string name, DrinkArticleTypeEnum typ)
-        {
-            DrinkArticle artikel = new DrinkArticle { Plu = plu, Name = name, ShortName1 = name };
-            artikel.SetType(typ);
-            Assert.True(loader.GetDrinkArticleCtl().Insert(artikel));
-            return artikel;
-        }
-
         [Fact]
         public Task KeyEditor_DrivenByTheStartScript_SavesAKeyWithItsArticleAndAFollowUpArticle() => Headless(async () =>
         {
             string datei = TestModuleFile.Create("r2tasteneditor");
             DataLoader loader = D3_Masken.Laden(datei);
-            Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.KNOWN);
-            Artikel(loader, 4802, "Saft", DrinkArticleTypeEnum.NOT_ASSIGNED);
+            D3_MaskenFensterTests.Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.KNOWN);
+            D3_MaskenFensterTests.Artikel(loader, 4802, "Saft", DrinkArticleTypeEnum.NOT_ASSIGNED);
             Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
             DataLoaderFactory.Instance.ShutDown(false);
 
@@ -89,10 +81,10 @@ namespace ObsaTra.Tests.Desktop
         public Task ArticleLists_EachShowsOnlyItsTypes() => Headless(() =>
         {
             DataLoader loader = D3_Masken.Laden(TestModuleFile.Create("r2artikellisten"));
-            Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.KNOWN);
-            Artikel(loader, 4802, "Kakao", DrinkArticleTypeEnum.UNKNOWN);
-            Artikel(loader, 4803, "Saft", DrinkArticleTypeEnum.NOT_ASSIGNED);
-            Artikel(loader, 4804, "Tee", DrinkArticleTypeEnum.IGNORED);
+            D3_MaskenFensterTests.Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.KNOWN);
+            D3_MaskenFensterTests.Artikel(loader, 4802, "Kakao", DrinkArticleTypeEnum.UNKNOWN);
+            D3_MaskenFensterTests.Artikel(loader, 4803, "Saft", DrinkArticleTypeEnum.NOT_ASSIGNED);
+            D3_MaskenFensterTests.Artikel(loader, 4804, "Tee", DrinkArticleTypeEnum.IGNORED);
             MenueBaum baum = new MenueBaum(DataLoaderFactory.Instance.GetActiveModuleNr());
             baum.CrtFormConnectorTree(TaltanorUserLevel.DEVELOPMENT);
             string[] Liste(FormConnectorEnum fce) =>
@@ -110,7 +102,7 @@ namespace ObsaTra.Tests.Desktop
         {
             string datei = TestModuleFile.Create("r2artikelgruppe");
             DataLoader loader = D3_Masken.Laden(datei);
-            Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.NOT_ASSIGNED);
+            D3_MaskenFensterTests.Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.NOT_ASSIGNED);
             UcTapPoolViewModel pool = (await UcTapPoolViewModel.NeuPopupAsync())!;
             pool.StartenAlsPopup(pool.PopupKnoten);
             pool.EdtDescription = "Fass";
@@ -145,7 +137,7 @@ namespace ObsaTra.Tests.Desktop
         {
             string datei = TestModuleFile.Create("r2codecap");
             DataLoader loader = D3_Masken.Laden(datei);
-            Artikel(loader, 4801, "Cola", DrinkArticleTypeEnum.NOT_ASSIGNED);
+            D3_MaskenFensterTests.Artikel(loader, 4801, "Cola", DrinkArticleTypeEnum.NOT_ASSIGNED);
             Assert.True(loader.GetDrinkArticleGroupsCtl().Insert(new DrinkArticleGroup { Type = DrinkArticleGroupTypeEnum.POOL, Name = "Bier", Number = 5 }));
             UcCodeCapKeyViewModel vm = D3_Masken.Oeffnen<UcCodeCapKeyViewModel>(FormConnectorEnum.CODE_CAP_KEY);
             FrmSelectArticle.Automatik = f => { f.TestReiter(0); f.TestFilter(""); f.TestUnbenutzt(false); f.TestZeile(0); f.TestAuswaehlen(); return Task.CompletedTask; };
