@@ -167,8 +167,8 @@ namespace ObsaTra.Tests.Desktop
 
             Assert.Contains(ShowTreeNodeState.ERROR, angeboten);
             Assert.True(tasteFehler);
-            // The finding of a new file (its system images are missing) shows below its folders.
-            Assert.Contains("MODULE_SETTINGS/DISPLAY_SETTINGS/SYSTEM_IMAGES", gefiltert);
+            // The key's finding shows below its folder.
+            Assert.Contains("BASIC_DATA/PRODUCT_KEY_LIST", gefiltert);
             Assert.DoesNotContain(gefiltert, p => p.EndsWith("DEVICES"));
         }
     }
