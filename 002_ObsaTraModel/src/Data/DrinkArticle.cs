@@ -85,8 +85,9 @@ namespace ObsaTra.Model.Data
 
         public DrinkArticle()
         {
-            // Int32.MinValue marks an article that has no id yet.
+            // Int32.MinValue marks an article that has no id yet, and no image.
             Id = Int32.MinValue;
+            ImageId = Int32.MinValue;
             DrinkArticleGroup = SysPlaceholder.NoDrinkArticleGroup;
             GlobalArticle = SysPlaceholder.NoGlobalArticle;
         }

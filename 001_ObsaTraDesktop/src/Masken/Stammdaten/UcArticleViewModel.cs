@@ -265,6 +265,8 @@ public partial class UcArticleViewModel : MaskeViewModel
         switch (FormConnector.FormConnectorEnum)
         {
             case FormConnectorEnum.ARTICLE_KNOWN:
+            case FormConnectorEnum.ARTICLE_UNKNOWN:
+            case FormConnectorEnum.ARTICLE_IGNORED:
                 break;
             case FormConnectorEnum.DRINK_ARTICLE:
                 NeuSichtbar = true;
