@@ -63,6 +63,10 @@ namespace ObsaTra.Tests.Desktop
             Hauptfenster fenster = new Hauptfenster { DataContext = vm };
             StartArgumente.Anwenden(args, fenster, vm, null);
             fenster.Show();
+            // The file opens in the background: a read of the model before it is open would build the
+            // article list from the unopened file, and the article chooser would stay empty.
+            for (int i = 0; i < 200 && (vm.Laedt || !vm.DatenGeladen); i++)
+                await Task.Delay(50);
             Key taste = null;
             for (int i = 0; i < 300 && taste == null; i++)
             {
