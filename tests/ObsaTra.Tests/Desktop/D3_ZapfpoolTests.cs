@@ -1,3 +1,4 @@
+using Avalonia.Headless;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken.Stammdaten;
 using ObsaTra.Model;
@@ -10,8 +11,11 @@ namespace ObsaTra.Tests.Desktop
     /// </summary>
     public class D3_ZapfpoolTests
     {
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D3_ZapfpoolTests).Assembly);
+
+        // In the session, as in the program: the mask shows the placeholder of an article without image.
         [Fact]
-        public async Task TapPool_NewWithName_IsSaved()
+        public Task TapPool_NewWithName_IsSaved() => Sitzung.Dispatch(async () =>
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d3zapfpool"));
             short modul = DataLoaderFactory.Instance.GetActModule().ModuleNr;
@@ -23,6 +27,7 @@ namespace ObsaTra.Tests.Desktop
             Assert.True(pool.SaveData());
             Assert.Equal(vorher + 1, loader.GetTapPoolCtl().GetReservoir().GetSmartProducts(modul).Count);
             Assert.Contains(loader.GetTapPoolCtl().GetReservoir().GetSmartProducts(modul), p => p.DrinkArticle?.Name == "Biere vom Fass");
-        }
+            return true;
+        }, System.Threading.CancellationToken.None);
     }
 }

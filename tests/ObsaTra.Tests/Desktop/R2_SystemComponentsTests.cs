@@ -34,8 +34,9 @@ namespace ObsaTra.Tests.Desktop
             Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, m => m.EdtName = "Leer"));
         }
 
+        // In the session, as in the program: the tap pool mask shows the placeholder of an article without image.
         [Fact]
-        public async Task StopValve_WithTheCounterTapPoolAndEmptyIndicatorChosen_IsSavedWithThem()
+        public Task StopValve_WithTheCounterTapPoolAndEmptyIndicatorChosen_IsSavedWithThem() => Sitzung.Dispatch(async () =>
         {
             string datei = TestModuleFile.Create("r2zapfhahn");
             TestModuleFile.Open(datei);
@@ -58,7 +59,8 @@ namespace ObsaTra.Tests.Desktop
             Valve ventil = Assert.Single(loader.GetValveCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()));
             TapLayout layout = loader.GetTapLayoutCtl().GetTapLayout(ventil);
             Assert.Equal(("Zaehler", "Fass", "Leer"), (layout.FlowCounter?.Name, layout.TapPool?.DrinkArticle?.Name, layout.EmptyIndicator?.Name));
-        }
+            return true;
+        }, System.Threading.CancellationToken.None);
 
         [Fact]
         public Task DropDowns_OfBoardsAndCounters_ShowTheEntry() => Sitzung.Dispatch(async () =>
