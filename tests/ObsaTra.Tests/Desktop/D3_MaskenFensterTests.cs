@@ -18,7 +18,7 @@ namespace ObsaTra.Tests.Desktop
     {
         private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D3_MaskenFensterTests).Assembly);
 
-        private static Task<bool> Headless(Func<Task> ablauf) =>
+        internal static Task<bool> Headless(Func<Task> ablauf) =>
             Sitzung.Dispatch(async () =>
             {
                 Dialog.FesteAntwort = DialogErgebnis.Ja;

@@ -6,11 +6,13 @@ using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.ViewModels;
 using ObsaTra.Desktop.Views;
 using ObsaTra.Model;
+using ObsaTra.Model.Data;
 
 namespace ObsaTra.Tests.Desktop
 {
     /// <summary>
-    /// The licences file of menu ?, and Module › Import naming the new module after its source module.
+    /// The licences file of menu ?, and Module › Import naming the new module after its source module
+    /// and bringing its key with the article.
     /// </summary>
     public class R2_TexteTests
     {
@@ -29,10 +31,18 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
-        public async Task ModuleImport_NamesTheNewModuleAfterItsSourceModule()
+        public async Task ModuleImport_NamesTheNewModuleAfterItsSourceModule_AndBringsItsKeyWithItsArticle()
         {
             string quelle = TestModuleFile.Create("r2quelle");
             string ziel = TestModuleFile.Create("r2ziel");
+            // The source is saved in the session that made its article (new DrinkArticle, as the
+            // article and RCD imports make it) and its key, before it is opened again.
+            DataLoader loader = D3_Masken.Laden(quelle);
+            Key taste = loader.GetKeyCtl().CreateNewKey(1, loader.GetCanNodeCtl().GetMainModule(DataLoaderFactory.Instance.GetActiveModuleNr()), KeyTypeEnum.MODULE);
+            taste.SetDrinkArticle(D3_MaskenFensterTests.Artikel(loader, 4801, "Pils", DrinkArticleTypeEnum.KNOWN));
+            Assert.True(loader.GetKeyCtl().Insert(taste));
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
             HeadlessUnitTestSession sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(R2_TexteTests).Assembly);
 
             List<string> module = await sitzung.Dispatch(async () =>
@@ -52,6 +62,8 @@ namespace ObsaTra.Tests.Desktop
                 fenster.Close();
                 Dialog.FesteAntwort = null;
                 Dialog.FesteEingabe = null;
+                Key kopie = Assert.Single(DataLoaderFactory.Instance.GetDataLoader().GetKeyCtl().GetReservoir().GetSmartProducts(2));
+                Assert.Equal((KeyTypeEnum.MODULE, "Pils"), (kopie.Type, kopie.DrinkArticle?.Name));
                 return DataLoaderFactory.Instance.GetModuls().Select(m => m.Description).ToList();
             }, System.Threading.CancellationToken.None);
 
