@@ -95,8 +95,9 @@ public sealed class AnlagenZeichnung
                 var teilen = kind == "A0";
                 // The bus plan depends only on the page width, so it is recomputed for each
                 // format.
+                kopfH = pw - 2 * Rand >= 1300 ? KopfH : 154;
                 var kn = PlanKnoten(d, pw - 2 * Rand, out var busH);
-                var kopfHier = Rand + KopfH + busH + RahmenAbstand;
+                var kopfHier = Rand + kopfH + busH + RahmenAbstand;
                 var yMax = ph - Rand - A4Kopf;
                 var blatt = yMax - kopfHier;
                 // A sheet that leaves under 100 pt below the bus is skipped unless it may split,
@@ -161,6 +162,7 @@ public sealed class AnlagenZeichnung
             // farben and verweise fields, and consecutive sheets may belong to different domains.
             foreach (var t in d.Teilnehmer) farben[t.Teil.Bus] = Palette[fi0++ % Palette.Length];
             verweise = VerweiseSammeln(d);
+            kopfH = pw - 2 * Rand >= 1300 ? KopfH : 154;
             using (var gfx = XGraphics.FromPdfPage(page))
             {
                 ZeichneKopf(gfx, modell, d, pw, erstes);
@@ -174,7 +176,7 @@ public sealed class AnlagenZeichnung
             // The statistics record the used extent. On continuation sheets the bus and node area
             // is not drawn, so it is left out of width, height and covered area.
             var sw = double.Max(erstes ? knoten.Max(k => k.X + k.W) : 0, module.Count == 0 ? 0 : module.Max(m => m.X + m.W)) + Rand;
-            var sh = double.Max(erstes ? Rand + KopfH + busH : Rand + KopfH, module.Count == 0 ? 0 : module.Max(m => m.Y + m.H)) + Rand;
+            var sh = double.Max(erstes ? Rand + kopfH + busH : Rand + KopfH, module.Count == 0 ? 0 : module.Max(m => m.Y + m.H)) + Rand;
             var flaeche = module.Sum(m => m.W * m.H) + (erstes ? knoten.Sum(k => k.W * k.H) : 0);
             // The fields are written invariant and separated by semicolons: format, page size,
             // used size, fill ratio, bus height, node and module counts, then one
@@ -184,6 +186,7 @@ public sealed class AnlagenZeichnung
                 erstes ? knoten.Count : 0, module.Count,
                 string.Join("|", module.Select(m => $"{m.W.ToString("0", inv)}x{m.H.ToString("0", inv)}x{m.Gruppen.Sum(gp => gp.G.Straenge.Count)}x{m.Gruppen.Count}x{m.Baugruppen.Count}x{(m.Gruppen.Count == 0 ? 0 : m.Gruppen.Max(gp => gp.G.Tasten.Count))}"))));
         }
+        kopfH = KopfH;
         doc.Save(datei);
         return true;
     }
