@@ -502,14 +502,17 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 
 			// The picker values are local time; both timestamps are converted to UTC before
 			// becoming Unix seconds, mirroring the UTC-to-local step in FillData.
-			_ioPwaTask.ScheduledTs = DBUtilities.ToUnixTimeUTC(combinedDateTime.ToUniversalTime());
-			// An empty combo leaves the task's existing TaskDetail2 untouched instead of clearing
-			// it.
-			if (CmbxTaskDetail2Value.SelectedItem != null)
+			if (_ioPwaTask != null)
 			{
-				_ioPwaTask.TaskDetail2 = CmbxTaskDetail2Value.SelectedItem.ToString();
+				_ioPwaTask.ScheduledTs = DBUtilities.ToUnixTimeUTC(combinedDateTime.ToUniversalTime());
+				// An empty combo leaves the task's existing TaskDetail2 untouched instead of clearing
+				// it.
+				if (CmbxTaskDetail2Value.SelectedItem != null)
+				{
+					_ioPwaTask.TaskDetail2 = CmbxTaskDetail2Value.SelectedItem.ToString();
+				}
+				_ioPwaTask.ExpireTs = DBUtilities.ToUnixTimeUTC(expireTime.ToUniversalTime());
 			}
-			_ioPwaTask.ExpireTs = DBUtilities.ToUnixTimeUTC(expireTime.ToUniversalTime());
 
 			Ok = true;
 			Fenster.Close();
