@@ -296,6 +296,10 @@ public class FrmDefaultUsersDaten
     /// </summary>
     public void Hinzufuegen()
     {
+        if (defaultUserCtl == null)
+        {
+            return;
+        }
         // Type and LockIndex are placeholders here; Speichern takes them from actLock when
         // writing.
         DefaultUser d = new(DataLoaderFactory.Instance.GetActiveModuleNr())
@@ -331,7 +335,7 @@ public class FrmDefaultUsersDaten
             zeile.ZeitUngueltig = !IsValidTime(zeile.Zeit);
         }
 
-        if (Zeilen.Any(z => z.ZeitUngueltig))
+        if (defaultUserCtl == null || Zeilen.Any(z => z.ZeitUngueltig))
         {
             return false;
         }
