@@ -109,7 +109,18 @@ public static class ConfirmationForm
         });
         fenster.Content = grid;
         // Owner comes from DialogBesitzer and may be null.
-        await fenster.ShowDialog(AktivesFenster());
+        Window? besitzer = AktivesFenster();
+        if (besitzer != null)
+        {
+            await fenster.ShowDialog(besitzer);
+        }
+        else
+        {
+            TaskCompletionSource<bool> geschlossen = new TaskCompletionSource<bool>();
+            fenster.Closed += delegate { geschlossen.TrySetResult(true); };
+            fenster.Show();
+            await geschlossen.Task;
+        }
         return ok;
     }
 
