@@ -332,7 +332,10 @@ public static partial class FrmAdminFields
                     return;
 
             // Discarding is reloading the stored settings for the same screen.
-            LoadData( _formConnector, _ansicht );
+            if( _formConnector is not null )
+                LoadData( _formConnector, _ansicht );
+            else
+                Geaendert( false );
             }
 
         private async Task Beenden( )
