@@ -203,9 +203,9 @@ public sealed class FrmCanNodeObjectsParams
 
     private void AddCanNodeObjectParam_DropDown(List<CanNodeObject> canNodeObjects, CanNodeObject? canNodeObjectSelected, string text) {
         countObjects++;
-        // Without a current setting, a clone of the first option is held, so changing the dropdown
+        // A clone of the current setting, or without one of the first option, is held, so changing the dropdown
         // never writes into an item shown in the list; the list items themselves stay unchanged.
-        CanNodeObject referenz = canNodeObjectSelected ?? CanNodeObject.Clone(canNodeObjects[0]);
+        CanNodeObject referenz = CanNodeObject.Clone(canNodeObjectSelected ?? canNodeObjects[0]);
         myCanNodeObjects.Add(referenz);
 
         ComboBox drp = new ComboBox { ItemsSource = canNodeObjects, MinWidth = 199, Height = 21, MinHeight = 0, FontSize = Schema.Farbschemata.HauptGroesse, Margin = new Avalonia.Thickness(3), HorizontalAlignment = HorizontalAlignment.Stretch, Name = "drpValue" + countObjects,
@@ -314,7 +314,7 @@ public sealed class FrmCanNodeObjectsParams
             // Cancelling any prompt abandons the whole addition without adding a row.
             if (result == null) return;
             // Uppercasing happens before validation, so the stored index is upper case; a "0x"
-            // prefix becomes "0X", which still matches IsHexValue.
+            // prefix becomes "0X", which still matches IsHexValue and is cut off before storing.
             objectIndexHex = result.ToUpper();
             if (IsHexValue(objectIndexHex)) break;
             await Dialog.ZeigeAsync(string.Format(V2Texte.DL_CanObjHexUngueltig, Environment.NewLine), Ausgabetexte.Error, DialogKnoepfe.Ok);
@@ -363,7 +363,9 @@ public sealed class FrmCanNodeObjectsParams
 
         CanNodeObject canNodeObject = new CanNodeObject(DataLoaderFactory.Instance.GetActiveModuleNr()) {
             CanNodeId = circuitBoard.CanNode.Id,
-            ObjectIndexHex = objectIndexHex,
+            // The index is stored without its "0X" or "#" prefix, which the hex parse of
+            // ObjectIndexHex does not accept.
+            ObjectIndexHex = System.Text.RegularExpressions.Regex.Replace(objectIndexHex, "^(0X|#)", ""),
             SubIndex = Convert.ToInt32(subIndex),
             Comment = comment!,
             Length = Convert.ToInt32(length),
@@ -383,9 +385,9 @@ public sealed class FrmCanNodeObjectsParams
     }
 
     public static bool IsHexValue(string? input) {
-        // Accepts an optional "0x" or "#" prefix followed by at least one hex digit; "0x" alone or
+        // Accepts an optional "0x", "0X" or "#" prefix followed by at least one hex digit; "0x" alone or
         // an empty string is rejected.
-        return System.Text.RegularExpressions.Regex.IsMatch(input, @"^(0x|#)?[0-9A-Fa-f]+$");
+        return System.Text.RegularExpressions.Regex.IsMatch(input, @"^(0[xX]|#)?[0-9A-Fa-f]+$");
     }
 
     // ---- Hook für den Systemtest (öffentlich gehalten; in der Produktion ungenutzt) ----
