@@ -139,13 +139,13 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                var da=new List<DrinkArticle>();
                var rpk= new List<RcdProductKey>();
                var ra= L.GetRcdArticleCtl();
-               // Articles are loaded for every known module number. Each one is still rebuilt with
-               // the active module number Nr.
+               // Articles are loaded for every known module number. Each one is rebuilt with
+               // its own module number.
                foreach (short sN in DataLoaderFactory.Instance.ModuleNumbers)
                {
                   foreach (RcdArticle a in ra.LoadRcdArticles(sN))
                   {
-                     RcdArticle rcda = ra.CreateRcdArticle(Nr,a.DBKey);
+                     RcdArticle rcda = ra.CreateRcdArticle(sN,a.DBKey);
                      foreach (RcdProductKey item in rcda.RctProductKeys)
                         item.SetPortioningArticle(a.DrinkArticle);
                      da.Add(a.DrinkArticle);
