@@ -163,10 +163,11 @@ public static partial class FrmHinweis
                 // Zustand(1), restarting at the first entry.
                 if (aktuell != null)
                     aktuell.Isfixed = true;
-                // Darstellung sets the bar value back to 1, which fires ValueChanged; Zustand(pos
-                // + 1) then overrides that display with the next entry.
+                // Darstellung sets the bar value back to 1, which fires ValueChanged and resets
+                // pos; the next position is taken first, and Zustand then overrides that display.
+                int naechste = pos + 1;
                 Darstellung();
-                Zustand(pos + 1);
+                Zustand(naechste);
             }
         };
 
