@@ -77,7 +77,11 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
             var imp = BtnImport = ImportTabelle.Knopf(Ausgabetexte.Import, "Import_32px", 108, 38, 32);
             imp.IsEnabled = false;
-            imp.Click += async (_, _) => await ImportierenAsync();
+            imp.Click += async (_, _) =>
+            {
+                try { await ImportierenAsync(); }
+                catch (Exception ex) { await Dialog.ZeigeAsync(ex.Message, "", DialogKnoepfe.Ok); }
+            };
             var can = BtnCancel = ImportTabelle.Knopf(Ausgabetexte.Cancel, "Cancel_On_32px", 113, 38, 32);
             can.Click += (_, _) => Fenster.Close();
 
@@ -170,6 +174,15 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                 .Replace("ö", "").Replace("ü", "").Replace("Ä", "").Replace("Ö", "")
                 .Replace("Ü", "").Replace("ß", "");
 
+        /// <summary>
+        /// A field with a backslash that is no valid escape, such as "Lager\Ost", is kept as written.
+        /// </summary>
+        private static string Entschluesseln(string feld)
+        {
+            try { return Regex.Unescape(feld); }
+            catch (ArgumentException) { return feld; }
+        }
+
         private async Task ImportierenAsync()
         {
             List<User> users = [];
@@ -178,9 +191,9 @@ namespace ObsaTra.Desktop.Masken.Auswahl
             // The first line is the header and is skipped.
             foreach (string line in File.ReadLines(datei).Skip(1))
             {
-                // Unescape runs before splitting, so an escaped separator in a field becomes a
-                // real ';' and shifts every later column.
-                string[] l = Regex.Unescape(line).Split(Splitter);
+                // The line is split only at separators not escaped by a backslash, and each field
+                // is unescaped afterwards, so an escaped separator stays inside its field.
+                string[] l = Regex.Split(line, @"(?<=(?<!\\)(?:\\\\)*)" + Splitter).Select(Entschluesseln).ToArray();
                 // Any field that is not an integer makes Convert throw, and the import stops with
                 // nothing written, because saving only starts after the whole file is parsed.
                 User u = new() { Id = Convert.ToInt32(l[IndexUserId]), CustomName = l[IndexName],
