@@ -267,6 +267,12 @@ public sealed partial class UcTaltanorSystemFiles
 				_countOpenCalls++;
 		}
 
+		if (_countOpenCalls == 0)
+		{
+			_countOpenCalls = -1;
+			return;
+		}
+
 		string datei;
 		// Checked files are processed in the fixed order from Reihenfolge, not in display order.
 		foreach (var s in Reihenfolge())
@@ -305,12 +311,21 @@ public sealed partial class UcTaltanorSystemFiles
 				_countOpenCalls++;
 		}
 
+		if (_countOpenCalls == 0)
+		{
+			_countOpenCalls = -1;
+			return;
+		}
+
 		string? selectedFolder = (OrdnerWaehlen != null)
 			? await OrdnerWaehlen(ObsaTraConfig.Instance.GetConfigValueStr(ObsaTraConfigEnum.DEFAULT_DATABASE_DIRECTORY)!)
 			: null;
 		// If no folder dialog is set or no folder is chosen, nothing is saved or replaced.
 		if (selectedFolder == null)
+		{
+			_countOpenCalls = -1;
 			return;
+		}
 		foreach (var datei in Reihenfolge())
 		{
 			Zeile? zeile = Zeilen.Find(z => z.Datei == datei);
@@ -320,6 +335,8 @@ public sealed partial class UcTaltanorSystemFiles
 				// A file is replaced with its default only after the backup copy succeeded.
 				if (saved)
 					await ResetTaltanorFileAsync(datei);
+				else
+					_countOpenCalls--;
 			}
 		}
 	}
@@ -385,10 +402,9 @@ public sealed partial class UcTaltanorSystemFiles
 			var actUploadToken = await ObsaTraClientProzessor.GetToken(actIp, true);
 			LogWriter.Instance.Log(MessageType.BASIC, "Token actTokenUpload erhalten");
 			ObsaTraClientProzessor.UploadViaWebClient(actIp, actUploadToken, fi.DirectoryName, fi.Name);
-			// This decrements only when the local file exists. ResetTaltanorFileAsync decrements on
-			// every path, including failures.
-			_countOpenCalls--;
 		}
+		// This decrements on every path, like ResetTaltanorFileAsync.
+		_countOpenCalls--;
 	}
 
 	private async Task CheckOpenCallsAsync()
