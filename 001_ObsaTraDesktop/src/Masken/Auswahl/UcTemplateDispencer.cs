@@ -389,6 +389,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
     { var t = Gewaehlt;
       if (t != null && await UcTemplateDispencerHeader.ZeigeAsync(t, false) != null)
       { FillDrpTemplateType();
+        SelectType(t);
         FillDrpTemplatesDescription(t);
       }
     }
