@@ -156,10 +156,11 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 				_vorlage = new TaltanorTemplate { Type = MuxTemplate.GetTypeFromForm(_aufrufer) };
 			} else {
 				// Changing the selection fires SelectionChanged, which already clones the item and
-				// fills the description and picture. The clone on the next line replaces it with
-				// an equal copy.
+				// fills the description and picture. An index already at 0 fires nothing, so the
+				// clone and SetData below do it in that case too.
 				CmbxTemplates.SelectedIndex = 0;
 				_vorlage = TaltanorTemplate.Clone(CmbxTemplates.SelectedItem as TaltanorTemplate);
+				SetData();
 			}
 			BtnSaveNew.IsEnabled = neu;
 			BtnLoadImage.IsEnabled = neu;
@@ -188,6 +189,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 			speicher.Description = EdtDescription.Text;
 			// The picture is stored as Base64. With no picture, Image becomes null.
 			speicher.Image = (_bild == null) ? null : ArtikelBilder.ZuBase64(_bild);
+			_neuerSchritt.JsonStr = EdtJsonStr.Text;
 			try {
 				if (RdbtnNewTemplate.IsChecked == true) {
 					// New template mode: the template is created with this step as its first one.
