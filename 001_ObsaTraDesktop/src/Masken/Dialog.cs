@@ -228,9 +228,9 @@ public static class Dialog
 
         var besitzer = AktivesFenster();
 
-        // This is the answer when the window is closed without a button. It is Ok for Ok and
-        // OkAbbrechen, Nein for JaNein, and Abbrechen for JaNeinAbbrechen.
-        var ergebnis = knoepfe == DialogKnoepfe.Ok || knoepfe == DialogKnoepfe.OkAbbrechen ? DialogErgebnis.Ok : knoepfe == DialogKnoepfe.JaNein ? DialogErgebnis.Nein : DialogErgebnis.Abbrechen;
+        // This is the answer when the window is closed without a button. It is Ok for Ok, Nein
+        // for JaNein, and Abbrechen for OkAbbrechen and JaNeinAbbrechen.
+        var ergebnis = knoepfe == DialogKnoepfe.Ok ? DialogErgebnis.Ok : knoepfe == DialogKnoepfe.JaNein ? DialogErgebnis.Nein : DialogErgebnis.Abbrechen;
         var fenster = new Window
         {
             Title = titel,
