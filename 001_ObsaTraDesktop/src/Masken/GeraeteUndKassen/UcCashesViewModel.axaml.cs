@@ -487,7 +487,6 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             SeriellSichtbar = MuxCash.UsesSerialInterface(t);
             // For USB, the existing network and serial records are kept untouched.
             if (t == InterfaceBaseTypeEnum.USB) return;
-            ApplyInterfaceExclusivity(t);
             // A network interface is created on demand, with the protocol's default port, as soon
             // as a network type is chosen.
             if (MuxCash.UsesNetworkInterface(t) && cloneCashe!.NetworkInterface == null)
