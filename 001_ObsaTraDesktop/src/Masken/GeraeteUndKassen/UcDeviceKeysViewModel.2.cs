@@ -328,10 +328,13 @@ public partial class UcDeviceKeysViewModel : MaskeViewModel
         // IsNew.
         bool result = keysCtl.SaveDeviceKeys(cloneDevice!, cloneGridKeys!, cloneGridDeviceAdditionalArticles);
 
-        // The stored device is pushed back to the form first, then ResetData reloads clones so the
-        // next DataChanged compares against saved state.
-        FormConnector.Update(devicesCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey));
-        ResetData();
+        // After a successful save the stored device is pushed back to the form first, then ResetData
+        // reloads clones so the next DataChanged compares against saved state.
+        if (result)
+        {
+            FormConnector.Update(devicesCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey));
+            ResetData();
+        }
 
         return result;
     }
