@@ -506,14 +506,14 @@ public partial class UcDeviceViewModel : MaskeViewModel
     {
         if (cloneDevice == null) { return false; }
         UpdateData();
-        // If a DSPI record is stored, only the DSPI records are compared and device fields are not
-        // checked in that branch.
+        // If a DSPI record is stored, the DSPI records are compared first and the device fields
+        // are checked afterwards.
         DspiDevice? dspiDevice = dspiDeviceCtl.GetDspiDevice(cloneDevice);
         if (dspiDevice != null)
         {
-            return !dspiDevice.Equals(cloneDspiDevice);
+            if (!dspiDevice.Equals(cloneDspiDevice)) { return true; }
         }
-        if (cloneDspiDevice != null)
+        else if (cloneDspiDevice != null)
         {
             return true; // Neue DspiDevice
         }
