@@ -529,9 +529,13 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             bool saved = pouringDeviceCtl.SaveComplete(cloneDevice!, clonePouringDevice!, new List<PouringDefault>(){
                 clonePouringDefault20, clonePouringDefault40, clonePouringDefault100 }, NeuAnlageModus);
             // After a new device is saved, the form leaves new-entry mode and a tile for the
-            // stored copy is added to the menu. This branch always returns true.
+            // stored copy is added to the menu. A failed save of a new device returns false.
             if (NeuAnlageModus)
             {
+                if (!saved)
+                {
+                    return false;
+                }
                 PouringDevice cloned = pouringDeviceCtl.GetReservoir().GetSmartProduct(clonePouringDevice!.DBKey, true)!;
                 clonePouringDevice = null;
                 SetNewEditMode(false);
