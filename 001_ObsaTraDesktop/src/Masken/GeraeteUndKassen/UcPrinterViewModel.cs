@@ -15,6 +15,7 @@ public partial class UcPrinterViewModel : MaskeViewModel
     private readonly ObsaTra.Model.DataCtl.SerialInterfaceCtl serialInterfaceCtl;
     private Printer? clonePrinter;
     private bool anzeigen = false;
+    private bool ipUngueltig = false;
 
     private string? startDescription;
     private string? startIp;
@@ -271,6 +272,7 @@ public partial class UcPrinterViewModel : MaskeViewModel
         clonePrinter.SetInterface(
             NewInterfaceForType((InterfaceBaseTypeEnum)(DrpInterface?.Id ?? 0)));
 
+        ipUngueltig = false;
         var n = clonePrinter.Interface.Network;
         if (n != null)
         {
@@ -278,11 +280,12 @@ public partial class UcPrinterViewModel : MaskeViewModel
             try
             {
                 // An IP string that cannot be parsed leaves the previous Ip value unchanged
-                // instead of aborting the update.
+                // instead of aborting the update; DataValid then refuses the save.
                 n.Ip = Util.IpToLong(EdtIPAdress);
             }
             catch
             {
+                ipUngueltig = true;
             }
             // A port that is not a number is stored as int.MinValue instead of throwing.
             n.Port = Util.ToIntOrDefault(EdtPort, int.MinValue);
@@ -312,7 +315,7 @@ public partial class UcPrinterViewModel : MaskeViewModel
     }
 
     protected override bool DataValid() =>
-        clonePrinter == null || DataValid(clonePrinter, false, false);
+        clonePrinter == null || (!ipUngueltig && DataValid(clonePrinter, false, false));
 
     public override bool SaveData()
     {
@@ -323,9 +326,9 @@ public partial class UcPrinterViewModel : MaskeViewModel
         }
         var erfolgreich = false;
 
-        // In new-entry mode the result of Save is not used for the return value, because that
-        // branch always returns true.
-        if (printerCtl.Save(clonePrinter, NeuAnlageModus) &&
+        // In new-entry mode a failed save returns false before the new tile is created.
+        var gespeichert = printerCtl.Save(clonePrinter, NeuAnlageModus);
+        if (gespeichert &&
             !NeuAnlageModus)
         {
             erfolgreich = true;
@@ -333,6 +336,10 @@ public partial class UcPrinterViewModel : MaskeViewModel
 
         if (NeuAnlageModus)
         {
+            if (!gespeichert)
+            {
+                return false;
+            }
             // The stored printer is fetched before clonePrinter is cleared, since its DBKey is
             // needed for the lookup. The fetched record is then handed to the menu as a new tile.
             var clone = printerCtl.GetReservoir().GetSmartProduct(clonePrinter!.DBKey, true);
