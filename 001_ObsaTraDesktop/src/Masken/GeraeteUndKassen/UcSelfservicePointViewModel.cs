@@ -505,6 +505,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
             ctl.UpdateParameters(clone, paramData);
             bool success = ctl.Alter(clone, clone.DBKey);
+            if (!success) return false;
 
             var stored = ctl.GetReservoir().GetSmartProduct(clone.DBKey);
 
