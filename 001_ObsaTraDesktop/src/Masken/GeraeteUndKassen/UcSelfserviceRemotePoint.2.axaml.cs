@@ -126,7 +126,7 @@ public partial class UcSelfserviceRemotePointViewModel : BaseUserControlViewMode
                     Debug.WriteLine("Line = " + partsEachLine[i]);
                     // The line just above the match is assumed to hold "GHP=<code>". The stripped
                     // code becomes the key searched for in PLU-list-007.xml.
-                    geaendertePlu.Add(partsEachLine[i - 1].Replace("GHP=", ""));
+                    geaendertePlu.Add(partsEachLine[i - 1].Replace("GHP=", "").Trim());
                 }
                 if (line.IndexOf("<PLU id=") > 0)
                 {
@@ -210,19 +210,22 @@ public partial class UcSelfserviceRemotePointViewModel : BaseUserControlViewMode
                         Process process = new Process();
                         process.StartInfo.FileName = Pdf_Datei_Pfad;
                         process.StartInfo.Verb = "Print";
-                        process.StartInfo.RedirectStandardOutput = true;
+                        process.StartInfo.UseShellExecute = true;
+                        process.StartInfo.RedirectStandardOutput = false;
                         process.StartInfo.CreateNoWindow = true;
+                        bool gestartet = false;
                         try
                         {
-                            process.Start();
+                            gestartet = process.Start();
                         }
                         catch (Exception)
                         {
                         }
-                        // Reads stdout to the end, so this call blocks until the started process
-                        // closes its output. The file is queued for deletion only if
+                        // Reads stdout to the end only when it is redirected and the process
+                        // started; then this call blocks until the started process closes its
+                        // output. The file is queued for deletion only if
                         // "<printer>\spool" exists.
-                        if (File.Exists(process.StandardOutput.ReadToEnd().Replace("Printing " + Pdf_Datei_Pfad, "").Replace("on ", "").Trim() + "\\spool"))
+                        if (gestartet && process.StartInfo.RedirectStandardOutput && File.Exists(process.StandardOutput.ReadToEnd().Replace("Printing " + Pdf_Datei_Pfad, "").Replace("on ", "").Trim() + "\\spool"))
                         {
                             Drucker.FileDeleteQueue.Add(Pdf_Datei_Pfad.ToString());
                         }
@@ -260,7 +263,7 @@ public partial class UcSelfserviceRemotePointViewModel : BaseUserControlViewMode
                     {
                         StartInfo = new ProcessStartInfo
                         {
-                            FileName = "",
+                            FileName = "explorer.exe",
                             Arguments = "\"" + Pdf_Datei_Pfad + "\"",
                             UseShellExecute = false,
                             RedirectStandardOutput = true,
