@@ -325,7 +325,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         private static List<Module> GetOtherModules()
         {
             // Units without a stored record are skipped here, so the difference search never sees
-            // a null. The copy step does not skip them in the same way.
+            // a null. The copy step skips them in the same way.
             List<Module> module = new List<Module>();
             ModuleCtl moduleCtl = Dl.GetModuleCtl();
             foreach (ObsaTraModule modul in DataLoaderFactory.Instance.GetModuls())
@@ -717,11 +717,15 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             // one target and one block are chosen.
             foreach (ObsaTraModule ziel in Module.Where(m => m.Checked).Select(m => m.Modul))
             {
+                if (!moduleCtl.GetReservoir().GetSmartProducts(ziel.Number).Any())
+                {
+                    continue;
+                }
                 if (ChkbxWorkingMode)
                 {
                     // The target is fetched again for every block rather than once per unit, so
                     // each block starts from the reservoir's current object after the previous
-                    // Update. [0] assumes every unit in Module has a stored record.
+                    // Update. [0] is safe because targets without a stored record are skipped.
                     Module targetModule = moduleCtl.GetReservoir().GetSmartProducts(ziel.Number)[0];
                     /* Grundeinstellungen: Sprache, Betriebsmodus, PreDraw, Zeitzone. */
                     targetModule.Language = aktModule.Language;
