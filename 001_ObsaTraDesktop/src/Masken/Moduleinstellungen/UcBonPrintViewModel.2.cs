@@ -3,7 +3,7 @@ using ObsaTra.Model;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 {
-    public partial class UcBonPrintViewModel : ViewModelBase
+    public partial class UcBonPrintViewModel
     {
         public UcBonPrintViewModel()
         {
