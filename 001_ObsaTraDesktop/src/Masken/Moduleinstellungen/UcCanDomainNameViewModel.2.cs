@@ -2,7 +2,7 @@ using ObsaTra.Desktop.ViewModels;
 
 namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 {
-    public partial class UcCanDomainNameViewModel : ViewModelBase
+    public partial class UcCanDomainNameViewModel : MaskeViewModel
     {
 
         #region Properties
