@@ -43,6 +43,16 @@ public partial class UcDisplaySettingsViewModel : MaskeViewModel
     private readonly ModuleCtl moduleCtl;
     private Module cloneModule;
 
+    // Field initializers run in declaration order, so this one prepares the ranges before the
+    // RangeValue fields below read them.
+    private readonly bool rangesInitialisiert = RangesInitialisieren();
+
+    private static bool RangesInitialisieren()
+    {
+        SysParams.InitializeRanges();
+        return true;
+    }
+
     private readonly RangeValue ConfirmationWindowTimeoutSeconds = new RangeValue(SysParams.GetRange
         <ObsaTra.Model.Range>("ConfirmationWindowTimeoutSeconds"));
     private readonly RangeValue ScreenSaverTimeoutMinutes = new RangeValue(SysParams.GetRange
@@ -158,9 +168,8 @@ public partial class UcDisplaySettingsViewModel : MaskeViewModel
     public UcDisplaySettingsViewModel()
     {
         moduleCtl = GetDataLoader().GetModuleCtl();
-        // Ranges are initialized here, but the RangeValue field initializers above run before the
-        // constructor body and read ranges first.
-        SysParams.InitializeRanges();
+        // Ranges are initialized by the rangesInitialisiert field initializer, before the
+        // RangeValue fields read them.
         // Each tracked label is marked when the clone differs from the stored module for that
         // field. These lambdas read cloneModule, so they must not be evaluated before LoadData has
         // run.
