@@ -158,7 +158,8 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 				obsaTraNotifyReceiver = moduleCtl.Update(cloneModule, cloneModule.DBKey);
 				// The form is reset only after a valid save; on invalid input the entered values
 				// stay for correction.
-				ResetData();
+				if (obsaTraNotifyReceiver)
+					ResetData();
 			}
 
 			return obsaTraNotifyReceiver;
