@@ -228,7 +228,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             bool datenGespeichert = false;
             if (NeuAnlageModus)
             {
-                lockGroupCtl.Insert(cloneLockGroup);
+                datenGespeichert = lockGroupCtl.Insert(cloneLockGroup);
             }
             else
             {
