@@ -176,8 +176,8 @@ public partial class UcSystemImagesViewModel : MaskeViewModel
         }
         FormConnector?.ValidateTreeNode();
 
-        // The return value is true when any slot has an error.
-        return TaltanorMessageContainer.HasError();
+        // The return value is true when no slot has an error.
+        return !TaltanorMessageContainer.HasError();
     }
 
     /// <summary>
