@@ -431,9 +431,9 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                 return false;
             }
             Lock partner = lockCtl.GetPartnerLock(SmartProductCompare) ?? noPartner;
-            // A missing cloneDefaultUser also counts as a change.
+            // A missing cloneDefaultUser matches an empty selection.
             return !SmartProductCompare.Equals(cloneLock) || !clonePartner!.Equals(partner)
-                || cloneDefaultUser == null || !cloneDefaultUser.Equals(DrpDefaultUser);
+                || !object.Equals(cloneDefaultUser, DrpDefaultUser);
         }
 
         protected override bool DataValid()
