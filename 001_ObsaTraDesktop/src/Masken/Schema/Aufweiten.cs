@@ -110,6 +110,7 @@ public static class Aufweiten
             {
                 c.Width = ur.Item1;
                 c.Height = ur.Item2;
+                UrMass.Remove(c);
             }
         }
         foreach (var wr in GeändertSpalten.ToList())
@@ -117,6 +118,7 @@ public static class Aufweiten
             if (wr.TryGetTarget(out var c) && UrSpalte.TryGetValue(c, out var ur))
             {
                 c.Width = ur.Value;
+                UrSpalte.Remove(c);
             }
         }
         // The sizes are reset first and the runs are planned after, so the new scheme is measured
