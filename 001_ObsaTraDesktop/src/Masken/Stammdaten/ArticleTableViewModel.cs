@@ -71,6 +71,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
         protected override SmartProduct? LoadData()
         {
             editDrinkArtikles.Clear();
+            myDataChanged = false;
             // Only drink articles are loaded, ordered by Plu, which is also the initial row order.
             foreach (DrinkArticle artikel in GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProducts().Where(x => x.IsDrinkArticle()).OrderBy(x => x.Plu))
             {
@@ -173,9 +174,9 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                 Dialog.ZeigeAsync(cont.GetMessageErrorWarning(false, 5), Ausgabetexte.ShowNotice,
                     DialogKnoepfe.Ok);
             }
-            // The changed flag ends up true only when some row failed validation, so this
-            // overwrites any earlier edit flag set by ZelleGeaendert.
-            myDataChanged = myChanged;
+            // A failed row also sets the changed flag; an earlier edit flag set by ZelleGeaendert
+            // is kept.
+            myDataChanged = myDataChanged || myChanged;
         }
 
         public override bool DataChanged() => myDataChanged;
@@ -201,6 +202,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             {
                 GetDataLoader().GetDrinkArticleCtl().Update(artikel, artikel.DBKey);
             }
+            myDataChanged = false;
             CheckData(editDrinkArtikles, true);
             return true;
         }
