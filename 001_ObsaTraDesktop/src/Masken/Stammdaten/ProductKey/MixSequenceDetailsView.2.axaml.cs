@@ -117,7 +117,7 @@ public partial class MixSequenceDetailsView : UserControl
 
         AddLabel(grid, 2, 0, "MixTitle", "IsMixSequenceRow");
         AddComboBox(grid, 2, "IsMixSequenceRow", "SchemaNameMixes", "RefNameMix");
-        AddButton(grid, 2, 4, "IsMixSequenceRow", "DeleteMixSequence", "Edit_On_16px");
+        AddButton(grid, 2, 4, "IsMixSequenceRow", "DeleteMixSequence", "Delete_On_16px");
 
         // Weight
         AddLabel(grid, 3, 0, "SequenceTitle", "IsWeightRow");
