@@ -94,7 +94,7 @@ public partial class UcProductKeyDeviceViewModel : ProductKeyDetailBasis
         Verfolge("lblStaffAllowed", () => Key.StaffAllowed.ToString());
         Verfolge("lblBreakfastAllowed", () => Key.BreakfastAllowed.ToString());
         Verfolge("lblAdditionalSettings", () => Helper.GetAdditionalSettingsValue().ToString());
-        Verfolge("lblCount", () => Key.Pieces.ToString());
+        Verfolge("lblCount", () => ((int)Key.CupCount).ToString());
     }
 
     #endregion protected Functions
