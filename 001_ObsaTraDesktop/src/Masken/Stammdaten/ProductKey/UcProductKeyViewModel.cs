@@ -886,12 +886,13 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 
             if (await FormUtils.AskDeleteAsync(Ausgabetexte.Article, keyCtl, key))
             {
-                // The DELETE event is raised even when Delete returns false. dataDeleted is set
-                // only after a successful delete, which silences DataChanged.
-                if (keyCtl.Delete(key, null))
+                // The DELETE event is raised only after a successful delete. dataDeleted is set
+                // then as well, which silences DataChanged.
+                if (!keyCtl.Delete(key, null))
                 {
-                    dataDeleted = true;
+                    return;
                 }
+                dataDeleted = true;
 
                 KeyChanged?.Invoke(this, new KeyChangedEventArgs("Delete ProductKey", Key.Clone(key), null, "DELETE"));
 
@@ -1007,7 +1008,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
                 await Dialog.ZeigeAsync(fehler.GetMessageErrorWarning(true, 5), "", DialogKnoepfe.Ok);
             }
 
-            dup.SaveData();
+            if (!dup.SaveData())
+            {
+                return;
+            }
             SendMessagesForXYZ(dup.Key, true, null);
 
             if (Baum != null)
