@@ -272,6 +272,11 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Scales
                 return null;
             }
 
+			if (cloneContainerScalePool.DrinkArticle == null)
+			{
+				cloneContainerScalePool.SetDrinkArticle(containerScalePoolCtl.CreateNewPoolArticle());
+			}
+
 			FillGridKeys();
             orgBeverageGroup = cloneContainerScalePool.DrinkArticle.DrinkArticleGroup.Id;
 
