@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Shapes;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -260,7 +261,12 @@ public partial class UcArticleView : MaskeView
         var farbSpalte = new DataGridTemplateColumn
         {
             Width = new DataGridLength(70),
-            CellTemplate = new DataTemplate { DataType = typeof(GridKey) }
+            CellTemplate = new FuncDataTemplate<object>((taste, _) =>
+            {
+                var farbFeld = new Rectangle();
+                farbFeld.Bind(Shape.FillProperty, new Binding("Farbe"));
+                return farbFeld;
+            })
         };
         farbSpalte.Bind(DataGridColumn.HeaderProperty, new Binding("TextFarbe"));
         tastenGrid.Columns.Add(farbSpalte);
