@@ -841,7 +841,7 @@ public partial class UcArticleViewModel : MaskeViewModel
         
         // Current values are the defaults; a drop-down selection replaces them only when that
         // drop-down is shown and has a value.
-        int productGroupId = cloneDrinkArticle.GroupId_obsolete;
+        int productGroupId = cloneDrinkArticle.ProductGroupId__obsolete;
         
         DrinkArticleGroup gruppe = cloneDrinkArticle.DrinkArticleGroup;
         if (BeverageGroupVisible)
