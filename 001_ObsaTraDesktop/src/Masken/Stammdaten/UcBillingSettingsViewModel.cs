@@ -210,8 +210,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             }
 
             // The grid always ends with one empty row that serves as the input row. ZeileGeaendert
-            // appends a new one once this row gets a time, and UpdateData stops at the first empty
-            // row.
+            // appends a new one once this row gets a time, and UpdateData skips empty rows.
             ShiftDayTimes.Add(new SchichtZeit(this, null));
             OnPropertyChanged(nameof(ShiftDayTimesText));
 
@@ -298,11 +297,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             var list = new List<int>();
             foreach (var i in ShiftDayTimes)
             {
-                // The loop stops at the first empty time instead of skipping it. Entries after a
-                // cleared row are never saved, and the trailing input row ends the loop.
-                if (string.IsNullOrEmpty(i.Zeit)) break;
-                // Times are converted back to seconds in row order. A gap earlier in the list cuts
-                // off the rest.
+                // Empty times, including the trailing input row, are skipped, so entries after a
+                // cleared row are still saved.
+                if (string.IsNullOrEmpty(i.Zeit)) continue;
+                // Times are converted back to seconds in row order.
                 list.Add(Util.TimeStampToSeconds(i.Zeit!));
             }
             cloneBillingSetting.SetShiftDayTimes(list);
