@@ -309,6 +309,7 @@ public partial class UcDrinkArticleGroupViewModel : MaskeViewModel
                 return false;
             }
             result = drinkArticleGroupsCtl.Insert(cloneDrinkArticleGroup);
+            if (!result) return false;
         }
         else
         {
