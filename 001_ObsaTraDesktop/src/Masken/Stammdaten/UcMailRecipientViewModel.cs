@@ -243,6 +243,11 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
 
             if (NeuAnlageModus)
             {
+                if (!istgueltig)
+                {
+                    return false;
+                }
+
                 var neuanlage = emailRecipientCtl.GetReservoir().GetSmartProduct(cloneEmailRecipient!.DBKey!, true);
 
                 // Dropped before leaving new-entry mode so SetNewEditMode disables the footer
