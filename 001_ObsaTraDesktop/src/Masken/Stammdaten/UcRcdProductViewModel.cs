@@ -168,8 +168,10 @@ public partial class UcRcdProductViewModel
 		}
 
 		// The comparison copy is loaded separately from the edited clone, so DataChanged can
-		// detect edits by equality. In new-entry mode it is loaded with the current DBKey.
-		SmartProductCompare = rcdArticleCtl.CreateRcdArticle(GetActModuleNr(), FormConnector.DBKey);
+		// detect edits by equality. In new-entry mode it is a copy of the freshly created clone.
+		SmartProductCompare = NeuAnlageModus
+			? RcdArticle.Clone(cloneRcdArticle)
+			: rcdArticleCtl.CreateRcdArticle(GetActModuleNr(), FormConnector.DBKey);
 		SetButtonFooter(SmartProductCompare != null, NeuAnlageModus);
 		LogWriter.Instance.Log(MessageType.DBLOG, cloneRcdArticle.ToJson());
 
