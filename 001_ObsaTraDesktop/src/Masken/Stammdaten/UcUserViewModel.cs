@@ -369,6 +369,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
                     _ = Dialog.ZeigeAsync(errCtr.GetMessageErrorWarning(false, 5), "", DialogKnoepfe.Ok);
                 }
             }
+            else
+            {
+                return false;
+            }
 
             // The saved user is read back by key, so the popup caller, the new tile and the
             // connector receive the stored instance and not the clone.
