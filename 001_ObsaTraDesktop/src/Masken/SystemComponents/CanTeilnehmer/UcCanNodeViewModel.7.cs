@@ -21,7 +21,7 @@ using System.Diagnostics;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 
-public partial class UcCanNodeViewModel : ObservableObject
+public partial class UcCanNodeViewModel
 {
     //CAN-Teilnehmer Daten
     public ObservableCollection<ParameterZeile> ParameterZeilen { get; private set; } = new ObservableCollection<ParameterZeile>();
