@@ -255,8 +255,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
         }
 
         /// <summary>
-        /// Returns false only when there is no form connector or no clone; otherwise it copies the
-        /// field texts into the clone and reports true without comparing values.
+        /// Returns false when there is no form connector or no clone; otherwise it copies the
+        /// field texts into the clone and compares them with the tracker start.
         /// </summary>
         public override bool DataChanged()
         {
@@ -267,7 +267,21 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             // what the user entered.
             UpdateData();
 
-            return true;
+            return cloneKegSwitcher.FeedLines != trackerStart!.FeedLines
+                || cloneKegSwitcher.MaxAllowedActiveKegs != trackerStart.MaxAllowedActiveKegs
+                || cloneKegSwitcher.PressureSensorSwitchingThreshold != trackerStart.PressureSensorSwitchingThreshold
+                || cloneKegSwitcher.PressureBuildUpMaxWaitTimeSeconds10 != trackerStart.PressureBuildUpMaxWaitTimeSeconds10
+                || cloneKegSwitcher.WaitAfterEmptySeconds10 != trackerStart.WaitAfterEmptySeconds10
+                || cloneKegSwitcher.MaxVentAttempts != trackerStart.MaxVentAttempts
+                || cloneKegSwitcher.MaxVentTimeSeconds10 != trackerStart.MaxVentTimeSeconds10
+                || cloneKegSwitcher.VentAttemptPauseSeconds10 != trackerStart.VentAttemptPauseSeconds10
+                || cloneKegSwitcher.VentTimeReductionSecondsPerHour != trackerStart.VentTimeReductionSecondsPerHour
+                || cloneKegSwitcher.AutomaticPostVents != trackerStart.AutomaticPostVents
+                || cloneKegSwitcher.PostVentTimeSeconds10 != trackerStart.PostVentTimeSeconds10
+                || cloneKegSwitcher.PostVentPauseSeconds10 != trackerStart.PostVentPauseSeconds10
+                || cloneKegSwitcher.WaterRinseDurationSeconds != trackerStart.WaterRinseDurationSeconds
+                || cloneKegSwitcher.WaterRinseWaitTimeSeconds != trackerStart.WaterRinseWaitTimeSeconds
+                || cloneKegSwitcher.AdditionalValvesFunction != trackerStart.AdditionalValvesFunction;
         }
 
         /// <summary>
