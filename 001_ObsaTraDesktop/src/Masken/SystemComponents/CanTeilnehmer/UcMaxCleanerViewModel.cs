@@ -323,7 +323,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             // The field texts are copied into the clone before validation, so the values checked
             // and saved are the ones on screen.
             UpdateData();
-            if (!DataValid())
+            if (cloneMaxCleaner == null || !DataValid())
             {
                 return false;
             }
