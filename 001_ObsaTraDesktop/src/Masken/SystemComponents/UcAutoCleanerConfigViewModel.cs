@@ -323,7 +323,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 erfolg = NeuAnlageModus
                     ? autoCleanerConfigCtl.Insert(cloneConfig)
                     : autoCleanerConfigCtl.Update(cloneConfig, cloneConfig.DBKey);
-                // Reloads the stored record by DBKey even when Insert or Update returned false, so
+                if (!erfolg && NeuAnlageModus)
+                    return false;
+                // Reloads the stored record by DBKey even when Update returned false, so
                 // the preset and tile reflect what the reservoir actually holds.
                 SmartProduct smartProduct = autoCleanerConfigCtl.GetReservoir().GetSmartProduct(cloneConfig.DBKey, true)!;
                 FormConnector!.SetSmartProductPreset(smartProduct);
