@@ -655,7 +655,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 ciModuleNr or ciName or ciType or ciVolume => true,
                 ciValveGroup => !beverageLine.ValveGroupValid(),
                 ciTapPool => !beverageLine.TapPoolValid(),
-                ciDrinkArticleGroup => beverageLine.MixArticle != null,
+                ciDrinkArticleGroup => beverageLine.MixArticle == null,
                 _ => false,
             };
         }
