@@ -314,6 +314,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             OffsetDegrees = _nodeSensor.OffsetDegrees;
             LimitWarnDegrees = _nodeSensor.LimitWarnDegrees;
             LimitErrorDegrees = _nodeSensor.LimitErrorDegrees;
+            _nmRepeatIntervalSeconds = RepeatIntervalSeconds.ToString();
+            _nmOffsetDegrees = OffsetDegrees.ToString();
+            _nmLimitWarnDegrees = LimitWarnDegrees.ToString();
+            _nmLimitErrorDegrees = LimitErrorDegrees.ToString();
             // Assigned through the property so the display list binding is told the string
             // changed.
             DisplayIDs = _nodeSensor.DisplayIDs;
@@ -322,7 +326,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             ModuleNumber = _nodeSensor.ModuleNumber;
 
             // The numeric values are set straight from the record, so the Nm text fields are
-            // notified by hand to re-read them.
+            // filled from them and notified by hand to re-read them.
             OnPropertyChanged(nameof(RepeatIntervalSeconds));
             OnPropertyChanged(nameof(NmRepeatIntervalSeconds));
 
