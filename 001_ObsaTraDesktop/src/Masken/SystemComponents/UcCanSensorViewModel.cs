@@ -438,7 +438,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
         if (DataValid())
         {
             result = DoSaveData(cloneCanSensor);
-            if (!PopupMode && cloneCanSensor != null)
+            if (result && !PopupMode && cloneCanSensor != null)
             {
                 FormConnector.Update(cloneCanSensor);
                 FormConnector.GetParent()?.Update(cloneCanSensor);
@@ -471,6 +471,11 @@ public partial class UcCanSensorViewModel : MaskeViewModel
 
         if (NeuAnlageModus)
         {
+            if (!returnValue)
+            {
+                return false;
+            }
+
             SmartProduct? newSensor = canSensorCtl.GetReservoir().GetSmartProduct(canSensor.DBKey, true);
             // The clone is dropped before leaving new mode, so SetNewEditMode hides the footer
             // buttons and the new tile becomes the edited item.
@@ -1514,7 +1519,7 @@ public partial class UcCanSensorViewModel : MaskeViewModel
 
             // The number is dropped only when the board differs from the stored sensor's board, so
             // going back to the original board keeps the original slot.
-            if (originEntity != null && !value.CanNode.DBKey.Equals(originEntity.CanNode.DBKey))
+            if (originEntity != null && !value.CanNode.DBKey.Equals(originEntity.CanNode?.DBKey))
             {
                 cloneCanSensor.Number = int.MinValue;
             }
