@@ -303,11 +303,14 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (DataValid())
             {
                 success = DoSaveData(cloneEmptyIndicator);
-                // FormConnector.Update and the beverage-line update run even when DoSaveData
-                // failed, as long as validation passed.
-                FormConnector.Update(cloneEmptyIndicator);
-                actBeverageLine?.ApplyEmptyIndicatorAndPersist(cloneEmptyIndicator);
-                ResetData();
+                // FormConnector.Update and the beverage-line update run only when DoSaveData
+                // succeeded.
+                if (success)
+                {
+                    FormConnector.Update(cloneEmptyIndicator);
+                    actBeverageLine?.ApplyEmptyIndicatorAndPersist(cloneEmptyIndicator);
+                    ResetData();
+                }
             }
 
             return success;
@@ -324,7 +327,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 SmartProductCompare = emptyIndicatorCtl.GetReservoir().GetSmartProduct(clone.DBKey, true);
                 PopupBeenden(SmartProductCompare);
             }
-            else
+            else if (success)
             {
                 if (NeuAnlageModus)
                 {
