@@ -425,18 +425,22 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 {
                     if (clonePressureControllerOperation != null)
                     {
-                        pressureControllerCtl.InsertPair(clonePressureController, clonePressureControllerOperation);
+                        result = pressureControllerCtl.InsertPair(clonePressureController, clonePressureControllerOperation);
                     }
                     else
                     {
-                        pressureControllerCtl.Insert(clonePressureController);
+                        result = pressureControllerCtl.Insert(clonePressureController);
+                    }
+
+                    if (!result)
+                    {
+                        return false;
                     }
                 }
                 else
                 {
-                    // Only the update path sets result from the data layer. The insert path
-                    // returns true further down without checking the result of Insert or
-                    // InsertPair.
+                    // The update path sets result from the data layer. The insert path stops
+                    // above if Insert or InsertPair fails.
                     result = clonePressureControllerOperation != null
                         ? pressureControllerCtl.UpdatePair(clonePressureController, clonePressureControllerOperation)
                         : pressureControllerCtl.Update(clonePressureController, clonePressureController.DBKey);
