@@ -301,6 +301,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // The entry is re-read from the reservoir after saving so the menu, popup and
             // connector get the stored instance, not the working copy.
             bool erg = NeuAnlageModus ? scaleDoorSensorCtl.Insert(cloneScaleDoorSensor) : scaleDoorSensorCtl.Update(cloneScaleDoorSensor, cloneScaleDoorSensor.DBKey);
+            if (!erg)
+            {
+                return false;
+            }
+
             ScaleDoorSensor smartProduct = scaleDoorSensorCtl.GetReservoir().GetSmartProduct(cloneScaleDoorSensor.DBKey);
             FormConnector.SetSmartProductPreset(smartProduct);
             if (PopupMode)
