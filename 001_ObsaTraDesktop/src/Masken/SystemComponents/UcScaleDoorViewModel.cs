@@ -218,6 +218,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 // marked for deletion, so that removals are written in the same save.
                 result = scaleDoorCtl.SaveWithSensorAndUsers(cloneScaleDoor, scaleDoorUsers, GetActModuleNr(), NeuAnlageModus);
 
+                if (!result) return result;
+
                 // The saved entry is read back from the reservoir so the tile, popup result and
                 // form connector get the stored version and not the local clone.
                 ScaleDoor? storedItem = scaleDoorCtl.GetReservoir().GetSmartProduct(cloneScaleDoor!.DBKey, true);
