@@ -9,6 +9,7 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media.Immutable;
 using ObsaTra.Desktop.Menue;
+using ObsaTra.Model.Data;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 
@@ -52,6 +53,9 @@ public partial class UcScalesView : MaskeView
             case "Weitere":
                 await vm.CmdAddAdditionalArticleAsync();
                 break;
+            case "ZeileWeg":
+                vm.DeleteAdditionalArticle(btn.DataContext as GridAdditionalValidArticle);
+                break;
             default:
                 await Task.CompletedTask;
                 break;
@@ -80,7 +84,8 @@ public partial class UcScalesView : MaskeView
             Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
             BorderThickness = new Thickness(0),
             Padding = new Thickness(0),
-            HorizontalAlignment = HorizontalAlignment.Center
+            HorizontalAlignment = HorizontalAlignment.Center,
+            Tag = "ZeileWeg"
         };
         button.Click += ArtikelLoeschen_Click;
 
