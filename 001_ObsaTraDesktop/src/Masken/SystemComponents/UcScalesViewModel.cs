@@ -11,7 +11,7 @@ using Avalonia.Media.Imaging;
 
 namespace ObsaTra.Desktop.Masken.SystemComponents;
 
-public class UcScalesViewModel(Waage waage, WaageDoor waageDoorSelected) : UcBaseViewModel
+public partial class UcScalesViewModel(Waage waage, WaageDoor waageDoorSelected)
 {
 	public bool TlpGlobalVisible { get; set; } = true;
 	public int Reiter { get; set; } = 0;
