@@ -248,6 +248,8 @@ public partial class UcSideUpStationViewModel: MaskeViewModel
                 result = true;
             }
 
+            if (!NeuAnlageModus && !result) return false;
+
             // The reservoir copy is read back after writing, so the preset and the tile use the
             // stored state.
             var freshSideUpStation = sideUpStationCtl.GetReservoir().GetSmartProduct(cloneSideUpStation.DBKey);
