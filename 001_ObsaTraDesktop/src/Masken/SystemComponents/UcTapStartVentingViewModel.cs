@@ -277,10 +277,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 {
                     continue;
                 }
-                // An indicator is offered when no tap start venting uses it yet, when this entry
-                // has no indicator, or when it is the one this entry already holds, so each
-                // indicator stays with at most one entry.
-                if (tapStartVentingCtl.GetTapStartVenting(item) is null || cloneTapStartVenting.EmptyIndicator is null || cloneTapStartVenting.EmptyIndicator.Id == item.Id)
+                // An indicator is offered when no tap start venting uses it yet or when it is the
+                // one this entry already holds, so each indicator stays with at most one entry.
+                if (tapStartVentingCtl.GetTapStartVenting(item) is null || cloneTapStartVenting.EmptyIndicator?.Id == item.Id)
                 {
                     list.Add(item);
                 }
@@ -357,7 +356,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // saving see what the user typed.
             UpdateData();
 
-            if (DataValid())
+            if (cloneTapStartVenting is not null && DataValid())
             {
                 // Wenn sich die Domain auf mehrere Module erstreckt,
                 // sicherstellen, dass die Elemente in den Domain-Modulen vorhanden sind.
@@ -378,6 +377,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 else if (tapStartVentingCtl.Update(cloneTapStartVenting, cloneTapStartVenting.DBKey))
                 {
                     result = true;
+                }
+
+                if (!result)
+                {
+                    return false;
                 }
 
                 // The stored record is read back after writing, so the tile and connector show the
