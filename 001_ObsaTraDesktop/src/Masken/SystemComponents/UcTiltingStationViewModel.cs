@@ -139,6 +139,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 					Menue?.NeueKachel(activProduct);
 					ok = true;
 				}
+				else if(NeuAnlageModus)
+				{
+					// A failed insert keeps the new entry on screen.
+					return false;
+				}
 				else
 				{
 					if(tiltingStationCtl.Update(cloneTiltingStation, cloneTiltingStation.DBKey))
