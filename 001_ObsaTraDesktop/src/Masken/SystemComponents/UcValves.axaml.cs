@@ -1467,8 +1467,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 // Only new valves get the type's default flow time.
                 if (NeuAnlageModus && newFlowTime.HasValue)
                 {
-                    // Integer division gives whole seconds. For example, 2500 ms shows "2".
-                    EdtFlowTimePerLiterMs = (newFlowTime.Value / 1000).ToString();
+                    // Milliseconds are shown as seconds using decimal division. For example, 2500 ms shows "2.5".
+                    EdtFlowTimePerLiterMs = (Convert.ToDecimal(newFlowTime.Value) / 1000).ToString();
                 }
             }
             else
