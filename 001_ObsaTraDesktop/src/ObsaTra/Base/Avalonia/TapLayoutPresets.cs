@@ -662,12 +662,34 @@ public static class TapLayoutPresets
         {
             for (var k = i + 1; k < laSpalten.Count; k++)
             {
-                if (laSpalten[i] == laSpalten[k])
+                if (laSpalten[i]?.TapLayoutColumn != null && laSpalten[i] == laSpalten[k])
                 {
                     laSpalten[k] = new LayoutColumn(TapLayoutColumn.None);
                     break;
                 }
             }
         }
+
+        poLayout.LayoutColumn1 = laSpalten[0];
+        poLayout.LayoutColumn2 = laSpalten[1];
+        poLayout.LayoutColumn3 = laSpalten[2];
+        poLayout.LayoutColumn4 = laSpalten[3];
+        poLayout.LayoutColumn5 = laSpalten[4];
+        poLayout.LayoutColumn6 = laSpalten[5];
+        poLayout.LayoutColumn7 = laSpalten[6];
+        poLayout.LayoutColumn8 = laSpalten[7];
+        poLayout.LayoutColumn9 = laSpalten[8];
+        poLayout.LayoutColumn10 = laSpalten[9];
+        poLayout.LayoutColumn11 = laSpalten[10];
+        poLayout.LayoutColumn12 = laSpalten[11];
+        poLayout.LayoutColumn13 = laSpalten[12];
+        poLayout.LayoutColumn14 = laSpalten[13];
+        poLayout.LayoutColumn15 = laSpalten[14];
+        poLayout.LayoutColumn16 = laSpalten[15];
+        poLayout.LayoutColumn17 = laSpalten[16];
+        poLayout.LayoutColumn18 = laSpalten[17];
+        poLayout.LayoutColumn19 = laSpalten[18];
+        poLayout.LayoutColumn20 = laSpalten[19];
+        poLayout.LayoutColumn21 = laSpalten[20];
     }
 }
