@@ -93,10 +93,10 @@ internal static partial class StartArgumente
             }
         // The start file is opened only when neither a module nor a file is given, so explicit
         // options are not overridden.
-        if (modul == null && datei == null)
-            fenster.Opened += async (_, _) => await vm.StartdateiOeffnenAsync();
         fenster.Opened += async (_, _) =>
         {
+            if (modul == null && datei == null)
+                await vm.StartdateiOeffnenAsync();
             if (domaene.HasValue)
                 ObsaTraConfig.Instance.SetShowElementsOfDomain(domaene.Value);
             if (datei != null)
