@@ -331,9 +331,9 @@ internal static partial class StartArgumente
                 switch (t[0])
                 {
                 case "zustand" :
-                    // This line needs both loesen and leiste; when they are not found, it throws a
-                    // NullReferenceException.
-                    Console.WriteLine ($"  [hinweis] Titel '{fenster.Title}' Knopf '{loesen.Content}' Leiste {(leiste.IsVisible ? leiste.Maximum.ToString () : "aus")}") ;
+                    // This line reads both loesen and leiste; when they are not found, the button
+                    // prints empty and the scrollbar as "aus".
+                    Console.WriteLine ($"  [hinweis] Titel '{fenster.Title}' Knopf '{loesen?.Content}' Leiste {(leiste?.IsVisible == true ? leiste.Maximum.ToString () : "aus")}") ;
                     break ;
 
                 case "foto" :
@@ -342,7 +342,7 @@ internal static partial class StartArgumente
                     break ;
 
                 case "beenden" :
-                    beenden.RaiseEvent (new RoutedEventArgs (Button.ClickEvent)) ;
+                    beenden?.RaiseEvent (new RoutedEventArgs (Button.ClickEvent)) ;
                     break ;
                 }
             }
