@@ -65,10 +65,10 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
             if (tb.TextTrimming != TextTrimming.None) continue;
             // Zeilenhöhe des tatsächlichen Schriftschnitts holen, kein Näherungsfaktor
             k++;
-            // The measurement uses unbounded width and height with NoWrap, so the layout reports
-            // the single-line size the text would need, independent of the block's own wrapping
-            // setting.
-            using var layout = new TextLayout(tb.Text, new Typeface(tb.FontFamily, tb.FontStyle, tb.FontWeight), tb.FontSize, null, TextAlignment.Left, TextWrapping.NoWrap, null, null, FlowDirection.LeftToRight, double.PositiveInfinity, double.PositiveInfinity);
+            // The measurement uses the block's own wrapping setting; a wrapping block is laid out
+            // within its available width, a non-wrapping one with unbounded width, so the layout
+            // reports the size the text would need.
+            using var layout = new TextLayout(tb.Text, new Typeface(tb.FontFamily, tb.FontStyle, tb.FontWeight), tb.FontSize, null, TextAlignment.Left, tb.TextWrapping, null, null, FlowDirection.LeftToRight, tb.TextWrapping == TextWrapping.NoWrap ? double.PositiveInfinity : Math.Max(0, tb.Bounds.Width - tb.Padding.Left - tb.Padding.Right), double.PositiveInfinity);
             var m = tb.Padding;
             double platzBreite = tb.Bounds.Width - m.Left - m.Right;
             double platzHoehe = tb.Bounds.Height - m.Top - m.Bottom;
