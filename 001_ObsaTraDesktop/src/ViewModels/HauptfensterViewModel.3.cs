@@ -569,6 +569,7 @@ namespace ObsaTra.Desktop.ViewModels
         [RelayCommand]
         public async Task UploadReport()
         {
+            if (DataLoaderFactory.Instance.GetDataLoader() == null) return;
             if (await Dialog.ZeigeAsync(Ausgabetexte.AskUploadLog, Ausgabetexte.Upload, DialogKnoepfe.JaNeinAbbrechen) != DialogErgebnis.Ja) return;
             // In a test run the report is never sent.
             if (StartArgumente.TestLauf) { Console.WriteLine("UploadReport: „Ja“ im Testlauf gesperrt (würde an den Dalretia-Server senden)"); return; }
