@@ -180,6 +180,9 @@ public partial class HauptfensterViewModel : ViewModelBase
         var alteVersion = factory.GetVersion(true).ToString();
         var alteHauptversion = factory.GetMajorVersion().ToString();
         var datei = factory.FullPath;
+        var download = factory.ActTarFileIsDownload;
+        var modul = factory.GetActiveModuleNr();
+        var zeitstempel = factory.TimeStamp;
         if (await Dialog.ZeigeAsync(V2Texte.HF_SqlWirklich, Ausgabetexte.DbConvert,
                 DialogKnoepfe.JaNeinAbbrechen) != DialogErgebnis.Ja)
             return;
@@ -189,7 +192,11 @@ public partial class HauptfensterViewModel : ViewModelBase
         LogWriter.Instance.Log(MessageType.BASIC, "Packen der Daten nach CloseConnection() nach der Convertierung");
         // The old version is passed as the new one, since a free SQL script does not change the
         // version and the file name keeps its version part.
-        await NeuPackenUndLadenAsync(datei, alteHauptversion, alteVersion);
+        // Without a file path, the data is reloaded from the temporary state instead.
+        if (string.IsNullOrEmpty(datei))
+            await OeffneAsync(string.Empty, modul, false, zeitstempel: zeitstempel, download: download);
+        else
+            await NeuPackenUndLadenAsync(datei, alteHauptversion, alteVersion);
     }
 
     /// V1 QuestionSave: Inhalt gepackt? Frage auch bei CreateNewConfig, Öffnen und Beenden.
