@@ -135,8 +135,8 @@ namespace ObsaTra.Model.Client
             {
                 int maxTry = 4;
                 int loopNr = 1;
-                // Only a failed status code counts toward the four attempts. The loop ends as soon
-                // as a token has been deserialized.
+                // A failed status code or an empty answer counts toward the four attempts. The loop
+                // ends as soon as a token has been deserialized.
                 while ((loopNr <= maxTry) && (token == null))
                 {
                     AddTextMessage(MessageType.INFO, TextMessageType.REQUEST, url);
@@ -144,6 +144,7 @@ namespace ObsaTra.Model.Client
                     if (response.IsSuccessStatusCode)
                     {
                         token = JsonConvert.DeserializeObject<SscmToken>(await response.Content.ReadAsStringAsync()) as SscmToken;
+                        if (token == null) { loopNr++; }
                     }
                     else
                     {
@@ -191,6 +192,7 @@ namespace ObsaTra.Model.Client
                     if (response.IsSuccessStatusCode)
                     {
                         token = JsonConvert.DeserializeObject<SscmToken>(await response.Content.ReadAsStringAsync()) as SscmToken;
+                        if (token == null) { loopNr++; }
                     }
                     else
                     {
@@ -1111,6 +1113,11 @@ namespace ObsaTra.Model.Client
         {
             // The token must remain valid for at least 10 s.
             SscmToken? secureToken = await GetSecureToken(ip, 10);
+            if (secureToken == null)
+            {
+                LogWriter.Instance.Log(MessageType.WARNING, "GetKeyValue: kein Token für " + ip);
+                return Ausgabetexte.Unknown;
+            }
             string url = GetUrl(ip, secureToken.GetTokenEncrypt() + "/keyvalue/" + key);
             try
             {
@@ -1135,6 +1142,11 @@ namespace ObsaTra.Model.Client
         public static async Task PostKeyValue(string ip, string key, string jsonData)
         {
             SscmToken? secureToken = await GetSecureToken(ip, 10);
+            if (secureToken == null)
+            {
+                LogWriter.Instance.Log(MessageType.WARNING, "PostKeyValue: kein Token für " + ip);
+                return;
+            }
             // The key is put into the path as it is, without escaping.
             string url = GetUrl(ip, secureToken.GetTokenEncrypt() + "/keyvalue/" + key);
 
