@@ -258,7 +258,16 @@ namespace ObsaTra.Model.Client
                 // answering on the same port are ignored.
                 if (receivedString.ToLower().Contains("obsatra"))
                 {
-                    TaltanorModule taltanorModule = ParseModuleFromResponse(receivedString);
+                    TaltanorModule taltanorModule;
+                    try
+                    {
+                        taltanorModule = ParseModuleFromResponse(receivedString);
+                    }
+                    catch (ArgumentOutOfRangeException ex)
+                    {
+                        LogWriter.Instance.Log(MessageType.WARNING, "UdpSearchHelper: Antwort nicht auswertbar: " + ex.Message);
+                        continue;
+                    }
                     foundModules.TryAdd(taltanorModule.GetIpAddress(), taltanorModule);
                 }
             }
@@ -283,8 +292,7 @@ namespace ObsaTra.Model.Client
             string[] elements = callbackString.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             // The first line must be at least 13 characters long, since the first 13 are cut off
-            // before the version. A shorter line throws, and the exception ends this socket's
-            // receive task.
+            // before the version. A shorter line throws, and the receive loop skips that reply.
             taltanorModule.SetVersion(elements[0].Remove(0, 13));
 
             if (elements.Count() > 1)
