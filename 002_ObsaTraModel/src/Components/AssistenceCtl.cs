@@ -167,6 +167,10 @@ namespace ObsaTra.Model.Components
             {
                 ret.AddButton(CanDomainName);
             }
+            if (myDataLoader == null)
+            {
+                return ret;
+            }
             // No-user is the fallback default. The main lock's default user below overrides it
             // when a main lock exists.
             DefaultUser.AssitenceQuestions[0].SetDefault(myDataLoader!.GetUserCtl().GetNoUserUsed().DisplayMember);
