@@ -497,6 +497,11 @@ namespace ObsaTra.Model.Components
         }
         private void SetMixValveGroup(String value)
         {
+            if (string.IsNullOrEmpty(value) || value == "---")
+            {
+                MixValveGroupId = int.MinValue;
+                return;
+            }
             // Throws on non-numeric input.
             MixValveGroupId = Convert.ToInt32(value);
         }
