@@ -296,7 +296,7 @@ namespace ObsaTra.Model.Components
 					}
 					else
 					{
-						return valve.CanNode;
+						return exists.CanNode;
 					}
 				}
 			}
