@@ -996,10 +996,10 @@ namespace ObsaTra.Model.Components
             {
                 if (aktuellerLeerSignalGeber.Id != actEmptyIndicator.Id || aktuellerLeerSignalGeber.ModuleNr != actEmptyIndicator.ModuleNr)
                 {
-                    // Unlike counters and valves, there is no special case for new ids here.
-                    // Another indicator on the same number never blocks it, so a new indicator can
-                    // be offered a number that is already taken.
-                    if (aktuellerLeerSignalGeber.Number != actEmptyIndicator.Number)
+                    // Same rule as for counters and valves: for an existing indicator the number it
+                    // already uses stays free, while for a new indicator (Id == Int32.MinValue)
+                    // every used number is blocked.
+                    if (aktuellerLeerSignalGeber.Number != actEmptyIndicator.Number || (actEmptyIndicator.Id == Int32.MinValue && aktuellerLeerSignalGeber.Number == actEmptyIndicator.Number))
                     {
                         blockedNumbers.Add(aktuellerLeerSignalGeber.Number);
                     }
