@@ -1032,6 +1032,10 @@ namespace ObsaTra.Model.Components
         internal void RedistributeAmountDedicated(int newAmount)
         {
             int oldAmount = GetAmount();
+            if (oldAmount == 0)
+            {
+                return;
+            }
             foreach (DedicatedArticle da in DedicateArtTapPools)
             {
                 if (da.DrinkArticle != null)
