@@ -130,9 +130,9 @@ namespace ObsaTra.Model.Components
     {
       int hashCode = 469649780;
       hashCode = hashCode * -1521134295 + EqualityComparer<DrinkArticle>.Default.GetHashCode(DrinkArticle);
-      // The default comparer for List hashes the list reference, so two equal articles with
-      // different list instances can have different hash codes.
-      hashCode = hashCode * -1521134295 + EqualityComparer<List<RcdProductKey>>.Default.GetHashCode(RctProductKeys);
+      // Only the number of product keys is hashed, so equal articles with
+      // different list instances get the same hash code.
+      hashCode = hashCode * -1521134295 + RctProductKeys.Count.GetHashCode();
       return hashCode;
     }
 
