@@ -158,6 +158,10 @@ namespace ObsaTra.Model.Components
                 if (info.Equals(type_key))
                 {
                     DrinkArticle existingDrinkArticle = GetOrCreateDrinkArticle(plu, drinkArticleId, articleName, rcdArticles);
+                    if (existingDrinkArticle.Id == int.MinValue)
+                    {
+                        existingDrinkArticle = rcdProductKeys.Select(k => k.DrinkArticle).FirstOrDefault(d => d != null && d.Plu.Equals(plu)) ?? existingDrinkArticle;
+                    }
                     key = GetOrCreateKey(keyId, existingDrinkArticle);
                     // int.MinValue marks a key with no stored match, so a fresh key for this
                     // module is built around the matched drink article.
