@@ -496,15 +496,13 @@ namespace ObsaTra.Model.Components
         }
 
         /// <summary>
-        /// Only the portioning time is value-based here; the follow credit list is hashed by
-        /// reference, and twice.
+        /// Hashes the number of follow credits and the portioning time, both value-based.
         /// </summary>
         public override int GetHashCode()
         {
             int hashCode = 893626178;
-            hashCode = hashCode * -1521134123 + EqualityComparer<List<FollowCredit>>.Default.GetHashCode(FollowCredits);
+            hashCode = hashCode * -1521134123 + FollowCredits.Count.GetHashCode();
             hashCode = hashCode * -1521134123 + GetPortioningTime().GetHashCode();
-            hashCode = hashCode * -1521134123 + FollowCredits.GetHashCode();
             return hashCode;
         }
     }
