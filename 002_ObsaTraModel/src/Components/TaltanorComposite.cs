@@ -107,19 +107,19 @@ namespace ObsaTra.Model.Components
             List<TaltanorModule> networkTaltanorModules = networkSSAs.GetModules();
             foreach (TaltanorModule module in networkTaltanorModules)
             {
-                // Empty strings stay in play here, so a network module with an empty address field
-                // can match a composite module that had no address set.
-                if (networkIPAddress.Equals(module.IpAddress) || networkIPAddress.Equals(module.IpAddress2) || networkIPAddress.Equals(module.IpAddress3))
+                // Empty strings are skipped here, so a network module with an empty address field
+                // cannot match a composite module that had no address set.
+                if (!String.IsNullOrEmpty(networkIPAddress) && (networkIPAddress.Equals(module.IpAddress) || networkIPAddress.Equals(module.IpAddress2) || networkIPAddress.Equals(module.IpAddress3)))
                 {
                     Version = module.Version;
                     return;
                 }
-                if (networkIPAddress2.Equals(module.IpAddress) || networkIPAddress2.Equals(module.IpAddress2) || networkIPAddress2.Equals(module.IpAddress3))
+                if (!String.IsNullOrEmpty(networkIPAddress2) && (networkIPAddress2.Equals(module.IpAddress) || networkIPAddress2.Equals(module.IpAddress2) || networkIPAddress2.Equals(module.IpAddress3)))
                 {
                     Version = module.Version;
                     return;
                 }
-                if (networkIPAddress3.Equals(module.IpAddress) || networkIPAddress3.Equals(module.IpAddress2) || networkIPAddress3.Equals(module.IpAddress3))
+                if (!String.IsNullOrEmpty(networkIPAddress3) && (networkIPAddress3.Equals(module.IpAddress) || networkIPAddress3.Equals(module.IpAddress2) || networkIPAddress3.Equals(module.IpAddress3)))
                 {
                     Version = module.Version;
                     return;
