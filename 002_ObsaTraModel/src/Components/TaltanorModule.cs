@@ -369,7 +369,7 @@ namespace ObsaTra.Model.Components
 
         public Boolean HasSameIdentity(String ipAddress)
         {
-            return this.GetIpAddress().Equals(ipAddress);
+            return this.GetIpAddress() != null && this.GetIpAddress().Equals(ipAddress);
         }
 
         /// <summary>
