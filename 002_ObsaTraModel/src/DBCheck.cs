@@ -1135,13 +1135,17 @@ namespace ObsaTra.Model
                         bool isSpecKey = false;
                         // The start key is deleted only if it is a regular key; a special key,
                         // signalled through isSpecKey, is kept.
-                        if (keyCtl.GetKey(moduleNr, key.GetBusId(), DataManager.DataLoaderFactory.Instance.TaltanorBasicSettings.StartKeySequnce, MuxKey.GetValidKeyTypeEnums(), ref isSpecKey) != null && !isSpecKey)
+                        var startKey = keyCtl.GetKey(moduleNr, key.GetBusId(), DataManager.DataLoaderFactory.Instance.TaltanorBasicSettings.StartKeySequnce, MuxKey.GetValidKeyTypeEnums(), ref isSpecKey);
+                        if (startKey != null && !isSpecKey)
                         {
                             LogWriter.Instance.Log(MessageType.WARNING, "Starttaste für " + key.CanNode.GetTechnicalDescription() + " wird gelöscht, da der CanNode kein Display ist.!");
-                            keyCtl.Delete(key);
-                            // The key has just been deleted, so the remaining checks are skipped
-                            // for it.
-                            continue;
+                            keyCtl.Delete(startKey);
+                            // If the current key was the start key, it has just been deleted, so
+                            // the remaining checks are skipped for it.
+                            if (startKey.DBKey.Equals(key.DBKey))
+                            {
+                                continue;
+                            }
                         }
                     }
                 }
