@@ -108,10 +108,9 @@ namespace ObsaTra.Model
                 // Stops right after the target version has been applied.
                 if (foundtarget) break;
             }
-            // An unknown start version applies nothing yet returns true; only a log entry reports
-            // it.
+            // An unknown start version applies nothing, is logged and returns false.
             if (!found) LogWriter.Instance.Log(MessageType.ERROR, "Update fehlgeschlagen. Die Datenbank muss mindestens die Version " + minimalVersion + " haben.");
-            return ok;
+            return ok && found;
         }
 
         /// <summary>
