@@ -83,8 +83,8 @@ namespace ObsaTra.Model.Data
             newSchankstelle.SetCanNode(CanNode.Clone(item.CanNode));
             newSchankstelle.SetModuleDomainState(Domain.ModuleDomainState.Clone(item.GetModuleDomainState()));
             newSchankstelle.Number = item.Number;
-            // incCanNode is true, so the node is set again; FlowCounter stays a shared reference.
-            newSchankstelle.Update(item, true);
+            // incCanNode is false, so the cloned node is kept; FlowCounter stays a shared reference.
+            newSchankstelle.Update(item, false);
             return newSchankstelle;
         }
 
