@@ -79,8 +79,8 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// The bus node and domain state are cloned. Update with incCanNode then sets the bus node
-        /// to the source's instance, so the clone shares it.
+        /// The bus node and domain state are cloned. Update then copies only the settings, so the
+        /// clone keeps its own bus node.
         /// </summary>
         public static BaseLoadSwitcher Clone(BaseLoadSwitcher item)
         {
@@ -89,7 +89,7 @@ namespace ObsaTra.Model.Data
             result.SetCanNode(ObsaTra.Model.Data.CanNode.Clone(item.CanNode));
             result.SetModuleDomainState(ObsaTra.Model.Domain.ModuleDomainState.Clone(item.GetModuleDomainState()));
             result.Number = item.Number;
-            result.Update(item, true);
+            result.Update(item, false);
             return result;
         }
 
