@@ -130,8 +130,8 @@ public class Cash : SmartProduct, IEquatable<Cash>
     }
 
     /// <summary>
-    /// Nested objects are hashed by database key and the parser list by reference, while Equals
-    /// compares them by value.
+    /// Nested objects are hashed by database key and the parser list by its element count, while
+    /// Equals compares them by value.
     /// </summary>
     public override int GetHashCode()
     {
@@ -147,7 +147,7 @@ public class Cash : SmartProduct, IEquatable<Cash>
         hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey(InforCash);
         hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey(NetworkInterface);
         hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey(SerialInterface);
-        hashCode = hashCode * -1521134295 + EqualityComparer<List<BonParserCash>>.Default.GetHashCode(BonParser);
+        hashCode = hashCode * -1521134295 + (BonParser?.Count ?? 0).GetHashCode();
         return hashCode;
     }
 
