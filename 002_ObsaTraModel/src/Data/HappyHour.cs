@@ -72,14 +72,13 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// RowID is part of the hash but not of Equals, so a clone with the same data can hash
-        /// differently; UserGroup must not be null here.
+        /// Uses the same members as Equals, so a clone with the same data hashes the same;
+        /// a missing UserGroup is allowed.
         /// </summary>
         public override int GetHashCode()
         {
             int hashCode = -1900273784;
-            hashCode = hashCode * -1522234295 + RowID.GetHashCode();
-            hashCode = hashCode * -1522234295 + this.UserGroup.GetHashCode();
+            hashCode = hashCode * -1522234295 + (this.UserGroup?.GetHashCode() ?? 0);
             hashCode = hashCode * -1522234295 + PriceGroup.GetHashCode();
             hashCode = hashCode * -1522234295 + TimeStart.GetHashCode();
             return hashCode;
