@@ -130,9 +130,9 @@ namespace ObsaTra.Model.Data
             result.SetCanNode(CanNode.Clone(item.CanNode));
             result.SetModuleDomainState(ModuleDomainState.Clone(item.GetModuleDomainState()));
             result.Number = item.Number;
-            // Passing true copies the CanNode reference again over the clone set just above, so
-            // the clone ends up sharing the source's CanNode object.
-            result.Update(item, true);
+            // Passing false copies only the settings, so the cloned CanNode and Number set just
+            // above stay in place.
+            result.Update(item, false);
             return result;
         }
 
