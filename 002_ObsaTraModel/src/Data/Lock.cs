@@ -235,7 +235,7 @@ namespace ObsaTra.Model.Data
             hashCode = hashCode * -1521134295 + RowID.GetHashCode();
             hashCode = hashCode * -1521134295 + Type.GetHashCode();
             hashCode = hashCode * -1521134295 + LockIndex.GetHashCode();
-            hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey(DefaultUser);
+            hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey((DefaultUser != null && DefaultUser.Id == -1) ? null : DefaultUser);
             hashCode = hashCode * -1521134295 + LockGroup.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(AnnounceToIp);
             hashCode = hashCode * -1521134295 + ShowInverted.GetHashCode();
