@@ -110,8 +110,8 @@ namespace ObsaTra.Model.Data
                 return null;
 
             // Clone order: the node and number come from a cloned CanNode, then Id, door, pool,
-            // domain state and key are copied. Update(…, true) then sets the node to the source's
-            // CanNode object again, replacing the clone made just before.
+            // domain state and key are copied. Update(…, false) then copies the remaining settings
+            // and keeps the cloned CanNode.
             Scale retOut = new Scale(CanNode.Clone(item.CanNode), item.Number);
             retOut.Id = item.Id;
             retOut.ScaleDoor = ScaleDoor.Clone(item.ScaleDoor);
@@ -119,7 +119,7 @@ namespace ObsaTra.Model.Data
             retOut.SetModuleDomainState(ModuleDomainState.Clone(item.GetModuleDomainState()));
             // Key is not serialized (JsonIgnore), so it is passed on explicitly here.
             retOut.SetKey(item.Key);
-            retOut.Update(item, true);
+            retOut.Update(item, false);
             return retOut;
         }
 
