@@ -99,9 +99,10 @@ namespace ObsaTra.Model.Data
             result.SetModuleDomainState(ModuleDomainState.Clone(item.GetModuleDomainState()));
             result.Number = item.Number;
             result.UsedByScaleDoor = item.UsedByScaleDoor;
-            // Update with incCanNode true sets the CAN node again from the original, replacing the
-            // clone made just above with the original's node.
-            result.Update( item, true );
+            result.Name = item.Name;
+            // Update with incCanNode false copies only the door assignment and keeps the cloned
+            // CAN node made just above.
+            result.Update( item, false );
             return result;
         }
         public override bool Equals(object? obj) => Equals(obj as ScaleDoorSensor);
