@@ -298,6 +298,16 @@ namespace ObsaTra.Model.Data
                 && ProductPreselectionEnabled == other.ProductPreselectionEnabled;
         }
 
+        public override int GetHashCode()
+        {
+            int hashCode = 858127038;
+            hashCode = hashCode * -1521134295 + PinLength.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Prefix);
+            hashCode = hashCode * -1521134295 + CutPrefix.GetHashCode();
+            hashCode = hashCode * -1521134295 + ProductPreselectionEnabled.GetHashCode();
+            return hashCode;
+        }
+
         /// <summary>
         /// True for default settings; a MANUAL_INPUT type always counts as having parameters.
         /// </summary>
