@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using ObsaTra.Model.Tools;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ObsaTra.Model.Data
 {
@@ -143,7 +144,7 @@ namespace ObsaTra.Model.Data
                    ApiUrl == other.ApiUrl &&
                    BearerPassword == other.BearerPassword &&
                    BearerUser == other.BearerUser &&
-                   PluList == other.PluList;
+                   (PluList == other.PluList || (PluList != null && other.PluList != null && PluList.SequenceEqual(other.PluList)));
         }
 
         public override int GetHashCode()
@@ -153,7 +154,7 @@ namespace ObsaTra.Model.Data
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiUrl);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(BearerPassword);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(BearerUser);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<int>>.Default.GetHashCode(PluList);
+            hashCode = hashCode * -1521134295 + (PluList?.Count ?? 0).GetHashCode();
             return hashCode;
         }
 
@@ -177,11 +178,11 @@ namespace ObsaTra.Model.Data
             text = text.Replace(" ", "");
             // Null text would throw at Replace; empty text leaves the list empty.
             if (string.IsNullOrEmpty(text)) return;
-            string[] pluList = text.Split(',');
+            string[] pluList = text.Split(',', StringSplitOptions.RemoveEmptyEntries);
             foreach (string p in pluList)
             {
-                // Convert.ToInt32 throws on empty entries such as "12,,7" and on values that are
-                // not numbers, and by that point the list has already been cleared.
+                // Empty entries such as in "12,,7" are skipped; Convert.ToInt32 throws on values
+                // that are not numbers, and by that point the list has already been cleared.
                 PluList.Add(Convert.ToInt32(p));
             }
         }
