@@ -16,7 +16,7 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// Serial is not preset, so it stays null unless the JSON supplies it.
+        /// Serial is not preset, so it stays null if no parameters are given.
         /// </summary>
         public SelfserviceRemotePointParameterMdb(string parameters)
         {
@@ -55,12 +55,13 @@ namespace ObsaTra.Model.Data
                     NullValueHandling = NullValueHandling.Ignore
                 };
 
-                // The result is used only to check whether the JSON is valid; no values are copied
-                // from it, not even Serial.
+                // The result is used to check whether the JSON is valid; only Serial is copied
+                // from it.
                 SelfserviceRemotePointParameterMdb? parametrierung = JsonConvert.DeserializeObject<SelfserviceRemotePointParameterMdb>(parameter, serializerSettings);
 
                 if (parametrierung != null)
                 {
+                    Serial = parametrierung.Serial;
                     // Decript does nothing for this type, so this call has no effect.
                     Decript(GetCryptKey());
 
