@@ -3,6 +3,7 @@ using Renci.SshNet.Common;
 using ObsaTra.Model.Tools;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ObsaTra.Model.Data
 {
@@ -145,7 +146,8 @@ namespace ObsaTra.Model.Data
                    ApiUrl == other.ApiUrl &&
                    BearerPassword == other.BearerPassword &&
                    BearerUser == other.BearerUser &&
-                   PluList == other.PluList;
+                   (PluList == other.PluList ||
+                    (PluList != null && other.PluList != null && PluList.SequenceEqual(other.PluList)));
         }
 
         public override int GetHashCode()
@@ -155,7 +157,7 @@ namespace ObsaTra.Model.Data
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiUrl);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(BearerPassword);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(BearerUser);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(PluList);
+            hashCode = hashCode * -1521134295 + (PluList?.Count ?? 0).GetHashCode();
             return hashCode;
         }
 
