@@ -141,8 +141,8 @@ namespace ObsaTra.Model.Data
             int hashCode = 711238356;
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(IpAddress);
             hashCode = hashCode * -1521134295 + Port.GetHashCode();
-            // Calls GetHashCode directly on Password, so a null Password throws here.
-            hashCode = hashCode * -1521134295 + Password.GetHashCode();
+            // Uses the default comparer for Password, so a null Password is hashed as well.
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Password);
             hashCode = hashCode * -1521134295 + PaymentAskZvt.GetHashCode();
             return hashCode;
         }
