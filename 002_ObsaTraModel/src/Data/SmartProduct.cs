@@ -788,7 +788,10 @@ namespace ObsaTra.Model.Data
                 _key = value;
 				// The TapKey's database key is the Key's own key, so identity follows whichever
 				// Key is set.
-				_dBKey = value.DBKey;
+				if (value != null)
+				{
+					_dBKey = value.DBKey;
+				}
 			}
         }
         public StartStopBehaviourEnum StartStopBehaviour { get; set; }
@@ -893,7 +896,7 @@ namespace ObsaTra.Model.Data
         {
             Key = argKey;
             // The TapKey takes over the module of its Key.
-            ModuleNr = argKey.ModuleNr;
+            if (argKey != null) ModuleNr = argKey.ModuleNr;
             if (StartKey != null)
             {
                 if (StartKey.ModuleNr != ModuleNr)
