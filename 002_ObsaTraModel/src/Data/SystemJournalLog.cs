@@ -148,9 +148,12 @@ namespace ObsaTra.Model.Data
 
         public bool Equals(SystemJournalLog other)
         {
-            // This always returns false, even for the same instance, so journal entries never
-            // compare equal; keep that in mind with collections and lookups.
-            return false;
+            // Entries compare equal when Id and ModuleId match, consistent with GetHashCode.
+            if (ReferenceEquals(other, null))
+                return false;
+            if (ReferenceEquals(this, other))
+                return true;
+            return Id == other.Id && ModuleId == other.ModuleId;
         }
 
         internal override string GetTechnicalDescription()
