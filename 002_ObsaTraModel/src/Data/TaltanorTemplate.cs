@@ -75,13 +75,14 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// Type and Owner are not compared, although they are hashed. Two templates that differ
-        /// only in those are equal but may hash differently.
+        /// Compares Id, Type, Owner, Description and Image, the same fields that are hashed.
         /// </summary>
         public bool Equals(TaltanorTemplate other)
         {
             return other != null
                    && Id == other.Id
+                   && EqualityComparer<TemplateType>.Default.Equals(Type, other.Type)
+                   && EqualityComparer<TemplateOwner>.Default.Equals(Owner, other.Owner)
                    && Description == other.Description
                    && Image == other.Image;
         }
