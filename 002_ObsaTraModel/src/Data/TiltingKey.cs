@@ -175,10 +175,11 @@ namespace ObsaTra.Model.Data
             if (updatedKey == null)
                 throw new ArgumentNullException(nameof(updatedKey));
 
-            // Key and TiltingStation are shared by reference, not copied. Assigning TiltingStation
-            // also resets StationId from the new station.
+            // Key and TiltingStation are shared by reference, not copied. StationId is then taken
+            // from the updated key.
             Key = updatedKey.Key;
             TiltingStation = updatedKey.TiltingStation;
+            StationId = updatedKey.StationId;
             DeactivationMl = updatedKey.DeactivationMl;
             DescentPauseMs = updatedKey.DescentPauseMs;
             DescentTimeMs = updatedKey.DescentTimeMs;
@@ -196,7 +197,8 @@ namespace ObsaTra.Model.Data
 
             // The clone is built from the key id, and Update then replaces Key and the station
             // with the source's references.
-            var clone = new TiltingKey(tiltingClone.ModuleNr, tiltingClone.GetKeyId());
+            var clone = new TiltingKey(tiltingClone.ModuleNr,
+                tiltingClone.Key != null ? tiltingClone.GetKeyId() : tiltingClone.DBKey.Key1.KeyInt32);
             clone.Update(tiltingClone);
 
             return clone;
