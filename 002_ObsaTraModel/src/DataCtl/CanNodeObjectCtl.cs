@@ -103,15 +103,15 @@ namespace ObsaTra.Model.DataCtl
         {
             HashSet<string> predefinedKeys = new();
             // Predefined keys use the displayed subindex, so an object at 24942 counts as
-            // "24942/1" whatever its stored subindex is. Stored objects below are compared with
-            // their real subindex.
+            // "24942/1" whatever its stored subindex is. Stored objects below are compared the
+            // same way.
             foreach (CanNodeObject cno in InitCanNodeObjects(circuitBoard))
                 predefinedKeys.Add(CrtObjectKey(cno.ObjectIndex, GetDisplayedSubIndex(cno)));
 
             List<CanNodeObject> result = new();
             foreach (CanNodeObject cno in GetCanNodeObjects(circuitBoard.CanNode))
             {
-                if (!predefinedKeys.Contains(CrtObjectKey(cno.ObjectIndex, cno.SubIndex)))
+                if (!predefinedKeys.Contains(CrtObjectKey(cno.ObjectIndex, GetDisplayedSubIndex(cno))))
                     result.Add(cno);
             }
             return result;
