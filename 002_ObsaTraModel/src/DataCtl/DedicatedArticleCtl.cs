@@ -204,8 +204,7 @@ namespace ObsaTra.Model.DataCtl
         }
 
         /// <summary>
-        /// Checks only for drink articles of type KNOWN, which is a different rule from
-        /// GetFollowLoans, so the two can disagree for the same key.
+        /// Applies the same rule as GetFollowLoans, so both agree for the same key.
         /// </summary>
         public bool HasFollowLoans(Key key)
         {
@@ -213,9 +212,14 @@ namespace ObsaTra.Model.DataCtl
                 GetReservoir().GetSmartProducts(key.ModuleNr)
                     .Where(x => x.Key != null && x.Key.Id == key.Id))
             {
+                if (dedicatedArticleInList.IsDedicated)
+                {
+                    return true;
+                }
                 if (dedicatedArticleInList.DrinkArticle != null)
                 {
-                    if (dedicatedArticleInList.DrinkArticle.Type == DrinkArticleTypeEnum.KNOWN)
+                    if (dedicatedArticleInList.DrinkArticle.Type == DrinkArticleTypeEnum.UNKNOWN
+                        || dedicatedArticleInList.DrinkArticle.Type == DrinkArticleTypeEnum.NOT_ASSIGNED)
                     {
                         return true;
                     }
