@@ -56,9 +56,8 @@ namespace ObsaTra.Model.DataCtl
                 if (nextArticle == null) return nextPlu;
                 // Jumps past the whole block this article occupies: with Plu 10 and PluRange 3,
                 // PLUs 10 to 13 are taken and the next candidate is 14. A PluRange of int.MinValue
-                // would make this step negative, so the loop relies on articles found here having
-                // a sane range.
-                nextPlu += (1 + nextArticle.PluRange);
+                // means no range and counts as zero here.
+                nextPlu += (1 + (nextArticle.PluRange != int.MinValue ? nextArticle.PluRange : 0));
             }
         }
 
