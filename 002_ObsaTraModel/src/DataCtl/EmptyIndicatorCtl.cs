@@ -141,7 +141,7 @@ namespace ObsaTra.Model.DataCtl
                 }
                 else if (tapLayout.TapPool == null && tapLayout.Valve == null && tapLayout.FlowCounter == null)
                 {
-                    return GetDataLoader().GetTapLayoutCtl().Delete(tapLayout, preReporting);
+                    GetDataLoader().GetTapLayoutCtl().Delete(tapLayout, preReporting);
                 }
             }
 
