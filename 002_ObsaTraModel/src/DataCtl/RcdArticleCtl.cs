@@ -293,7 +293,7 @@ namespace ObsaTra.Model.DataCtl
             {
                 foreach (FollowCredit followCredit in rcdProductKey.FollowCredits)
                 {
-                    if (followCredit.DeleteMeFlag)
+                    if (followCredit.DeleteMeFlag || rcdProductKey.DeleteMeFlag)
                     {
                         if (!rcdProductKey.IsNew)
                         {
