@@ -259,7 +259,7 @@ namespace ObsaTra.Model.DataCtl
             }
             /// Die ScaleDoorUser gehören fachlich nur zu einem ScaleDoorsSensor, der aber nicht löschbar ist solang er ein ScaleDoor gibt.
             /// Deshalb sind die eigenen ScaleDoorsUser hier zu löschen.
-            if (GetDataLoader().GetScaleDoorSensorCtl() != null)
+            if (GetDataLoader().GetScaleDoorUserCtl() != null)
             {
                 foreach (ScaleDoorUser scaleDoorUser in GetDataLoader().GetScaleDoorUserCtl().GetScaleDoorUsers(scaleDoor))
                 {
