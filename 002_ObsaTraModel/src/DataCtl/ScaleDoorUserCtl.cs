@@ -48,7 +48,7 @@ namespace ObsaTra.Model.DataCtl
                     {
                         LogWriter.Instance.LogErrorAndSolution(MessageType.ERROR_SERIOUS,
                             "ScaleDoor für ScaleDoorUser konnte nicht geladen werden.",
-                            "DELETE FROM ScaleDoorUsers WHERE UserId  = " + scaleDoorUser.User.Id +
+                            "DELETE FROM ScaleDoorUsers WHERE UserId  = " + scaleDoorUser.User?.Id +
                             " AND ScaleDoorId  = " + scaleDoorUser.ScaleDoor.Id,
                             smartFactory.GetConnectionString(scaleDoorUser.ModuleNr, DbId.CONFIG_MODULE));
                     }
@@ -75,7 +75,7 @@ namespace ObsaTra.Model.DataCtl
                         LogWriter.Instance.LogErrorAndSolution(MessageType.ERROR_SERIOUS,
                             "Article für ScaleDoorUser konnte nicht geladen werden.",
                             "DELETE FROM ScaleDoorUsers WHERE keyId = " + scaleDoorUser.User.Id +
-                            " AND articleId = " + scaleDoorUser.ScaleDoor.Id,
+                            " AND articleId = " + scaleDoorUser.ScaleDoor?.Id,
                             smartFactory.GetConnectionString(scaleDoorUser.ModuleNr, DbId.CONFIG_MODULE));
                     }
                 }
