@@ -55,7 +55,7 @@ namespace ObsaTra.Model.DataCtl
                 // is being walked.
                 foreach (SelfservicePoint selfservicePoint in (GetDataLoader().GetSelfservicePointCtl().GetReservoir().GetSmartProducts(obsaTraModule.Number)).ToArray())
                 {
-                    if (selfservicePoint.SelfserviceRemotePoint.DBKey.Equals(deletingSelfserviceRemotePoint.DBKey))
+                    if (selfservicePoint.SelfserviceRemotePoint != null && selfservicePoint.SelfserviceRemotePoint.DBKey.Equals(deletingSelfserviceRemotePoint.DBKey))
                     {
                         GetDataLoader().GetSelfservicePointCtl().Delete(selfservicePoint, preReporting);
                     }
