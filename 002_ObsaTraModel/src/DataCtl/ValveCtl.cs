@@ -754,11 +754,11 @@ namespace ObsaTra.Model.DataCtl
                             validTapLayouts.Add(TapLayoutTypeEnum.MIX_ADDITION_MANUAL);
                             validTapLayouts.Add(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT);
                         }
-                        else if (tapLayout.Type == TapLayoutTypeEnum.MIX_MAIN_INGEDIENT)
+                        else if (tapLayout?.Type == TapLayoutTypeEnum.MIX_MAIN_INGEDIENT)
                         {
                             validTapLayouts.Add(TapLayoutTypeEnum.MIX_MAIN_INGEDIENT);
                         }
-                        else if (tapLayout.Type == TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT)
+                        else if (tapLayout?.Type == TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT)
                         {
                             validTapLayouts.Add(TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT);
                         }
