@@ -209,7 +209,7 @@ internal override int AddData(SmartProduct smartProduct)
       }
       else
       {
-        command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanSensors.CanNode.Id;
+        command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanSensors.CanNode?.Id;
         command.Parameters.Add("number", DbType.Int32).Value = myCanSensors.Number;
       }
 
