@@ -151,7 +151,7 @@ public class CanSensorFactory_66: CanSensorFactory_65
       }
       else
       {
-        command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanSensors.CanNode.Id;
+        command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanSensors.CanNode?.Id;
         command.Parameters.Add("number", DbType.Int32).Value = myCanSensors.Number;
       }
 
