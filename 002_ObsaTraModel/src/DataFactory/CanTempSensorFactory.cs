@@ -149,7 +149,7 @@ namespace ObsaTra.Model.DataFactory
 "canNodeId, number, text, displayIds, repeatIntervalSeconds, offsetDegrees, factor, limitWarnDegrees, limitErrorDegrees) VALUES (" +
 ":canNodeId, :number, :text, :displayIds, :repeatIntervalSeconds, :offsetDegrees, :factor, :limitWarnDegrees, :limitErrorDegrees)";
 
-                command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanTempSensor.CanNode.Id;
+                command.Parameters.Add("canNodeId", DbType.Int32).Value = myCanTempSensor.CanNode != null ? (object)myCanTempSensor.CanNode.Id : DBNull.Value;
                 command.Parameters.Add("number", DbType.Int32).Value = myCanTempSensor.Number;
                 command.Parameters.Add("text", DbType.String).Value = myCanTempSensor.Text;
                 command.Parameters.Add("displayIds", DbType.String).Value = myCanTempSensor.DisplayIds;
