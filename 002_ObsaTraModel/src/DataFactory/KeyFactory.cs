@@ -116,8 +116,8 @@ namespace ObsaTra.Model.DataFactory
         }
 
         /// <summary>
-        /// Inserts a new row and then sets Id and ModuleNr on the passed key. Unlike UpdateData, a
-        /// null DrinkArticle is not handled here and DrinkArticle.Id is read directly.
+        /// Inserts a new row and then sets Id and ModuleNr on the passed key. As in UpdateData, a
+        /// null DrinkArticle is written as articleId 0.
         /// </summary>
         internal override int AddData(SmartProduct smartProduct)
         {
@@ -133,7 +133,7 @@ namespace ObsaTra.Model.DataFactory
                 sqlite_cmd.Parameters.Add("parentId", System.Data.DbType.Int32).Value = DBUtilities.GetIntOrNull(key.ParentId);
                 sqlite_cmd.Parameters.Add("sequenceNumber", System.Data.DbType.Int32).Value = key.SequenceNumber;
                 sqlite_cmd.Parameters.Add("description", System.Data.DbType.String).Value = key.Get_Description();
-                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle.Id;
+                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle == null ? 0 : key.DrinkArticle.Id;
                 sqlite_cmd.Parameters.Add("pieces", System.Data.DbType.Int32).Value = key.Pieces;
                 sqlite_cmd.Parameters.Add("price", System.Data.DbType.Double).Value = Util.CentToEuro(key.GetPrice());
                 sqlite_cmd.Parameters.Add("amount", System.Data.DbType.Int32).Value = key.Amount;
