@@ -114,8 +114,8 @@ public class ScaleFactory : SmartFactory
             // The enum itself is passed as the value, while UpdateData casts it to int first; both
             // are sent with DbType.Int32.
             command.Parameters.Add("mode", DbType.Int32).Value = scale.Mode;
-            // Unlike the update, the insert needs a ScaleDoor and throws when none is set.
-            command.Parameters.Add("doorId", DbType.Int32).Value = scale.ScaleDoor.Id;
+            // Like the update, a missing ScaleDoor is written as NULL.
+            command.Parameters.Add("doorId", DbType.Int32).Value = scale.ScaleDoor?.Id;
             if (scale.ContainerScalePool != null)
             {
                 command.Parameters.Add("containerScalePoolId", DbType.Int32).Value = scale.ContainerScalePool.Id;
