@@ -124,9 +124,15 @@ public class ScaleFactory_46 : ScaleFactory
             command.Parameters.Add("number", DbType.Int32).Value = scale.Number;
             command.Parameters.Add("name", DbType.String).Value = scale.Name;
             command.Parameters.Add("mode", DbType.Int32).Value = scale.Mode;
-            // As in the base factory, the insert needs a ScaleDoor and throws without one, while
-            // the update accepts none.
-            command.Parameters.Add("doorId", DbType.Int32).Value = scale.ScaleDoor.Id;
+            // Like the update, the insert accepts a missing ScaleDoor and stores NULL for it.
+            if (scale.ScaleDoor != null)
+            {
+                command.Parameters.Add("doorId", DbType.Int32).Value = scale.ScaleDoor.Id;
+            }
+            else
+            {
+                command.Parameters.Add("doorId", DbType.Int32).Value = null;
+            }
             if (scale.ContainerScalePool != null)
             {
                 command.Parameters.Add("containerScalePoolId", DbType.Int32).Value = scale.ContainerScalePool.Id;
