@@ -143,9 +143,15 @@ namespace ObsaTra.Model.DataFactory
                 myDbCommand.Parameters.Add("number", DbType.Int32).Value = myScale.Number;
                 myDbCommand.Parameters.Add("name", DbType.String).Value = myScale.Name;
                 myDbCommand.Parameters.Add("mode", DbType.Int32).Value = myScale.Mode;
-                // ScaleDoor is dereferenced here without a null check, unlike in the update path,
-                // so a Scale without a door throws before anything is inserted.
-                myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = myScale.ScaleDoor.Id;
+                // A Scale without a door is stored with a null door id, as in the update path.
+                if (myScale.ScaleDoor != null)
+                {
+                    myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = myScale.ScaleDoor.Id;
+                }
+                else
+                {
+                    myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = null;
+                }
                 if (myScale.ContainerScalePool != null)
                 {
                     myDbCommand.Parameters.Add("containerScalePoolId", DbType.Int32).Value = myScale.ContainerScalePool.Id;
