@@ -122,8 +122,15 @@ namespace ObsaTra.Model.DataFactory
 				myDbCommand.Parameters.Add("number", DbType.Int32).Value = myScale.Number;
 				myDbCommand.Parameters.Add("name", DbType.String).Value = myScale.Name;
 				myDbCommand.Parameters.Add("mode", DbType.Int32).Value = myScale.Mode;
-				// Throws when ScaleDoor is null, since the door is not checked on insert.
-				myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = myScale.ScaleDoor.Id;
+				// A missing door is stored as null, as the update does.
+				if (myScale.ScaleDoor != null)
+				{
+					myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = myScale.ScaleDoor.Id;
+				}
+				else
+				{
+					myDbCommand.Parameters.Add("doorId", DbType.Int32).Value = null;
+				}
 				if (myScale.ContainerScalePool != null)
 				{
 					myDbCommand.Parameters.Add("containerScalePoolId", DbType.Int32).Value = myScale.ContainerScalePool.Id;
