@@ -56,24 +56,24 @@ namespace ObsaTra.Model.DataFactory
             TapKey tapKey = (TapKey)smartProduct;
             using (SQLiteCommand command = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
-                // UPDATE "TapKeys" SET  "KeyId" = :keyId, "StartStopBehaviour" = :startStopBehaviour, "StartKeyId" = :startKeyId WHERE "KeyId" = :KeyId;
-                SqlCommandGenerator generator = new SqlCommandGenerator(command, "TapKeys", false);
+                command.CommandText = "UPDATE TapKeys SET keyId=:newKeyId, startStopBehaviour=:startStopBehaviour, startKeyId=:startKeyId WHERE keyId=:keyId";
 
-                generator.AddParameterInt32("keyId", dbKey.Key1.KeyInt32, true);
-                generator.AddParameterInt32("startStopBehaviour", (int)tapKey.StartStopBehaviour, false);
+                command.Parameters.Add("newKeyId", DbType.Int32).Value = tapKey.Key.Id;
+                command.Parameters.Add("keyId", DbType.Int32).Value = dbKey.Key1.KeyInt32;
+                command.Parameters.Add("startStopBehaviour", DbType.Int32).Value = (int)tapKey.StartStopBehaviour;
                 // A start key that is missing, or that carries the MinValue marker, is stored as
                 // NULL. This keeps the sentinel out of the database and matches how
                 // NewSmartProduct reads it back.
                 if (tapKey.StartKey != null && tapKey.StartKey.Id != Int32.MinValue)
                 {
-                    generator.AddParameterInt32("startKeyId", tapKey.StartKey.Id, false);
+                    command.Parameters.Add("startKeyId", DbType.Int32).Value = tapKey.StartKey.Id;
                 }
                 else
                 {
-                    generator.AddParameterInt32("startKeyId", null, false);
+                    command.Parameters.Add("startKeyId", DbType.Int32).Value = null;
                 }
 
-                result = generator.GetUpdateCommand().ExecuteNonQuery();
+                result = command.ExecuteNonQuery();
             }
             return result;
         }
