@@ -31,8 +31,7 @@ namespace ObsaTra.Model.DataFactory
         }
 
         /// <summary>
-        /// Matches the row on the current Key.Id, not on dbKey, so changing Key.Id moves the update
-        /// to a different row.
+        /// Matches the row on dbKey, so changing Key.Id writes the new key id into the stored row.
         /// </summary>
         internal override int UpdateData(SmartProduct smartProduct, DBKey dbKey)
         {
@@ -40,13 +39,14 @@ namespace ObsaTra.Model.DataFactory
             TiltingKey tiltingKey = (TiltingKey)smartProduct;
             using (SQLiteCommand command = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
-                SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(command, this.sqlTableName, false);
-                sqlCommandGenerator.AddParameterInt32("keyId", new int?(tiltingKey.Key.Id), true);
-                sqlCommandGenerator.AddParameterInt32("stationId", new int?(tiltingKey.TiltingStation.Id));
+                command.CommandText = "UPDATE " + this.sqlTableName + " SET keyId=:keyId, stationId=:stationId, deactivationMl=:deactivationMl WHERE keyId=:oldKeyId";
+                command.Parameters.Add("keyId", System.Data.DbType.Int32).Value = tiltingKey.Key.Id;
+                command.Parameters.Add("stationId", System.Data.DbType.Int32).Value = DBUtilities.GetIntOrNull(tiltingKey.TiltingStation.Id);
                 // DeactivationMl is written as null when it holds the sentinel value, so that
                 // reading it back gives the sentinel again.
-                sqlCommandGenerator.AddParameterInt32("deactivationMl", DBUtilities.GetIntOrNull(tiltingKey.DeactivationMl));
-                num = sqlCommandGenerator.GetUpdateCommand().ExecuteNonQuery();
+                command.Parameters.Add("deactivationMl", System.Data.DbType.Int32).Value = DBUtilities.GetIntOrNull(tiltingKey.DeactivationMl);
+                command.Parameters.Add("oldKeyId", System.Data.DbType.Int32).Value = dbKey.Key1.KeyInt32;
+                num = command.ExecuteNonQuery();
                 // DBKey is synced to Key.Id only when exactly one row was changed. The ModuleNr
                 // line assigns the property its own value.
                 if (num == 1)
