@@ -635,6 +635,7 @@ namespace ObsaTra.Model.Domain
             // overwrite BusId on the node being edited.
             int oldBusId = oldCanNode.BusId;
             short moduleNr = oldCanNode.ModuleNr;
+            List<CanNode> partnerCanNodes = this.GetDomainCanNodes(moduleNr, false).Where(x => x.BusId.Equals(oldBusId)).ToList();
             // This also updates the calling module's own node, so all copies of the bus id,
             // including the old one, end up equal to newCanNode.
             foreach (CanNode canNode in this.GetDomainCanNodes(moduleNr, true).Where(x => x.BusId.Equals(oldBusId)))
@@ -652,7 +653,7 @@ namespace ObsaTra.Model.Domain
                     // Entries with SubIndex -1 are not copied to other modules.
                     if (canNodeObject.SubIndex != -1)
                     {
-                        foreach (CanNode canNode1 in this.GetDomainCanNodes(moduleNr, false).Where(x => x.BusId.Equals(oldBusId)))
+                        foreach (CanNode canNode1 in partnerCanNodes)
                         {
                             // A clone is made for each partner module, so the source entry keeps
                             // its own ModuleNr and CanNodeId.
