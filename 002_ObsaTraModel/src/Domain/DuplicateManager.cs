@@ -154,7 +154,8 @@ namespace ObsaTra.Model.Domain
             // The stored version is read so copies are found by the address before this edit, in
             // case the edit moved it.
             var oldTapLayout = TapLayoutCtl.GetReservoir().GetSmartProduct(masterTapLayout.DBKey, true);
-            foreach (TapLayout doppelteTapLayout in DomainManager.GetDomainTapLayouts(oldTapLayout.Valve.ModuleNr, true).Where(x => x.Valve is not null && x.Valve.BusId.Equals(oldTapLayout.Valve.BusId) && x.Valve.Number.Equals(oldTapLayout.Valve.Number)).ToList())
+            var oldValve = oldTapLayout?.Valve ?? masterTapLayout.Valve;
+            foreach (TapLayout doppelteTapLayout in DomainManager.GetDomainTapLayouts(oldValve.ModuleNr, true).Where(x => x.Valve is not null && x.Valve.BusId.Equals(oldValve.BusId) && x.Valve.Number.Equals(oldValve.Number)).ToList())
             {
                 if (masterTapLayout.EmptyIndicator == null)
                 {
@@ -192,6 +193,7 @@ namespace ObsaTra.Model.Domain
                     {
                         flowCounter.Update(masterTapLayout.FlowCounter);
                         flowCounter.SetCanNode(CanNodeCtl.GetCanNodeByBus(flowCounter.ModuleNr, masterTapLayout.FlowCounter.BusId));
+                        success = success && FlowCounterCtl.UpdateBase(flowCounter, flowCounter.DBKey);
                         doppelteTapLayout.SetFlowCounter(flowCounter);
                     }
                 }
@@ -456,11 +458,11 @@ namespace ObsaTra.Model.Domain
             List<Valve> auxValves = auxValveCtl.GetAuxiliaries(existingValve);
             foreach (Valve auxValve in auxValves)
             {
-                Valve? auxValveToDuplicate = auxValve;
+                Valve? auxValveToDuplicate = ValveCtl.GetValveByBus(targetModuleNr, auxValve.BusId, auxValve.Number);
                 // Aux-Ventile duplizieren.
-                if (ValveCtl.GetValveByBus(targetModuleNr, auxValveToDuplicate.BusId, auxValveToDuplicate.Number) is null)
+                if (auxValveToDuplicate is null)
                 {
-                    auxValveToDuplicate = CreateDuplicate(auxValveToDuplicate, targetModuleNr, taltanorMessageContainer, ioValves);
+                    auxValveToDuplicate = CreateDuplicate(auxValve, targetModuleNr, taltanorMessageContainer, ioValves);
                 }
                 if (auxValveToDuplicate is not null)
                 {
