@@ -64,8 +64,8 @@ namespace ObsaTra.Model.InitData
             // Table pressures are in bar; times 1000 gives mbar. Example: 2 °C at 6.2 g/l is 1.11
             // bar, giving 1110.
             clonePressureController.SaturationPress1Mbar = Convert.ToInt32(GetPressureBar(2, co2gl) * 1000);
-            // 3 °C at 6.2 g/l is 1.19 bar, giving 1190 mbar.
-            clonePressureController.SaturationPress2Mbar = Convert.ToInt32(GetPressureBar(3, co2gl) * 1000);
+            // 20 °C at 6.2 g/l is 2.79 bar, giving 2790 mbar.
+            clonePressureController.SaturationPress2Mbar = Convert.ToInt32(GetPressureBar(20, co2gl) * 1000);
         }
 
         /// <inheritdoc/>
