@@ -3,6 +3,7 @@ using ObsaTra.Model.Components;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using System;
+using System.Linq;
 
 namespace ObsaTra.Model.InitData
 {
@@ -48,9 +49,9 @@ namespace ObsaTra.Model.InitData
             if (flowCounter.FlowCounterTemplate == null) 
             {
                 FlowCounterTemplate template = FlowCounterTemplateCtl.GetDefaultTemplate();
-                // With no default template the first stored template is used. This throws if no
-                // template is stored at all.
-                template ??= FlowCounterTemplateCtl.GetReservoir().GetSmartProducts()[0];
+                // With no default template the first stored template is used. If no template is
+                // stored at all, none is set.
+                template ??= FlowCounterTemplateCtl.GetReservoir().GetSmartProducts().FirstOrDefault();
                 flowCounter.FlowCounterTemplate = template;
             }
             if (flowCounter.FlowCounterTemplate != null)
