@@ -65,7 +65,7 @@ namespace ObsaTra.Model.InitData
 
         internal override void NextInit(SmartProduct smartProduct, SmartProduct initData)
         {
-            NextInit(smartProduct as Data.Key, initData as Data.Key, (initData as Data.Key).SequenceNumber);
+            NextInit(smartProduct as Data.Key, initData as Data.Key, -1);
         }
 
         /// <summary>
