@@ -86,7 +86,10 @@ namespace ObsaTra.Model.InitData
                     // nimm die nächste Buchse im Modul
                     circuitBoard = circuitBoardCtl.GetFirstScaleCircuitBoard(scale.ModuleNr);
                     scale.SetCanNode(circuitBoard?.CanNode);
-                    // circuitBoard is not null-checked here, unlike line 332.
+                    if (circuitBoard == null)
+                    {
+                        return; // es wurde keine verfügbare Buchse gefunden
+                    }
                     scale.Number = this.GetNumberAvailable(circuitBoard.GetScaleNumbersAvailable(scale), 1);
                     return; // Umschreibung des CanNode, ist an dieser Stelle nicht erforderlich
                 }
