@@ -71,8 +71,11 @@ namespace ObsaTra.Model.InitData
                     // nimm die nächste Platine im Modul
                     circuitBoard = circuitBoardCtl.GetFirstScaleCircuitBoard(scaleDoorSensor.ModuleNr);
                     scaleDoorSensor.SetCanNode(circuitBoard?.CanNode);
-                    // circuitBoard is dereferenced here without the null check used on the
-                    // previous line.
+                    if (circuitBoard == null)
+                    {
+                        return; // es wurde keine verfügbare Platine gefunden
+                    }
+                    // circuitBoard is non-null here after the check above.
                     scaleDoorSensor.Number = this.GetNumberAvailable(circuitBoard.GetScaleDoorSensorCanNodeNumbersAvailable(scaleDoorSensor), 1);
                     return; // Umschreibung des CanNode, ist an dieser Stelle nicht erforderlich
                 }
