@@ -214,7 +214,8 @@ namespace ObsaTra.Model.InitData
                     // nimm die nächste Platine im Modul
                     circuitBoard = CircuitBoardCtl.GetFirstCanSensorCircuitBoard(canSensor.ModuleNr);
                     canSensor.SetCanNode(circuitBoard?.CanNode);
-                    canSensor.Number = this.GetNumberAvailable(circuitBoard.GetCanSensorAvailable(canSensor), 1);
+                    if (circuitBoard != null)
+                        canSensor.Number = this.GetNumberAvailable(circuitBoard.GetCanSensorAvailable(canSensor), 1);
                     return; // Umschreibung des CanNode, ist an dieser Stelle nicht erforderlich
                 }
 
