@@ -543,7 +543,7 @@ namespace ObsaTra.Model
             //  Erstmal den MainProduct, nachdem alle Zuschläge berechnet wurden.
             //  Damit kommt auch bei der Einstellung in BSSC das gleiche Ergebnis hin, wie bei 
             //  Einstellung an der MIP.
-            if (SetMainProductStepAmount(argStepAmount) == null && MixSequenceMainProduct != null)
+            if (SetMainProductStepAmount(argStepAmount) == null && MixSequenceMainProduct != null && MixSequenceAdmixture.Count == 0)
             {
                 MixSequenceMainProduct.StepAmountMl = argStepAmount;
             }
