@@ -70,7 +70,7 @@ namespace ObsaTra.Model.Mux
                 return false;
             }
 
-            return candidate.Type == GetPairPartnerType(item.Type)
+            return IsPaired(item.Type) && candidate.Type == GetPairPartnerType(item.Type)
                 && DBUtilities.DBKeyEquals(item.EmptyIndicatorTap, candidate.EmptyIndicatorTap);
         }
     }
