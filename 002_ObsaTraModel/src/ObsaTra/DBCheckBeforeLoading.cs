@@ -171,7 +171,8 @@ namespace ObsaTra
 
                 command.CommandText = "SELECT MAX(keyId) AS highest_id FROM TapKeys";
                 LogWriter.Instance.Log(MessageType.INFO, command.CommandText);
-                int maxKeysId2 = Convert.ToInt32(command.ExecuteScalar());
+                object maxKeysId2Result = command.ExecuteScalar();
+                int maxKeysId2 = maxKeysId2Result is DBNull ? 0 : Convert.ToInt32(maxKeysId2Result);
                 command.CommandText = "UPDATE sqlite_sequence SET seq = " + maxKeysId2 + " WHERE name = 'TapKeys'";
                 LogWriter.Instance.Log(MessageType.INFO, command.CommandText);
                 command.ExecuteNonQuery();
