@@ -54,7 +54,7 @@ namespace ObsaTra.DataManager
             // Each EnsureColumn applies its ALTER only when the column is missing, so running
             // Update again leaves the tables as they are.
             dbUpdate.EnsureColumn(DbScope.Module, "AutoCleanerConfig", "InflowRateL10",
-                "ALTER TABLE AutoCleanerConfig ADD COLUMN InflowRateL10 INTEGER NOT NULL");
+                "ALTER TABLE AutoCleanerConfig ADD COLUMN InflowRateL10 INTEGER NOT NULL DEFAULT 0");
             dbUpdate.EnsureColumn(DbScope.Module, "CanFailureInputs", "disabled",
                 "ALTER TABLE CanFailureInputs ADD COLUMN disabled BOOL DEFAULT 0");
             dbUpdate.EnsureColumn(DbScope.Module, "CanSensors", "disabled",
