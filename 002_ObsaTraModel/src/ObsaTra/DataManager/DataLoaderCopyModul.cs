@@ -17,6 +17,7 @@ namespace ObsaTra.DataManager
     internal class DataLoaderCopyModul
     {
         private SQLiteTaltanorConnection newModulConnection;
+        private HashSet<int> importedArticleIds;
         public DataLoaderCopyModul() { }
 
         /// <summary>
@@ -117,9 +118,12 @@ namespace ObsaTra.DataManager
             bool retval = true;
 
             string version = DataLoaderFactory.Instance.GetMajorVersion().ToString() + ".0.0";
-            // An empty string is returned when the copy fails; the connection is then built from
-            // that empty name.
+            // An empty string is returned when the copy fails; the module is then not created.
             string newModulName = CreateNewModule(DataLoaderFactory.Instance.GetTempFolder(), newObsaTraModule.Number, version);
+            if (string.IsNullOrEmpty(newModulName))
+            {
+                return false;
+            }
 
             newModulConnection = new SQLiteTaltanorConnection(DBUtilities.CrtConnectionString(DataLoaderFactory.Instance.GetTempFolder(), newModulName), newObsaTraModule.Number);
             newModulConnection.Open();
@@ -360,8 +364,10 @@ namespace ObsaTra.DataManager
         /// </summary>
         internal void ExecuteFixConfigGlobal(string quelleSourcePath, string zielSourcePath, short sourceModuleNr, short moduleNr)
         {
+            importedArticleIds = new HashSet<int>();
             SettDrinkArticle(quelleSourcePath, zielSourcePath, moduleNr);
             SettDrinkArticleGroups(quelleSourcePath);
+            importedArticleIds = null;
             InsertUser(quelleSourcePath);
             InsertAccesscode(quelleSourcePath);
             SettSystemImages(quelleSourcePath, sourceModuleNr, moduleNr);
@@ -499,6 +505,10 @@ namespace ObsaTra.DataManager
 
             foreach (DrinkArticle article in drinkArticleCtl.GetReservoir().GetSmartProducts())
             {
+                if (importedArticleIds != null && !importedArticleIds.Contains(article.Id))
+                {
+                    continue;
+                }
                 bool needUpdate = false;
                 if (groupType == DrinkArticleGroupTypeEnum.POOL)
                 {
@@ -598,16 +608,15 @@ namespace ObsaTra.DataManager
                 idSpace.Add(article.Id);
             }
             
-            // Only articles without a positive PLU get a fresh id unconditionally; the resulting
-            // non-null article skips the import branch below and is remapped only if its new id
-            // differs from the source id.
+            Dictionary<int, int> articleIdMap = new Dictionary<int, int>();
+            // Articles without a positive PLU are always imported below with a fresh id; articles
+            // with a PLU are imported only when no target article has that PLU.
             foreach (DrinkArticle sourceDrinkArticle in sourceDrinkArticleCtl.GetReservoir().GetSmartProducts().OrderBy(x => x.Id))
             {
                 DrinkArticle newDrinkArticle = null;
                 if (sourceDrinkArticle.Plu <= 0)
                 {
-                    newDrinkArticle = DrinkArticle.Clone(sourceDrinkArticle);
-                    InsertUntilNotInSpace(newDrinkArticle, idSpace);
+                    // Left null, so the import branch below inserts a copy with a fresh id and its image.
                 }
                 else
                 {
@@ -616,8 +625,8 @@ namespace ObsaTra.DataManager
                     newDrinkArticle = DataLoaderFactory.Instance.GetDataLoader().GetDrinkArticleCtl().GetArticleByPlu(sourceDrinkArticle.Plu);
                 }
 
-                // Reached when the PLU lookup found nothing, so the source article is cloned and
-                // inserted as new.
+                // Reached when the article has no positive PLU or the PLU lookup found nothing, so
+                // the source article is cloned and inserted as new.
                 if (newDrinkArticle == null)
                 {
                     newDrinkArticle = DrinkArticle.Clone(sourceDrinkArticle);
@@ -653,17 +662,19 @@ namespace ObsaTra.DataManager
                     #endregion
 
                     InsertUntilNotInSpace(newDrinkArticle, idSpace);
-                    // Remapping happens after the insert because only then is the new id known.
-                    ReplaceArticle(sourceDrinkArticle.Id, newDrinkArticle.Id, tmpModuleConnection);
+                    importedArticleIds?.Add(newDrinkArticle.Id);
+                    // The mapping is recorded after the insert because only then is the new id known.
+                    articleIdMap[sourceDrinkArticle.Id] = newDrinkArticle.Id;
                 }
                 else if (newDrinkArticle == null || newDrinkArticle.Id != sourceDrinkArticle.Id)
                 {
                     if (newDrinkArticle != null && newDrinkArticle.Id != sourceDrinkArticle.Id)
                     {
-                        ReplaceArticle(sourceDrinkArticle.Id, newDrinkArticle.Id, tmpModuleConnection);
+                        articleIdMap[sourceDrinkArticle.Id] = newDrinkArticle.Id;
                     }
                 }
             }
+            ReplaceArticles(articleIdMap, tmpModuleConnection);
             tmpGlobalConnection.Close();
             tmpModuleConnection.Close();
             tmpGlobalSourceConnection.Close();
@@ -752,6 +763,32 @@ namespace ObsaTra.DataManager
                 int rowsAffected = command.ExecuteNonQuery();
                 LogWriter.Instance.Log(MessageType.INFO,
                     "TapPools: " + oldId + "-->" + newId + " = " + rowsAffected);
+            }
+        }
+
+        private void ReplaceArticles(Dictionary<int, int> idMap, SQLiteTaltanorConnection tmpModuleConnection)
+        {
+            if (idMap.Count == 0)
+            {
+                return;
+            }
+            List<int> oldIds = idMap.Keys.ToList();
+            string caseText = string.Concat(oldIds.Select((x, i) => " WHEN :oldId" + i + " THEN :newId" + i));
+            string inText = string.Join(",", oldIds.Select((x, i) => ":oldId" + i));
+            foreach (string table in new[] { "AdditionalValidArticles", "ContainerScalePools", "DedicatedArticles", "Keys", "TapPools" })
+            {
+                using (SQLiteCommand command = new SQLiteCommand(tmpModuleConnection.SQLiteConnection))
+                {
+                    command.CommandText = "UPDATE " + table + " SET articleId = CASE articleId" + caseText
+                        + " END WHERE articleId IN (" + inText + ")";
+                    for (int i = 0; i < oldIds.Count; i++)
+                    {
+                        command.Parameters.Add("oldId" + i, DbType.Int32).Value = oldIds[i];
+                        command.Parameters.Add("newId" + i, DbType.Int32).Value = idMap[oldIds[i]];
+                    }
+                    int rowsAffected = command.ExecuteNonQuery();
+                    LogWriter.Instance.Log(MessageType.INFO, table + ": " + idMap.Count + " ids = " + rowsAffected);
+                }
             }
         }
 
