@@ -166,14 +166,14 @@ namespace ObsaTra.Model.PWA
                         }
                     }
 
-                    // Unlike the location branch, null locations inside the list are not skipped
-                    // here, so a null entry throws when Devices is read.
+                    // As in the location branch, null locations inside the list are skipped
+                    // here.
                     if (Device && pwaOperator.Locations != null)
                     {
                         PwaFilterData? pwaFilterData;
                         foreach (PwaLocation pwaLocation in pwaOperator.Locations)
                         {
-                            if (pwaLocation.Devices != null)
+                            if (pwaLocation != null && pwaLocation.Devices != null)
                             {
                                 foreach (PwaDevice pwaDevice in pwaLocation.Devices)
                                 {
