@@ -167,7 +167,7 @@ namespace ObsaTra.Model.Reservoir {
                 myListDictionary[smartProduct.ModuleNr].RemoveAt(index);
             } else {
                 // Not found: nothing is removed and the product is logged.
-                LogWriter.Instance.Log(MessageType.ERROR, "SmartProdukt konnte nicht aus Liste entfernt werden, da es nicht gefunden wurde Key:" + smartProduct.DBKey.ToString());
+                LogWriter.Instance.Log(MessageType.ERROR, "SmartProdukt konnte nicht aus Liste entfernt werden, da es nicht gefunden wurde Key:" + smartProduct.DBKey);
                 LogWriter.Instance.Log(MessageType.ERROR, "SmartProdukt: ", smartProduct);
             }
         }
