@@ -109,7 +109,7 @@ namespace ObsaTra.Model
         internal void AddParameterString(String parameterNameKey, String parameterNameValue, String value, Boolean usedAsWhere)
         {
             AppendStringBuilder(parameterNameKey, parameterNameValue, usedAsWhere);
-            AddParameter(parameterNameKey, DbType.String, value, usedAsWhere);
+            AddParameter(parameterNameValue, DbType.String, value, usedAsWhere);
         }
 
         internal void AddParameterDateTime(String parameterName, DateTime value)
@@ -260,7 +260,11 @@ namespace ObsaTra.Model
                 if (usedAsWhere)
                     _stringbuilder.Append(" AND ");
                 else
+                {
                     _stringbuilder.Append(", ");
+                    if (createInsert)
+                        valuesStringBuilder.Append(", ");
+                }
             }
 
             if (usedAsWhere)
@@ -268,6 +272,11 @@ namespace ObsaTra.Model
                 _stringbuilder.Append(parameterName);
                 _stringbuilder.Append("=:");
                 _stringbuilder.Append("_" + parameterNameWert);
+            }
+            else if (createInsert)
+            {
+                _stringbuilder.Append(parameterName);
+                valuesStringBuilder.Append(":").Append(parameterNameWert);
             }
             else
             {
