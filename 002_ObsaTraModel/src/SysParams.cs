@@ -382,7 +382,7 @@ namespace ObsaTra.Model
             // effect of setting the bound matters.
             _ = DataLoaderFactory.Instance.GetMajorVersion() >= 65
                     ? GetRange<Range>("SelfServiceTimeoutSeconds").Min = 0
-                    : GetRange<Range>("PoolDebitConversionMinutes").Min = 1;
+                    : GetRange<Range>("SelfServiceTimeoutSeconds").Min = 1;
 
             // From major version 49 on, a conversion time of 0 is allowed; older versions need at
             // least 1.
