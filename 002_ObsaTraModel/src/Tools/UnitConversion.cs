@@ -11,7 +11,7 @@ namespace ObsaTra.Model.Tools
 
         public static int MinutesToSeconds(double minutes)
         {
-            return (int)(minutes * 60.0);
+            return (int)Math.Round(minutes * 60.0, MidpointRounding.AwayFromZero);
         }
 
         public static double Seconds10ToSeconds(int valueSeconds10)
