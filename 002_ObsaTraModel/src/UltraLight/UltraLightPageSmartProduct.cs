@@ -82,8 +82,8 @@ namespace ObsaTra.Model.UltraLight
         public override int GetHashCode()
         {
             int hashCode = -1944382260;
-            // Id.GetHashCode throws when Id is null, unlike the Text line, which tolerates null.
-            hashCode = hashCode * -1521134295 + Id.GetHashCode();
+            // Both the Id line and the Text line tolerate null.
+            hashCode = hashCode * -1521134295 + global::System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Id);
             hashCode = hashCode * -1521134295 + global::System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Text);
             return hashCode;
         }
