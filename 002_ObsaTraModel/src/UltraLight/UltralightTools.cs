@@ -21,8 +21,8 @@ namespace ObsaTra.Model.UltraLight
 
             var pagesWithKeys = new List<KeyValuePair<UltraLightPage, List<Key>>>();
             int i = 0;
-            // A first page that gets no keys adds no chunk, so a later chunk can pair with the
-            // wrong first page.
+            // Every first page reached while keys remain gets a chunk, even an empty one, so chunks
+            // stay paired with their first pages.
             foreach (List<Key> keyList in UltralightTools.Split(keys, firstPagesSize, defaultPage.Cells.Count))
             {
                 UltraLightPage ultraLightPage;
@@ -116,15 +116,15 @@ namespace ObsaTra.Model.UltraLight
             foreach (int firstPageSize in firstPagesSize)
             {
                 List<Key> keys = source.GetRange(i, Math.Min(firstPageSize, source.Count - i));
-                if (keys.Count > 0)
+                if (i < source.Count)
                 {
                     pagesWithKeys.Add(keys);
                     i += keys.Count;
                 }
             }
 
-            // A followPagesSize of zero never advances i, so this loops forever while keys remain.
-            while (source.Count > i)
+            // A followPagesSize of zero would never advance i, so no follow-page chunks are made then.
+            while (source.Count > i && followPagesSize > 0)
             {
                 List<Key> keys = source.GetRange(i, Math.Min(followPagesSize, source.Count - i));
                 pagesWithKeys.Add(keys);
