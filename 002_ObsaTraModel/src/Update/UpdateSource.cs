@@ -35,11 +35,11 @@ namespace ObsaTra.Model.Update
         }
 
         /// <summary>
-        /// Wandelt ein Laufwerk in den USB-Pfad ein: liefert für <c>E:\</c> den Wert <c>E</c>.
+        /// Wandelt ein Laufwerk in den USB-Pfad ein: liefert für <c>E:\</c> den Wert <c>E:</c>.
         /// </summary>
         public static string ToUsbPath(string driveName)
         {
-            return driveName?.Replace(@":\", "");
+            return driveName?.Replace(@":\", ":");
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace ObsaTra.Model.Update
         /// </summary>
         /// <param name="source">Quelle, die den USB-Platzhalter enthält.</param>
         /// <param name="removableDriveNames">Vorhandene Wechselmedien (<c>E:\</c>, <c>F:\</c>, ...).</param>
-        /// <returns>USB-Pfad (z. B. <c>E</c>), an dem die Versionsmeldung liegt; sonst null.</returns>
+        /// <returns>USB-Pfad (z. B. <c>E:</c>), an dem die Versionsmeldung liegt; sonst null.</returns>
         public static string FindUsbPath(string source, IEnumerable<string> removableDriveNames)
         {
             if (removableDriveNames == null)
