@@ -101,6 +101,10 @@ namespace ObsaTra.Model
                 {
                     IAsyncResult asyncResult = tcpClient.BeginConnect(host, port, null, null);
                     bool wait = asyncResult.AsyncWaitHandle.WaitOne(timeout);
+                    if (!wait)
+                    {
+                        return false;
+                    }
                     tcpClient.EndConnect(asyncResult);
                     return wait;
                 }
@@ -458,7 +462,7 @@ namespace ObsaTra.Model
         public static IEnumerable<string> CustomSort(this IEnumerable<string> list)
         {
             //Längen angleichen
-            int maxLen = list.Select(s => s.Length).Max();
+            int maxLen = list.Select(s => s.Length).DefaultIfEmpty(0).Max();
 
             var listTokens = list.Select(s => new
             {
@@ -473,6 +477,10 @@ namespace ObsaTra.Model
         public static bool NewerVersion(Version actVersion, Version otherVersion, TaltanorUserLevel UpdateClass)
         {
             bool rV = false;
+            if (otherVersion.Major < actVersion.Major)
+            {
+                return false;
+            }
             if (otherVersion.Major > actVersion.Major)
             {
                 rV = true;
