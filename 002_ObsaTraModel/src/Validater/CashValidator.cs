@@ -44,7 +44,7 @@ namespace ObsaTra.Model.Validater
                 taltanorMessageContainer.Add(networkInterfaceValidator.ValidateCash(Cash.NetworkInterface), true);
 
             }
-            if (Cash.SerialInterface != null)
+            if (Cash.SerialInterface != null && Cash.SerialInterface.InterfaceBaseType == InterfaceBaseTypeEnum.SERIAL_ONBOARD)
             {
                 //Uses internal serial port ?
                 var cashesUsingOnboardPort = GetDataLoader().GetCasheCtl().GetReservoir().GetSmartProducts(Cash.ModuleNr)
