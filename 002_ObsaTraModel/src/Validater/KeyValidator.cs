@@ -41,11 +41,11 @@ namespace ObsaTra.Model.Validater
                 list.Add(GetDataLoader().GetCanNodeCtl().GetMainModule(moduleNr));
             }
             // One MaxCanKeyValidator per node; its messages are merged into the result without
-            // deduplication.
+            // deduplication. Only the stored keys count here, no key arrives.
             foreach (CanNode item2 in GetDataLoader().GetCanNodeCtl().GetCanNodesForProductKeys(list))
             {
                 MaxCanKeyValidator maxCanKeyValidator = new();
-                TaltanorMessageContainer taltanorMessageContainer2 = maxCanKeyValidator.Validate(item2);
+                TaltanorMessageContainer taltanorMessageContainer2 = maxCanKeyValidator.Validate(item2, 0);
                 taltanorMessageContainer.Messages.AddRange(taltanorMessageContainer2.Messages);
             }
             return taltanorMessageContainer;

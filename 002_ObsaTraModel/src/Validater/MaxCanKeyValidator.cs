@@ -17,7 +17,11 @@ namespace ObsaTra.Model.Validater
             return new TaltanorMessageContainer(Name);
         }
 
-        internal TaltanorMessageContainer Validate(CanNode canNode)
+        /// <summary>
+        /// neueTasten counts keys that arrive on the node and are not stored yet: the checks of a
+        /// new or moved key keep the default 1, the module check passes 0.
+        /// </summary>
+        internal TaltanorMessageContainer Validate(CanNode canNode, int neueTasten = 1)
         {
             TaltanorMessageContainer container = new TaltanorMessageContainer(Name);
             // The main module is never limited here and always yields an empty container.
@@ -27,7 +31,7 @@ namespace ObsaTra.Model.Validater
             }
             KeyCtl keyCtl = GetDataLoader().GetKeyCtl();
 
-            int actualCountKey = keyCtl.GetAdonKeys(canNode, true).Count + keyCtl.GetKeys(canNode.ModuleNr, canNode, MuxKey.GetValidKeyTypeEnums()).Count;
+            int actualCountKey = neueTasten + keyCtl.GetAdonKeys(canNode, true).Count + keyCtl.GetKeys(canNode.ModuleNr, canNode, MuxKey.GetValidKeyTypeEnums()).Count;
             // The allowance is the basic-settings maximum plus the key quantity of the matching
             // circuit board, if one exists. For example, 4 + 8 gives 12.
             int maxCount = DataLoaderFactory.Instance.TaltanorBasicSettings.MaxSpecialKeysOnDisplay;
@@ -41,9 +45,10 @@ namespace ObsaTra.Model.Validater
 
             
 
-            // Reaching the allowance counts as a breach too, because the test is >=. With an
-            // allowance of 12, a total of 12 keys is already reported.
-            if (actualCountKey >= maxCount)
+            // Only exceeding the allowance counts as a breach, because the test is >. With an
+            // allowance of 12, a node with 12 stored keys passes, and a 13th key arriving on it is
+            // reported.
+            if (actualCountKey > maxCount)
             {
                 container.Add(MessageType.ERROR, "Auf einem Display sollen maximal " + maxCount + " Tasten vom Typ RCD oder CodeCap liegen. es sind aber in Summe " + actualCountKey);
             }
