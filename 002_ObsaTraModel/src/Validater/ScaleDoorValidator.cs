@@ -41,10 +41,10 @@ namespace ObsaTra.Model.Validater
 
             // Runs even when the description is empty, which has already been reported above.
             List<ScaleDoor> otherScaleDoors = GetDataLoader().GetScaleDoorCtl().GetReservoir().GetSmartProducts(cloneScaleDoor.ModuleNr).
-                Where(x => cloneScaleDoor.Description.Equals(x.Description)).ToList();
-            // Reported only when exactly one other door on the module has the same description and
+                Where(x => cloneScaleDoor.Description != null && cloneScaleDoor.Description.Equals(x.Description)).ToList();
+            // Reported when at least one other door on the module has the same description and
             // a different DBKey.
-            if(otherScaleDoors.Count == 1 && !otherScaleDoors[0].DBKey.Equals(cloneScaleDoor.DBKey))
+            if(otherScaleDoors.Any(x => !x.DBKey.Equals(cloneScaleDoor.DBKey)))
             {
                 taltanorMessageContainer.Add(MessageType.ERROR, smartProduct.GetTechnicalDescription(),  Ausgabetexte.ScaleDoorDescriptionNotUnique + " " + cloneScaleDoor.Description, "");
             }
