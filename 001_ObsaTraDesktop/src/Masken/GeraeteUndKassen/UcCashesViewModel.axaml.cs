@@ -27,6 +27,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
         Cash? SmartProductCompare;
         bool bonParserChanged;
         bool anzeigen;
+        bool ipUngueltig;
 
         public bool ArtikeltrennungTextSichtbar => DrpArtikeltrennung == 2;
         public bool StornokennungBonkopfEnabled => DrpStornokennung != 0;
@@ -691,12 +692,13 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             cloneCashe.Protocol = (CashEntryProtocolEnum)(DrpProtocol?.Id ?? (int)cloneCashe.Protocol);
             cloneCashe.Description = Text(EdtDescription, cloneCashe.Description);
             var iface = (InterfaceBaseTypeEnum)(DrpInterface?.Id ?? 0);
+            ipUngueltig = false;
             if (cloneCashe.NetworkInterface != null && MuxCash.UsesNetworkInterface(iface))
             {
                 cloneCashe.NetworkInterface.Protocol = (NetworkProtocolEnum)(DrpTransportProtocol?.Id ?? 0);
-                // An unparsable IP address is ignored, and the previously stored IP stays in
-                // place.
-                try { cloneCashe.NetworkInterface.Ip = Util.IpToLong(EdtIPAddress); } catch { }
+                // An unparsable IP address leaves the previously stored IP in place; DataValid
+                // then refuses the save.
+                try { cloneCashe.NetworkInterface.Ip = Util.IpToLong(EdtIPAddress); } catch { ipUngueltig = true; }
                 // An empty or non-numeric port is stored as int.MinValue. FillPort treats that
                 // value as "no port".
                 cloneCashe.NetworkInterface.Port = Util.ToIntOrDefault(EdtPort, int.MinValue);
@@ -809,7 +811,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         protected override bool DataValid()
         {
-            return cloneCashe == null || DataValid(cloneCashe, false, false);
+            return cloneCashe == null || (!ipUngueltig && DataValid(cloneCashe, false, false));
         }
 
         public override bool SaveData()
