@@ -824,7 +824,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             bool saveOk = false;
             if (NeuAnlageModus)
             {
-                cashCtl.Insert(cloneCashe!);
+                if (!cashCtl.Insert(cloneCashe!)) return false;
                 // After an insert, the stored record is read back by its key. The tile is built
                 // from that record, not from the edited clone.
                 var fromDb = cashCtl.GetReservoir().GetSmartProduct(cloneCashe!.DBKey, true);
@@ -842,6 +842,8 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                     saveOk = true;
                 }
             }
+            // A failed update keeps the edits on screen instead of reloading the stored cash.
+            if (!saveOk) return false;
             FormConnector.Update(cloneCashe);
             ResetData();
             return saveOk;
