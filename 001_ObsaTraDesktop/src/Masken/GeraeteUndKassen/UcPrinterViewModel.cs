@@ -348,10 +348,10 @@ public partial class UcPrinterViewModel : MaskeViewModel
             this.Menue?.NeueKachel(clone);
             return true;
         }
-        else
+        else if (erfolgreich)
         {
-            // After an edit, the form connector receives the clone and the form is reset, even
-            // when Save failed. In that case false is returned.
+            // After a successful edit, the form connector receives the clone and the form is
+            // reset. A failed save returns false and keeps the edits on screen.
             FormConnector.Update(clonePrinter);
             ResetData();
         }
