@@ -542,6 +542,11 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 Menue?.NeueKachel(cloned);
                 return true;
             }
+            // A failed save of an existing device keeps the edits instead of reloading them.
+            if (!saved)
+            {
+                return false;
+            }
             FormConnector.Update(clonePouringDevice!);
             ResetData();
             return saved;
