@@ -513,6 +513,8 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
             if (scannerCtl.Save(cloneScanner, false))
                 result = true;
+            else
+                return false;
 
             FormConnector.Update(scannerCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey));
             // Only a save of an existing scanner in edit mode asks for a missing product key
