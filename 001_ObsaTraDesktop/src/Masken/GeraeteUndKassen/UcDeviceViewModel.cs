@@ -597,8 +597,9 @@ public partial class UcDeviceViewModel : MaskeViewModel
                 datenGespeichert = true;
             }
         }
-        // After an edit save, success or not, the connector and the form are reloaded from the
-        // stored device.
+        // A failed save keeps the edits on screen; after a successful edit save the connector and
+        // the form are reloaded from the stored device.
+        if (!datenGespeichert) { return false; }
         FormConnector.Update(devicesCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true));
         ResetData();
         return datenGespeichert;
