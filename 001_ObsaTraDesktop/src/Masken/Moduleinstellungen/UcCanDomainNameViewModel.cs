@@ -201,11 +201,11 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             }
 
             bool editSaveHighlight = false;
-            // editSaveHighlight is true only when an Update on an existing entry reports success.
-            // An insert always returns false here.
+            // editSaveHighlight is true only when the insert of a new entry or the update of an
+            // existing one reports success.
             if (NeuAnlageModus)
             {
-                canDomainNameCtl.Insert(cloneCanDomainName);
+                editSaveHighlight = canDomainNameCtl.Insert(cloneCanDomainName);
             }
             else
             {
