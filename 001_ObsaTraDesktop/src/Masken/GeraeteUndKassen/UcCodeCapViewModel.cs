@@ -273,7 +273,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             Boolean result = false;
             if (NeuAnlageModus)
             {
-                codeCapDeviceCtl.Insert(cloneCodeCapDevice!);
+                if (!codeCapDeviceCtl.Insert(cloneCodeCapDevice!)) return false;
                 // The key is read after Insert, and the clone is then dropped so the new tile gets
                 // the stored instance. The method returns true without calling ResetData.
                 var newGeraet = codeCapDeviceCtl.GetReservoir().GetSmartProduct(cloneCodeCapDevice!.DBKey, true);
@@ -282,12 +282,13 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
                 Menue?.NeueKachel(newGeraet!);
                 return true;
             }
-            // The form connector and the reset run even when Update fails; only the return value
-            // reports the failure.
+            // The form connector and the reset run only when Update succeeds; a failed save keeps
+            // the edits on screen.
             if (codeCapDeviceCtl.Update(cloneCodeCapDevice!, cloneCodeCapDevice!.DBKey))
             {
                 result = true;
             }
+            if (!result) return false;
             FormConnector!.Update(cloneCodeCapDevice);
             ResetData();
             return result;
