@@ -42,6 +42,27 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task Printer_AnIpAddressThatCannotBeRead_IsNotSaved()
+        {
+            string file = TestModuleFile.Create("d5drucker_ip");
+            DataLoader loader = TestModuleFile.Open(file);
+            UcPrinterViewModel vm = Maske(new UcPrinterViewModel(),
+                new MenueKnoten(FormConnectorEnum.PRINTER, null, loader.GetPrinterCtl()));
+            await vm.NeuCommand.ExecuteAsync(null);
+            vm.EdtDescription = "Netzdrucker";
+            vm.DrpInterface = vm.InterfaceItems.First(i => i.Id == (int)InterfaceBaseTypeEnum.NETWORK);
+            vm.EdtIPAdress = "10.0.0,5";
+
+            Assert.False(vm.SaveData());
+            Assert.DoesNotContain(loader.GetPrinterCtl().GetReservoir().GetSmartProducts<Printer>((short)1), d => d.Description == "Netzdrucker");
+
+            vm.EdtIPAdress = "10.0.0.5";
+            Assert.True(vm.SaveData());
+            Printer gespeichert = Assert.Single(loader.GetPrinterCtl().GetReservoir().GetSmartProducts<Printer>((short)1), d => d.Description == "Netzdrucker");
+            Assert.Equal(Util.IpToLong("10.0.0.5"), gespeichert.Interface.Network!.Ip);
+        }
+
+        [Fact]
         public async Task SelfserviceRemotePoint_IsSavedOnlyWhenThePasswordRepeatMatches()
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d5fernpunkt"));
