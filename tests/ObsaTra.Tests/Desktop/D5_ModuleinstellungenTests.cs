@@ -61,6 +61,25 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task LockGroupAndCanDomainName_ANewEntryThatIsStored_IsReportedAsSaved()
+        {
+            DataLoader loader = NeueDatei("d5neugespeichert");
+            UcLockGroupViewModel gruppe = Maske(new UcLockGroupViewModel(),
+                new MenueKnoten(FormConnectorEnum.LOCK_GROUP, null, loader.GetLockGroupCtl()));
+            await gruppe.NeuCommand.ExecuteAsync(null);
+            gruppe.EdtName = "Terrasse";
+            Assert.True(gruppe.SaveDataAndNotify());
+            Assert.Contains(loader.GetLockGroupCtl().GetReservoir().GetSmartProducts(), g => g.Name == "Terrasse");
+
+            UcCanDomainNameViewModel name = Maske(new UcCanDomainNameViewModel(),
+                new MenueKnoten(FormConnectorEnum.CAN_DOMAIN_NAME, null, loader.GetCanDomainNameCtl()));
+            await name.NeuCommand.ExecuteAsync(null);
+            name.EdtName = "Keller";
+            Assert.True(name.SaveDataAndNotify());
+            Assert.Contains(loader.GetCanDomainNameCtl().GetReservoir().GetSmartProducts(), d => d.Name == "Keller");
+        }
+
+        [Fact]
         public async Task CanDomain_NewName_CanBeAssignedToASecondModule()
         {
             DataLoader loader = NeueDatei("d5domaene", 2);
