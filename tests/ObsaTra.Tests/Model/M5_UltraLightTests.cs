@@ -43,5 +43,22 @@ namespace ObsaTra.Tests.Model
             Assert.True(renderer.TextLineMid.PosY > renderer.TextLineButton.PosY);
             Assert.Equal(120 - 2 * renderer.Border, renderer.TextLineMid.Width);
         }
+
+        [Fact]
+        public void KeysSplitToPages_AFirstPageWithoutCells_LeavesTheOtherPagesTheirOwnKeys()
+        {
+            UltraLightPage leer = new UltraLightPage(480, 800);
+            UltraLightPage zwei = new UltraLightPage(480, 800);
+            zwei.Cells.AddRange(new[] { new UltraLightCell(), new UltraLightCell() });
+            UltraLightPage standard = new UltraLightPage(480, 800);
+            standard.Cells.AddRange(new[] { new UltraLightCell(), new UltraLightCell(), new UltraLightCell() });
+            List<Key> tasten = Enumerable.Range(1, 4).Select(i => new Key(1, i)).ToList();
+
+            var seiten = UltralightTools.SplitToPages(tasten, new List<UltraLightPage> { leer, zwei }, standard);
+
+            Assert.Equal(new[] { leer, zwei, standard }, seiten.Select(s => s.Key));
+            Assert.Equal(new[] { 0, 2, 2 }, seiten.Select(s => s.Value.Count));
+            Assert.Equal(new[] { 1, 2 }, seiten[1].Value.Select(k => k.Id));
+        }
     }
 }
