@@ -97,6 +97,47 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task Cash_SerialSettingsKeepTheirValuesAcrossASwitchToTheNetworkAndBack()
+        {
+            string file = TestModuleFile.Create("d5kasseseriell");
+            DataLoader loader = TestModuleFile.Open(file);
+            UcCashesViewModel vm = Maske<UcCashesViewModel>(FormConnectorEnum.CASHES);
+            await vm.NeuCommand.ExecuteAsync(null);
+            vm.EdtDescription = "Kasse Theke";
+            SelectorItem seriell = vm.InterfaceItems.First(i => i.Id == (int)InterfaceBaseTypeEnum.SERIAL_ONBOARD);
+            vm.DrpInterface = seriell;
+            vm.DrpBaudrate = vm.BaudItems.Last(b => b.Id != vm.DrpBaudrate!.Id);
+            int baud = vm.DrpBaudrate.Id;
+            // The window checks for changes every half second, which takes the field into the cash.
+            Assert.True(vm.DataChanged());
+            vm.DrpInterface = vm.InterfaceItems.First(i => i.Id == (int)InterfaceBaseTypeEnum.NETWORK);
+            vm.DrpInterface = seriell;
+            Assert.Equal(baud, vm.DrpBaudrate!.Id);
+            Assert.True(vm.SaveDataAndNotify());
+
+            loader = NeuOeffnen(file);
+            Assert.Equal(baud, Assert.Single(loader.GetCasheCtl().GetReservoir().GetSmartProducts<Cash>((short)1)).SerialInterface.Baud);
+        }
+
+        [Fact]
+        public async Task Device_WithADspiRecord_AnEditedDescriptionCountsAsAChange()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d5geraetdspi"));
+            UcDeviceViewModel vm = Maske<UcDeviceViewModel>(FormConnectorEnum.DEVICES);
+            await vm.NeuCommand.ExecuteAsync(null);
+            vm.EdtDescription = "Ausgabe";
+            vm.DrpProtocol = vm.ProtocolItems.First(p => p.Id == (int)DeviceProtocolEnum.DSPI);
+            vm.NmDspiAddress = "5";
+            Assert.True(vm.SaveDataAndNotify());
+
+            vm = Maske<UcDeviceViewModel>(FormConnectorEnum.DEVICES, p => p is Device d && d.Description == "Ausgabe");
+            Assert.True(vm.DspiSichtbar);
+            Assert.False(vm.DataChanged());
+            vm.EdtDescription = "Ausgabe Terrasse";
+            Assert.True(vm.DataChanged());
+        }
+
+        [Fact]
         public async Task PouringDevice_PauseOutOfRangeIsRefused_NewChangedAndDeleted_ReachTheModuleFile()
         {
             string file = TestModuleFile.Create("d5portionierer");
