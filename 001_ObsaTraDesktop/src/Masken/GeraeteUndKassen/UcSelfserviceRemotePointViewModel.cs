@@ -654,8 +654,9 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             clone.SelfserviceRemotePointParameter.SetSerialNumber(seriennummer);
             if (!this.DataValid()) { return false; }
             bool changed = this.ctl.Alter(clone, clone.DBKey);
-            // If Alter reports no change, the record stays marked as dirty.
+            // If Alter fails, the record stays marked as dirty and the edits stay on screen.
             dataChanged = !changed;
+            if (!changed) { return false; }
             var key = DBKey.Clone(clone.DBKey);
             key.ModuleNr = OwnerModuleNr();
             // The stored product is read back under the owner module key. It, not the clone, goes
