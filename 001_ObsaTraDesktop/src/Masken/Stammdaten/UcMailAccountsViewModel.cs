@@ -216,6 +216,11 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             // refreshes its connector and reloads through ResetData.
             if (NeuAnlageModus)
             {
+                if (!iResult)
+                {
+                    return false;
+                }
+
                 cloneEmailAccount = null;
                 SetNewEditMode(false);
 
