@@ -793,6 +793,8 @@ public partial class UcArticleViewModel : MaskeViewModel
 
         if (NeuAnlageModus)
         {
+            if (!update)
+                return false;
             cloneDrinkArticle = null;
             SetNewEditMode(false);
             Menue?.NeueKachel(neuIst);
