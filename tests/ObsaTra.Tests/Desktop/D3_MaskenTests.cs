@@ -186,6 +186,22 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public void BillingSettings_AClearedShiftTime_KeepsTheTimesAfterIt()
+        {
+            string datei = TestModuleFile.Create("d3schichtluecke");
+            D3_Masken.Laden(datei);
+            UcBillingSettingsViewModel vm = D3_Masken.Oeffnen<UcBillingSettingsViewModel>(FormConnectorEnum.BILLING_SETTINGS);
+            vm.SchichtzeitSetzen(vm.ShiftDayTimes.Count - 1, "06:00");
+            vm.SchichtzeitSetzen(vm.ShiftDayTimes.Count - 1, "14:00");
+            vm.SchichtzeitSetzen(0, "");
+            Assert.True(vm.SaveDataAndNotify());
+
+            D3_Masken.NeuLaden(datei);
+            vm = D3_Masken.Oeffnen<UcBillingSettingsViewModel>(FormConnectorEnum.BILLING_SETTINGS);
+            Assert.Equal("14:00", vm.ShiftDayTimesText);
+        }
+
+        [Fact]
         public async Task MailRecipient_WithoutAddress_IsNotSaved_WithOneItIs()
         {
             DataLoader loader = D3_Masken.Laden(TestModuleFile.Create("d3empfaenger"));
@@ -246,6 +262,21 @@ namespace ObsaTra.Tests.Desktop
 
             loader = D3_Masken.NeuLaden(datei);
             Assert.Equal("vom Fass", loader.GetDrinkArticleCtl().GetReservoir().GetSmartProducts().Single(a => a.Plu == 4801).ShortName2);
+        }
+
+        [Fact]
+        public void ArticleTable_EditedCell_StaysChangedAfterSorting()
+        {
+            DataLoader loader = D3_Masken.Laden(TestModuleFile.Create("d3tabellesort"));
+            DrinkArticle pils = new DrinkArticle { Plu = 4801, Name = "Pils", ShortName1 = "Pils" };
+            pils.SetType(DrinkArticleTypeEnum.KNOWN);
+            Assert.True(loader.GetDrinkArticleCtl().Insert(pils));
+            UcArticleTableViewModel vm = D3_Masken.Oeffnen<UcArticleTableViewModel>(FormConnectorEnum.ARTICLE_TABLE);
+            Assert.False(vm.DataChanged());
+
+            vm.ZelleSetzen(vm.Zeilen.ToList().FindIndex(z => z.Name == "Pils"), nameof(ArtikelTabellenZeile.ShortName2), "vom Fass");
+            vm.Sortieren(1);
+            Assert.True(vm.DataChanged());
         }
     }
 }
