@@ -52,5 +52,33 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal((TapLayoutTypeEnum.MIX_MAIN_TAP_INGREDIENT, "Zaehler", "Cola Sirup"), (layout.Type, layout.FlowCounter?.Name, layout.MixArticle?.Name));
             return true;
         }, System.Threading.CancellationToken.None);
+            [Fact]
+        public Task TapLine_WithItsEmptyIndicatorChosenBeforeTheValve_KeepsIt() => Sitzung.Dispatch(async () =>
+        {
+            TestModuleFile.Open(TestModuleFile.Create("r2leitungleer"));
+            await D4_SystemComponentJobsTests.KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+            foreach (string name in new[] { "Leer 1", "Leer 2", "Leer 3" })
+                Assert.NotNull(await D4_SystemComponentJobsTests.NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, m => m.EdtName = name));
+
+            // The line's empty indicator is chosen before its valve; the valve popup hides that field.
+            UcBeverageLinesViewModel maske = D4_SystemComponentJobsTests.Maske<UcBeverageLinesViewModel>(FormConnectorEnum.BEVERAGE_LINES, out _);
+            await maske.NeuCommand.ExecuteAsync(null);
+            maske.RdbtnTap = true;
+            maske.CmbxEmptyIndicator = maske.EmptyIndicatorItems.OfType<EmptyIndicator>().Single(x => x.Name == "Leer 3");
+            TaltanorPopupFenster.Automatik = async (_, popup) => Assert.True(await popup.SpeichernAsync());
+            try
+            {
+                await maske.BtnAddValveAsync();
+            }
+            finally
+            {
+                TaltanorPopupFenster.Automatik = null;
+            }
+            Assert.True(await maske.SpeichernAsync());
+
+            TapLayout layout = Assert.Single(DataLoaderFactory.Instance.GetDataLoader().GetTapLayoutCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr()));
+            Assert.Equal("Leer 3", layout.EmptyIndicator?.Name);
+            return true;
+        }, System.Threading.CancellationToken.None);
     }
 }
