@@ -305,9 +305,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer
             // run on the loaded values.
             UpdateData();
 
-            // Because DataValid returns true for a null clone, the null-forgiving uses below
-            // depend on a clone having been loaded.
-            if (!DataValid())
+            // DataValid returns true for a null clone, so a missing clone is refused here first.
+            if (cloneKegSwitcher == null || !DataValid())
                 return false;
 
             // The clone is written back under its own key; on success the popup is closed with
