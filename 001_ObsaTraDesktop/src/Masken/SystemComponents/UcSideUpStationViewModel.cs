@@ -239,16 +239,14 @@ public partial class UcSideUpStationViewModel: MaskeViewModel
         {
             if (NeuAnlageModus)
             {
-                // An insert does not set result. The new-record branch below returns true on its
-                // own.
-                sideUpStationCtl.Insert(cloneSideUpStation);
+                result = sideUpStationCtl.Insert(cloneSideUpStation);
             }
             else if (sideUpStationCtl.Update(cloneSideUpStation, cloneSideUpStation.DBKey))
             {
                 result = true;
             }
 
-            if (!NeuAnlageModus && !result) return false;
+            if (!result) return false;
 
             // The reservoir copy is read back after writing, so the preset and the tile use the
             // stored state.
