@@ -210,6 +210,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 }
 
                 result = NeuAnlageModus ? flowCounterCtl.Insert(cloneFlowCounter) : flowCounterCtl.Update(cloneFlowCounter, cloneFlowCounter.DBKey);
+                if (!result)
+                {
+                    return false;
+                }
 
                 // The meter is reloaded from the reservoir after Insert or Update, so the preset,
                 // the line and the tile get the stored instance rather than the edit clone.
