@@ -211,6 +211,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (DataValid())
             {
                 result = DoSaveData(cloneCanFailureInput);
+                if (!result) return false;
                 // After saving, the form is reloaded from storage; a new entry has already had its
                 // clone cleared and left new-entry mode in DoSaveData.
                 ResetData();
@@ -223,6 +224,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             var result = NeuAnlageModus
                 ? canFailureInputCtl.Insert(canFailureInput)
                 : canFailureInputCtl.Update(canFailureInput, canFailureInput.DBKey);
+            if (!result) return false;
             // A new entry is reloaded by key and opened as a tile, then the form leaves new-entry
             // mode; an existing entry is only passed on to the connector.
             if (NeuAnlageModus)
