@@ -197,6 +197,10 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
         if (DataValid())
         {
             result = DoSaveData(canTempSensor);
+            if (!result)
+            {
+                return false;
+            }
             ResetData();
         }
         return result;
@@ -205,6 +209,10 @@ public partial class UcCanNodeTempSensorViewModel : MaskeViewModel
     private bool DoSaveData(CanTempSensor canTempSensor)
     {
         bool result = (NeuAnlageModus ? canTempSensorCtl.Insert(canTempSensor) : canTempSensorCtl.Update(canTempSensor, canTempSensor.DBKey));
+        if (!result)
+        {
+            return false;
+        }
         if (NeuAnlageModus)
         {
             // For a new sensor the fresh reservoir entry is fetched by the key assigned during
