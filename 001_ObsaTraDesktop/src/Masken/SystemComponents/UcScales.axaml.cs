@@ -314,7 +314,10 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 if (NeuAnlageModus) // Neuanlage
                 {
-                    scaleCtl.Insert(cloneScale!);
+                    if (!scaleCtl.Insert(cloneScale!))
+                    {
+                        return false;
+                    }
                 }
                 else // Bearbeitet
                 {
