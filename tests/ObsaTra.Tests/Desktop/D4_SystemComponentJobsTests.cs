@@ -1,3 +1,4 @@
+using System.Data.SQLite;
 using Avalonia.Headless;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
@@ -181,6 +182,86 @@ namespace ObsaTra.Tests.Desktop
                 Wiedereroeffnen(datei);
                 foreach (var (fce, _, _) in masken)
                     Assert.False(Menue(fce).AlleKacheln.Any(k => schluessel[fce].Equals(k.DbKey)), fce + " still in the file");
+            }
+            finally
+            {
+                Dialog.FesteAntwort = null;
+            }
+        }
+
+        /// <summary>
+        /// Starts a new entry in the mask of the node and fills it; the file refuses the first save
+        /// (the insert into the table is ignored), the second is taken. The entry stays in the mask
+        /// between them and gets its tile only once.
+        /// </summary>
+        private static async Task AbgelehntAsync<T>(FormConnectorEnum fce, string tabelle, Action<T> fuellen = null) where T : MaskeViewModel
+        {
+            T maske = Maske<T>(fce, out ButtonMenue menue);
+            int kacheln = menue.AlleKacheln.Count(k => k.DbKey != null);
+            await maske.NeuCommand.ExecuteAsync(null);
+            fuellen?.Invoke(maske);
+            SQLiteConnection verbindung = DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_MODULE, DataLoaderFactory.Instance.GetActiveModuleNr()).SQLiteConnection;
+            using (SQLiteCommand befehl = new SQLiteCommand("CREATE TEMP TRIGGER abgelehnt BEFORE INSERT ON " + tabelle + " BEGIN SELECT RAISE(IGNORE); END", verbindung))
+                befehl.ExecuteNonQuery();
+            try
+            {
+                Assert.False(await maske.SpeichernAsync(), fce + " refused insert counted as saved");
+            }
+            finally
+            {
+                using SQLiteCommand befehl = new SQLiteCommand("DROP TRIGGER temp.abgelehnt", verbindung);
+                befehl.ExecuteNonQuery();
+            }
+            Assert.True(maske.NeuAnlageModus, fce + " left the new entry");
+            Assert.Equal(kacheln, menue.AlleKacheln.Count(k => k.DbKey != null));
+            Assert.True(await maske.SpeichernAsync(), fce + " not saved once the file takes it");
+            Assert.Equal(kacheln + 1, menue.AlleKacheln.Count(k => k.DbKey != null));
+        }
+
+        [Fact]
+        public async Task NewEntries_TheFileRefuses_StayInTheMask_AndSaveOnceItTakesThem()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d4abgelehnt"));
+            Dialog.FesteAntwort = DialogErgebnis.Ja;
+            try
+            {
+                await KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN, CircuitBoardTypeEnum.KOMBIBOARD_16,
+                    CircuitBoardTypeEnum.WIEGETECHNIK, CircuitBoardTypeEnum.REINIGUNG, CircuitBoardTypeEnum.KOMPRESSORMANAGEMENT);
+                Assert.NotNull(await NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m => Valve(m, ValveTypeEnum.VENTING)));
+                Assert.NotNull(await NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m => Valve(m, ValveTypeEnum.ACTUATOR)));
+                Assert.NotNull(await NeuAsync<UcCanSensorViewModel>(FormConnectorEnum.CAN_NODE_SENSOR, m =>
+                    m.DrpSensorMainType = m.SensorMainTypeItems.First(x => x.Id == (int)SensorMainType.TEMPERATURE)));
+
+                await AbgelehntAsync<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, "FlowCounters", m => m.NmImpulsesPerLiter = "250");
+                await AbgelehntAsync<UcCanSensorViewModel>(FormConnectorEnum.CAN_NODE_SENSOR, "CanSensors", m =>
+                {
+                    m.DrpSensorMainType = m.SensorMainTypeItems.First(x => x.Id == (int)SensorMainType.PRESSURE);
+                    m.DrpCircuitBoard = m.CircuitBoards.First(x => x.CircuitBoardEnum == CircuitBoardEnum.MULTI_KOMBI_1280);
+                    m.DrpNumber = m.NumberItems.First(x => x.Id == 3);
+                });
+                await AbgelehntAsync<UcCanFailureInputViewModel>(FormConnectorEnum.CAN_NODE_FAILURE_SENSOR, "CanFailureInputs", m => m.EdtText = "Stoerung");
+                await AbgelehntAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, "EmptyIndicators");
+                await AbgelehntAsync<UcTiltingStationViewModel>(FormConnectorEnum.TILTING_STATION, "TiltingStation");
+                await AbgelehntAsync<UcTapStartVentingViewModel>(FormConnectorEnum.TAP_START_VENTING, "TapStartVenting", m =>
+                {
+                    m.EdtDescription = "Entlueften";
+                    m.CmbxEmptyIndicator ??= m.EmptyIndicators.First();
+                    m.CmbxVentingValve ??= m.VentingValves.First();
+                });
+                await AbgelehntAsync<UcPressureControllerViewModel>(FormConnectorEnum.PRESSURE_CONTROLLER, "PressureControllers", m =>
+                {
+                    m.EdtDescription = "Druck";
+                    m.CmbxPressureSensor = m.PressureSensorItems.Single();
+                    m.CmbxTemperatureSensor = m.TemperatureSensorItems.First();
+                    m.CmbxEmptyIndicatorTap = m.EmptyIndicatorTapItems.First();
+                });
+                await AbgelehntAsync<UcScaleDoorViewModel>(FormConnectorEnum.SCALE_DOORS, "ScaleDoors", m =>
+                {
+                    m.EdtDescription = "Tuer";
+                    m.DrpDisplaysAndMainLocks = m.DisplaysAndMainLocks.First();
+                });
+                await AbgelehntAsync<UcScaleDoorSensorViewModel>(FormConnectorEnum.SCALE_DOOR_SENSORS, "ScaleDoorSensors");
+                await AbgelehntAsync<UcAutoCleanerConfigViewModel>(FormConnectorEnum.AUTOCLEANING_CONFIG, "AutoCleanerConfig");
             }
             finally
             {
