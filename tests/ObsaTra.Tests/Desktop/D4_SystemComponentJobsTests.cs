@@ -270,6 +270,34 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task TapStartVenting_SavedAfterItsEntryIsDeleted_SavesNothing()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d4entlueftungweg"));
+            Dialog.FesteAntwort = DialogErgebnis.Ja;
+            try
+            {
+                await KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+                Assert.NotNull(await NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m => Valve(m, ValveTypeEnum.VENTING)));
+                Assert.NotNull(await NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR));
+                Assert.NotNull(await NeuAsync<UcTapStartVentingViewModel>(FormConnectorEnum.TAP_START_VENTING, m =>
+                {
+                    m.EdtDescription = "Entlueften";
+                    m.CmbxEmptyIndicator ??= m.EmptyIndicators.First();
+                    m.CmbxVentingValve ??= m.VentingValves.First();
+                }));
+
+                UcTapStartVentingViewModel maske = Maske<UcTapStartVentingViewModel>(FormConnectorEnum.TAP_START_VENTING, out ButtonMenue menue);
+                await maske.LoeschenCommand.ExecuteAsync(null);
+                Assert.DoesNotContain(menue.AlleKacheln, k => k.DbKey != null);
+                Assert.False(await maske.SpeichernAsync());
+            }
+            finally
+            {
+                Dialog.FesteAntwort = null;
+            }
+        }
+
+        [Fact]
         public async Task Sensor_NewOfEachMainType_KeepsTheChosenTypeAndFormatInTheFile()
         {
             string datei = TestModuleFile.Create("d4sensortyp");
