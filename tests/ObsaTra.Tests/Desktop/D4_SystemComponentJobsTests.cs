@@ -270,6 +270,45 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public Task TapStartVenting_AfterANewEmptyIndicatorIsMade_OffersNoneOfAnotherEntry() => Sitzung.Dispatch(async () =>
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d4entlueftungleer"));
+            Dialog.FesteAntwort = DialogErgebnis.Ja;
+            try
+            {
+                await KnotenAsync(CircuitBoardTypeEnum.VENTILBOARD, CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+                Assert.NotNull(await NeuAsync<UcValvesViewModel>(FormConnectorEnum.VALVES_AND_TAPS, m => Valve(m, ValveTypeEnum.VENTING)));
+                Assert.NotNull(await NeuAsync<UcEmptyIndicatorViewModel>(FormConnectorEnum.EMPTY_INDICATOR, m => m.EdtName = "Belegt"));
+                Assert.NotNull(await NeuAsync<UcTapStartVentingViewModel>(FormConnectorEnum.TAP_START_VENTING, m =>
+                {
+                    m.EdtDescription = "Erste";
+                    m.CmbxEmptyIndicator = m.EmptyIndicators.Single();
+                    m.CmbxVentingValve ??= m.VentingValves.First();
+                }));
+
+                // A second entry makes its own empty indicator in the popup of the indicator mask.
+                UcTapStartVentingViewModel maske = Maske<UcTapStartVentingViewModel>(FormConnectorEnum.TAP_START_VENTING, out _);
+                await maske.NeuCommand.ExecuteAsync(null);
+                maske.EdtDescription = "Zweite";
+                TaltanorPopupFenster.Automatik = async (_, popup) => Assert.True(await popup.SpeichernAsync());
+                try
+                {
+                    await maske.BtnAddEmptyIndicatorAsync();
+                }
+                finally
+                {
+                    TaltanorPopupFenster.Automatik = null;
+                }
+                Assert.DoesNotContain(maske.EmptyIndicators, x => x.Name == "Belegt");
+            }
+            finally
+            {
+                Dialog.FesteAntwort = null;
+            }
+            return true;
+        }, System.Threading.CancellationToken.None);
+
+        [Fact]
         public async Task TapStartVenting_SavedAfterItsEntryIsDeleted_SavesNothing()
         {
             TestModuleFile.Open(TestModuleFile.Create("d4entlueftungweg"));
