@@ -529,6 +529,59 @@ namespace ObsaTra.Tests.Desktop
         }, System.Threading.CancellationToken.None);
 
         [Fact]
+        public Task Sensor_SubscriberTakenLocal_TakesABoardTwice() => Sitzung.Dispatch(async () =>
+        {
+            // Module 1 has boards with inputs; module 2 shares its compressor board's sensor, which
+            // module 1 takes as a subscriber.
+            string datei = TestModuleFile.Create("d4abonnent", 2);
+            TestModuleFile.Open(datei, 1);
+            await KnotenAsync(CircuitBoardTypeEnum.ZÄHLER_SENSOREN, CircuitBoardTypeEnum.KOMBIBOARD_16);
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
+            TestModuleFile.Open(datei, 2);
+            // The domain offers module 1's boards; a new board is made instead.
+            FrmAskNewDomainElement.FesteAuswahl = -2;
+            try
+            {
+                await KnotenAsync(CircuitBoardTypeEnum.KOMPRESSORMANAGEMENT);
+            }
+            finally
+            {
+                FrmAskNewDomainElement.FesteAuswahl = null;
+            }
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            DataLoaderFactory.Instance.ShutDown(false);
+            TestModuleFile.Open(datei, 1);
+            Dialog.FesteAntwort = DialogErgebnis.Ja;
+            TaltanorPopupFenster.Automatik = (_, popup) =>
+            {
+                ((UcDomainCanNodeEntitysViewModel)popup).Uebernehmen("02", 0);
+                return Task.CompletedTask;
+            };
+            try
+            {
+                UcCanSensorViewModel maske = Maske<UcCanSensorViewModel>(FormConnectorEnum.CAN_NODE_SENSOR, out ButtonMenue menue);
+                await maske.NeuCommand.ExecuteAsync(null);
+                await maske.DuplikatCommand.ExecuteAsync(null);
+                ButtonKachel kachel = Assert.Single(menue.AlleKacheln, k => k.DbKey != null);
+                await menue.AuswaehlenAsync(kachel, true);
+                Assert.Null(maske.DrpCircuitBoard);
+
+                // Taken local, it gets a board of its own; the user chooses one, then another.
+                maske.DrpShare = maske.ShareItems.First(x => x.Id == (int)ShareMode.LOCAL);
+                maske.DrpCircuitBoard = maske.CircuitBoards.First();
+                maske.DrpCircuitBoard = maske.CircuitBoards.Last();
+                Assert.Same(maske.CircuitBoards.Last(), maske.DrpCircuitBoard);
+            }
+            finally
+            {
+                TaltanorPopupFenster.Automatik = null;
+                Dialog.FesteAntwort = null;
+            }
+            return true;
+        }, System.Threading.CancellationToken.None);
+
+        [Fact]
         public Task BeverageLine_NewWithItsValve_AndRowEdits_ReachTheFile() => Sitzung.Dispatch(async () =>
         {
             string datei = TestModuleFile.Create("d4leitung");
