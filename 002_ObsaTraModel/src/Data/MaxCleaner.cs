@@ -97,12 +97,12 @@ namespace ObsaTra.Model.Data
             if (item == null) { return null; }
             MaxCleaner ret = new MaxCleaner(item.ModuleNr, item.Id);
 
-            // The CAN node and domain state are cloned here, but Update(item, true) afterwards
-            // sets the CanNode again to the original's instance.
+            // The CAN node and domain state are cloned here; Update(item, false) afterwards
+            // copies only the settings and keeps the cloned CanNode.
             ret.SetCanNode(CanNode.Clone(item.CanNode));
             ret.SetModuleDomainState(ModuleDomainState.Clone(item.GetModuleDomainState()));
             ret.Number = item.Number;
-            ret.Update(item, true);
+            ret.Update(item, false);
             return ret;
         }
 
