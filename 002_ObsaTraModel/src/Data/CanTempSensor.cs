@@ -92,8 +92,8 @@ public class CanTempSensor : SmartCanAddress, IEquatable<CanTempSensor>
     }
 
     /// <summary>
-    /// Deep copy of node and domain state; Update then replaces the cloned node with item's CanNode
-    /// reference, because incCanNode is true.
+    /// Deep copy of node and domain state; Update then copies only the settings and keeps the
+    /// cloned node, because incCanNode is false.
     /// </summary>
     public static CanTempSensor Clone(CanTempSensor item)
     {
@@ -107,7 +107,7 @@ public class CanTempSensor : SmartCanAddress, IEquatable<CanTempSensor>
         result.SetModuleDomainState(Model.Domain.ModuleDomainState.Clone(item.GetModuleDomainState()));
         result.Number = item.Number;
 
-        result.Update(item, true);
+        result.Update(item, false);
 
         return result;
     }
