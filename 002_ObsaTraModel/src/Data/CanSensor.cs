@@ -324,9 +324,11 @@ public class CanSensor : SmartCanAddress, IEquatable<CanSensor>
 
         result.WarnSignValve = ReferenceEquals(item.WarnSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.WarnSignValve);
         result.ErrorSignValve = ReferenceEquals(item.ErrorSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.ErrorSignValve);
-        // Update copies everything else. Its valve assignments run after the clones and set the
-        // valve references back to those of item.
-        result.Update(item, true);
+        // Update copies everything else but keeps the cloned CAN node; the share data is copied
+        // on its own. Its valve assignments run after the clones and set the valve references
+        // back to those of item.
+        result.CopyShare(item);
+        result.Update(item, false);
 
         return result;
     }
