@@ -115,9 +115,11 @@ namespace ObsaTra.Model.Data
                 ReferenceEquals(item.SignalingValve, SysPlaceholder.NoSignalOutput) ? 
                     SysPlaceholder.NoSignalOutput :
                     Valve.Clone(item.SignalingValve);
-            // Update with incCanNode copies the bus node from the source, replacing the clone made
-            // above.
-            result.Update(item, true);
+            // Update without incCanNode keeps the bus node cloned above; number and share data are
+            // copied on their own.
+            result.Number = item.Number;
+            result.CopyShare(item);
+            result.Update(item, false);
             return result;
         }
 
