@@ -45,5 +45,10 @@ namespace ObsaTra.Model.Data
                    this.LongValue == other.LongValue &&
                    this.StringValue == other.StringValue;
         }
+
+        public override int GetHashCode()
+        {
+            return this.LongValue.GetHashCode();
+        }
     }
 }
