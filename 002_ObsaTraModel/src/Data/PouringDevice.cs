@@ -65,15 +65,15 @@ namespace ObsaTra.Model.Data
         public Device Device
         {
             get { return _device; }
-            // A null device is logged together with the stack trace. The next line then throws,
-            // because value.Id is read.
+            // A null device is logged together with the stack trace; the key is then left as it
+            // is.
             private set { 
                 if(value == null)
                 {
                     LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, " In PouringDevice wird für Device der Wert null gesetzt!" + new System.Diagnostics.StackTrace().ToString());
                 }
                 // Setting the device also rewrites the key to its Id.
-                _device = value; _dBKey.Key1.KeyInt32 = value.Id; 
+                _device = value; if (value != null) _dBKey.Key1.KeyInt32 = value.Id; 
             }
         }
 
@@ -116,8 +116,8 @@ namespace ObsaTra.Model.Data
             if (item == null) { return null; }
             var clone = new PouringDevice(item.ModuleNr);
             clone.Update(item);
-            // Device is assigned after Update because Update leaves it out. If item.Device is
-            // null, this assignment throws.
+            // Device is assigned after Update because Update leaves it out. A null item.Device is
+            // only logged.
             clone.Device = Device.Clone(item.Device);
             return clone;
         }
