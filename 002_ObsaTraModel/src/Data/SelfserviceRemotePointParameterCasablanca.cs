@@ -124,8 +124,7 @@ namespace ObsaTra.Model.Data
 
         public bool Equals(SelfserviceRemotePointParameterCasablanca? other)
         {
-            // Serial is left out of this comparison, yet it is mixed into GetHashCode through
-            // base.GetHashCode.
+            // Serial is left out of this comparison and of GetHashCode.
             return other is not null &&
                    ApiUrl == other.ApiUrl &&
                    ApiKey == other.ApiKey;
@@ -134,7 +133,6 @@ namespace ObsaTra.Model.Data
         public override int GetHashCode()
         {
             int hashCode = -886583962;
-            hashCode = hashCode * -1521134295 + base.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiUrl);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiKey);
             return hashCode;
