@@ -143,8 +143,7 @@ namespace ObsaTra.Model.Data
 
         public bool Equals(SelfserviceRemotePointParameterNovacom? other)
         {
-            // Serial is not compared, even though GetHashCode includes it through
-            // base.GetHashCode.
+            // Serial is not compared, and GetHashCode does not include base.GetHashCode either.
             return other is not null &&
                    ApiUrl == other.ApiUrl &&
                    ApiKey == other.ApiKey &&
@@ -155,7 +154,6 @@ namespace ObsaTra.Model.Data
         public override int GetHashCode()
         {
             int hashCode = -886583962;
-            hashCode = hashCode * -1521134295 + base.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiUrl);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ApiKey);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(BearerPassword);
