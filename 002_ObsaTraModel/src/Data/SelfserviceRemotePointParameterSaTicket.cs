@@ -17,7 +17,7 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// No defaults are set before loading, so Serial stays null after this constructor.
+        /// No defaults are set before loading, so Serial stays null unless the JSON supplies it.
         /// </summary>
         public SelfserviceRemotePointParameterSaTicket(string parameters)
         {
@@ -49,11 +49,11 @@ namespace ObsaTra.Model.Data
                 {
                     NullValueHandling = NullValueHandling.Include
                 };
-                // The deserialised object is only checked for null. None of its values are copied,
-                // not even Serial.
+                // The deserialised object is checked for null; only Serial is copied from it.
                 SelfserviceRemotePointParameterSaTicket obj = JsonConvert.DeserializeObject<SelfserviceRemotePointParameterSaTicket>(parameter, settings);
                 if (obj != null)
                 {
+                    Serial = obj.Serial;
                     Decript(GetCryptKey());
                 }
                 else
