@@ -69,10 +69,10 @@ namespace ObsaTra.Model.Data
                 {
                     NullValueHandling = NullValueHandling.Include
                 };
-                // Serial is not copied from the JSON, unlike in the other parameter types.
                 SelfserviceRemotePointParameterZvt obj = JsonConvert.DeserializeObject<SelfserviceRemotePointParameterZvt>(parameter, settings);
                 if (obj != null)
                 {
+                    Serial = obj.Serial;
                     IpAddress = obj.IpAddress;
                     Port = obj.Port;
                     PaymentAskZvt = obj.PaymentAskZvt;
