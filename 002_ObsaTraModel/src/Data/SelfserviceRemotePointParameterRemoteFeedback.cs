@@ -18,7 +18,7 @@ namespace ObsaTra.Model.Data
         }
 
         /// <summary>
-        /// Serial is not preset and is never read from JSON by this type, so it stays null here.
+        /// Serial is not preset, so it stays null unless the JSON supplies it.
         /// </summary>
         public SelfserviceRemotePointParameterRemoteFeedback(string parameters)
         {
@@ -58,11 +58,12 @@ namespace ObsaTra.Model.Data
                 SelfserviceRemotePointParameterRemoteFeedback? parametrierung = JsonConvert.DeserializeObject<SelfserviceRemotePointParameterRemoteFeedback>(parameter, serializerSettings);
 
 
-                // Only ApiUrl is copied from the loaded object; Serial and decryption are skipped
+                // Only ApiUrl and Serial are copied from the loaded object; decryption is skipped
                 // because this type has nothing to decrypt.
                 if (parametrierung != null)
                 {
                     ApiUrl = parametrierung.ApiUrl;
+                    Serial = parametrierung.Serial;
                 }
                 else
                 {
