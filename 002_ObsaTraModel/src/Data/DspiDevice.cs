@@ -78,8 +78,8 @@ namespace ObsaTra.Model.Data
         public override int GetHashCode()
         {
             int hashCode = -2100254788;
-            // Throws when Device is null.
-            hashCode = hashCode * -1521134295 + this.Device.GetHashCode();
+            // The device enters only by its database key, like in Equals; a missing Device is allowed.
+            hashCode = hashCode * -1521134295 + DBUtilities.GetHashCodeDBKey(this.Device);
             hashCode = hashCode * -1521134295 + Address.GetHashCode();
             hashCode = hashCode * -1521134295 + BillingActive.GetHashCode();
             return hashCode;
