@@ -128,5 +128,35 @@ namespace ObsaTra.Tests.Model
             Assert.Equal("key-123", loadedParameter.ApiKey);
             Assert.Equal("http://localhost/api", loadedParameter.ApiUrl);
         }
+
+        [Fact]
+        public void RemotePointParametersKeepTheStoredSerial()
+        {
+            foreach (var type in new[] { SelfserviceRemotePointEnum.MDB, SelfserviceRemotePointEnum.SA_TICKET,
+                SelfserviceRemotePointEnum.ZVT, SelfserviceRemotePointEnum.REMOTE_FEEDBACK })
+            {
+                var remotePoint = new SelfserviceRemotePoint(1, 6, type);
+                remotePoint.SetParameter("{\"Serial\":\"4711\"}");
+
+                Assert.Equal("4711", remotePoint.SelfserviceRemotePointParameter.Serial);
+                Assert.Contains("\"Serial\":\"4711\"", remotePoint.GetParameter());
+            }
+        }
+
+        [Fact]
+        public void RemotePointParametersWithTheSamePlusAreEqual()
+        {
+            foreach (var type in new[] { SelfserviceRemotePointEnum.FISKALTRUST, SelfserviceRemotePointEnum.SA_PRE_ORDER_REMOTE })
+            {
+                string json = "{\"Serial\":\"4711\",\"ApiUrl\":\"http://localhost/api\",\"PluList\":[12,7]}";
+                var first = new SelfserviceRemotePoint(1, 7, type);
+                first.SetParameter(json);
+                var second = new SelfserviceRemotePoint(1, 7, type);
+                second.SetParameter(json);
+
+                Assert.Equal<object>(first.SelfserviceRemotePointParameter, second.SelfserviceRemotePointParameter);
+                Assert.Equal(first.SelfserviceRemotePointParameter.GetHashCode(), second.SelfserviceRemotePointParameter.GetHashCode());
+            }
+        }
     }
 }
