@@ -110,7 +110,8 @@ namespace ObsaTra.Model.DataFactory
 
         /// <summary>
         /// Insert for this schema. The column list and parameter names must match one to one,
-        /// because SQLite binds the named :parameters to them. DrinkArticle must not be null.
+        /// because SQLite binds the named :parameters to them. As in UpdateData, a null DrinkArticle
+        /// is written as articleId 0.
         /// </summary>
         internal override int AddData(SmartProduct smartProduct)
         {
@@ -124,7 +125,7 @@ namespace ObsaTra.Model.DataFactory
                 sqlite_cmd.Parameters.Add("parentId", System.Data.DbType.Int32).Value = DBUtilities.GetIntOrNull(key.ParentId);
                 sqlite_cmd.Parameters.Add("sequenceNumber", System.Data.DbType.Int32).Value = key.SequenceNumber;
                 sqlite_cmd.Parameters.Add("description", System.Data.DbType.String).Value = key.Get_Description();
-                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle.Id;
+                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle == null ? 0 : key.DrinkArticle.Id;
                 sqlite_cmd.Parameters.Add("pieces", System.Data.DbType.Int32).Value = key.Pieces;
                 sqlite_cmd.Parameters.Add("price", System.Data.DbType.Double).Value = Util.CentToEuro(key.GetPrice());
                 sqlite_cmd.Parameters.Add("amount", System.Data.DbType.Int32).Value = key.Amount;
