@@ -118,7 +118,7 @@ namespace ObsaTra.Model.DataFactory
                 sqlite_cmd.Parameters.Add("parentId", System.Data.DbType.Int32).Value = DBUtilities.GetIntOrNull(key.ParentId);
                 sqlite_cmd.Parameters.Add("sequenceNumber", System.Data.DbType.Int32).Value = key.SequenceNumber;
                 sqlite_cmd.Parameters.Add("description", System.Data.DbType.String).Value = key.Get_Description();
-                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle.Id;
+                sqlite_cmd.Parameters.Add("articleId", System.Data.DbType.Int32).Value = key.DrinkArticle == null ? 0 : key.DrinkArticle.Id;
                 sqlite_cmd.Parameters.Add("pieces", System.Data.DbType.Int32).Value = key.Pieces;
                 // Bound as Int16 to match the type PriceGroup is read with.
                 sqlite_cmd.Parameters.Add("priceGroup", System.Data.DbType.Int16).Value = key.PriceGroup;
