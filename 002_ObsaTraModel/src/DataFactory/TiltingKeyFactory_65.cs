@@ -34,7 +34,8 @@ namespace ObsaTra.Model.DataFactory
         }
 
         /// <summary>
-        /// Matches the row on Key.Id, like the base class, and adds the descent timings.
+        /// Matches the row on dbKey, like the base class, so a changed Key.Id is written into the
+        /// stored row; adds the descent timings.
         /// </summary>
         internal override int UpdateData(SmartProduct smartProduct, DBKey dbKey)
         {
@@ -43,7 +44,8 @@ namespace ObsaTra.Model.DataFactory
             using (SQLiteCommand command = new SQLiteCommand(GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
                 SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(command, this.sqlTableName, false);
-                sqlCommandGenerator.AddParameterInt32("keyId", new int?(tiltingKey.Key.Id), true);
+                sqlCommandGenerator.AddParameterInt32("keyId", dbKey.Key1.KeyInt32, true);
+                sqlCommandGenerator.AddParameterInt32("keyId", new int?(tiltingKey.Key.Id));
                 sqlCommandGenerator.AddParameterInt32("stationId", new int?(tiltingKey.TiltingStation.Id));
                 sqlCommandGenerator.AddParameterInt32("deactivationMl", DBUtilities.GetIntOrNull(tiltingKey.DeactivationMl));
                 // The descent values are passed as they are, without GetIntOrNull, so a sentinel
