@@ -5,6 +5,7 @@ using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Model.DataFactory;
+using ObsaTra.Model.InitData;
 using ObsaTra.Model.Reservoir;
 
 namespace ObsaTra.Tests.Model
@@ -82,6 +83,16 @@ namespace ObsaTra.Tests.Model
             ModuleCtl moduleCtl = new ModuleCtl(newer, new ModulReservoir(new List<short> { 1 }));
             DataException missing = Assert.Throws<DataException>(() => newer.LoadData(moduleCtl, DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_MODULE, 1)));
             Assert.Contains("POOLCLEANINGDEFAULTENABLED", missing.Message, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void NewPressureController_TakesBothSaturationPointsFromTheCo2Table()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("m3druck"));
+            PressureController controller = new PressureController(DataLoaderFactory.Instance.GetActiveModuleNr());
+            InitDataManager.Instance.InitSmartProduct(controller);
+            // 6.2 g/l CO2: 1.11 bar at 2 degrees and 2.79 bar at 20 degrees.
+            Assert.Equal((2, 1110, 20, 2790), (controller.SaturationPress1Degrees, controller.SaturationPress1Mbar, controller.SaturationPress2Degrees, controller.SaturationPress2Mbar));
         }
     }
 }
