@@ -154,6 +154,25 @@ namespace ObsaTra.Tests.Model
         }
 
         [Fact]
+        public void ScaleSensorAndKey_WithoutDoorNodeOrArticle_AreInsertedAndReadBack()
+        {
+            string file = TestModuleFile.Create("m4ohne");
+            DataLoader loader = TestModuleFile.Open(file);
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            CanNode mainModule = loader.GetCanNodeCtl().GetMainModule(moduleNr);
+            // As the updates do, the inserts store NULL for the missing door and node and article 0.
+            Assert.True(loader.GetScaleCtl().Insert(new Scale(mainModule, 1) { Name = "Ohne Tuer" }));
+            Assert.True(loader.GetCanSensorCtl().Insert(new CanSensor(moduleNr, int.MinValue) { Text = "Ohne Knoten" }));
+            Key key = loader.GetKeyCtl().CreateNewKey(1, mainModule, KeyTypeEnum.MODULE);
+            Assert.True(loader.GetKeyCtl().Insert(key));
+
+            loader = Reopen(file, "m4ohne2");
+            Assert.Equal("Ohne Tuer", Assert.Single(loader.GetScaleCtl().GetReservoir().GetSmartProducts(moduleNr)).Name);
+            Assert.Single(loader.GetCanSensorCtl().GetReservoir().GetSmartProducts(moduleNr), x => x.Text == "Ohne Knoten");
+            Assert.Null(loader.GetKeyCtl().GetReservoir().GetSmartProducts(moduleNr).Single(x => x.Id == key.Id).DrinkArticle);
+        }
+
+        [Fact]
         public void NextPlu_SkipsTheRangesThatArticlesHold()
         {
             string file = TestModuleFile.Create("m4plu");
