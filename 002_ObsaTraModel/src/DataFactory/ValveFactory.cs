@@ -110,9 +110,8 @@ namespace ObsaTra.Model.DataFactory
                 // absent here and are handled by ValveFactory_48.
                 command.CommandText = "INSERT INTO " + sqlTableName + " (canNodeId, number, name, type, flowTimePerLiterMs, flowTimePerLiterMsAt25, flowTimePerLiterMsAt50, flowTimePerLiterMsAt75, flowTimePerLiterMsAt100, defaultPowerPercent, refreshIntervalSeconds, openTimeMs, mode, timeoutSeconds, pumpMinPowerPercent) VALUES (:canNodeId, :number, :name, :type, :flowTimePerLiterMs, :flowTimePerLiterMsAt25, :flowTimePerLiterMsAt50, :flowTimePerLiterMsAt75, :flowTimePerLiterMsAt100, :defaultPowerPercent, :refreshIntervalSeconds, :openTimeMs, :mode, :timeoutSeconds, :pumpMinPowerPercent)";
 
-                // valve.CanNode is dereferenced without a check, so a valve must have a CAN node
-                // before it is inserted.
-                command.Parameters.Add("canNodeId", DbType.Int32).Value = valve.CanNode.Id;
+                // As in UpdateData, a valve without a CAN node is written with a null canNodeId.
+                command.Parameters.Add("canNodeId", DbType.Int32).Value = valve.CanNode?.Id;
                 command.Parameters.Add("number", DbType.Int32).Value = valve.Number;
                 command.Parameters.Add("name", DbType.String).Value = valve.Name;
                 command.Parameters.Add("type", DbType.Int32).Value = valve.Type;
