@@ -115,8 +115,8 @@ namespace ObsaTra.Model.DataFactory {
                 // The extra argument sets up the generator to build an insert, so the statement is
                 // produced by GetInsertCommand from the parameters added below.
                 SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(command, sqlTableName, true);
-                // As in the base insert, CanNode must be set or this line throws.
-                sqlCommandGenerator.AddParameterInt32("canNodeId", valve.CanNode.Id);
+                // As in UpdateData, a missing CanNode is written as NULL.
+                sqlCommandGenerator.AddParameterInt32("canNodeId", valve.CanNode?.Id);
                 sqlCommandGenerator.AddParameterInt32("number", valve.Number);
                 sqlCommandGenerator.AddParameterString("name", valve.Name);
                 sqlCommandGenerator.AddParameterInt32("type", (int)valve.Type);
