@@ -115,9 +115,8 @@ namespace ObsaTra.Model.DataFactory
             using (SQLiteCommand sQLCommand = new SQLiteCommand(this.GetConnection(DbId.CONFIG_MODULE, smartProduct.ModuleNr)))
             {
                 SqlCommandGenerator sqlCommandGenerator = new SqlCommandGenerator(sQLCommand, this.sqlTableName, true);
-                // Unlike UpdateData, there is no null check here, so a valve without a CAN node
-                // throws an exception on insert.
-                sqlCommandGenerator.AddParameterInt32("canNodeId", tmpObject.CanNode.Id);
+                // As in UpdateData, a valve without a CAN node is written with a null canNodeId.
+                sqlCommandGenerator.AddParameterInt32("canNodeId", tmpObject.CanNode?.Id);
                 sqlCommandGenerator.AddParameterInt32("number", tmpObject.Number);
                 sqlCommandGenerator.AddParameterString("name", tmpObject.Name);
                 sqlCommandGenerator.AddParameterInt32("type", (int)tmpObject.Type);
