@@ -740,6 +740,10 @@ namespace ObsaTra.Model.Components
         internal void RedistributeAmount(int newAmount)
         {
             int Amount = GetAmount();
+            if (Amount == 0)
+            {
+                return;
+            }
             foreach (var item in mixRecipeSteps)
             {
                 if (!item.IsEmpty())
