@@ -522,6 +522,10 @@ namespace ObsaTra.Model.Components
 
         private void SetDrinkArticleGroup(String value)
         {
+            if (string.IsNullOrEmpty(value))
+            {
+                return;
+            }
             if (MixArticle != null && DataLoaderFactory.Instance.GetDataLoader().GetDrinkArticleGroupsCtl() != null)
                 MixArticle.DrinkArticleGroup = DataLoaderFactory.Instance.GetDataLoader().GetDrinkArticleGroupsCtl().GetDrinkArticleGroup(DrinkArticleGroupTypeEnum.POOL, Convert.ToInt32(value));
         }
