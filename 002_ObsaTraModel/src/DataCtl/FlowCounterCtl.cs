@@ -132,8 +132,7 @@ namespace ObsaTra.Model.DataCtl
 
             var flowCounter =   (FlowCounter)smartProduct;
             // ToList makes a copy because layouts get updated or deleted inside the loop. A report
-            // queue returns the first layout delete that would leave it empty, and then skips
-            // base.Delete.
+            // queue reports every layout delete that would leave it empty, and then the counter.
             foreach (var tapLayout in GetDataLoader().GetTapLayoutCtl().GetReservoir().GetSmartProducts(flowCounter.ModuleNr).Where(x => x.FlowCounter != null && x.FlowCounter != null && x.FlowCounter.DBKey.Equals(flowCounter.DBKey)).ToList())
             {
                 if (preReporting == null)
@@ -146,7 +145,7 @@ namespace ObsaTra.Model.DataCtl
                 }
                 else if (tapLayout.TapPool == null && tapLayout.EmptyIndicator == null && tapLayout.Valve == null)
                 {
-                    return GetDataLoader().GetTapLayoutCtl().Delete(tapLayout, preReporting);
+                    GetDataLoader().GetTapLayoutCtl().Delete(tapLayout, preReporting);
                 }
             }
 
