@@ -1,5 +1,6 @@
 using ObsaTra.DataManager;
 using ObsaTra.Model;
+using ObsaTra.Model.Components;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
 using ObsaTra.Tests;
@@ -189,6 +190,38 @@ namespace ObsaTra.Tests.Model
             // Without a previous PLU the first gap above the smallest one in use is taken.
             Assert.Equal(9, articles.GetNextPlu(0));
             Assert.Equal(21, articles.GetNextPlu(20));
+        }
+
+        [Fact]
+        public void NextPlu_AfterAnArticleWithoutRange_IsTheNextNumber()
+        {
+            string file = TestModuleFile.Create("m4pluohne");
+            DataLoader loader = TestModuleFile.Open(file);
+            // int.MinValue is the article's marker for "no range".
+            NewArticle(loader, "Wasser", 30, int.MinValue);
+
+            Assert.Equal(31, loader.GetDrinkArticleCtl().GetNextPlu(30));
+        }
+
+        [Fact]
+        public void RcdArticle_KeyMarkedForDeletion_SavesNoFollowCredit()
+        {
+            string file = TestModuleFile.Create("m4rcd");
+            DataLoader loader = TestModuleFile.Open(file);
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            DrinkArticle pils = NewArticle(loader, "Pils", 10);
+            DrinkArticle cola = NewArticle(loader, "Cola", 11);
+            RcdArticle rcdArticle = loader.GetRcdArticleCtl().CreateRcdArticle(moduleNr);
+            RcdProductKey key = new RcdProductKey(moduleNr);
+            key.SetDrinkArticle(pils);
+            rcdArticle.AddRctProductKey(key);
+            // The key is deleted, then a follow credit is still added to it.
+            key.DeleteMeFlag = true;
+            key.AddFollowCredit(cola);
+
+            Assert.True(loader.GetRcdArticleCtl().Update(rcdArticle, null));
+
+            Assert.Empty(loader.GetDedicatedArticleCtl().GetDedicatedArticles(moduleNr, cola, loader.GetDedicatedArticleCtl().GetReservoir()));
         }
     }
 }
