@@ -85,6 +85,32 @@ namespace ObsaTra.Tests.Model
         }
 
         [Fact]
+        public void UpdateFromAVersionOlderThanTheUpdateTable_IsRefused()
+        {
+            Assert.NotNull(TestModuleFile.Open(TestModuleFile.Create("uralt")));
+            DataLoaderFactory.Instance.CloseKonfigConnections();
+
+            // 25 comes before the first entry of the update table: no script runs, so nothing is upgraded.
+            Assert.False(new DBUpdate().Update(ObsaTraConfig.Instance.GetDBUpdateScriptPath(), "25.0.0", "66.x.x"));
+        }
+
+        [Fact]
+        public void ModuleFileWithoutTheInflowRateColumn_GetsItWhenOpened()
+        {
+            string file = TestModuleFile.Create("zulauf");
+            DataLoader first = TestModuleFile.Open(file, 1);
+            Assert.True(first.GetCanNodeCtl().Insert(new CanNode(1) { BusId = 7, Description = "Reinigung", Type = CanNodeTypeEnum.CLEANE_REQUIPMENT }));
+            // A cleaner configured before the column came: its row has no inflow rate yet.
+            string without = Rewrite(Path.Combine(Path.GetDirectoryName(file), "zulauf2.66.taltanor"),
+                "SELECT 1", "ALTER TABLE AutoCleanerConfig DROP COLUMN inflowRateL10; "
+                + "INSERT INTO AutoCleanerConfig (canNodeId, lyeType) SELECT id, 0 FROM CanNodes WHERE busId = 7");
+
+            DataLoader loader = TestModuleFile.Open(without);
+            Assert.True(DBUtilities.FieldExist(DBUtilities.GetModuleName(1), "AutoCleanerConfig", "inflowRateL10", DbId.CONFIG_MODULE, TempFolder));
+            Assert.False(loader.ErrorOpeningFile);
+        }
+
+        [Fact]
         public void NewerFile_OpensWithTheNewestLoaderAndAWarning_OlderThanSupported_HasToBeConverted()
         {
             string file = TestModuleFile.Create("version");
