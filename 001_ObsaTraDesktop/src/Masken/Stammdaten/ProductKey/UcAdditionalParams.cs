@@ -217,7 +217,19 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
 
             // Shown modally over the active window. The task completes only after the window has
             // closed.
-            await fenster.ShowDialog(ConfirmationForm.AktivesFenster());
+            Window besitzer = ConfirmationForm.AktivesFenster();
+            if (besitzer != null)
+            {
+                await fenster.ShowDialog(besitzer);
+            }
+            else
+            {
+                // Without an owner the window is shown and awaited until it closes, as the dialogs do.
+                TaskCompletionSource zu = new TaskCompletionSource();
+                fenster.Closed += (_, _) => zu.TrySetResult();
+                fenster.Show();
+                await zu.Task;
+            }
         }
     }
 }
