@@ -47,7 +47,19 @@ public partial class FrmEditKeys : Window
                 }
             };
         }
-        await fenster.ShowDialog(Auswahl.ConfirmationForm.AktivesFenster());
+        Window besitzer = Auswahl.ConfirmationForm.AktivesFenster();
+        if( besitzer != null )
+        {
+            await fenster.ShowDialog(besitzer);
+        }
+        else
+        {
+            // Without an owner the window is shown and awaited until it closes, as the dialogs do.
+            TaskCompletionSource zu = new TaskCompletionSource();
+            fenster.Closed += (_, _) => zu.TrySetResult();
+            fenster.Show();
+            await zu.Task;
+        }
         // Stays false unless SpeichernAsync saved successfully; cancel, window close or a failed
         // save all yield false.
         return fenster.ergebnis;
