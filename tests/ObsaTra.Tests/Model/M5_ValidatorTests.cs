@@ -67,6 +67,56 @@ namespace ObsaTra.Tests.Model
         }
 
         [Fact]
+        public void ScaleDoorsSharingADescriptionAreBothReported_AndADoorWithoutOneOnlyMissesIt()
+        {
+            DataLoader dataLoader = TestModuleFile.Open(TestModuleFile.Create("m5tueren"));
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            foreach (string description in new[] { "Tür", "Tür", null })
+            {
+                var scaleDoor = new ScaleDoor(moduleNr) { Description = description };
+                scaleDoor.SetLockDisplayLock(new LockDisplayLock(moduleNr, LockTypeEnum.LOCK_TYPE_ONBOARD, 0));
+                Assert.True(dataLoader.GetScaleDoorCtl().Insert(scaleDoor));
+            }
+
+            List<string> texts = new ScaleDoorValidator().Validate(moduleNr).Messages.Select(m => m.MessageText).ToList();
+
+            Assert.Equal(2, texts.Count(t => t == Ausgabetexte.ScaleDoorDescriptionNotUnique + " Tür"));
+            Assert.Single(texts, Ausgabetexte.NoDiscription);
+        }
+
+        [Fact]
+        public void ADisplayCarryingTheAllowedNumberOfKeysPasses_AndANewKeyOnItIsReported()
+        {
+            DataLoader dataLoader = TestModuleFile.Open(TestModuleFile.Create("m5display"));
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            var display = new CanNode(moduleNr) { BusId = 5, Description = "M5 Display", Type = CanNodeTypeEnum.DISPLAY_MODULE };
+            Assert.True(dataLoader.GetCanNodeCtl().Insert(display));
+            var pils = new DrinkArticle { Plu = 4950, Name = "M5 Pils" };
+            pils.SetType(DrinkArticleTypeEnum.KNOWN);
+            Assert.True(dataLoader.GetDrinkArticleCtl().Insert(pils));
+            // The allowance is the basic-settings maximum plus the key places of the display's board.
+            int erlaubt = DataLoaderFactory.Instance.TaltanorBasicSettings.MaxSpecialKeysOnDisplay
+                + (dataLoader.GetCircuitBoardCtl().GetCircuitBoardByBusID(moduleNr, display.BusId)?.KeyQuantity ?? 0);
+            for (int nr = 1; nr <= erlaubt; nr++)
+            {
+                var key = new Key(moduleNr) { Type = KeyTypeEnum.TAP, SequenceNumber = nr };
+                key.SetCanNode(display);
+                key.SetDrinkArticle(pils);
+                Assert.True(dataLoader.GetKeyCtl().Insert(key));
+            }
+            var neu = new Key(moduleNr) { Type = KeyTypeEnum.CODECAP, SequenceNumber = 200 };
+            neu.SetCanNode(display);
+            neu.SetDrinkArticle(pils);
+            var beimNeuen = new TaltanorMessageContainer("M5");
+
+            TaltanorMessageContainer modul = new KeyValidator().Validate(moduleNr);
+            new KeyValidator().Validate(neu, beimNeuen);
+
+            Assert.DoesNotContain(modul.Messages, m => m.MessageText.StartsWith("Auf einem Display sollen maximal"));
+            Assert.Contains(beimNeuen.Messages, m => m.MessageText.StartsWith("Auf einem Display sollen maximal"));
+        }
+
+        [Fact]
         public void SpecialUsersAreLookedUpByTheirFullNumber()
         {
             DataLoader dataLoader = TestModuleFile.Open(TestModuleFile.Create("m5users"));
