@@ -379,6 +379,36 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task Templates_TheJsonEditedInTheWindowIsSaved()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2vorlagejson"));
+            short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+            string bearbeitet = Newtonsoft.Json.JsonConvert.SerializeObject(new Cash(modul) { Description = "D2 Kasse bearbeitet" });
+
+            await Sitzung.Dispatch(async () =>
+            {
+                var zu = new TaskCompletionSource();
+                UcTemplateEdit.Automatik = async f =>
+                {
+                    f.Fenster.Closed += (_, _) => zu.TrySetResult();
+                    await D2_AuswahlTests.Geoeffnet();
+                    f.EdtDescription.Text = "D2 Kassenvorlage bearbeitet";
+                    f.EdtJsonStr.Text = bearbeitet;
+                    Klick(f.BtnSaveNew);
+                    await D2_AuswahlTests.Geoeffnet();
+                    if (f.Fenster.IsVisible)
+                        f.Fenster.Close();
+                };
+                UcTemplateEdit.Zeige(FormConnectorEnum.CASHES, Newtonsoft.Json.JsonConvert.SerializeObject(new Cash(modul) { Description = "D2 Kasse" }), ObsaTra.Model.Data.TemplateDataType.CASH);
+                await zu.Task;
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            TaltanorTemplate vorlage = ObsaTraConfig.Instance.TaltanorTemplateCtl.GetReservoir().GetSmartProducts().Single(t => t.Description == "D2 Kassenvorlage bearbeitet");
+            Assert.Equal(bearbeitet, Assert.Single(ObsaTraConfig.Instance.TaltanorTemplateDataCtl.GetTemplateDataSteps(vorlage)).JsonStr);
+        }
+
+        [Fact]
         public async Task Templates_ARecordedCashRegisterIsPlayedBackAsANewOne_AndAFormWithoutTemplatesOffersNoStart()
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2vorlage"));
