@@ -126,7 +126,8 @@ namespace ObsaTra.Tests.Desktop
                     freigegeben = f.BtnImport.IsEnabled;
                     if (importieren && freigegeben)
                         Klick(f.BtnImport);
-                    else
+                    // A failed import leaves the window open.
+                    if (f.Fenster.IsVisible)
                         f.Fenster.Close();
                 };
                 try
@@ -155,6 +156,21 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal("Gast", gast?.CustomName);
             Assert.True(loader.GetAccessCodeCtl().CheckUserAndCodeExist(gast, "555001"));
             Assert.True(loader.GetAccessCodeCtl().CheckUserAndCodeExist(gast, "555002"));
+        }
+
+        [Fact]
+        public async Task UserImport_ANameWithABackslashOrAnEscapedSeparator_IsImportedAsWritten()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2benutzerzeichen"));
+            int gruppe = (int)loader.GetUserGroupCtl().GetDefaultUserGroup().Id;
+            string datei = Path.Combine(TestModuleFile.Folder, "d2benutzerzeichen.csv");
+            File.WriteAllLines(datei, new[] { loader.GetUserCtl().GetExportHeader(';'), $@"902;Lager\Ost;{gruppe};0;1;0;", $@"903;Bar\; Terrasse;{gruppe};0;1;0;" });
+
+            Assert.True(await BenutzerImportAsync(datei, true));
+
+            List<User> benutzer = loader.GetUserCtl().GetUserToEdit();
+            Assert.Equal(@"Lager\Ost", benutzer.FirstOrDefault(u => u.Id == 902)?.CustomName);
+            Assert.Equal("Bar; Terrasse", benutzer.FirstOrDefault(u => u.Id == 903)?.CustomName);
         }
 
         [Fact]
