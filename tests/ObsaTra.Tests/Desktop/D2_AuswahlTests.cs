@@ -289,6 +289,32 @@ namespace ObsaTra.Tests.Desktop
             Assert.False(FrmAdminFields.Offen);
         }
         [Fact]
+        public async Task AdminFields_OpenedWithoutAScreen_CancelAfterAssigningALevelDisablesTheButtons()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d2felderohne"));
+            bool abbrechenAn = await Sitzung.Dispatch(async () =>
+            {
+                var fertig = new TaskCompletionSource<bool>();
+                FrmAdminFields.Automatik = (fenster, grid, stufe) =>
+                {
+                    List<Button> knoepfe = fenster.GetLogicalDescendants().OfType<Button>().ToList();
+                    Button abbrechen = knoepfe.First(b => b.Name == "btnAbbrechen");
+                    Klick(knoepfe.First(b => b.Name == "btnAlleZuweisen"));
+                    Klick(abbrechen);
+                    bool an = abbrechen.IsEnabled;
+                    fenster.Close();
+                    fertig.SetResult(an);
+                    return Task.CompletedTask;
+                };
+                FrmAdminFields.Zeige(null, null);
+                return await fertig.Task;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.False(abbrechenAn);
+            Assert.False(FrmAdminFields.Offen);
+        }
+
+        [Fact]
         public async Task DataExport_OfTheArticles_WritesACsv_AndACancelledFileChoiceWritesNothing()
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2export"));
