@@ -275,7 +275,7 @@ public class ObsaTraConfig
         SetConfigValue(ObsaTraConfigEnum.DSP2800_HEIGHT, height * ProductKeyHeightRows + ProductKeyBorderHeight);
     }
 
-    // #16832: Zustand der Restart-relevanten Optionen als String einfrieren
+    // Zustand der Restart-relevanten Optionen als String einfrieren
     internal string GetRestartRelevantState()
     {
         // The result is the user level, API timeout and download timeout joined with "|", for
@@ -286,7 +286,7 @@ public class ObsaTraConfig
            + GetConfigValueInt(ObsaTraConfigEnum.HTTP_API_DOWNLOAD_TIMEOUT).ToString();
     }
 
-    // #16832: prueft, ob sich die Neustart-relevante Optionen geaendert haben  
+    // prueft, ob sich die Neustart-relevante Optionen geaendert haben  
     internal bool RequiresRestart(string stateBeforeSave)
     {
         // Any change in one of the three parts, including a missing key turning into int.MinValue,
@@ -294,7 +294,7 @@ public class ObsaTraConfig
         return !GetRestartRelevantState().Equals(stateBeforeSave);
     }
 
-    // #16987 flag for  Auto-Update: download Systemjournal
+    // flag for  Auto-Update: download Systemjournal
     internal bool GetDownloadIncSystemJournal()
     {
         return GetConfigValueBool(ObsaTraConfigEnum.DOWNLOAD_INC_SYSTEM_JOURNAL);
@@ -304,7 +304,7 @@ public class ObsaTraConfig
         SetConfigValue(ObsaTraConfigEnum.DOWNLOAD_INC_SYSTEM_JOURNAL, value);
     }
 
-    // #18903 // per installation (Config-id) persisted PluMax true/false/null; JSON field names single source (see PluMaxCheckSettings)
+    // per installation (Config-id) persisted PluMax true/false/null; JSON field names single source (see PluMaxCheckSettings)
     private PluMaxCheckSettings pluMaxCheckSettings;
 
     private PluMaxCheckSettings GetPluMaxCheckSettings()
@@ -528,7 +528,7 @@ public class ObsaTraConfig
         return tmpLoginLevel;
     }
 
-    // #16688 liefert true, wenn von der Config abweichender Login vorliegt 
+    // liefert true, wenn von der Config abweichender Login vorliegt 
     internal bool ForeignLogin()
     {
         // True when the session runs under a login level other than the configured user level.
@@ -688,7 +688,7 @@ public class ObsaTraConfig
         }
     }
 
-    // #16471 Aktivmodul aus Liste
+    // Aktivmodul aus Liste
     internal void SetModuleData(TaltanorModule taltanorModule)
     {
         if (taltanorModule == null)
@@ -808,7 +808,7 @@ public class ObsaTraConfig
         }
     }
 
-    // #13356 remember every call for uAres/muxer
+    // remember every call for uAres/muxer
     internal void RegisterDiscoveredModules(IEnumerable<TaltanorModule> foundModules)
     {
         bool changed = false;
@@ -832,7 +832,7 @@ public class ObsaTraConfig
         if (changed) SaveConfig();
     }
 
-    // #16667 ...+kollabiert-markierten Tree-Nodes persistieren & laden 
+    // kollabiert-markierten Tree-Nodes persistieren & laden 
     internal void SetTreeNodeState(List<FormConnectorEnum> notExpanded)
     {
         try
@@ -922,7 +922,7 @@ public class ObsaTraConfig
         return Newtonsoft.Json.JsonConvert.DeserializeObject<List<FormPossition>>(formPossition);
     }
 
-    // #13356 ...+übergabedateien; #14848 discovery & persistance auch für 5600 & ggf. 5601
+    // übergabedateien; discovery & persistance auch für 5600 & ggf. 5601
     private List<TaltanorModule> LoadSalutationModules(string salutationModules)
     {
         try
@@ -953,7 +953,6 @@ public class ObsaTraConfig
         return Newtonsoft.Json.JsonConvert.SerializeObject(salutationModules);
     }
 
-    // #13601 
     public bool GetShowElementsOfDomain()
     {
         return GetConfigValueBool(ObsaTraConfigEnum.SHOW_ELEMENTS_OF_DOMAIN, showError:false);
@@ -963,7 +962,7 @@ public class ObsaTraConfig
         SetConfigValue(ObsaTraConfigEnum.SHOW_ELEMENTS_OF_DOMAIN, ShowElementsOfDomain);
     }
 
-    // #16353 from PluScsJsonSettings -> TaltanorConfigEnums
+    // from PluScsJsonSettings -> TaltanorConfigEnums
     public string GetPwaApi()
     {
         return GetConfigValueStr(ObsaTraConfigEnum.PWA_API, logError:false);
@@ -972,7 +971,6 @@ public class ObsaTraConfig
     {
         SetConfigValue(ObsaTraConfigEnum.PWA_API, pwaApi);
     }
-    // #16043 
     public Dictionary<string, int> GetFormLevelVisibleFields(FormConnectorEnum formConnectorEnum)
     {
         if (FormLevelVisibleFields.ContainsKey((int)formConnectorEnum))
@@ -1004,7 +1002,7 @@ public class ObsaTraConfig
         // IsVisible directly.
         FormLevelVisibleMenueEntrys = formLevelVisible;
     }
-    // #16953 DSP2800 programming font
+    // DSP2800 programming font
     internal float GetDsp2800FontSize()
     {
         double value;

@@ -433,7 +433,7 @@ namespace ObsaTra.Model
         TOUCH_AND_POUR = 15,
 
         /// <summary>
-        /// VT - Anlagen. Siehe Mantis 8726.
+        /// VT - Anlagen.
         /// </summary>
         VIVA = 16,
 

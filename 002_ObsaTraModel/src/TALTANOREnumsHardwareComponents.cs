@@ -370,7 +370,7 @@ namespace ObsaTra.Model
     /// Kann z.B. benötigt werden wenn ein Device, welches nicht mit einem Schlüssel ausgewält wird
     /// (Operatingmode == 0 oder Operatingmode == 1) eine Transponderleseeinheit angeschlossen ist
     /// und Device.Transponder = true gesetzt werden will, aber keine Userliste vorliegt,
-    /// dann muss mit false erfolgen (siehe Mantis #7172).
+    /// dann muss mit false erfolgen.
     /// </summary>
     public enum DeviceEntryOperatingModeEnum
     {

@@ -9,7 +9,7 @@ using ObsaTra.Model.Mux;
 namespace ObsaTra.Model.Components
 {
     /// <summary>
-    /// #5663: Wandelt eine Zapfpool-Leitung in einen manuellen Zapfhahn (Modultyp zapfanlage) um.
+    /// Wandelt eine Zapfpool-Leitung in einen manuellen Zapfhahn (Modultyp zapfanlage) um.
     /// Alle an dem Zapfpool haengenden Tasten (auf jedem Modul) werden mit Anzahl/Menge der
     /// Zapfpool-Tasten in manuelle Zapfhaehne mit Mengenbegrenzung umgewandelt.
     /// </summary>

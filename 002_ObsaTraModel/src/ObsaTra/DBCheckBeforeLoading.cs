@@ -86,13 +86,11 @@ namespace ObsaTra
 
                 using (SQLiteCommand command = new SQLiteCommand(connection))
                 {
-                    //#2673
                     command.CommandText = "UPDATE CanNodes SET canManualTerminated=0 WHERE canManualTerminated=\"false\"";
                     LogWriter.Instance.Log(MessageType.INFO, command.CommandText);
                     int countRows = command.ExecuteNonQuery();
                     LogWriter.Instance.Log(MessageType.INFO, "UPDATE CanNodes wurde für " + countRows.ToString() + " durchgeführt.");
 
-                    //#2357
                     command.CommandText = "SELECT COUNT(*) FROM Keys WHERE id >= " + KeyIdChangeTreshold;
                     // The expensive key rewrite and its user notice run only when at least one key
                     // id is at or above the threshold.
@@ -136,11 +134,9 @@ namespace ObsaTra
                 command.CommandText = "UPDATE TapKeys SET keyId = keyId % " + KeyIdChangeTreshold + " WHERE keyId >= " + KeyIdChangeTreshold;
                 LogWriter.Instance.Log(MessageType.INFO, command.CommandText);
                 command.ExecuteNonQuery();
-                //Begin #2358 
                 command.CommandText = "UPDATE TapKeys SET startKeyId = StartKeyId % " + KeyIdChangeTreshold + " WHERE StartKeyId >= " + KeyIdChangeTreshold;
                 LogWriter.Instance.Log(MessageType.INFO, command.CommandText);
                 command.ExecuteNonQuery();
-                //End #2358
 
                 command.CommandText = "UPDATE AdditionalValidArticles SET keyId = keyId % " + KeyIdChangeTreshold + " WHERE keyId >= " + KeyIdChangeTreshold;
                 LogWriter.Instance.Log(MessageType.INFO, command.CommandText);

@@ -575,7 +575,7 @@ namespace ObsaTra
             // Recomputed whenever the date changes, so every day gets its own file, for example
             // obsatra_log_2024-01-31.txt.
             today = DateTime.Now.Date;
-            //#5052 Umstellung der Logdateien auf yyyy-mm-dd
+            //Umstellung der Logdateien auf yyyy-mm-dd
             logFileName = FileNamePrefix + today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + ".txt";
             
             logFilePathAndName = string.IsNullOrEmpty(logFileDirectory) ? logFileName : Path.Combine(logFileDirectory, logFileName);

@@ -40,7 +40,7 @@ namespace ObsaTra.Model.Validater
             // This hint applies only up to major version 48.
             if (DataLoaderFactory.Instance.GetMajorVersion() <= 48)
             {
-                // ticket 26636: Warnung für fehlenden Freikredit-User
+                // Warnung für fehlenden Freikredit-User
                 if (GetDataLoader().GetGlobalSettingsCtl().GetGetGlobalSettings(true).UnusedCreditsUser_Obsolete == null && _lock.DefaultUser != null)
                 {
                     taltanorMessageContainer.Add(MessageType.INFO, smartProduct.GetTechnicalDescription(), "Freie Kredite werden nicht dem Standardbenutzer zugewiesen, was zu Abrechnungsfehlern führen kann.");

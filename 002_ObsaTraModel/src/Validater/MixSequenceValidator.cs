@@ -63,7 +63,7 @@ namespace ObsaTra.Model.Validater
                 // A pump valve ends the check here, so its pulsing amount is never tested.
                 if (valve != null && valve.Type == ValveTypeEnum.PUMP)
                 {
-                    // ticket 23218: return, if valve pump
+                    // return, if valve pump
                     return;
                 }
 

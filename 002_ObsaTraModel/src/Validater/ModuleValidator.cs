@@ -69,7 +69,7 @@ namespace ObsaTra.Model.Validater
                 taltanorMessageContainer.Add(MessageType.ERROR, "", "Für die Cloud-Synchronisation ist die Auswahl einer Zeitzone notwendig", "lblTimeZone");
             }
 
-            //ticket 26428 ' 5.1 Modul muss Standardbenutzer in der Gruppe in Gruppenbeziehung haben
+            //5.1 Modul muss Standardbenutzer in der Gruppe in Gruppenbeziehung haben
             Data.Lock lockValid = GetDataLoader().GetLockCtl().GetMainLock(module.ModuleNr);
 
             // Without a main lock the default-user check is skipped.

@@ -385,7 +385,7 @@ namespace ObsaTra.DataManager
             SQLiteTaltanorConnection tmpGlobalConnection = DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_GLOBAL);
             tmpGlobalConnection.Open();
 
-            // #5708: Importierten Modulen soll kein Lock zugewiesen werden daher überschreiben wir 
+            // Importierten Modulen soll kein Lock zugewiesen werden daher überschreiben wir 
             // Im Anschluss für das importierte Modul alle Zuweisungen mit Min.Int
             // Vorhandene Zuweisungen wollen wir unabhängig bezgl. ob diese null sind auch behalten. 
             // Daher holen wir evtl. vorhandenes Modul
@@ -554,7 +554,7 @@ namespace ObsaTra.DataManager
 
         private void SettDrinkArticle(string quelleSourcePath, string zielSourcePath, short moduleNr)
         {
-            // #8502: Die SmartImages müssen für die Artikel im Pfad für die Ergänzungen angelegt sein.
+            // Die SmartImages müssen für die Artikel im Pfad für die Ergänzungen angelegt sein.
             //      Sonst bekommt die Soft-9 einen Fehler, wenn diese in der ConfigSmartImagesTable nicht gefunden wird
 
             // Vorbereiten der Ergänzungen
@@ -631,9 +631,9 @@ namespace ObsaTra.DataManager
                 {
                     newDrinkArticle = DrinkArticle.Clone(sourceDrinkArticle);
 
-                    #region Import Image #8502: Die SmartImages müssen für die Artikel im Pfad für die Ergänzungen angelegt sein.
+                    #region Import Image: Die SmartImages müssen für die Artikel im Pfad für die Ergänzungen angelegt sein.
                     // Images are reused by their Image value when the target already holds one,
-                    // otherwise cloned and inserted; the #8502 note above gives the reason.
+                    // otherwise cloned and inserted; the note above gives the reason.
                     if (sourceDrinkArticle.ImageId != int.MinValue
                         && imageFactory != null && configImageCtl != null)
                     {
