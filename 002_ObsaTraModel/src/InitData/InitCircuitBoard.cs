@@ -8,7 +8,7 @@ namespace ObsaTra.Model.InitData
     /// Also handles CircuitBoardScale through AdditionalTargetTypes, so both types share one
     /// registry entry for this initializer.
     /// </summary>
-    internal class ÎnitCircuitBoard : RememberingInitializer
+    internal class InitCircuitBoard : RememberingInitializer
     {
         internal override Type TargetType => typeof(CircuitBoard);
 
