@@ -13,7 +13,7 @@ internal class CanNodeObjectInitHelper
 	/// Length is the value size in bytes; the threshold and the impulse and interval entries use 2,
 	/// all others 1.
 	/// </summary>
-	private readonly Dictionary<ObjectIndexEnum, CanNodeObjectInitDing> CanObjectComments = new ()
+	private readonly Dictionary<ObjectIndexEnum, CanObjectComment> CanObjectComments = new ()
 	{
 		   { ObjectIndexEnum.AUTOMATIC_REVERSE,  new(){ Text= "automatischen Pumpen-Rückwärtslauf", Length = 1}},
 		   { ObjectIndexEnum.CAN_SENSOR_PRESSURE,  new(){ Text= "Drucksensor", Length = 1}},
@@ -86,9 +86,9 @@ internal class CanNodeObjectInitHelper
 	/// <summary>
 	/// Holds the comment text and byte length for one object index.
 	/// </summary>
-	private class CanNodeObjectInitDing
+	private class CanObjectComment
 	{
-		public CanNodeObjectInitDing() { }
+		public CanObjectComment() { }
 
 		public string Text { get; set; }
 		public int Length { get; set; }
