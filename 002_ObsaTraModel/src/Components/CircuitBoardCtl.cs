@@ -576,7 +576,7 @@ namespace ObsaTra.Model.Components
                 // A sensor that is free and comes from another module is returned as a new sensor
                 // bound to this module's board with the same BusId. The sensor that is already in
                 // use is kept only when it is the current one.
-                if (!GetDataLoader().GetScaleDoorSensorCtl().IsUsedXYZ(scaleDoorSensor, GetDataLoader().GetScaleDoorCtl().GetReservoir()))
+                if (!GetDataLoader().GetScaleDoorSensorCtl().IsUsed(scaleDoorSensor, GetDataLoader().GetScaleDoorCtl().GetReservoir()))
                 {
                     if (scaleDoorSensor.ModuleNr != moduleNr)
                     {

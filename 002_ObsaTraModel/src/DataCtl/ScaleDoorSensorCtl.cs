@@ -185,7 +185,7 @@ namespace ObsaTra.Model.DataCtl
         /// <param name="scaleDoorSensor"></param>
         /// <param name="scaleDoorReservoir"></param>
         /// <returns></returns>
-        internal bool IsUsedXYZ(ScaleDoorSensor scaleDoorSensor, ScaleDoorReservoir scaleDoorReservoir)
+        internal bool IsUsed(ScaleDoorSensor scaleDoorSensor, ScaleDoorReservoir scaleDoorReservoir)
         {
             // The outer loop does not affect the result; only the sensor's own module is searched.
             foreach (short moduleNr in GetReservoir().GetModuleNumbers())
