@@ -264,7 +264,7 @@ namespace ObsaTra.Model.DataCtl
         /// Widens PoolMen by deltaPrz percent both ways, clamped to MinAbs and MaxAbs. Example:
         /// 200, 10 %, limits 150/210 gives [180, 210].
         /// </summary>
-        internal int[] GetMinMaxDing(int PoolMen, int MinAbs, int MaxAbs, int deltaPrz)
+        internal int[] GetMinMaxAmount(int PoolMen, int MinAbs, int MaxAbs, int deltaPrz)
         {
             int[] array = new int[2];
             double num = (double)deltaPrz / 100.0;

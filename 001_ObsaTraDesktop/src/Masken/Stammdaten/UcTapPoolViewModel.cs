@@ -770,7 +770,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten
             ProductKeys.Clear();
             foreach (Key key in keyCtl.GetKeys(cloneTapPool, dedicatedArticleCtl.GetReservoir()))
             {
-                var minMaxAmount = tapPoolCtl.GetMinMaxDing(key.Amount,
+                var minMaxAmount = tapPoolCtl.GetMinMaxAmount(key.Amount,
                     cloneTapPool.OverToleranceMl,
                     cloneTapPool.OverToleranceMaxMl,
                     cloneTapPool.OverToleranceRangePercent);
