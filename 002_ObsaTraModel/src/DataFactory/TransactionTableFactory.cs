@@ -120,7 +120,7 @@ namespace ObsaTra.Model.DataFactory
     }
 
 
-    public Tuple<DateTime, DateTime> GetDatesWarumGehtDasNicht()
+    public Tuple<DateTime, DateTime> GetDatesWithSeparateQueries()
     {
       string fullDatabaseName = DBUtilities.CrtConnectionString(DataLoaderFactory.Instance.GetTempFolder(), "TransactionJournal.sqlite");
       DateTime minDate = DateTime.Now;
