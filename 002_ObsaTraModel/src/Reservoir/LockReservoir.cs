@@ -93,7 +93,7 @@ namespace ObsaTra.Model.Reservoir
         /// <summary>
         /// Searches the module by RowID instead of by database key and logs on a miss.
         /// </summary>
-        public Lock GetSmartProduct_X(short moduleNr, int rowID, bool logError = true)
+        public Lock GetSmartProductByRowId(short moduleNr, int rowID, bool logError = true)
         {
             List<Lock> locks = GetSmartProducts(moduleNr);
             foreach (Lock sp in locks)
