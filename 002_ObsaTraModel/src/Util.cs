@@ -333,7 +333,7 @@ namespace ObsaTra.Model
         /// <summary>
         /// Eingabe bisher in Euro und Cent vorhanden
         /// </summary>
-        public static int CurrencyStringToCent_X(string value, int defaultValue)
+        public static int EuroCentStringToCent(string value, int defaultValue)
         {
             if (string.IsNullOrEmpty(value))
                 return defaultValue;
