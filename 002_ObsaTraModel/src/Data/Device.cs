@@ -140,7 +140,7 @@ namespace ObsaTra.Model.Data
         /// <summary>
         /// Shows the flag word as uppercase hex without padding; for example, 3 gives "3".
         /// </summary>
-        public string GetHexValueDing()
+        public string GetHexValue()
         {
             return this.Flags.ToString("X");
         }
@@ -174,7 +174,7 @@ namespace ObsaTra.Model.Data
         /// </summary>
         public string GetHexValuePositiv()
         {
-            string hex = this.GetHexValueDing();
+            string hex = this.GetHexValue();
 
             while (hex.Length < 4)
             {
@@ -205,7 +205,7 @@ namespace ObsaTra.Model.Data
         /// </summary>
         public string GetHexValueNegativ()
         {
-            string hex = this.GetHexValueDing();
+            string hex = this.GetHexValue();
 
             while (hex.Length < 4)
             {
