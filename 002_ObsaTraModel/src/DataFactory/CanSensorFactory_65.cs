@@ -269,12 +269,12 @@ internal override int AddData(SmartProduct smartProduct)
   /// return the shared placeholder, so callers always get a non-null valve. Example: id 7 gives a
   /// Valve for id 7 in this module; id -1 gives SysPlaceholder.NoSignalOutput.
   /// </summary>
-  private Valve GetSignalValve(short moduleNr,int dingId)
+  private Valve GetSignalValve(short moduleNr,int valveId)
   {
-    if(dingId == -1 || dingId == Int32.MinValue)
+    if(valveId == -1 || valveId == Int32.MinValue)
       return SysPlaceholder.NoSignalOutput;
 
-    return new Valve(moduleNr,dingId);
+    return new Valve(moduleNr,valveId);
   }
 
   /// <summary>

@@ -156,15 +156,15 @@ namespace ObsaTra.Model.DataFactory
         }
 
 
-        private Valve GetSignalValve(short moduleNr, int dingId)
+        private Valve GetSignalValve(short moduleNr, int valveId)
         {
             // Both -1 and int.MinValue mean "no valve" and map to the shared NoSignalOutput
             // placeholder, so callers never get a null signaling valve from a row.
-            if (dingId == -1 || dingId == int.MinValue)
+            if (valveId == -1 || valveId == int.MinValue)
             {
                 return SysPlaceholder.NoSignalOutput;
             }
-            return new Valve(moduleNr, dingId);
+            return new Valve(moduleNr, valveId);
         }
 
 
