@@ -376,11 +376,11 @@ namespace ObsaTra.Model.Components
         }
 
 
-        private string BuildShortName(string shortName1, string shhortName2)
+        private string BuildShortName(string shortName1, string shortName2)
         {
             // Joins the two short names on separate lines and trims trailing line breaks, so an
             // empty second name adds no blank line.
-            return (shortName1 + "\n" + shhortName2).TrimEnd('\r').TrimEnd('\n'); ;
+            return (shortName1 + "\n" + shortName2).TrimEnd('\r').TrimEnd('\n'); ;
         }
 
         override internal string GetTechnicalDescription()

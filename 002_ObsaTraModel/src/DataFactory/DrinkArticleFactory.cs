@@ -109,12 +109,12 @@ namespace ObsaTra.Model.DataFactory
     /// Joins the two lines with a newline and strips a trailing newline, so "Cola" and "" give
     /// "Cola", which SetShortName reads back unchanged.
     /// </summary>
-    internal string BuildShortName(string shortName1, string shhortName2)
+    internal string BuildShortName(string shortName1, string shortName2)
     {
       // The carriage return is trimmed before the newline, so only a CR that is the very last
       // character after trailing newlines are removed is left; a line ending in "\r\n" loses only
       // the final newline.
-      return (shortName1 + "\n" + shhortName2).TrimEnd('\r').TrimEnd('\n');
+      return (shortName1 + "\n" + shortName2).TrimEnd('\r').TrimEnd('\n');
     }
 
     /// <summary>
