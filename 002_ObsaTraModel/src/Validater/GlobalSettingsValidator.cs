@@ -124,7 +124,7 @@ namespace ObsaTra.Model.Validater
         {
             // Any day change time other than 14400 gives only an INFO recommendation and is never
             // an error.
-            if (globalSettings.DayChangeTime != 14400)
+            if (globalSettings.DayChangeTime != GlobalSettings.RecommendedDayChangeTime)
             {
                 taltanorMessageContainer.Add(
                     MessageType.INFO,
