@@ -166,7 +166,7 @@ namespace ObsaTra.Model.Validater
         /// </summary>
         private void ValidateTimeoutForProductKeyPreselection(Device device, TaltanorMessageContainer taltanorMessageContainer)
         {
-            if (!Mux.MuxDevice.SupportsTimeout(device.Protocol) || device.TimeoutMs >= 15000)
+            if (!Mux.MuxDevice.SupportsTimeout(device.Protocol) || device.TimeoutMs >= SysParams.DeviceTimeoutMsMinProductKeyPreselection)
             {
                 return;
             }
