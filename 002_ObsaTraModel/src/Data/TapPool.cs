@@ -229,7 +229,7 @@ namespace ObsaTra.Model.Data
             SecurityStop = true;
             Price_Obsolete = 0.0d;
             LowTolerancePercent = 10;
-            MinusCreditDeleteMinutes = 30;
+            MinusCreditDeleteMinutes = Mux.MuxMinusCreditDelete.TapPoolDefault;
             PoolSettleMinutes = 0;
             PoolDebitConversionMinutes = 3;
             UseGlobalSettings = true;
@@ -249,7 +249,7 @@ namespace ObsaTra.Model.Data
             SecurityStop = true;
             Price_Obsolete = 0.0d;
             LowTolerancePercent = 10;
-            MinusCreditDeleteMinutes = 30;
+            MinusCreditDeleteMinutes = Mux.MuxMinusCreditDelete.TapPoolDefault;
             PoolSettleMinutes = 0;
             PoolDebitConversionMinutes = 3;
             UseGlobalSettings = true;
@@ -269,7 +269,7 @@ namespace ObsaTra.Model.Data
             LowTolerancePercent = 10;
 
             DrawPauseSeconds = 0;
-            MinusCreditDeleteMinutes = 30;
+            MinusCreditDeleteMinutes = Mux.MuxMinusCreditDelete.TapPoolDefault;
             PoolSettleMinutes = 0;
             PoolDebitConversionMinutes = 3;
             UseGlobalSettings = true;

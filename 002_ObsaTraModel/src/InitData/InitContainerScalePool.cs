@@ -21,7 +21,7 @@ namespace ObsaTra.Model.InitData
             (smartProduct as ContainerScalePool).Price_Obsolete = 0;
             (smartProduct as ContainerScalePool).LowTolerancePercent = 10;
             (smartProduct as ContainerScalePool).SetBillableKey(null);
-            (smartProduct as ContainerScalePool).MinusCreditDeleteMinutes = 60;
+            (smartProduct as ContainerScalePool).MinusCreditDeleteMinutes = Mux.MuxMinusCreditDelete.ContainerScalePoolDefault;
             (smartProduct as ContainerScalePool).PoolSettleMinutes = 0;
             (smartProduct as ContainerScalePool).PoolDebitConversionMinutes = 3;
             (smartProduct as ContainerScalePool).UseGlobalSettings = false;

@@ -37,7 +37,7 @@ namespace ObsaTra.Model.InitData
             tapPool.SecurityStop = false;
             tapPool.EnableImmediately = false;
             tapPool.UseGlobalSettings = true;
-            tapPool.MinusCreditDeleteMinutes = 30;
+            tapPool.MinusCreditDeleteMinutes = Mux.MuxMinusCreditDelete.TapPoolDefault;
         }
     }
 }
