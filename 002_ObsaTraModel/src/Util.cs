@@ -366,8 +366,7 @@ namespace ObsaTra.Model
                     }
                 }
 
-                int completeCent = Convert.ToInt32(euro + cent);
-                return completeCent;
+                return Convert.ToInt32(euro + cent);
             }
             catch (Exception)
             {

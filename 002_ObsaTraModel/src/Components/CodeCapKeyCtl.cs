@@ -20,8 +20,7 @@ namespace ObsaTra.Model.Components
 
 		internal List<short> GetModuleNumbers()
 		{
-			List<short> modulenumbers = DataLoaderFactory.Instance.GetModuls().Select(m => m.Number).ToList();
-			return modulenumbers;
+			return DataLoaderFactory.Instance.GetModuls().Select(m => m.Number).ToList();
 		}
 
 		/// <summary>

@@ -213,8 +213,7 @@ namespace ObsaTra.Model.DataCtl
         /// <returns></returns>
         internal List<CanNode> CrtListAllMainModules()
         {
-            List<CanNode> mainModule = GetDataLoader().GetModuleNumbers().OrderBy(x => x).Select(x => GetMainModule(x)).ToList();
-            return mainModule;
+            return GetDataLoader().GetModuleNumbers().OrderBy(x => x).Select(x => GetMainModule(x)).ToList();
         }
 
         /// <summary>

@@ -64,8 +64,7 @@ namespace ObsaTra.Model.DataCtl
         internal override bool Delete(SmartProduct smartProduct, ReportQueue preReporting = null)
         {
             LogWriter.Instance.Log(MessageType.BASIC, "Start löschen DefaultUser ", smartProduct);
-            bool result = base.Delete(smartProduct, preReporting);
-            return result;
+            return base.Delete(smartProduct, preReporting);
         }
 
         internal override bool Alter(SmartProduct smartProduct)

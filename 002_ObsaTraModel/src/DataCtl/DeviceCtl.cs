@@ -205,8 +205,7 @@ namespace ObsaTra.Model.DataCtl
                 GetDataLoader().GetDspiDeviceCtl().Delete(GetDataLoader().GetDspiDeviceCtl().GetDspiDevice(device), preReporting);
             }
 
-            bool result = base.Delete(device, preReporting);
-            return result;
+            return base.Delete(device, preReporting);
         }
 
         /// <summary>

@@ -43,8 +43,7 @@ namespace ObsaTra.Model.DataCtl
         {
             LogWriter.Instance.Log(MessageType.BASIC, "Start löschen DspiDevice ", smartProduct);
             DspiDevice dspiDevice = (DspiDevice)smartProduct;
-            bool result = base.Delete(dspiDevice, preReporting);
-            return result;
+            return base.Delete(dspiDevice, preReporting);
         }
 
         internal override bool Alter(SmartProduct smartProduct)

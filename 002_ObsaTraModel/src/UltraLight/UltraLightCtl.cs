@@ -490,8 +490,7 @@ namespace ObsaTra.Model.UltraLight
                 }
             }
             // The raster takes the smallest cell in each direction, with at least 1 x 1.
-            var ultralightRaster = new UltralightRaster("aktuelle Einstellung", maxWidth, maxHeight);
-            return ultralightRaster;
+            return new UltralightRaster("aktuelle Einstellung", maxWidth, maxHeight);
         }
 
         /// <summary>
