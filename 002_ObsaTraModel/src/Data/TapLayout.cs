@@ -112,7 +112,7 @@ namespace ObsaTra.Model.Data
                     return 0.0d;
                 // The diameter is stored in tenths of a millimetre, so it is divided by 10 and
                 // then halved for the radius. For example, 95 gives 9.5 mm, so r = 4.75 mm.
-                var r = ((double)LineDiameterMm10 / 10.0d) / 2.0d;
+                var r = (LineDiameterMm10 / 10.0d) / 2.0d;
 
                 // The result is in mm³ divided by 10^6, which is litres. For example, r = 4.75 mm
                 // and length 10000 mm give π·22.5625·10000/1e6 ≈ 0.709 l.
@@ -248,7 +248,7 @@ namespace ObsaTra.Model.Data
             // decimal; for example, 12345 gives "12.3" (the separator depends on the current
             // culture).
             if (LineLengthMm != int.MinValue)
-                return ((double)LineLengthMm / 1000.0d).ToString("0.0");
+                return (LineLengthMm / 1000.0d).ToString("0.0");
             else
                 return "";
         }
@@ -262,7 +262,7 @@ namespace ObsaTra.Model.Data
             // Tenths of a millimetre become millimetres with up to two decimals; for example, 95
             // gives "9.5" and 100 gives "10".
             if (LineDiameterMm10 != int.MinValue)
-                return ((double)LineDiameterMm10 / 10.0d).ToString("0.##");
+                return (LineDiameterMm10 / 10.0d).ToString("0.##");
             else
                 return "";
         }

@@ -267,9 +267,9 @@ namespace ObsaTra.Model.DataCtl
         internal int[] GetMinMaxAmount(int PoolMen, int MinAbs, int MaxAbs, int deltaPrz)
         {
             int[] array = new int[2];
-            double num = (double)deltaPrz / 100.0;
-            array[0] = PoolMen - Convert.ToInt32((double)PoolMen * num);
-            array[1] = PoolMen + Convert.ToInt32((double)PoolMen * num);
+            double num = deltaPrz / 100.0;
+            array[0] = PoolMen - Convert.ToInt32(PoolMen * num);
+            array[1] = PoolMen + Convert.ToInt32(PoolMen * num);
             if (array[0] < MinAbs)
             {
                 array[0] = MinAbs;
