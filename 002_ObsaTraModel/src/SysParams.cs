@@ -65,7 +65,7 @@ namespace ObsaTra.Model
         /// This is the constant part. The name of the APEX instance will be added later on 
         public const string productiveURL = " https://app.vendor.example/ords/tenant/";
 
-        public const string devvId = "devapp";
+        public const string devId = "devapp";
         public const string devName = "Entwicklungs-Server";
         public const string devURL = "https://devapp.vendor.example/ords/tenant/";
 
