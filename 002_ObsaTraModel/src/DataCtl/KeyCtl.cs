@@ -760,19 +760,19 @@ namespace ObsaTra.Model.DataCtl
         }
 
 
-        internal Data.Key GetKey(short moduelNr, int busId, int sequenceNumber)
+        internal Data.Key GetKey(short moduleNr, int busId, int sequenceNumber)
         {
             List<Data.Key> found;
             // Int32.MinValue as bus id searches the whole module regardless of bus, and returns
             // the first key found.
             if (busId == Int32.MinValue)
             {
-                found = GetReservoir().GetSmartProducts(moduelNr)
+                found = GetReservoir().GetSmartProducts(moduleNr)
                     .Where(x => x.SequenceNumber == sequenceNumber).ToList();
             }
             else
             {
-                found = GetReservoir().GetSmartProducts(moduelNr)
+                found = GetReservoir().GetSmartProducts(moduleNr)
                     .Where(x => (x.GetBusId() == busId) && x.SequenceNumber == sequenceNumber).ToList();
             }
 
@@ -783,18 +783,18 @@ namespace ObsaTra.Model.DataCtl
             return found[0];
         }
 
-        internal Data.Key GetKey(short moduelNr, int busId, int sequenceNumber, KeyTypeEnum[] keyTypes, ref Boolean error)
+        internal Data.Key GetKey(short moduleNr, int busId, int sequenceNumber, KeyTypeEnum[] keyTypes, ref Boolean error)
         {
 
             List<Data.Key> found;
             if (busId == Int32.MinValue)
             {
-                found = GetReservoir().GetSmartProducts(moduelNr)
+                found = GetReservoir().GetSmartProducts(moduleNr)
                     .Where(x => (x.SequenceNumber == sequenceNumber) && keyTypes.Contains(x.Type)).ToList();
             }
             else
             {
-                found = GetReservoir().GetSmartProducts(moduelNr)
+                found = GetReservoir().GetSmartProducts(moduleNr)
                     .Where(x => (x.GetBusId() == busId) && (x.SequenceNumber == sequenceNumber) && keyTypes.Contains(x.Type)).ToList();
             }
 
