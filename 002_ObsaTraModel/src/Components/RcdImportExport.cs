@@ -268,8 +268,8 @@ namespace ObsaTra.Model.Components
         /// </summary>
         private DrinkArticle GetOrCreateRcdDrinkArticle(DrinkArticleTypeEnum DrinkArticleTypeEnum, int articleId, string articleName)
         {
-            List<DrinkArticle> itmes = drinkArticleCtl.GetReservoir().GetSmartProducts().Where(x => x.Type == DrinkArticleTypeEnum).ToList();
-            foreach (DrinkArticle item in itmes)
+            List<DrinkArticle> items = drinkArticleCtl.GetReservoir().GetSmartProducts().Where(x => x.Type == DrinkArticleTypeEnum).ToList();
+            foreach (DrinkArticle item in items)
             {
                 if (item.Id == articleId && item.Name.ToLower().Equals(articleName.ToLower()))
                 {
@@ -310,8 +310,8 @@ namespace ObsaTra.Model.Components
         /// </summary>
         private DrinkArticle GetOrCreateDrinkArticle(int articlePlu, int articleId, string articleName, List<RcdArticle>newRcdArticles)
         {
-            List<DrinkArticle> itmes = drinkArticleCtl.GetDrinkArticles();
-            foreach (DrinkArticle item in itmes)
+            List<DrinkArticle> items = drinkArticleCtl.GetDrinkArticles();
+            foreach (DrinkArticle item in items)
             {
                 if (item.Plu == articlePlu && LevEQCheck(item.Name, articleName, 90))
                 {
