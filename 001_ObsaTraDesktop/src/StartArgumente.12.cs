@@ -1223,7 +1223,7 @@ internal static partial class StartArgumente
                 // and any other value creates a test device that is online only for "online".
                 if ( app[ 0 ] != "keins" )
                 {
-                    geraet = new PwaDevice() { Id = 4711, Name = "Testgerät", SerialNnumber = 123456, HwPlattform = "SSA21U", SoftwareVersionMajor = 66,
+                    geraet = new PwaDevice() { Id = 4711, Name = "Testgerät", SerialNumber = 123456, HwPlattform = "SSA21U", SoftwareVersionMajor = 66,
                         SoftwareVersionVariant = 0, SoftwareVersionMinor = 0, DeviceIsOnline = app[ 0 ] == "online", LastOnlineTimestamp = app[ 0 ] == "online" ? 1 : null };
                     foreach ( var t in app.Skip( 1 ) )
                     {

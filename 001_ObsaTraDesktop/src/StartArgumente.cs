@@ -129,7 +129,7 @@ static readonly System.Collections.Generic.List<TaskCompletionSource> _nebenlauf
         // LastOnlineTimestamp is set only for online devices, so offline sample devices carry no
         // last-online time. The software version fields are fixed for every sample device.
         PwaDevice dev = new PwaDevice { Id = id, Name = name, DeviceIsOnline = online, LastOnlineTimestamp = online ? 1 : null,
-                    SerialNnumber = sn, HwPlattform = hw, SoftwareVersionMajor = 11, SoftwareVersionVariant = 66, SoftwareVersionMinor = 0 };
+                    SerialNumber = sn, HwPlattform = hw, SoftwareVersionMajor = 11, SoftwareVersionVariant = 66, SoftwareVersionMinor = 0 };
         return dev;
     }
 

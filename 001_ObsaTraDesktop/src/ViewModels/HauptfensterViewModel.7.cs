@@ -56,7 +56,7 @@ public partial class HauptfensterViewModel : ViewModelBase
 
 		await OeffneAsync(verbindung.FullPath);
 		// Default Seriennr setzen
-		DataLoaderFactory.Instance.SerialNumber = verbindung.PwaDevice?.SerialNnumber.ToString();
+		DataLoaderFactory.Instance.SerialNumber = verbindung.PwaDevice?.SerialNumber.ToString();
 	}
 }
 

@@ -16,7 +16,7 @@ namespace ObsaTra.Model.PWA
         public string? Name { get; set; }
 
         [JsonProperty("device_serial")]
-        public long? SerialNnumber { get; set; }
+        public long? SerialNumber { get; set; }
 
         [JsonProperty("device_configuration_hash")]
         public string? ConfigurationHash { get; set; }
@@ -122,7 +122,7 @@ namespace ObsaTra.Model.PWA
         {
             Id = updatedDevice.Id;
             Name = updatedDevice.Name;
-            SerialNnumber = updatedDevice.SerialNnumber;
+            SerialNumber = updatedDevice.SerialNumber;
             ConfigurationHash = updatedDevice.ConfigurationHash;
             OperatingMode = updatedDevice.OperatingMode;
             DeviceIsOnline = updatedDevice.DeviceIsOnline;

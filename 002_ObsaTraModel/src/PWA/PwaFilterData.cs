@@ -185,7 +185,7 @@ namespace ObsaTra.Model.PWA
                                         pwaFilterData.Data01 = pwaDevice.Id?.ToString();
                                         pwaFilterData.Data02 = pwaDevice.HwPlattform;
                                         pwaFilterData.Data03 = pwaDevice.GetSoftwareVersion();
-                                        pwaFilterData.Data04 = pwaDevice.SerialNnumber.ToString();
+                                        pwaFilterData.Data04 = pwaDevice.SerialNumber.ToString();
                                         pwaFilterData.Data05 = pwaDevice.Name;
                                         pwaFilterData.Data06 = pwaLocation.Name;
                                         pwaFilterData.Data07 = pwaLocation.Street;
