@@ -106,7 +106,7 @@ namespace ObsaTra.Model
         {
             SQLiteConnection SQLiteConnection = new SQLiteConnection(DBUtilities.CrtConnectionString(DbId.CONFIGURATOR, Util.GetTaltanorAppDateFolder()));
             SQLiteConnection.Open();
-            int currenct = -1;
+            int current = -1;
             using (SQLiteCommand sqlCmd = new SQLiteCommand(SQLiteConnection))
             {
                 sqlCmd.CommandText = "SELECT * FROM KeyValueStore WHERE id=:id";
@@ -118,7 +118,7 @@ namespace ObsaTra.Model
                 {
                     // Column 2 of KeyValueStore is valueInt, so the script number lives in the
                     // valueInt of TALTANOR_VERSION, not in its version text.
-                    currenct = DBUtilities.GetInt32FieldValue(reader, 2);
+                    current = DBUtilities.GetInt32FieldValue(reader, 2);
                 }
             }
 
@@ -146,7 +146,7 @@ namespace ObsaTra.Model
                     string[] split = filename.Replace(".sql", "").Split('_');
                     // Only scripts newer than the stored version run. With no TALTANOR_VERSION row the
                     // version stays -1, so every script runs.
-                    if (Convert.ToInt32(split[split.Length - 1]) > currenct)
+                    if (Convert.ToInt32(split[split.Length - 1]) > current)
                     {
                         DBUpdate dbUpdate = new DBUpdate();
                         dbUpdate.UpdateScriptConfigurator(filename, Util.GetTaltanorAppDateFolder());
