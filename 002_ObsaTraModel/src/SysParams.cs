@@ -140,10 +140,8 @@ namespace ObsaTra.Model
             // match at the low end.
             Ranges.Add("Device.TimeoutMs", new RangeWrapper(new Range(200, 60000),
                 new DoubleRange(0.02, 60, "nmTimeoutMs", Ausgabetexte.Timeout, Ausgabetexte.Seconds)));
-            // The lower bound reuses imageSize, so it is 50 ms. Changing imageSize also moves this
-            // minimum.
             Ranges.Add("Device.PollingIntervalMs", new RangeWrapper(
-                new Range(imageSize, 10000, "nmPollingIntervalMs", Ausgabetexte.PollingIntervalMs, Ausgabetexte.msek)));
+                new Range(50, 10000, "nmPollingIntervalMs", Ausgabetexte.PollingIntervalMs, Ausgabetexte.msek)));
             Ranges.Add("Device.DspiAddress", new RangeWrapper(new Range(1, 63)));
 
             Ranges.Add("Pouring.Default20", new RangeWrapper(new Range(0, 10000)));
@@ -217,9 +215,7 @@ namespace ObsaTra.Model
             Ranges.Add("MinAmountMl_TapPool", new RangeWrapper(new Range(0, 100, "nmMinAmountMl", Ausgabetexte.MinAmountMl)));
             Ranges.Add("DrawPauseSeconds_TapPool", new RangeWrapper(new Range(0, 1800, "nmDrawPauseSeconds", Ausgabetexte.DrawPause)));
             Ranges.Add("DrawBreakSeconds_TapPool", new RangeWrapper(new Range(0, 60000, "nmDrawBreakSeconds", Ausgabetexte.DrawBreakSeconds)));
-            // The lower bound reuses tunnelPort, so the output percentage runs from 80 to 120.
-            // Changing tunnelPort also moves this minimum.
-            Ranges.Add("OutputPercentage_TapPool", new RangeWrapper(new Range(tunnelPort, 120, "nmOutputPercentage", Ausgabetexte.OutputQuantity)));
+            Ranges.Add("OutputPercentage_TapPool", new RangeWrapper(new Range(80, 120, "nmOutputPercentage", Ausgabetexte.OutputQuantity)));
             Ranges.Add("OverToleranceMl_TapPool", new RangeWrapper(new Range(0, 500, "nmOverToleranceMl", Ausgabetexte.OverTolerance)));
             Ranges.Add("OverToleranceMaxMl_TapPool", new RangeWrapper(new Range(0, 1000, "nmOverToleranceMaxMl", Ausgabetexte.OverToleranceMax)));
             Ranges.Add("OverToleranceRangePercent_TapPool", new RangeWrapper(new Range(0, 25, "nmOverToleranceRangePercent", Ausgabetexte.OverToleranceRange)));
