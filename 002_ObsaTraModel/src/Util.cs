@@ -333,7 +333,7 @@ namespace ObsaTra.Model
         /// <summary>
         /// Eingabe bisher in Euro und Cent vorhanden
         /// </summary>
-        public static int CurrencyStringToCent_X(string value, int defaultValue)
+        public static int EuroCentStringToCent(string value, int defaultValue)
         {
             if (string.IsNullOrEmpty(value))
                 return defaultValue;
@@ -366,8 +366,7 @@ namespace ObsaTra.Model
                     }
                 }
 
-                int completeCent = Convert.ToInt32(euro + cent);
-                return completeCent;
+                return Convert.ToInt32(euro + cent);
             }
             catch (Exception)
             {

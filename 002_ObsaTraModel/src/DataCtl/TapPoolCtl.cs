@@ -264,12 +264,12 @@ namespace ObsaTra.Model.DataCtl
         /// Widens PoolMen by deltaPrz percent both ways, clamped to MinAbs and MaxAbs. Example:
         /// 200, 10 %, limits 150/210 gives [180, 210].
         /// </summary>
-        internal int[] GetMinMaxDing(int PoolMen, int MinAbs, int MaxAbs, int deltaPrz)
+        internal int[] GetMinMaxAmount(int PoolMen, int MinAbs, int MaxAbs, int deltaPrz)
         {
             int[] array = new int[2];
-            double num = (double)deltaPrz / 100.0;
-            array[0] = PoolMen - Convert.ToInt32((double)PoolMen * num);
-            array[1] = PoolMen + Convert.ToInt32((double)PoolMen * num);
+            double num = deltaPrz / 100.0;
+            array[0] = PoolMen - Convert.ToInt32(PoolMen * num);
+            array[1] = PoolMen + Convert.ToInt32(PoolMen * num);
             if (array[0] < MinAbs)
             {
                 array[0] = MinAbs;
