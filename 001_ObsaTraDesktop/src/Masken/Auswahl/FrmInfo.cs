@@ -76,7 +76,7 @@ public static partial class FrmInfo
         Kopftext(new TextBlock { Text = Ausgabetexte.Database }, 14, 75);
         Kopftext(new TextBlock { Text = DataLoaderFactory.Instance.GetVersion(false) }, 97, 75);
 
-        Panel icherar = new()
+        Panel inhalt = new()
         {
             Children = { kopf, text }
         };
@@ -99,7 +99,7 @@ public static partial class FrmInfo
         DockPanel.SetDock(knöppe, Dock.Bottom);
         fenster.Content = new DockPanel
         {
-            Children = { knöppe, icherar },
+            Children = { knöppe, inhalt },
         };
 
         // Automatik is read once and cleared before the window opens, so a preset action runs for
