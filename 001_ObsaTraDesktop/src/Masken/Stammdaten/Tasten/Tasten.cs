@@ -49,10 +49,10 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.Tasten
             string rendering = (MuxKey.GetValidKeyTypeEnums().Contains(key.Type) || key.Type == KeyTypeEnum.START ? zelle?.R ?? "" : "");
 
             int busId = key.GetBusId();
-            // Bus id 0 marks the key as one of this kind. Only such keys can get the ultralight
+            // Bus id 0 marks a key on the module itself (not on a CAN node). Only such keys can get the ultralight
             // colour set, and only when the active module uses ultralight.
-            bool istWepse = busId == 0;
-            bool useUserLight = istWepse && DataLoaderFactory.Instance.GetActModule().UseUltralight();
+            bool istAmModul = busId == 0;
+            bool useUserLight = istAmModul && DataLoaderFactory.Instance.GetActModule().UseUltralight();
 
             KeyColor kColor = new KeyColorCtl().GetColor(key.ColorScheme, useUserLight);
             Color cs = Wandeln(kColor.ColorStart);
