@@ -34,45 +34,45 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
       UcProductKeyViewModel vm = new UcProductKeyViewModel(key, singleEditMode);
       FrmProductKey fenster = new FrmProductKey()
       {
-        DataContext = (object) vm
+        DataContext = vm
       };
-      FensterPosition.Anbinden((Window) fenster, FormConnectorEnum.PRODUCT_KEY, !singleEditMode);
-      vm.KeyChanged += (EventHandler<KeyChangedEventArgs>) ((_, e) =>
+      FensterPosition.Anbinden(fenster, FormConnectorEnum.PRODUCT_KEY, !singleEditMode);
+      vm.KeyChanged += (_, e) =>
       {
         Action<KeyChangedEventArgs> action = geaendert;
         if (action == null)
           return;
         action(e);
-      });
-      vm.KeyChangedForecast += (EventHandler<KeyChangedEventArgs>) ((_, e) =>
+      };
+      vm.KeyChangedForecast += (_, e) =>
       {
         Action<KeyChangedEventArgs> action = vorgabe;
         if (action == null)
           return;
         action(e);
-      });
-      vm.Schliessen = (Action<bool>) (_ =>
+      };
+      vm.Schliessen = _ =>
       {
         fenster.darfZu = true;
         fenster.Close();
-      });
+      };
       Func<FrmProductKey, Task> function = FrmProductKey.Automatik;
       if (function != null)
       {
-        FrmProductKey.Automatik = (Func<FrmProductKey, Task>) null;
-        fenster.Opened += (EventHandler) (async (_, __) =>
+        FrmProductKey.Automatik = null;
+        fenster.Opened += async (_, __) =>
         {
           await function(fenster);
           if (!fenster.IsVisible)
             return;
           fenster.darfZu = true;
           fenster.Close();
-        });
+        };
       }
       Window besitzer = ConfirmationForm.AktivesFenster();
       if (besitzer != null)
       {
-        await ((Window) fenster).ShowDialog(besitzer);
+        await fenster.ShowDialog(besitzer);
       }
       else
       {
@@ -158,7 +158,7 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
       else if (Tastenkuerzel.Passt(e, TastenAktion.TasteSpeichernUndNeu))
       {
         if (this.Vm.SaveAndNewSichtbar && !this.Vm.KeineTaste)
-          await this.Vm.SpeichernUndNeuCommand.ExecuteAsync((object) null);
+          await this.Vm.SpeichernUndNeuCommand.ExecuteAsync(null);
       }
       else if (e.KeyModifiers.HasFlag(KeyModifiers.Control))
       {
