@@ -126,7 +126,7 @@ namespace ObsaTra. Desktop. Masken. Auswahl
 				{
 					Width = 32,
 					Height = 32,
-					Source = (IImage)TaltanorBilder.Hole(bild)
+					Source = TaltanorBilder.Hole(bild)
 				};
 				Grid.SetColumn(bildControl, 1);
 				inhalt.Children.Add(bildControl);

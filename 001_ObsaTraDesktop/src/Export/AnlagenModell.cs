@@ -282,7 +282,7 @@ public sealed class AnlagenModell
         var imStrang = new HashSet<string>(md.Gruppen.SelectMany(g => g.Tasten).Select(t => t.Taste.Id));
         foreach (var group in Sicher(() => dl.GetKeyCtl(null).GetReservoir().GetSmartProducts(m))
             .Where(k => !imStrang.Contains(Kennung(k)) && !Holen(k).Verwendet)
-            .GroupBy(k => (string?)(k.CanNode != null ? (k.CanNode.BusId == 0 ? V2Texte.AZ_AmModul : string.Format(V2Texte.AZ_AnCanName, k.CanNode.BusId, k.CanNode.Description)) : TastenOrt(k)))
+            .GroupBy(k => k.CanNode != null ? (k.CanNode.BusId == 0 ? V2Texte.AZ_AmModul : string.Format(V2Texte.AZ_AnCanName, k.CanNode.BusId, k.CanNode.Description)) : TastenOrt(k))
             .OrderBy(g => g.Key))
         {
             var bg = new Baugruppe { Titel = V2Texte.AZ_Tasten, Untertitel = group.Key };

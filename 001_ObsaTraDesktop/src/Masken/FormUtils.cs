@@ -25,12 +25,12 @@ public static class FormUtils
     {
         // The range limits are cast to decimal; a limit outside decimal's range throws
         // OverflowException.
-        return GetNumericRangeText((decimal)rangeValue.Range.Min, (decimal)rangeValue.Range.Max, unitOfMeasure);
+        return GetNumericRangeText(rangeValue.Range.Min, rangeValue.Range.Max, unitOfMeasure);
     }
 
     public static string GetNumericRangeText(ObsaTra.Model.Range range, string unitOfMeasure)
     {
-        return GetNumericRangeText((decimal)range.Min, (decimal)range.Max, unitOfMeasure);
+        return GetNumericRangeText(range.Min, range.Max, unitOfMeasure);
     }
 
     public static string GetNumericRangeText(string fieldName, string unitOfMeasure)

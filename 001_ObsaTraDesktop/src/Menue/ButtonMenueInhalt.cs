@@ -84,7 +84,7 @@ namespace ObsaTra.Desktop.Menue
 					UltraLightCtl ultraLightCtl = new UltraLightCtl();
 					// Each page gets its data set before its tile is made, so the tile is built
 					// from a filled page.
-					foreach (UltraLightPageSmartProduct ultraLightPageSmartProduct in ultraLightCtl.CreateLayout((short)moduleNr).GetPagesAsSmartProduct((short)moduleNr, false))
+					foreach (UltraLightPageSmartProduct ultraLightPageSmartProduct in ultraLightCtl.CreateLayout(moduleNr).GetPagesAsSmartProduct(moduleNr, false))
 					{
 						ultraLightCtl.SetPageData(ultraLightPageSmartProduct);
 						AddButtonToMenue(taltanorButtonMenue, myConnector, ultraLightPageSmartProduct, showTreeNodeState, showAllOfDomain);

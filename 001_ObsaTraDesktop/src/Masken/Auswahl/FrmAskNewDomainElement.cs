@@ -36,7 +36,7 @@ public static class FrmAskNewDomainElement
         
         // The index is used only on Ja; Ok and Abbrechen return null, and Ok tells the caller to
         // create a new board.
-        return (dr.Item1, dr.Item1 == DialogErgebnis.Ja ? liste[dr.Item2] as CircuitBoard : null);
+        return (dr.Item1, dr.Item1 == DialogErgebnis.Ja ? liste[dr.Item2] : null);
     }
 
 

@@ -932,7 +932,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
                                RC      = device.VersionRc ?? 0 },
             };
 
-            var module = new ObsaTra.Model.Data.Module((short)-1);
+            var module = new ObsaTra.Model.Data.Module(-1);
             // The platform name is compared case-insensitively. Other names keep the default that
             // `Module(-1)` gives.
             if (device.HwPlattform?.ToUpper() == "SSA16U") module.HwPlattform = 16;

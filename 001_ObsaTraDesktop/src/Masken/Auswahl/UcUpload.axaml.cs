@@ -60,7 +60,7 @@ public sealed partial class UcUpload
 
         EdtIpAddress = new TextBox { Width = 98, Height = 20, MinHeight = 0, Padding = new Thickness(2, 1) };
         CmbxObsaTras = new ComboBox { Width = 358, Height = 21, MinHeight = 0, Padding = new Thickness(4, 0) };
-        var refreshImage = new Image { Width = 16, Height = 16, Source = (IImage)TaltanorBilder.Hole("Refresh_16px") };
+        var refreshImage = new Image { Width = 16, Height = 16, Source = TaltanorBilder.Hole("Refresh_16px") };
         // Reload-Knopf (Anker X=535,Y=3,W=50,H=23)
         BtnReload = new Button
         {

@@ -206,7 +206,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             FillPointType();
             // New entries start without a type so that the user must choose one, which SaveData
             // enforces.
-            SetCmbxPointType(NeuAnlageModus ? (ServicePointType?)null : clone.PointType);
+            SetCmbxPointType(NeuAnlageModus ? null : clone.PointType);
             UpdateRemotePointEnabled();
 
             if (!NeuAnlageModus && FormConnector != null)
@@ -364,7 +364,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
         private ServicePointType? GetSelectedPointTypeOrNull()
         {
-            return DrpPointType == null ? (ServicePointType?)null : (ServicePointType)DrpPointType.Id;
+            return DrpPointType == null ? null : (ServicePointType)DrpPointType.Id;
         }
 
         private bool IsBridge()
@@ -592,10 +592,10 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             if (p.CategoryB != null) p.CategoryB = ChkCategoryB;
             if (p.CategoryC != null) p.CategoryC = ChkCategoryC;
             if (p.InactiveTimeoutSeconds != null)
-                p.InactiveTimeoutSeconds = Util.ToInt16OrDefault(NmInactiveTimeoutSeconds, (short)30);
+                p.InactiveTimeoutSeconds = Util.ToInt16OrDefault(NmInactiveTimeoutSeconds, 30);
             if (p.InitialButtonPage != null) p.InitialButtonPage = (int)(NmInitialButtonPage ?? 0);
             if (p.ZvtMinimumAge != null)
-                p.ZvtMinimumAge = Util.ToInt16OrDefault(NmZvtMinimumAge, (short)0);
+                p.ZvtMinimumAge = Util.ToInt16OrDefault(NmZvtMinimumAge, 0);
             // Unlike the others, the branch code is set on every update. When the selected type
             // makes it irrelevant it becomes null, which drops a value left over from another
             // type.

@@ -319,7 +319,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
 
                 // The edit works on a clone of the stored product, so the stored object only
                 // changes through ctl.Alter in SaveData.
-                clone = SelfserviceRemotePoint.Clone((SelfserviceRemotePoint)this.ctl.GetReservoir().GetSmartProduct(dbKey, true)!);
+                clone = SelfserviceRemotePoint.Clone(this.ctl.GetReservoir().GetSmartProduct(dbKey, true)!);
                 if (clone == null)
                 {
                     SetMyComponentVisible(false);
@@ -556,7 +556,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             };
             // ServiceMapId stays nullable. Blank or non-numeric input clears it instead of storing
             // 0, and surrounding spaces are trimmed first.
-            f.ServiceMapId = int.TryParse((EdtServiceMapId ?? "").Trim(), out int smId) ? smId : (int?)null;
+            f.ServiceMapId = int.TryParse((EdtServiceMapId ?? "").Trim(), out int smId) ? smId : null;
             f.OnlyCheckedIn = DreiWert(OnlyCheckedInItems, DrpOnlyCheckedIn);
             return f;
         }
@@ -664,7 +664,7 @@ namespace ObsaTra.Desktop.Masken.GeraeteUndKassen
             var smart = ctl.GetReservoir().GetSmartProduct(key, true)!;
             if (PopupMode)
             {
-                this.PopupBeenden((SelfserviceRemotePoint?)smart);
+                this.PopupBeenden(smart);
                 return changed;
             }
 

@@ -186,7 +186,7 @@ public partial class UcDisplaySettingsViewModel : MaskeViewModel
     }
     private Module Original()
     {
-        return moduleCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true) as Module;
+        return moduleCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true);
     }
     protected override SmartProduct LoadData()
     {

@@ -200,7 +200,7 @@ public partial class UcUltralightEditorView : MaskeView
         // the reset changes it.
         var ende = screen != null
             ? kachel.TranslatePoint(new Point(0, 0), screen)
-            : (Point?)null;
+            : null;
 
         // Zurück an die Ausgangsposition im Dock.
         var breite = kachel.Width;

@@ -262,7 +262,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                 // Edit mode works on a clone of the stored lock, so field edits never touch the
                 // reservoir object until SaveData succeeds; SmartProductCompare keeps the original
                 // for DataChanged.
-                SmartProductCompare = lockCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, false) as Lock;
+                SmartProductCompare = lockCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, false);
                 cloneLock = Lock.Clone(SmartProductCompare);
             }
 
@@ -457,7 +457,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
             {
                 if (cloneLock != null && lockCtl.SaveLockWithDefaultUserAndPartner(cloneLock, clonePartner!, defaultUser, true))
                 {
-                    Lock saved1 = (Lock)lockCtl.GetReservoir().GetSmartProduct(cloneLock.DBKey, true)!;
+                    Lock saved1 = lockCtl.GetReservoir().GetSmartProduct(cloneLock.DBKey, true)!;
                     FormConnector.SetSmartProductPreset(saved1);
                     SetNewEditMode(false);
                     Menue?.NeueKachel(saved1);
@@ -471,7 +471,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                     // In popup mode the freshly reloaded lock is handed back through PopupBeenden
                     // and the method returns false at once, so ResetData below is not reached on
                     // this path.
-                    PopupBeenden((Lock)lockCtl.GetReservoir().GetSmartProduct(cloneLock.DBKey, true)!);
+                    PopupBeenden(lockCtl.GetReservoir().GetSmartProduct(cloneLock.DBKey, true)!);
                     return false;
                 }
             }

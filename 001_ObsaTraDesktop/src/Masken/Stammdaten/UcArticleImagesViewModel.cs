@@ -198,7 +198,7 @@ public partial class UcArticleImagesViewModel : MaskeViewModel
 		{
 			// An image with no cached bitmap still gets a null entry, so it can be selected and
 			// deleted.
-			Images.Add(new GalerieBild(image.Id, bilder.TryGetValue(image.Id, out var b) ? b : (Bitmap)null));
+			Images.Add(new GalerieBild(image.Id, bilder.TryGetValue(image.Id, out var b) ? b : null));
 		}
 	}
 	private bool IsArticleFilterActive()

@@ -288,7 +288,7 @@ public partial class UcCodeCapKeyViewModel : MaskeViewModel
             // Three-state checkbox per module: false if no selected key has the module, true if
             // every selected key has it, null if only some do. Example: three keys selected and
             // two carry module 4, so module 4 shows as mixed (null).
-            bool? isChecked = responsible == 0 ? false : (responsible == moduleLists.Count ? true : (bool?)null);
+            bool? isChecked = responsible == 0 ? false : (responsible == moduleLists.Count ? true : null);
             Module.Add(new ModulHaken(nr, isChecked, this));
         }
     }

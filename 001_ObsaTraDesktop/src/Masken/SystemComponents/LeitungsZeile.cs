@@ -49,7 +49,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             };
             // The add-on icon marks multiuse lines owned by a module other than the active one;
             // null means no icon.
-            DuplikatBild = leitung.IsMultiuse() && ((SmartProduct)leitung).ModuleNr != DataLoaderFactory.Instance.GetActiveModuleNr()
+            DuplikatBild = leitung.IsMultiuse() && leitung.ModuleNr != DataLoaderFactory.Instance.GetActiveModuleNr()
                 ? "Add_On_16px"
                 : null;
         }

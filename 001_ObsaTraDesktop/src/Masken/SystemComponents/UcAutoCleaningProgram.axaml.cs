@@ -33,7 +33,7 @@ public class TaplineZeile : ObservableObject
     /// <summary>
     /// The cast throws if Item is not a SmartProduct.
     /// </summary>
-    public string Modul => ((SmartProduct)Item).ModuleNr.ToString();
+    public string Modul => Item.ModuleNr.ToString();
 
     /// <summary>
     /// Index -1 only checks whether an original exists; no original means a new line, which is

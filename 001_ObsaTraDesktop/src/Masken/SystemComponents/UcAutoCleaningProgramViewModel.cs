@@ -285,7 +285,7 @@ public partial class UcAutoCleaningProgramViewModel : MaskeViewModel
 		{
 			return true;
 		}
-		bool result = DataValid((SmartProduct)cloneProgramm, false, false);
+		bool result = DataValid(cloneProgramm, false, false);
 		// Program numbers must be positive integers; zero, negatives and non-numeric text all
 		// produce the same warning on edtId.
 		if (!int.TryParse((EdtId ?? "").Trim(), out var result2) || result2 <= 0)

@@ -340,7 +340,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // The baseline for DataChanged is the stored entry, not a clone, so edits to
             // cloneScaleDoor are compared against the saved state. For a new entry the key has no
             // stored record and the baseline is null, so any new entry counts as changed.
-            oldScaleDoor = ((ScaleDoor)scaleDoorCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true)!);
+            oldScaleDoor = scaleDoorCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true)!;
 
             SetFooter();
 

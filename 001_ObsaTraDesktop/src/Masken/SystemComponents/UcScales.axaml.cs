@@ -486,7 +486,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 EdtName = cloneScale.Name;
                 EdtInfo = cloneScale.Info;
                 EdtUnit = cloneScale.Unit;
-                DrpFormat = FormatItems.FirstOrDefault(x => x.Id == (int)cloneScale.Format);
+                DrpFormat = FormatItems.FirstOrDefault(x => x.Id == cloneScale.Format);
                 NmScalingFactor = FormUtils.ToString(cloneScale.ScalingFactor);
                 ChkbxActive = (cloneScale.Active != 0);
                 NmRelevanceTimeoutSeconds = "" + RelevanceTimeoutSeconds;

@@ -314,8 +314,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             FeldVerfolgen("lblValveGroup", "edtValveGroup", () => cloneTapLayout.MixValveGroupId != trackerTapLayout.MixValveGroupId);
             // The CAN member counts as changed if either the node or the number on that node
             // differs.
-            FeldVerfolgen("lbLCanMember", "drpValveCanNode", () => Util.ToTechStringOrEmpty(((SmartCanAddress)cloneValve).CanNode) != Util.ToTechStringOrEmpty(((SmartCanAddress)trackerValve).CanNode)
-                        || ((SmartCanAddress)cloneValve).Number != ((SmartCanAddress)trackerValve).Number);
+            FeldVerfolgen("lbLCanMember", "drpValveCanNode", () => Util.ToTechStringOrEmpty(cloneValve.CanNode) != Util.ToTechStringOrEmpty(trackerValve.CanNode)
+                        || cloneValve.Number != trackerValve.Number);
             FeldVerfolgen("lblDrinkArticleType", "drpDrinkArticleType", () => cloneTapLayout.Type != trackerTapLayout.Type);
             FeldVerfolgen("lblMixPartner", "drpMixPartner", () => Util.ToTechStringOrEmpty(cloneValve.MixPartner) != Util.ToTechStringOrEmpty(trackerValve.MixPartner));
             FeldVerfolgen("lblMixRatio", "edtMixRatio", () => cloneValve.MixRatio != trackerValve.MixRatio);
@@ -500,7 +500,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             if (PopupMode)
             {
                 // The popup returns the freshly stored valve, not the working copy, to its caller.
-                SmartProductCompare = (Valve)this.valveCtl.GetReservoir().GetSmartProduct(valve.DBKey, true);
+                SmartProductCompare = this.valveCtl.GetReservoir().GetSmartProduct(valve.DBKey, true);
                 if (beverageMode)
                 {
                     // The beverage line's existing objects are updated in place, so references
@@ -515,7 +515,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             // the stored record. The stored type becomes the default for later new entries.
             if (NeuAnlageModus)
             {
-                SmartProductCompare = (Valve)this.valveCtl.GetReservoir().GetSmartProduct(valve.DBKey, true);
+                SmartProductCompare = this.valveCtl.GetReservoir().GetSmartProduct(valve.DBKey, true);
                 defValveTypeEnum = valve.Type;
                 cloneValve = Valve.Clone(SmartProductCompare);
                 SetNewEditMode(false);
@@ -616,14 +616,14 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
             if (DrpValveCanNode != null)
             {
-                ((SmartCanAddress)cloneValve).SetCanNode(DrpValveCanNode.CanNode);
+                cloneValve.SetCanNode(DrpValveCanNode.CanNode);
             }
             if (DrpEmptyIndicatorCanNode != null)
             {
                 // int.MinValue is the "not assigned" item of the empty indicator list. It resolves
                 // to no node, and then the working indicator is dropped.
                 DBKey canNodeKey = new DBKey(cloneValve.ModuleNr, FormUtils.GetDrpValue(DrpEmptyIndicatorCanNode, int.MinValue));
-                CanNode node = (CanNode)canNodeCtl.GetReservoir().GetSmartProduct(canNodeKey, false);
+                CanNode node = canNodeCtl.GetReservoir().GetSmartProduct(canNodeKey, false);
                 {
                     if (node == null)
                     {
@@ -631,7 +631,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                     }
                 }
             }
-            ((SmartCanAddress)cloneValve).Number = FormUtils.GetDrpValue(DrpValveCanNodeNumber, int.MinValue);
+            cloneValve.Number = FormUtils.GetDrpValue(DrpValveCanNodeNumber, int.MinValue);
             // Without a type selection, the current type is kept.
             cloneValve.Type = (ValveTypeEnum)FormUtils.GetDrpValue(DrpVentiltyp, (int)cloneValve.Type);
             UpdateDataMixValue();
@@ -792,8 +792,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 }
                 // There are two separate clones: one stays as the baseline, and the other is
                 // edited.
-                SmartProductCompare = Valve.Clone((Valve)valveCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true));
-                cloneValve = Valve.Clone((Valve)valveCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true));
+                SmartProductCompare = Valve.Clone(valveCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true));
+                cloneValve = Valve.Clone(valveCtl.GetReservoir().GetSmartProduct(FormConnector.DBKey, true));
             }
             if (cloneValve == null)
             {
@@ -843,7 +843,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 // Fill before CanNode selection: FillDrpValveCanNode triggers FillDrpValveCanNodeNumber via OnDrpValveCanNodeChanged.
                 FillValveType();
                 FillDrpValveCanNode();
-                FillDrpValveCanNodeNumber(circuitBoardCtl.GetCircuitBoard(((SmartCanAddress)cloneValve).CanNode, true));
+                FillDrpValveCanNodeNumber(circuitBoardCtl.GetCircuitBoard(cloneValve.CanNode, true));
                 FillDrpTapPool();
                 SetDrpTapPool(cloneTapLayout.TapPool);
                 FillDrpDrinkArticleType();
@@ -901,7 +901,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         {
             // The value is clamped into the system range. For example, with a range of 1 to 20,
             // the value int.MinValue becomes 1 and 25 becomes 20.
-            EdtValveGroup = Math.Clamp((decimal)wert, EdtValveGroupMinimum, EdtValveGroupMaximum);
+            EdtValveGroup = Math.Clamp(wert, EdtValveGroupMinimum, EdtValveGroupMaximum);
         }
 
         private void FillKeyGrid(Valve valve)
@@ -994,7 +994,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 CanNodes.Add(b);
             }
-            CircuitBoard circuitBoard = circuitBoardCtl.GetCircuitBoard(((SmartCanAddress)cloneValve).CanNode, true);
+            CircuitBoard circuitBoard = circuitBoardCtl.GetCircuitBoard(cloneValve.CanNode, true);
             // If the valve's board is not found, the first board offered is preselected.
             if (circuitBoard == null && circuitBoards.Count > 0)
             {
@@ -1020,7 +1020,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 CanNodeNumbers.Add(eintrag);
             }
-            DrpValveCanNodeNumber = CanNodeNumbers.FirstOrDefault(x => x.Id == ((SmartCanAddress)cloneValve).Number);
+            DrpValveCanNodeNumber = CanNodeNumbers.FirstOrDefault(x => x.Id == cloneValve.Number);
             // A new valve (id int.MinValue) gets the first free number when its own number is not
             // offered, or when the board differs from the one shown last. Existing valves keep an
             // empty selection instead.
@@ -1370,7 +1370,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 // without a layout.
                 if (MuxValve.HasNoTapLayout(cloneValve))
                 {
-                    ((TaltanorValidator)valveValidator).Validate(cloneValve, TaltanorMessageContainer);
+                    valveValidator.Validate(cloneValve, TaltanorMessageContainer);
                 }
                 else
                 {
@@ -1553,7 +1553,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             DialogErgebnis dialog = await Dialog.ZeigeAsync(V2Texte.MK_DuplikatAufheben, Ausgabetexte.Question, DialogKnoepfe.JaNein);
             if (dialog == DialogErgebnis.Ja)
             {
-                ((SmartCanAddress)cloneValve).Number = number;
+                cloneValve.Number = number;
                 UpdateData();
                 // The resolution is saved immediately with the base update flag set, then the form
                 // is reloaded and change state rechecked.
@@ -1693,7 +1693,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 // Only valves without a tap layout are offered, and only those with no valve at
                 // the same bus and number in the current module.
-                if (MuxValve.HasNoTapLayout(valve) && this.valveCtl.GetValveByBus(GetActModuleNr(), ((SmartCanAddress)valve).BusId, ((SmartCanAddress)valve).Number) == null)
+                if (MuxValve.HasNoTapLayout(valve) && this.valveCtl.GetValveByBus(GetActModuleNr(), valve.BusId, valve.Number) == null)
                 {
                     existingValves.Add(valve);
                 }
@@ -1725,7 +1725,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 // The stored duplicate becomes the baseline. The working copy is cleared, and the
                 // new tile receives the focus.
-                this.SmartProductCompare = (Valve)this.valveCtl.GetReservoir().GetSmartProduct(newValve.DBKey, true);
+                this.SmartProductCompare = this.valveCtl.GetReservoir().GetSmartProduct(newValve.DBKey, true);
                 cloneValve = null;
                 SetNewEditMode(false);
                 CreateNewTaltanorButton(SmartProductCompare, true);
@@ -1777,7 +1777,7 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 CanNode canNode = popup.PopupErgebnis as CanNode;
                 if (canNode != null)
                 {
-                    ((SmartCanAddress)this.cloneValve).SetCanNode(canNode);
+                    this.cloneValve.SetCanNode(canNode);
                 }
 
                 // The boards are refilled even without a returned node, so boards created in the

@@ -81,7 +81,7 @@ public partial class UcProductKeyPourerViewModel : ProductKeyDetailBasis {
 		Verfolge("lblBreakfastAllowed", () => Key.BreakfastAllowed.ToString());
 		Verfolge("lblAdditionalSettings", () => Helper.GetAdditionalSettingsValue().ToString());
 
-		Verfolge("lblRcdProduct", () => ((SmartProduct)Kca.RcdProductKey).GetTechnicalDescription());
+		Verfolge("lblRcdProduct", () => Kca.RcdProductKey.GetTechnicalDescription());
 		Verfolge("lblPortioningAmount", () => Kca.RcdProductKey.Amount.ToString());
 		Verfolge("lblPortioningTime", () => Kca.RcdProductKey.GetPortioningTime().ToString());
 	}

@@ -260,7 +260,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
             {
                 // After the article popup the article is refreshed from the reservoir so edits
                 // made there show up in this key.
-                cloneKey.DrinkArticle.Update(GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProduct(((SmartProduct)cloneKey.DrinkArticle).DBKey, true)!);
+                cloneKey.DrinkArticle.Update(GetDataLoader().GetDrinkArticleCtl().GetReservoir().GetSmartProduct(cloneKey.DrinkArticle.DBKey, true)!);
                 ShowSelectedArticle();
             }
         }
@@ -272,7 +272,7 @@ public partial class UcScaleGeneralCargoViewModel : MaskeViewModel
         {
             // Clears the main article; the key's price then follows whatever GetPrice returns
             // without an article.
-            cloneKey.SetDrinkArticle((DrinkArticle)null!);
+            cloneKey.SetDrinkArticle(null!);
             ShowSelectedArticle();
             DataChangedPruefen();
         }

@@ -88,7 +88,7 @@ public partial class FrmEditKeys : Window
     public void WeitereFilterUmschalten()
     {
         Vm.WeitereFilterUmschalten();
-        var btn = (Button)this.FindControl<Button>(nameof(btnAdditionalFilter))!;
+        var btn = this.FindControl<Button>(nameof(btnAdditionalFilter))!;
         // Moves the toggle button between grid columns 4 and 5 to match the filter visibility just
         // switched.
         Grid.SetColumn(btn,Vm.WeitereFilterSichtbar ? 5 : 4);

@@ -24,7 +24,7 @@ public class BereichsGrenzen : ObservableObject
         foreach (var name in rangeNames)
         {
             var range = SysParams.GetRange<ObsaTra.Model.Range>(name);
-            SetzeWerte(name, (decimal)range.Min, (decimal)range.Max);
+            SetzeWerte(name, range.Min, range.Max);
         }
     }
 
