@@ -37,20 +37,8 @@ namespace ObsaTra.Desktop.Masken.Stammdaten.ProductKey
         DataContext = vm
       };
       FensterPosition.Anbinden(fenster, FormConnectorEnum.PRODUCT_KEY, !singleEditMode);
-      vm.KeyChanged += (_, e) =>
-      {
-        Action<KeyChangedEventArgs> action = geaendert;
-        if (action == null)
-          return;
-        action(e);
-      };
-      vm.KeyChangedForecast += (_, e) =>
-      {
-        Action<KeyChangedEventArgs> action = vorgabe;
-        if (action == null)
-          return;
-        action(e);
-      };
+      vm.KeyChanged += (_, e) => geaendert?.Invoke(e);
+      vm.KeyChangedForecast += (_, e) => vorgabe?.Invoke(e);
       vm.Schliessen = _ =>
       {
         fenster.darfZu = true;
