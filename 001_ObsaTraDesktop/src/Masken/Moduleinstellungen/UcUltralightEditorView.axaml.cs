@@ -62,7 +62,7 @@ public partial class UcUltralightEditorView : MaskeView
         // Das Raster des Layoutseiten-Formats
         foreach (var (x, y, w, h) in vm.RasterFelder)
         {
-            var felt = new Border
+            var feld = new Border
             {
                 Width = w,
                 Height = h,
@@ -70,9 +70,9 @@ public partial class UcUltralightEditorView : MaskeView
                 BorderBrush = RasterRahmen,
                 BorderThickness = new Thickness(1),
             };
-            Canvas.SetLeft(felt, x);
-            Canvas.SetTop(felt, y);
-            screen.Children.Add(felt);
+            Canvas.SetLeft(feld, x);
+            Canvas.SetTop(feld, y);
+            screen.Children.Add(feld);
         }
 
         // Die Tasten
