@@ -62,7 +62,7 @@ public partial class UcUltralightEditorView : MaskeView
         // Das Raster des Layoutseiten-Formats
         foreach (var (x, y, w, h) in vm.RasterFelder)
         {
-            var felt = new Border
+            var feld = new Border
             {
                 Width = w,
                 Height = h,
@@ -70,9 +70,9 @@ public partial class UcUltralightEditorView : MaskeView
                 BorderBrush = RasterRahmen,
                 BorderThickness = new Thickness(1),
             };
-            Canvas.SetLeft(felt, x);
-            Canvas.SetTop(felt, y);
-            screen.Children.Add(felt);
+            Canvas.SetLeft(feld, x);
+            Canvas.SetTop(feld, y);
+            screen.Children.Add(feld);
         }
 
         // Die Tasten
@@ -200,7 +200,7 @@ public partial class UcUltralightEditorView : MaskeView
         // the reset changes it.
         var ende = screen != null
             ? kachel.TranslatePoint(new Point(0, 0), screen)
-            : (Point?)null;
+            : null;
 
         // Zurück an die Ausgangsposition im Dock.
         var breite = kachel.Width;
