@@ -12,7 +12,7 @@ using System. Collections. Generic;
 using System.Linq;
 using System. Threading. Tasks;
 
-namespace ObsaTra. Desktop. Masken. Auswahl
+namespace ObsaTra.Desktop.Masken.Auswahl
 {
     public sealed partial class FrmPwaCrtTask
 	{
