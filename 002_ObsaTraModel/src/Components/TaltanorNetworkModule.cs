@@ -13,6 +13,7 @@ namespace ObsaTra.Model.Components
 	public class TaltanorNetworkModule
     {
         private readonly List<TaltanorModule> myObsaTras;
+        private readonly object myLock = new object();
 
         public Boolean StillSearching { get;  internal set; }
             
@@ -34,19 +35,22 @@ namespace ObsaTra.Model.Components
                 LogWriter.Instance.Log(MessageType.ERROR_SERIOUS, "Im Netztwerk gibt es Geräte ohne MAC Adresse?. Das kann nicht sein!" );
             }
             
-            TaltanorModule found = this.SearchModule(module);          
-            if (found != null)
-            {               
-                return;
-            }
-
-            // Any state other than MASTER or SLAVE, including UNKNOWN, is stored as ALONE.
-            if (module.NetworkState != TaltanorCompositeNetworkState.MASTER && module.NetworkState != TaltanorCompositeNetworkState.SLAVE)
+            lock (myLock)
             {
-                module.NetworkState = TaltanorCompositeNetworkState.ALONE;
-            }
+                TaltanorModule found = this.SearchModule(module);          
+                if (found != null)
+                {               
+                    return;
+                }
 
-            myObsaTras.Add(module);
+                // Any state other than MASTER or SLAVE, including UNKNOWN, is stored as ALONE.
+                if (module.NetworkState != TaltanorCompositeNetworkState.MASTER && module.NetworkState != TaltanorCompositeNetworkState.SLAVE)
+                {
+                    module.NetworkState = TaltanorCompositeNetworkState.ALONE;
+                }
+
+                myObsaTras.Add(module);
+            }
         }                   
 
         /// <summary>
@@ -55,41 +59,44 @@ namespace ObsaTra.Model.Components
         /// </summary>
         public TaltanorModule SearchModule(TaltanorModule module)
         {
-            foreach (TaltanorModule item in myObsaTras)
+            lock (myLock)
             {
-                if (module.MacAddress != null && item.MacAddress != null && module.MacAddress.Equals(item.MacAddress))
+                foreach (TaltanorModule item in myObsaTras)
                 {
-                    return item;
-                }
-
-                if (module.IpAddress != null)
-                {
-                    if (module.IpAddress.Equals(item.IpAddress) || module.IpAddress.Equals(item.IpAddress2) || module.IpAddress.Equals(item.IpAddress3) || module.IpAddress.Equals(item.IpAddressValidated))
+                    if (module.MacAddress != null && item.MacAddress != null && module.MacAddress.Equals(item.MacAddress))
                     {
                         return item;
                     }
-                }
-                if (module.IpAddress2 != null)
-                {
-                    if (module.IpAddress2.Equals(item.IpAddress) || module.IpAddress2.Equals(item.IpAddress2) || module.IpAddress2.Equals(item.IpAddress3) || module.IpAddress2.Equals(item.IpAddressValidated))
-                    {
-                        return item;
-                    }
-                }
 
-                if (module.IpAddress3 != null)
-                {
-                    if (module.IpAddress3.Equals(item.IpAddress) || module.IpAddress3.Equals(item.IpAddress2) || module.IpAddress3.Equals(item.IpAddress3) || module.IpAddress3.Equals(item.IpAddressValidated))
+                    if (module.IpAddress != null)
                     {
-                        return item;
+                        if (module.IpAddress.Equals(item.IpAddress) || module.IpAddress.Equals(item.IpAddress2) || module.IpAddress.Equals(item.IpAddress3) || module.IpAddress.Equals(item.IpAddressValidated))
+                        {
+                            return item;
+                        }
                     }
-                }
-
-                if (module.IpAddressValidated != null)
-                {
-                    if (module.IpAddressValidated.Equals(item.IpAddress) || module.IpAddressValidated.Equals(item.IpAddress2) || module.IpAddressValidated.Equals(item.IpAddress3) || module.IpAddressValidated.Equals(item.IpAddressValidated))
+                    if (module.IpAddress2 != null)
                     {
-                        return item;
+                        if (module.IpAddress2.Equals(item.IpAddress) || module.IpAddress2.Equals(item.IpAddress2) || module.IpAddress2.Equals(item.IpAddress3) || module.IpAddress2.Equals(item.IpAddressValidated))
+                        {
+                            return item;
+                        }
+                    }
+
+                    if (module.IpAddress3 != null)
+                    {
+                        if (module.IpAddress3.Equals(item.IpAddress) || module.IpAddress3.Equals(item.IpAddress2) || module.IpAddress3.Equals(item.IpAddress3) || module.IpAddress3.Equals(item.IpAddressValidated))
+                        {
+                            return item;
+                        }
+                    }
+
+                    if (module.IpAddressValidated != null)
+                    {
+                        if (module.IpAddressValidated.Equals(item.IpAddress) || module.IpAddressValidated.Equals(item.IpAddress2) || module.IpAddressValidated.Equals(item.IpAddress3) || module.IpAddressValidated.Equals(item.IpAddressValidated))
+                        {
+                            return item;
+                        }
                     }
                 }
             }
@@ -104,17 +111,20 @@ namespace ObsaTra.Model.Components
                 return null;
             }
 
-            foreach (TaltanorModule item in myObsaTras)
+            lock (myLock)
             {
-                if (item == null)
+                foreach (TaltanorModule item in myObsaTras)
                 {
-                    LogWriter.Instance.Log(MessageType.INFO, "GetModuleByMacAddress(TaltanorModule module) --> item == null");
-                    continue;
-                }
+                    if (item == null)
+                    {
+                        LogWriter.Instance.Log(MessageType.INFO, "GetModuleByMacAddress(TaltanorModule module) --> item == null");
+                        continue;
+                    }
                 
-                if (module.MacAddress != null && item.MacAddress != null && module.MacAddress.Equals(item.MacAddress))
-                {
-                    return item;
+                    if (module.MacAddress != null && item.MacAddress != null && module.MacAddress.Equals(item.MacAddress))
+                    {
+                        return item;
+                    }
                 }
             }
 
@@ -123,7 +133,10 @@ namespace ObsaTra.Model.Components
 
         public void ClearModule()
         {
-            myObsaTras.Clear();
+            lock (myLock)
+            {
+                myObsaTras.Clear();
+            }
         }
 
         /// <summary>
@@ -135,10 +148,17 @@ namespace ObsaTra.Model.Components
         {
             int max    = 3;
             int attemps = 0;
-            List<TaltanorModule> copy = new List<TaltanorModule>(myObsaTras);
-            while(copy.Count == 0)
+            List<TaltanorModule> copy;
+            lock (myLock)
             {
                 copy = new List<TaltanorModule>(myObsaTras);
+            }
+            while(copy.Count == 0)
+            {
+                lock (myLock)
+                {
+                    copy = new List<TaltanorModule>(myObsaTras);
+                }
                 attemps++;
                 if (attemps >= max)
                 {
@@ -239,11 +259,14 @@ namespace ObsaTra.Model.Components
                 return null;
             }
            
-            foreach (TaltanorModule module in myObsaTras)
+            lock (myLock)
             {
-                if (ip.Equals(module.GetIpAddress()))
+                foreach (TaltanorModule module in myObsaTras)
                 {
-                   return module;
+                    if (ip.Equals(module.GetIpAddress()))
+                    {
+                       return module;
+                    }
                 }
             }
 
