@@ -46,7 +46,7 @@ namespace ObsaTra.Model.Export
 
             return new string[] { Ausgabetexte.Language, languageName,
                                   Ausgabetexte.ModuleName, moduleItem.Name,
-                                  Ausgabetexte.Nr, GetString(DataLoaderFactory.Instance.GetActiveModuleNr()),
+                                  Ausgabetexte.Nr, GetString(moduleItem.ModuleNr),
                                   Ausgabetexte.WorkingMode, Util.EnumTranslate(moduleItem.WorkingMode) };
         }
     }

@@ -1,4 +1,5 @@
 using ObsaTra.DataManager;
+using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.Export;
 using PdfSharp.Pdf;
@@ -93,6 +94,18 @@ namespace ObsaTra.Tests.Model
             byte[] face = resolver.GetFont("LiberationSans-Regular");
             Assert.True(face.Length > 10000);
             Assert.Same(face, resolver.GetFont("liberationsans-regular"));
+        }
+
+        [Fact]
+        public void BaseSettingsExport_ShowsEachModulesOwnNumber()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("m5basis", 2), 1);
+            List<Module> modules = loader.GetModuleCtl().GetReservoir().GetSmartProducts<Module>().OrderBy(x => x.ModuleNr).ToList();
+            var export = new BaseSettingsExport(modules);
+
+            // Rows are label/value pairs; the module number is the value after the "Nr" label.
+            string[] second = export.GetExportData(modules[1]);
+            Assert.Equal("2", second[Array.IndexOf(second, Ausgabetexte.Nr) + 1]);
         }
 
         /// <summary>
