@@ -699,9 +699,9 @@ namespace ObsaTra.Model.DataCtl
         {
             DrinkArticleGroupsCtl drinkArticleGroupsCtl = GetDataLoader().GetDrinkArticleGroupsCtl();
 
-            // A product group of 0, or no drink article group at all, is normalised to -1 so that
-            // the check below treats it as unset.
-            if (drinkArticle.ProductGroupId__obsolete == 0 || drinkArticle.DrinkArticleGroup.Id == -1)
+            // A product group of 0, or no product group on an article without a drink article
+            // group, is normalised to -1 so that the check below treats it as unset.
+            if (drinkArticle.ProductGroupId__obsolete == 0 || (drinkArticle.DrinkArticleGroup.Id == -1 && !drinkArticle.HasProductGroup_obsolete()))
             {
                 drinkArticle.ProductGroupId__obsolete = -1;
             }

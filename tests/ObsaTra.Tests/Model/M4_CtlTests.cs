@@ -223,5 +223,22 @@ namespace ObsaTra.Tests.Model
 
             Assert.Empty(loader.GetDedicatedArticleCtl().GetDedicatedArticles(moduleNr, cola, loader.GetDedicatedArticleCtl().GetReservoir()));
         }
+
+        [Fact]
+        public void ForecastDrinkArticleGroup_KeepsAProductGroupOfAnArticleWithoutDrinkGroup()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("m4prognose"));
+            DrinkArticleGroup productGroup = new DrinkArticleGroup { Type = DrinkArticleGroupTypeEnum.PRODUCT, Name = "Bier", Number = 7 };
+            Assert.True(loader.GetDrinkArticleGroupsCtl().Insert(productGroup));
+            DrinkArticle article = NewArticle(loader, "Pils", 10);
+            article.DrinkArticleGroup = SysPlaceholder.NoDrinkArticleGroup;
+            article.ProductGroupId__obsolete = productGroup.Id;
+
+            loader.GetDrinkArticleCtl().ForecastDrinkArticleGroup(article);
+
+            // An article with a product group already has a group: nothing is forecast.
+            Assert.Equal(productGroup.Id, article.ProductGroupId__obsolete);
+            Assert.Equal(-1, article.DrinkArticleGroup.Id);
+        }
     }
 }
