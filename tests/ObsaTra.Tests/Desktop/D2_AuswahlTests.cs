@@ -64,6 +64,25 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public Task ArticleChooser_TheProductKeyPreset_TurnsTheUnusedFilterOffOnlyWhileNoArticleIsUnselected() =>
+            Sitzung.Dispatch(() =>
+            {
+                SelectArtikelFormParm geteilt = SelectArtikelFormParmFactory.ProductKey(3);
+                bool vorher = geteilt.ShowOnlyUnusedArticle;
+                try
+                {
+                    // "Unused only" was left ticked in a chooser that had unselected articles.
+                    geteilt.ShowOnlyUnusedArticle = true;
+                    Assert.False(SelectArtikelFormParmFactory.ProductKey(0).ShowOnlyUnusedArticle);
+                    Assert.True(SelectArtikelFormParmFactory.ProductKey(3).ShowOnlyUnusedArticle);
+                }
+                finally
+                {
+                    geteilt.ShowOnlyUnusedArticle = vorher;
+                }
+            }, System.Threading.CancellationToken.None);
+
+        [Fact]
         public async Task ArticleImport_FromAnXlsx_WritesTheArticlesIntoTheModule()
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d2artikel"));

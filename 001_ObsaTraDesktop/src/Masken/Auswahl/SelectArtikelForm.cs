@@ -21,7 +21,7 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
     /// <summary>
     /// Each preset is created once and then shared, so changes made to a returned object persist
-    /// for later callers.
+    /// for later callers (except ProductKey with no unselected articles, which gets its own).
     /// </summary>
     public static class SelectArtikelFormParmFactory
     {
@@ -44,20 +44,18 @@ namespace ObsaTra.Desktop.Masken.Auswahl
 
         public static SelectArtikelFormParm ProductKey(int countUnselected)
         {
-            // countUnselected only matters on the first call; later calls return the cached object
-            // unchanged.
             if (_productKey == null)
             {
                 _productKey = new SelectArtikelFormParm(
                     ObsaTraConfig.Instance.GetConfigValueBool(ObsaTraConfigEnum.UC_KEY_SELECT_ARTIKEL_ONLY_UNUSED, true), true);
+            }
 
-                // With no unselected articles, filtering to unused ones would show an empty list,
-                // so the filter is switched off.
-                if (countUnselected == 0)
-                {
-                    _productKey.ShowOnlyUnusedArticle = false;
-                    _productKey.TabNewArticleSelected = false;
-                }
+            // With no unselected articles, filtering to unused ones would show an empty list, so
+            // this call gets a preset of its own with the filter switched off; the shared one keeps
+            // its choice for the calls that have unselected articles.
+            if (countUnselected == 0)
+            {
+                return new SelectArtikelFormParm(false, true);
             }
             return _productKey;
         }
