@@ -1,6 +1,9 @@
+using Avalonia.Headless;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Masken.GeraeteUndKassen;
+using ObsaTra.Desktop.Masken.Stammdaten.ProductKey;
 using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
@@ -14,6 +17,8 @@ namespace ObsaTra.Tests.Desktop
     /// </summary>
     public class D5_GeraeteUndKassenTests
     {
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D5_GeraeteUndKassenTests).Assembly);
+
         private static T Maske<T>(T vm, MenueKnoten knoten) where T : MaskeViewModel
         {
             vm.Starten(knoten);
@@ -107,6 +112,49 @@ namespace ObsaTra.Tests.Desktop
             Assert.Equal(vorher + 1, loader.GetDeviceCtl().GetReservoir().GetSmartProducts(modul).Count);
             Assert.Contains(loader.GetDeviceCtl().GetReservoir().GetSmartProducts(modul), d => d.Description == "Ausgabe Theke");
         }
+        [Fact]
+        public async Task DeviceKeys_EditingAKeyWhileANewKeyIsUnsaved_SavesTheNewKeyFirstInsteadOfDroppingIt()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("d5tastebearbeiten"));
+            (int imRaster, int gespeichert) = await Sitzung.Dispatch(async () =>
+            {
+                try
+                {
+                    DrinkArticle pils = new DrinkArticle { Plu = 4801, Name = "Pils", ShortName1 = "Pils" };
+                    pils.SetType(DrinkArticleTypeEnum.KNOWN);
+                    Assert.True(loader.GetDrinkArticleCtl().Insert(pils));
+                    UcDeviceViewModel geraet = Maske(new UcDeviceViewModel(),
+                        new MenueKnoten(FormConnectorEnum.DEVICES, null, new DeviceValidator(), loader.GetDeviceCtl()));
+                    await geraet.NeuCommand.ExecuteAsync(null);
+                    geraet.EdtDescription = "Ausgabe";
+                    Assert.True(geraet.SaveDataAndNotify());
+                    Device ausgabe = loader.GetDeviceCtl().GetReservoir().GetSmartProducts((short)1).First(d => d.Description == "Ausgabe");
+                    UcDeviceKeysViewModel vm = Maske(new UcDeviceKeysViewModel(),
+                        new MenueKnoten(FormConnectorEnum.DEVICES_KEY, ausgabe.DBKey, new DeviceValidator(), loader.GetDeviceCtl()));
+                    FrmSelectArticle.Automatik = f => { f.TestUnbenutzt(false); f.TestZeile(0); f.TestAuswaehlen(); return Task.CompletedTask; };
+                    await vm.TestTasteNeu();
+                    Assert.True(vm.SaveDataAndNotify());
+                    FrmSelectArticle.Automatik = f => { f.TestUnbenutzt(false); f.TestZeile(0); f.TestAuswaehlen(); return Task.CompletedTask; };
+                    await vm.TestTasteNeu();
+
+                    // The stored key is edited; the question about the unsaved data is answered with yes.
+                    Dialog.FesteAntwort = DialogErgebnis.Ja;
+                    FrmProductKey.Automatik = f => Task.CompletedTask;
+                    await vm.TestBearbeiten(0);
+                    return (vm.Tasten.Count, loader.GetKeyCtl().GetKeys(ausgabe).Count);
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                    FrmSelectArticle.Automatik = null;
+                    FrmProductKey.Automatik = null;
+                }
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(2, imRaster);
+            Assert.Equal(2, gespeichert);
+        }
+
         [Fact]
         public async Task Scanner_PinLengthOutsideFourToTwentyFive_IsNotSaved()
         {

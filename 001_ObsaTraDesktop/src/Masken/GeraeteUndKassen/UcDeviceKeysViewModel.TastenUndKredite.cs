@@ -417,7 +417,11 @@ public partial class UcDeviceKeysViewModel : MaskeViewModel
 
     public async Task TasteBearbeitenAsync(TastenZeile zeile)
     {
-        Key? key = zeile?.Taste.GetKey();
+        // The reload after the dialog would drop unsaved grid edits and new keys, so they are saved
+        // or dropped first, as on leaving the mask; the row is then taken from the grid as it now
+        // stands, so the dialog never gets a key that is not stored.
+        if (zeile == null || await AbbruchWegenUngespeicherterDatenAsync()) { return; }
+        Key? key = Tasten.FirstOrDefault(t => t.Taste.Id == zeile.Taste.Id)?.Taste.GetKey();
         if (key == null) { return; }
 
         await FrmProductKey.OeffnenAsync(key, true);
