@@ -270,6 +270,22 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task FlowCounter_SavedNewAndChanged_ItsTileHoldsTheStoredMeter()
+        {
+            TestModuleFile.Open(TestModuleFile.Create("d4zaehlerkachel"));
+            await KnotenAsync(CircuitBoardTypeEnum.ZÄHLER_SENSOREN);
+            var zaehler = DataLoaderFactory.Instance.GetDataLoader().GetFlowCounterCtl().GetReservoir();
+            UcFlowCounterViewModel maske = Maske<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, out ButtonMenue menue);
+            await maske.NeuCommand.ExecuteAsync(null);
+            maske.NmImpulsesPerLiter = "250";
+            Assert.True(await maske.SpeichernAsync());
+            Assert.Same(zaehler.GetSmartProduct(menue.AktiveKachel.DbKey, true), menue.AktiveKachel.Produkt);
+            maske.EdtName = "Geaendert";
+            Assert.True(await maske.SpeichernAsync());
+            Assert.Same(zaehler.GetSmartProduct(menue.AktiveKachel.DbKey, true), menue.AktiveKachel.Produkt);
+        }
+
+        [Fact]
         public Task TapStartVenting_AfterANewEmptyIndicatorIsMade_OffersNoneOfAnotherEntry() => Sitzung.Dispatch(async () =>
         {
             TestModuleFile.Open(TestModuleFile.Create("d4entlueftungleer"));

@@ -245,10 +245,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
                 }
                 else
                 {
-                    FormConnector.Update(cloneFlowCounter);
+                    FormConnector.Update(newFlowCounter);
                 }
-
-                FormConnector.Update(cloneFlowCounter);
 
                 // Daten in den Ausgabebereich und in die Controls übertragen
                 ResetData();
