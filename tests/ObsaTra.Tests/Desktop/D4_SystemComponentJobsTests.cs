@@ -286,6 +286,37 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task FlowCounter_WhoseNodeIsNoBoard_ShowsABoardOfItsOwnList()
+        {
+            string datei = TestModuleFile.Create("d4zaehlerohneknoten");
+            TestModuleFile.Open(datei);
+            Dialog.FesteAntwort = DialogErgebnis.Ja;
+            try
+            {
+                // A Holzfass board first on the bus, then the cleaner board with its meter, whose node the file then lacks.
+                Assert.NotNull(await NeuAsync<UcCanNodeViewModel>(FormConnectorEnum.CAN_NODE_NO_DISPLAY, m =>
+                {
+                    m.DrpCircuitBoardType = m.CircuitBoardTypeItems.First(x => x.Id == (int)CircuitBoardTypeEnum.KOMBIBOARD_8);
+                    m.DrpCircuitBoard = m.CircuitBoardItems.First(x => x.Id == (int)CircuitBoardEnum.HOLZFASS);
+                    m.DrpAddress = m.AddressItems.First();
+                }));
+                await KnotenAsync(CircuitBoardTypeEnum.REINIGUNG);
+            }
+            finally
+            {
+                Dialog.FesteAntwort = null;
+            }
+            SQLiteConnection verbindung = DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_MODULE, DataLoaderFactory.Instance.GetActiveModuleNr()).SQLiteConnection;
+            using (SQLiteCommand befehl = new SQLiteCommand("UPDATE FlowCounters SET canNodeId = NULL", verbindung))
+                Assert.Equal(1, befehl.ExecuteNonQuery());
+            Wiedereroeffnen(datei);
+
+            UcFlowCounterViewModel maske = Maske<UcFlowCounterViewModel>(FormConnectorEnum.FLOW_COUNTER, out _);
+            Assert.NotNull(maske.DrpCircuitBoard);
+            Assert.Contains(maske.DrpCircuitBoard, maske.CircuitBoards);
+        }
+
+        [Fact]
         public Task TapStartVenting_AfterANewEmptyIndicatorIsMade_OffersNoneOfAnotherEntry() => Sitzung.Dispatch(async () =>
         {
             TestModuleFile.Open(TestModuleFile.Create("d4entlueftungleer"));

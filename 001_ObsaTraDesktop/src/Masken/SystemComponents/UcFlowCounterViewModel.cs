@@ -461,11 +461,11 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             }
 
             var cb2c = circuitBoardCtl.GetCircuitBoard(cloneFlowCounter.CanNode, true);
-            // If the meter's node matches no board, the first board of the unfiltered list is
-            // chosen. That board can lie outside the filtered dropdown items.
-            if (cb2c == null && cbs.Count != 0)
+            // If the meter's node matches no board, the first board of the filtered dropdown
+            // items is chosen.
+            if (cb2c == null && CircuitBoards.Count != 0)
             {
-                cb2c = cbs[0];
+                cb2c = CircuitBoards[0];
             }
 
             DrpCircuitBoard = cb2c;
