@@ -1,3 +1,4 @@
+using System.Data.SQLite;
 using Avalonia.Headless;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
@@ -5,6 +6,7 @@ using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Masken.Stammdaten.Scales;
 using ObsaTra.Desktop.Masken.SystemComponents;
 using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
+using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 
@@ -94,6 +96,31 @@ namespace ObsaTra.Tests.Desktop
                 Dialog.FesteAntwort = null;
             }
             Assert.Empty(D3_Masken.NeuLaden(datei).GetScaleCtl().GetReservoir().GetSmartProducts(Modul));
+        }
+
+        [Fact]
+        public async Task Scale_WhoseBoardIsNotFound_ShownAfterAnother_KeepsNoSlotOfIt()
+        {
+            string datei = TestModuleFile.Create("d4waageohneknoten");
+            D3_Masken.Laden(datei);
+            await TeileAsync();
+            Assert.True(await NeueWaageAsync("Waage 1"));
+            Assert.True(await NeueWaageAsync("Waage 2"));
+            // The file lacks the node of the second scale.
+            SQLiteConnection verbindung = DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_MODULE, Modul).SQLiteConnection;
+            using (SQLiteCommand befehl = new SQLiteCommand("UPDATE Scales SET canNodeId = NULL WHERE name = 'Waage 2'", verbindung))
+                Assert.Equal(1, befehl.ExecuteNonQuery());
+            D3_Masken.NeuLaden(datei);
+
+            UcScalesViewModel waage = D4_SystemComponentJobsTests.Maske<UcScalesViewModel>(FormConnectorEnum.SCALES, out ButtonMenue menue);
+            foreach (string name in new[] { "Waage 1", "Waage 2" })
+            {
+                Assert.True(await menue.AuswaehlenAsync(menue.AlleKacheln.First(k => (k.Produkt as Scale)?.Name == name), true));
+                Assert.Equal(name, waage.EdtName);
+            }
+            Assert.Null(waage.DrpCanMember);
+            Assert.Empty(waage.NumberItems);
+            Assert.Null(waage.DrpCircuitBoardNo);
         }
 
         [Fact]

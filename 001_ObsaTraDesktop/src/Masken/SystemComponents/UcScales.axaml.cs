@@ -640,9 +640,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
 
         private void FillNo(CircuitBoard? circuitBoard)
         {
-            if (circuitBoard == null) return;
             DrpCircuitBoardNo = null;
             NumberItems.Clear();
+            if (circuitBoard == null) return;
             // Only slot numbers still free on this board for this scale are offered. If the
             // scale's own number is not among them, the first free one is selected.
             foreach (var si in new Selector(circuitBoard.GetScaleNumbersAvailable(cloneScale)).GetSelectors())
