@@ -1,5 +1,9 @@
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Threading;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
+using ObsaTra.Desktop.Masken.Auswahl;
 using ObsaTra.Desktop.Masken.SystemComponents;
 using ObsaTra.Desktop.Masken.SystemComponents.CanTeilnehmer;
 using ObsaTra.Desktop.Menue;
@@ -14,6 +18,8 @@ namespace ObsaTra.Tests.Desktop
     /// </summary>
     public class D4_SystemComponentsTests
     {
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D4_SystemComponentsTests).Assembly);
+
         private static DataLoader NeueDatei(string name)
         {
             DataLoader loader = TestModuleFile.Open(TestModuleFile.Create(name));
@@ -82,6 +88,48 @@ namespace ObsaTra.Tests.Desktop
             List<CanNode> knoten = loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(DataLoaderFactory.Instance.GetActiveModuleNr());
             Assert.Equal(vorher + 1, knoten.Count);
             Assert.Contains(knoten, x => x.BusId == adresse);
+        }
+
+        /// <summary>
+        /// On the UI thread: a barrel switcher's lines cannot shrink while a venting uses line 23,
+        /// so the save after the additional-parameters window shows an error message, which the
+        /// user closes. The save waits for it without blocking the thread the message needs.
+        /// </summary>
+        [Fact]
+        public async Task CanNode_AdditionalParamsSaved_AMessageDuringTheSave_CanBeClosed()
+        {
+            Task<bool> lauf = Sitzung.Dispatch(async () =>
+            {
+                DataLoader loader = NeueDatei("d4knotenparam");
+                short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+                UcCanNodeViewModel neu = await NeuerKnotenAsync();
+                neu.DrpCircuitBoardType = neu.CircuitBoardTypeItems.First(x => x.Id == (int)CircuitBoardTypeEnum.UMSCHALTER);
+                neu.DrpCircuitBoard = neu.CircuitBoardItems.First(x => x.Id == (int)CircuitBoardEnum.BARREL_SWITCHER_MULTI_4244);
+                neu.ChkBarrelLine = true;
+                neu.EdtBarrelLineDescription = "L";
+                neu.EdtBarrelLineCount = 3;
+                Assert.True(await neu.SpeichernAsync());
+                CanNode knoten = loader.GetCanNodeCtl().GetReservoir().GetSmartProducts(modul).Single();
+                TapStartVenting venting = new TapStartVenting(modul) { Description = "V" };
+                venting.SetEmptyIndicator(loader.GetEmptyIndicatorCtl().GetEmptyIndicatorByAddress(modul, knoten.BusId, 23));
+                Assert.True(loader.GetTapStartVentingCtl().Insert(venting));
+
+                UcCanNodeViewModel vm = new UcCanNodeViewModel();
+                vm.Starten(new MenueKnoten(FormConnectorEnum.CAN_NODE_NO_DISPLAY, knoten.DBKey, new ObsaTra.Model.Validater.CircuitBoardValidator(), loader.GetCircuitBoardCtl()));
+                vm.EdtBarrelLineCount = 1;
+                FrmCanNodeObjectsParams.Automatik = f => { f.Speichern(); return Task.CompletedTask; };
+                // The message window is closed once it is open, as the user closes it.
+                using (Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) =>
+                       {
+                           if (w.Title == Ausgabetexte.Error) Dispatcher.UIThread.Post(w.Close);
+                       }))
+                {
+                    await vm.BtnAdditionalParamsAsync();
+                }
+                return true;
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(await lauf.WaitAsync(TimeSpan.FromSeconds(30)));
         }
 
         [Fact]

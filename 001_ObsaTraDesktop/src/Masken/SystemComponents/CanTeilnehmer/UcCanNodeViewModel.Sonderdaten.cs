@@ -779,6 +779,7 @@ public partial class UcCanNodeViewModel : MaskeViewModel
 
         if (await FrmCanNodeObjectsParams.ZeigeAsync(cloneCircuitBoard))
         {
+            await VorSpeichernAsync();
             SaveData();
         }
         UpdateAdditionalParamsButton();
