@@ -104,6 +104,9 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
         private int _circuitBoardId;
         public int CircuitBoardId { get => _circuitBoardId; set { if (_circuitBoardId == value) return; _circuitBoardId = value; OnPropertyChanged(nameof(CircuitBoardId)); } }
 
+        private int _sensorTypeId;
+        public int SensorTypeId { get => _sensorTypeId; set { if (_sensorTypeId == value) return; _sensorTypeId = value; OnPropertyChanged(nameof(SensorTypeId)); } }
+
         private int _number;
         public int Number { get => _number; set { if (_number == value) return; _number = value; OnPropertyChanged(nameof(Number)); } }
 
@@ -200,8 +203,8 @@ namespace ObsaTra.Desktop.Masken.SystemComponents
             {
                 if (_drpSensorType == value) return;
                 _drpSensorType = value;
-                // An ID that is not a number sets CircuitBoardId to 1.
-                if (value != null) CircuitBoardId = int.TryParse(value.ID, out int id) ? id : 1;
+                // An ID that is not a number sets SensorTypeId to 1.
+                if (value != null) SensorTypeId = int.TryParse(value.ID, out int id) ? id : 1;
                 OnPropertyChanged(nameof(DrpSensorType));
             }
         }
