@@ -95,9 +95,9 @@ namespace ObsaTra.Model.DataFactory
                 // three values.
                 command.CommandText = "INSERT INTO CashTicketPrinters (cashId, cashIp, printerId) VALUES (:cashId, :cashIp, :printerId)";
 
-                command.Parameters.Add("cashId", DbType.Int32).Value = myCashTicketPrinter.Cash;
+                command.Parameters.Add("cashId", DbType.Int32).Value = myCashTicketPrinter.Cash.Id;
                 command.Parameters.Add("cashIp", DbType.String).Value = myCashTicketPrinter.CashIp;
-                command.Parameters.Add("printerId", DbType.Int32).Value = myCashTicketPrinter.Printer;
+                command.Parameters.Add("printerId", DbType.Int32).Value = myCashTicketPrinter.Printer.Id;
 
                 result = command.ExecuteNonQuery();
             }
@@ -121,9 +121,9 @@ namespace ObsaTra.Model.DataFactory
                 // All three values must match for a row to be deleted. A row that differs in any
                 // one of them stays in place.
                 command.CommandText = "DELETE FROM CashTicketPrinters WHERE cashId=:cashId AND cashIp=:cashIp AND printerId=:printerId";
-                command.Parameters.Add("cashId", DbType.Int32).Value = myCashTicketPrinter.Cash;
+                command.Parameters.Add("cashId", DbType.Int32).Value = myCashTicketPrinter.Cash.Id;
                 command.Parameters.Add("cashIp", DbType.String).Value = myCashTicketPrinter.CashIp;
-                command.Parameters.Add("printerId", DbType.Int32).Value = myCashTicketPrinter.Printer;
+                command.Parameters.Add("printerId", DbType.Int32).Value = myCashTicketPrinter.Printer.Id;
                 result = command.ExecuteNonQuery();
             }
 

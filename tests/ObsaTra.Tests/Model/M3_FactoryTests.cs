@@ -94,5 +94,32 @@ namespace ObsaTra.Tests.Model
             // 6.2 g/l CO2: 1.11 bar at 2 degrees and 2.79 bar at 20 degrees.
             Assert.Equal((2, 1110, 20, 2790), (controller.SaturationPress1Degrees, controller.SaturationPress1Mbar, controller.SaturationPress2Degrees, controller.SaturationPress2Mbar));
         }
+
+        private static List<string> Rows(short moduleNr, string sql)
+        {
+            List<string> rows = new List<string>();
+            using SQLiteCommand command = new SQLiteCommand(sql, DataLoaderFactory.Instance.GetConnection(DbId.CONFIG_MODULE, moduleNr).SQLiteConnection);
+            using SQLiteDataReader reader = command.ExecuteReader();
+            while (reader.Read())
+            {
+                rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void CashTicketPrinterLink_IsStoredWithTheIdsOfCashAndPrinter_AndDeletedByThem()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("m3bondrucker"));
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            CashTicketPrinter link = new CashTicketPrinter(moduleNr) { CashIp = "10.0.0.7" };
+            link.SetCash(new Cash(moduleNr) { Id = 3 });
+            link.SetPrinter(new Printer(moduleNr) { Id = 5 });
+
+            Assert.True(loader.GetCashTicketPrinterCtl().Alter(link));
+            Assert.Equal(new List<string> { "3|10.0.0.7|5" }, Rows(moduleNr, "SELECT cashId, cashIp, printerId FROM CashTicketPrinters"));
+            Assert.True(loader.GetCashTicketPrinterCtl().Delete(link));
+            Assert.Empty(Rows(moduleNr, "SELECT * FROM CashTicketPrinters"));
+        }
     }
 }
