@@ -49,8 +49,7 @@ namespace ObsaTra.Model.DataFactory
         }
 
         /// <summary>
-        /// Update for this schema: the lock columns are always reset to 0 and the point's lock is
-        /// not consulted.
+        /// Update for this schema: the lock columns take the point's lock, or 0 when it has none.
         /// </summary>
         internal override int UpdateData(SmartProduct smartProduct, DBKey dbKey)
         {
@@ -66,10 +65,8 @@ namespace ObsaTra.Model.DataFactory
                 scg.AddParameterInt32("id", dbKey.Key1.KeyInt32, true);
 
                 // COL
-                scg.AddParameterInt32("lockType", 0, false);
-                // Any lock held by the point is ignored; after an update lockType and lockIndex
-                // are both 0.
-                scg.AddParameterInt32("lockIndex", 0, false);
+                scg.AddParameterInt32("lockType", (int)(ssPoint.LockDisplayLock?.Type ?? 0), false);
+                scg.AddParameterInt32("lockIndex", ssPoint.LockDisplayLock?.Index ?? 0, false);
 
                 if (ssPoint.Scanner != null)
                 {
@@ -106,8 +103,8 @@ namespace ObsaTra.Model.DataFactory
 
 
         /// <summary>
-        /// Insert for this schema; the lock columns get 0, and parameters is stored without a point
-        /// type tag.
+        /// Insert for this schema; the lock columns get the point's lock (0 without one), and
+        /// parameters is stored without a point type tag.
         /// </summary>
         internal override int AddData(SmartProduct smartProduct)
         {
@@ -123,8 +120,8 @@ namespace ObsaTra.Model.DataFactory
                     ;
 
 
-                cmd.Parameters.Add("lockType", System.Data.DbType.Int32).Value = 0;
-                cmd.Parameters.Add("lockIndex", System.Data.DbType.Int32).Value = 0;
+                cmd.Parameters.Add("lockType", System.Data.DbType.Int32).Value = (int)(ssPoint.LockDisplayLock?.Type ?? 0);
+                cmd.Parameters.Add("lockIndex", System.Data.DbType.Int32).Value = ssPoint.LockDisplayLock?.Index ?? 0;
 
 
                 if (ssPoint.Scanner != null)

@@ -121,5 +121,20 @@ namespace ObsaTra.Tests.Model
             Assert.True(loader.GetCashTicketPrinterCtl().Delete(link));
             Assert.Empty(Rows(moduleNr, "SELECT * FROM CashTicketPrinters"));
         }
+
+        [Fact]
+        public void SelfservicePoint_KeepsItsLockWhenAddedAndWhenUpdated()
+        {
+            DataLoader loader = TestModuleFile.Open(TestModuleFile.Create("m3selbstbedienung"));
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            SelfservicePoint point = new SelfservicePoint(moduleNr);
+            point.SetLockDisplayLock(new LockDisplayLock(moduleNr, LockTypeEnum.LOCK_TYPE_ONBOARD, 2));
+
+            Assert.True(loader.GetSelfservicePointCtl().Alter(point, point.DBKey));
+            Assert.Equal(new List<string> { "0|2" }, Rows(moduleNr, "SELECT lockType, lockIndex FROM SelfservicePoints"));
+            point.SetLockDisplayLock(new LockDisplayLock(moduleNr, LockTypeEnum.LOCK_TYPE_RELATED_CAN_DISPLAY, 5));
+            Assert.True(loader.GetSelfservicePointCtl().Alter(point, point.DBKey));
+            Assert.Equal(new List<string> { "2|5" }, Rows(moduleNr, "SELECT lockType, lockIndex FROM SelfservicePoints"));
+        }
     }
 }
