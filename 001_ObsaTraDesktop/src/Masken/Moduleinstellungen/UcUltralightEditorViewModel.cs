@@ -669,28 +669,29 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         }
 
         /// <summary>
-        /// Adds two explicit pages of the current small type and saves them at once. page is
-        /// cleared before FillLstbxPage, so the selection handler sees a different page and loads
-        /// the new one.
+        /// Adds an explicit page with two cells of the current small type and saves it at once.
+        /// The layout is saved while page is still the shown page, because saving rebuilds the
+        /// cells of page from the shown buttons. page is cleared before FillLstbxPage, so the
+        /// selection handler sees a different page and loads the new one.
         /// </summary>
         protected override Task AddNewEntryAsync()
         {
             if (page == null) return Task.CompletedTask;
 
+            UltraLightPage? neuSeite = page;
             if (page.UltraLightPageType == UltraLightPageEnum.KEY)
             {
-                page = ultraLightCtl.AddKeyPagesExplicit(layout!, 2);
+                neuSeite = ultraLightCtl.AddKeyPagesExplicit(layout!, 2);
                 dataChanged = true;
             }
             else if (page.UltraLightPageType == UltraLightPageEnum.POOL)
             {
-                page = ultraLightCtl.AddPoolPagesExplicit(layout!, 2);
+                neuSeite = ultraLightCtl.AddPoolPagesExplicit(layout!, 2);
                 dataChanged = true;
             }
 
             this.SaveDataAndNotify();
 
-            UltraLightPage? neuSeite = page;
             page = null;
 
             this.FillLstbxPage(neuSeite!, false);
