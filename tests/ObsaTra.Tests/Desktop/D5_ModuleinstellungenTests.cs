@@ -1,3 +1,4 @@
+using Avalonia.Headless;
 using ObsaTra.DataManager;
 using ObsaTra.Desktop.Masken;
 using ObsaTra.Desktop.Masken.Moduleinstellungen;
@@ -5,6 +6,7 @@ using ObsaTra.Desktop.Menue;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
 using ObsaTra.Model.DataCtl;
+using ObsaTra.Model.UltraLight;
 using ObsaTra.Model.Validater;
 
 namespace ObsaTra.Tests.Desktop
@@ -16,6 +18,11 @@ namespace ObsaTra.Tests.Desktop
     /// </summary>
     public class D5_ModuleinstellungenTests
     {
+        /// <summary>
+        /// The UltraLight editor draws its keys, so it runs on the UI thread of a headless session.
+        /// </summary>
+        private static readonly HeadlessUnitTestSession Sitzung = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(D5_ModuleinstellungenTests).Assembly);
+
         /// <summary>
         /// Starts a mask on a tree node the way the menu tree builds it.
         /// </summary>
@@ -139,6 +146,49 @@ namespace ObsaTra.Tests.Desktop
             vm.UnterschiedeSuchen();
             Assert.False(vm.ChkbxIllumination);
         }
+
+        /// <summary>
+        /// A page added in the UltraLight editor keeps its own two cells, and a raster change
+        /// thrown away with No on switching pages is not saved by the next save.
+        /// </summary>
+        [Fact]
+        public async Task UltralightEditor_NewPageKeepsItsOwnCells_AndAChangeAnsweredNoIsNotSaved()
+        {
+            (int neueSeite, int gespeicherteNeue, int vorlage, int gespeicherteVorlage) = await Sitzung.Dispatch(async () =>
+            {
+                NeueDatei("d5ultraseiten");
+                short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+                UltraLightCtl ctl = new UltraLightCtl();
+                UltraLightLayout layout = ctl.CreateLayout(modul);
+                UcUltralightEditorViewModel vm = Maske(new UcUltralightEditorViewModel(), new MenueKnoten(FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
+                    ctl.GetPageAsSmartProduct(modul, layout.KeysPageTemplate).DBKey, new UltralightLayoutValidator()));
+
+                await vm.NeuCommand.ExecuteAsync(null);
+                int tasten = vm.Tasten.Count;
+                int zellen = Assert.Single(ctl.CreateLayout(modul).ExplicitKeysPages).Cells.Count;
+
+                // One column on the template page, then No when switching to the new page.
+                vm.TestSeite(1);
+                vm.CmbxRasterColums = 1;
+                Dialog.FesteAntwort = DialogErgebnis.Nein;
+                try
+                {
+                    vm.TestSeite(0);
+                }
+                finally
+                {
+                    Dialog.FesteAntwort = null;
+                }
+                vm.ChkDarkMode = !vm.ChkDarkMode;
+                Assert.True(vm.SaveDataAndNotify());
+                return (tasten, zellen, layout.KeysPageTemplate.Cells.Count, ctl.CreateLayout(modul).KeysPageTemplate.Cells.Count);
+            }, System.Threading.CancellationToken.None);
+
+            Assert.Equal(2, neueSeite);
+            Assert.Equal(2, gespeicherteNeue);
+            Assert.Equal(vorlage, gespeicherteVorlage);
+        }
+
         [Fact]
         public void GlobalLocks_AGroupTwiceInOneModule_IsKeptOnlyInTheFirstSlot()
         {

@@ -199,7 +199,9 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
         /// <summary>
         /// Cancel keeps the current page. Yes switches pages only if saving succeeds. No throws
-        /// away the changes by clearing dataChanged before the switch.
+        /// away the changes by loading the stored layout again before the switch, because the
+        /// edits are already written into the cells of the page; the target is then taken from the
+        /// reloaded list.
         /// </summary>
         private async Task SeiteWechselnNachRueckfrageAsync(UltraLightPageSmartProduct ziel)
         {
@@ -215,7 +217,8 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
 
             if (result == DialogErgebnis.Nein)
             {
-                dataChanged = false;
+                ResetData();
+                ziel = Seiten.FirstOrDefault(s => s.Equals(ziel)) ?? LstbxPage!;
             }
 
             // Auswahl auf den gewünschten Eintrag setzen und Seite laden
