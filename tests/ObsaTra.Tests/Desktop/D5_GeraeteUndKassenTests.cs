@@ -139,7 +139,7 @@ namespace ObsaTra.Tests.Desktop
 
                     // The stored key is edited; the question about the unsaved data is answered with yes.
                     Dialog.FesteAntwort = DialogErgebnis.Ja;
-                    FrmProductKey.Automatik = f => Task.CompletedTask;
+                    FrmProductKey.Automatik = f => D2_AuswahlTests.Geoeffnet();
                     await vm.TestBearbeiten(0);
                     return (vm.Tasten.Count, loader.GetKeyCtl().GetKeys(ausgabe).Count);
                 }
