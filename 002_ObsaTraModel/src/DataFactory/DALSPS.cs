@@ -432,8 +432,10 @@ namespace ObsaTra.Model.DataFactory
                 return null;
 
             SerialInterface serialInterface = new(moduleNr);
-            // The stored Id is used as the port for a serial type.
-            serialInterface.SetTypeAndPort(Type, Id);
+            // The stored Id is the port in its database form (SerialInterface.Port) and is taken
+            // as it is.
+            serialInterface.InterfaceBaseType = Type;
+            serialInterface.Port = Id;
             return serialInterface;
         }
 

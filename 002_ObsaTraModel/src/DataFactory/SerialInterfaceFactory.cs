@@ -27,9 +27,9 @@ namespace ObsaTra.Model.DataFactory
             };
 
             // 2025-05-23 Problem mit MBUS Up - > USB oder CP2012 
-            sInface.SetTypeAndPort(
-                (InterfaceBaseTypeEnum)GetInt32FieldValue(sQLiteDataReader, "TYPE"),
-                GetInt32FieldValue(sQLiteDataReader, "PORT"));
+            // The column holds the port in its database form already, so it is taken as it is.
+            sInface.InterfaceBaseType = (InterfaceBaseTypeEnum)GetInt32FieldValue(sQLiteDataReader, "TYPE");
+            sInface.Port = GetInt32FieldValue(sQLiteDataReader, "PORT");
 
 
             sInface.Baud = GetInt32FieldValue(sQLiteDataReader, "BAUD");

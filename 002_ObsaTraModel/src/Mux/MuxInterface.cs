@@ -104,9 +104,9 @@ namespace ObsaTra.Model.Mux
 
         internal static int ToDbPort(int portValue)
         {
-            // Values up to and including the offset are stored unchanged; larger values lose the
-            // offset, so 105 is stored as 5 and 100 stays 100.
-            return portValue <= CanPortOffset ? portValue : portValue - CanPortOffset;
+            // Values below the offset are stored unchanged; the offset and larger values lose the
+            // offset, so 105 is stored as 5 and 100 as 0.
+            return portValue < CanPortOffset ? portValue : portValue - CanPortOffset;
         }
 
         /// <summary>

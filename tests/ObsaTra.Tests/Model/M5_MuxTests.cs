@@ -1,4 +1,6 @@
+using ObsaTra.DataManager;
 using ObsaTra.Model;
+using ObsaTra.Model.Data;
 using ObsaTra.Model.Mux;
 
 namespace ObsaTra.Tests.Model
@@ -47,6 +49,28 @@ namespace ObsaTra.Tests.Model
             // Without Qt5 any renderer is allowed; with Qt5 a pool page offers the image renderers.
             Assert.Null(MuxUltraLightRenderer.GetAllowedRendererNames(UltraLightPageEnum.POOL, false));
             Assert.Equal(new[] { "2T", "I2", "IH" }, MuxUltraLightRenderer.GetAllowedRendererNames(UltraLightPageEnum.POOL, true));
+        }
+
+        [Fact]
+        public void SerialPortOfADevice_IsReadBackFromTheModuleFileAsTheSamePort()
+        {
+            string file = TestModuleFile.Create("m5ports");
+            DataLoader loader = TestModuleFile.Open(file);
+            short moduleNr = DataLoaderFactory.Instance.GetActiveModuleNr();
+            SerialInterfacePortEnum[] ports = { SerialInterfacePortEnum.COM2, SerialInterfacePortEnum.canD0,
+                SerialInterfacePortEnum.D1, SerialInterfacePortEnum.USB0, SerialInterfacePortEnum.USB1 };
+            foreach (SerialInterfacePortEnum port in ports)
+            {
+                // The onboard port is stored as it is, every other port without the CAN offset.
+                InterfaceBaseTypeEnum type = port == SerialInterfacePortEnum.COM2 ? InterfaceBaseTypeEnum.SERIAL_ONBOARD : InterfaceBaseTypeEnum.SERIAL_CAN_DEVICE;
+                Device device = new Device(moduleNr) { Description = port.ToString() };
+                device.SetSerialInterface(SerialInterface.CreateDefault(moduleNr, type, (int)port));
+                Assert.True(loader.GetDeviceCtl().SaveWithSerialInterface(device, true));
+            }
+
+            Assert.True(DataLoaderFactory.Instance.PackActTempDataBase());
+            List<Device> read = TestModuleFile.Open(file).GetDeviceCtl().GetReservoir().GetSmartProducts(moduleNr);
+            Assert.Equal(ports, ports.Select(p => read.Single(d => d.Description == p.ToString()).SerialInterface.GetSerialInterfacePortEnum()));
         }
     }
 }
