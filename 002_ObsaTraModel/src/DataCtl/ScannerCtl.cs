@@ -51,7 +51,7 @@ namespace ObsaTra.Model.DataCtl
                                 " fehlt in SerialInterfaces, es gelten Standardparameter.");
                             scanner.SetInterface(DeviceInterface.ForSerial(
                                 SerialInterface.CreateDefault(scanner.ModuleNr,
-                                serialInterface.InterfaceBaseType, serialInterface.Port)));
+                                serialInterface.InterfaceBaseType, (int)serialInterface.GetSerialInterfacePortEnum())));
                         }
                         else
                         {
