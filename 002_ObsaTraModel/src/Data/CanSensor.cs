@@ -322,13 +322,13 @@ public class CanSensor : SmartCanAddress, IEquatable<CanSensor>
         result.SetModuleDomainState(Model.Domain.ModuleDomainState.Clone(item.GetModuleDomainState()));
         result.Number = item.Number;
 
-        result.WarnSignValve = ReferenceEquals(item.WarnSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.WarnSignValve);
-        result.ErrorSignValve = ReferenceEquals(item.ErrorSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.ErrorSignValve);
         // Update copies everything else but keeps the cloned CAN node; the share data is copied
-        // on its own. Its valve assignments run after the clones and set the valve references
-        // back to those of item.
+        // on its own. Update takes over item's valve references, so the valve clones are set
+        // after it.
         result.CopyShare(item);
         result.Update(item, false);
+        result.WarnSignValve = ReferenceEquals(item.WarnSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.WarnSignValve);
+        result.ErrorSignValve = ReferenceEquals(item.ErrorSignValve, SysPlaceholder.NoSignalOutput) ? SysPlaceholder.NoSignalOutput : Valve.Clone(item.ErrorSignValve);
 
         return result;
     }

@@ -6,7 +6,8 @@ namespace ObsaTra.Tests.Model
     /// <summary>
     /// Rules of the record classes whose values go to the device as they are: the bits of a key's
     /// extended settings, its time window, the packed mode of a tap pool, the adjust range of a flow
-    /// counter template and the encrypted parameters of a self-service remote point.
+    /// counter template and the encrypted parameters of a self-service remote point; and how copies
+    /// of records (clone, update, duplicate) treat the records they point to.
     /// </summary>
     public class M2_DataRulesTests
     {
@@ -157,6 +158,21 @@ namespace ObsaTra.Tests.Model
                 Assert.Equal<object>(first.SelfserviceRemotePointParameter, second.SelfserviceRemotePointParameter);
                 Assert.Equal(first.SelfserviceRemotePointParameter.GetHashCode(), second.SelfserviceRemotePointParameter.GetHashCode());
             }
+        }
+
+        [Fact]
+        public void CanSensorCloneHasItsOwnCopyOfTheWarnValve()
+        {
+            var canNode = new CanNode(1) { BusId = 7 };
+            var warn = new Valve(canNode, 3) { Name = "Warnlampe", Type = ValveTypeEnum.SIGNALING_OUTPUT };
+            var sensor = new CanSensor(canNode, 1, SensorTypeEnum.PRESSURE_HU_505_4);
+            sensor.SetWarnSignValve(warn);
+
+            CanSensor clone = CanSensor.Clone(sensor);
+
+            Assert.Equal(warn, clone.WarnSignValve);
+            Assert.NotSame(warn, clone.WarnSignValve);
+            Assert.Same(SysPlaceholder.NoSignalOutput, clone.ErrorSignValve);
         }
     }
 }
