@@ -450,10 +450,10 @@ namespace ObsaTra.Model.Data
             MixPartner = valve.MixPartner;
             MixRatio = valve.MixRatio;
             LeverToKeyNum = valve.LeverToKeyNum;
-            // AutomaticReverse is only updated when this valve already has one, by copying Value
-            // and SubIndex. It then needs valve.AutomaticReverse to be non-null. If this valve has
-            // none, the source's value is not taken over.
-            if (AutomaticReverse != null)
+            // AutomaticReverse is only updated when both valves have one, by copying Value and
+            // SubIndex. If either has none, the source's value is not taken over, as
+            // ValveCtl.UpdateAutomaticRevert leaves the stored object alone for a valve without one.
+            if (AutomaticReverse != null && valve.AutomaticReverse != null)
             {
                 AutomaticReverse.Value = valve.AutomaticReverse.Value;
                 AutomaticReverse.SubIndex = valve.AutomaticReverse.SubIndex;

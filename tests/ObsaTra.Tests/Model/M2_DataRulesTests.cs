@@ -174,5 +174,18 @@ namespace ObsaTra.Tests.Model
             Assert.NotSame(warn, clone.WarnSignValve);
             Assert.Same(SysPlaceholder.NoSignalOutput, clone.ErrorSignValve);
         }
+
+        [Fact]
+        public void ValveUpdateFromAValveWithoutAutomaticReverseKeepsItsOwn()
+        {
+            var pump = new Valve(1, 5) { Name = "Pumpe", Type = ValveTypeEnum.PUMP };
+            pump.AutomaticReverse = new CanNodeObject(1, 9, ObjectIndexEnum.AUTOMATIC_REVERSE, 5, 20, 1, "");
+            var source = new Valve(1, 5) { Name = "Pumpe Keller", Type = ValveTypeEnum.PUMP };
+
+            pump.Update(source);
+
+            Assert.Equal("Pumpe Keller", pump.Name);
+            Assert.Equal(20, pump.AutomaticReverse.Value);
+        }
     }
 }
