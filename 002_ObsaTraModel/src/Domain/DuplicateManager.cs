@@ -443,9 +443,10 @@ namespace ObsaTra.Model.Domain
                 return null;
             }
 
-            // A valve that is its own mix partner would recurse into itself below when the partner
-            // is duplicated, so it is rejected first.
-            if (existingValve.MixPartner is not null && DBUtilities.DBKeyEquals(existingValve, existingValve.MixPartner)) //Valve is it's own mixpartner!
+            // A valve that is its own mix partner, or whose mix partner has it as mix partner in
+            // turn, would recurse without end below when the partner is duplicated, so it is
+            // rejected first.
+            if (existingValve.MixPartner is not null && (DBUtilities.DBKeyEquals(existingValve, existingValve.MixPartner) || DBUtilities.DBKeyEquals(existingValve, existingValve.MixPartner.MixPartner))) //Valve is it's own mixpartner!
             {
                 taltanorMessageContainer.Add(MessageType.ERROR, existingValve.GetTechnicalDescription(), Ausgabetexte.MixPartnerIsSelf);
                 return null;

@@ -1,5 +1,7 @@
+using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
+using ObsaTra.Model.Domain;
 
 namespace ObsaTra.Tests.Model
 {
@@ -186,6 +188,25 @@ namespace ObsaTra.Tests.Model
 
             Assert.Equal("Pumpe Keller", pump.Name);
             Assert.Equal(20, pump.AutomaticReverse.Value);
+        }
+
+        [Fact]
+        public void ValveOfAMutualMixPairIsNotDuplicated()
+        {
+            string file = TestModuleFile.Create("m2-mixpaar", 2);
+            DataLoader loader = TestModuleFile.Open(file, 1);
+            var canNode = new CanNode(1) { BusId = 12 };
+            var first = new Valve(canNode, 1) { Id = 101, Type = ValveTypeEnum.MIX };
+            var second = new Valve(canNode, 2) { Id = 102, Type = ValveTypeEnum.MIX };
+            first.GetModuleDomainState().SetUsabilityMulti();
+            second.GetModuleDomainState().SetUsabilityMulti();
+            first.SetMixPartner(second);
+            second.SetMixPartner(first);
+            var messages = new TaltanorMessageContainer("Duplizieren von Valve");
+
+            Assert.Null(DuplicateManager.Instance.CreateDuplicate(first, 2, messages));
+            Assert.True(messages.HasError());
+            Assert.Empty(loader.GetValveCtl().GetReservoir().GetSmartProducts(2).Where(x => x.BusId == 12));
         }
     }
 }
