@@ -1,12 +1,15 @@
+using ObsaTra.DataManager;
 using ObsaTra.Model;
 using ObsaTra.Model.Data;
+using ObsaTra.Model.Domain;
 
 namespace ObsaTra.Tests.Model
 {
     /// <summary>
     /// Rules of the record classes whose values go to the device as they are: the bits of a key's
     /// extended settings, its time window, the packed mode of a tap pool, the adjust range of a flow
-    /// counter template and the encrypted parameters of a self-service remote point.
+    /// counter template and the encrypted parameters of a self-service remote point; and how copies
+    /// of records (clone, update, duplicate) treat the records they point to.
     /// </summary>
     public class M2_DataRulesTests
     {
@@ -157,6 +160,53 @@ namespace ObsaTra.Tests.Model
                 Assert.Equal<object>(first.SelfserviceRemotePointParameter, second.SelfserviceRemotePointParameter);
                 Assert.Equal(first.SelfserviceRemotePointParameter.GetHashCode(), second.SelfserviceRemotePointParameter.GetHashCode());
             }
+        }
+
+        [Fact]
+        public void CanSensorCloneHasItsOwnCopyOfTheWarnValve()
+        {
+            var canNode = new CanNode(1) { BusId = 7 };
+            var warn = new Valve(canNode, 3) { Name = "Warnlampe", Type = ValveTypeEnum.SIGNALING_OUTPUT };
+            var sensor = new CanSensor(canNode, 1, SensorTypeEnum.PRESSURE_HU_505_4);
+            sensor.SetWarnSignValve(warn);
+
+            CanSensor clone = CanSensor.Clone(sensor);
+
+            Assert.Equal(warn, clone.WarnSignValve);
+            Assert.NotSame(warn, clone.WarnSignValve);
+            Assert.Same(SysPlaceholder.NoSignalOutput, clone.ErrorSignValve);
+        }
+
+        [Fact]
+        public void ValveUpdateFromAValveWithoutAutomaticReverseKeepsItsOwn()
+        {
+            var pump = new Valve(1, 5) { Name = "Pumpe", Type = ValveTypeEnum.PUMP };
+            pump.AutomaticReverse = new CanNodeObject(1, 9, ObjectIndexEnum.AUTOMATIC_REVERSE, 5, 20, 1, "");
+            var source = new Valve(1, 5) { Name = "Pumpe Keller", Type = ValveTypeEnum.PUMP };
+
+            pump.Update(source);
+
+            Assert.Equal("Pumpe Keller", pump.Name);
+            Assert.Equal(20, pump.AutomaticReverse.Value);
+        }
+
+        [Fact]
+        public void ValveOfAMutualMixPairIsNotDuplicated()
+        {
+            string file = TestModuleFile.Create("m2-mixpaar", 2);
+            DataLoader loader = TestModuleFile.Open(file, 1);
+            var canNode = new CanNode(1) { BusId = 12 };
+            var first = new Valve(canNode, 1) { Id = 101, Type = ValveTypeEnum.MIX };
+            var second = new Valve(canNode, 2) { Id = 102, Type = ValveTypeEnum.MIX };
+            first.GetModuleDomainState().SetUsabilityMulti();
+            second.GetModuleDomainState().SetUsabilityMulti();
+            first.SetMixPartner(second);
+            second.SetMixPartner(first);
+            var messages = new TaltanorMessageContainer("Duplizieren von Valve");
+
+            Assert.Null(DuplicateManager.Instance.CreateDuplicate(first, 2, messages));
+            Assert.True(messages.HasError());
+            Assert.Empty(loader.GetValveCtl().GetReservoir().GetSmartProducts(2).Where(x => x.BusId == 12));
         }
     }
 }
