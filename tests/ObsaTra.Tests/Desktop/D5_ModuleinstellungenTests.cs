@@ -190,6 +190,28 @@ namespace ObsaTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task UltralightEditor_AButtonDraggedOffTheDisplay_CountsAsAChange_AndIsNotStoredAgain()
+        {
+            (bool geaendert, int vorher, int gespeichert) = await Sitzung.Dispatch(() =>
+            {
+                NeueDatei("d5ultraweg");
+                short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+                UltraLightCtl ctl = new UltraLightCtl();
+                UltraLightLayout layout = ctl.CreateLayout(modul);
+                UcUltralightEditorViewModel vm = Maske(new UcUltralightEditorViewModel(), new MenueKnoten(FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
+                    ctl.GetPageAsSmartProduct(modul, layout.KeysPageTemplate).DBKey, new UltralightLayoutValidator()));
+
+                vm.TestZiehen(0, -5000, 0);
+                bool geaendert = vm.DataChanged();
+                Assert.True(vm.SaveDataAndNotify());
+                return (geaendert, layout.KeysPageTemplate.Cells.Count, ctl.CreateLayout(modul).KeysPageTemplate.Cells.Count);
+            }, System.Threading.CancellationToken.None);
+
+            Assert.True(geaendert);
+            Assert.Equal(vorher - 1, gespeichert);
+        }
+
+        [Fact]
         public void GlobalLocks_AGroupTwiceInOneModule_IsKeptOnlyInTheFirstSlot()
         {
             DataLoader loader = NeueDatei("d5sperren");

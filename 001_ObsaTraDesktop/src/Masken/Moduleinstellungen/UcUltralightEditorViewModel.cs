@@ -415,7 +415,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
         /// Snaps position and size to the nearest grid lines and then writes the result back into
         /// the cell as percentages. A button marked DeleteMe is parked off screen at -1,-1 and
         /// hidden. UpdateUltraLightCellSize skips negative positions, so that cell is dropped on
-        /// the next UpdateData.
+        /// the next UpdateData, and the deletion counts as a change.
         /// </summary>
         internal void LockButtonInGrid(EditorTaste t, bool aktualisieren = true)
         {
@@ -426,6 +426,7 @@ namespace ObsaTra.Desktop.Masken.Moduleinstellungen
                 t.W = 10;
                 t.H = 10;
                 t.Sichtbar = false;
+                if (aktualisieren) dataChanged = true;
                 return;
             }
 
