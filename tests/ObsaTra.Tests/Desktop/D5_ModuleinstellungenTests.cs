@@ -148,6 +148,19 @@ namespace ObsaTra.Tests.Desktop
         }
 
         /// <summary>
+        /// Opens a new module file and starts the UltraLight editor on its key template page.
+        /// </summary>
+        private static UcUltralightEditorViewModel UltralightVorlage(string name, out UltraLightCtl ctl, out short modul, out UltraLightLayout layout)
+        {
+            NeueDatei(name);
+            modul = DataLoaderFactory.Instance.GetActiveModuleNr();
+            ctl = new UltraLightCtl();
+            layout = ctl.CreateLayout(modul);
+            return Maske(new UcUltralightEditorViewModel(), new MenueKnoten(FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
+                ctl.GetPageAsSmartProduct(modul, layout.KeysPageTemplate).DBKey, new UltralightLayoutValidator()));
+        }
+
+        /// <summary>
         /// A page added in the UltraLight editor keeps its own two cells, and a raster change
         /// thrown away with No on switching pages is not saved by the next save.
         /// </summary>
@@ -156,12 +169,7 @@ namespace ObsaTra.Tests.Desktop
         {
             (int neueSeite, int gespeicherteNeue, int vorlage, int gespeicherteVorlage) = await Sitzung.Dispatch(async () =>
             {
-                NeueDatei("d5ultraseiten");
-                short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
-                UltraLightCtl ctl = new UltraLightCtl();
-                UltraLightLayout layout = ctl.CreateLayout(modul);
-                UcUltralightEditorViewModel vm = Maske(new UcUltralightEditorViewModel(), new MenueKnoten(FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
-                    ctl.GetPageAsSmartProduct(modul, layout.KeysPageTemplate).DBKey, new UltralightLayoutValidator()));
+                UcUltralightEditorViewModel vm = UltralightVorlage("d5ultraseiten", out UltraLightCtl ctl, out short modul, out UltraLightLayout layout);
 
                 await vm.NeuCommand.ExecuteAsync(null);
                 int tasten = vm.Tasten.Count;
@@ -194,12 +202,7 @@ namespace ObsaTra.Tests.Desktop
         {
             (bool geaendert, int vorher, int gespeichert) = await Sitzung.Dispatch(() =>
             {
-                NeueDatei("d5ultraweg");
-                short modul = DataLoaderFactory.Instance.GetActiveModuleNr();
-                UltraLightCtl ctl = new UltraLightCtl();
-                UltraLightLayout layout = ctl.CreateLayout(modul);
-                UcUltralightEditorViewModel vm = Maske(new UcUltralightEditorViewModel(), new MenueKnoten(FormConnectorEnum.ULTRALIGHT_TEMPLATE_EDITOR,
-                    ctl.GetPageAsSmartProduct(modul, layout.KeysPageTemplate).DBKey, new UltralightLayoutValidator()));
+                UcUltralightEditorViewModel vm = UltralightVorlage("d5ultraweg", out UltraLightCtl ctl, out short modul, out UltraLightLayout layout);
 
                 vm.TestZiehen(0, -5000, 0);
                 bool geaendert = vm.DataChanged();
